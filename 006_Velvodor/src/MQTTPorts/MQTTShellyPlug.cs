@@ -1,0 +1,62 @@
+using Newtonsoft.Json;
+using Velvodor.MQTTBase;
+using System;
+
+namespace Velvodor.MQTTPorts
+{
+    public class MQTTShellyPlug : MQTTInputBase
+    {
+        public const string RelayTopic = "/relay/0";
+
+        private bool? outputSwitch;
+        private double? activePower1;
+        private double? activeEnergyOutput1;
+
+        /// <summary>
+        /// Every setter raises OnDataReceived, so assigning several properties in turn fires the
+        /// event once for each one.
+        /// </summary>
+        public bool? OutputSwitch { get=> outputSwitch; set { outputSwitch = value; OnDataReceived(); } }
+        public double? ActivePower1 { get => activePower1; set { activePower1 = value; OnDataReceived(); } }
+        public double? ActiveEnergyOutput1 { get => activeEnergyOutput1; set { activeEnergyOutput1 = value; OnDataReceived(); } }
+
+        public MQTTShellyPlug() : base()
+        {
+        }
+
+        public void SchemaStarted()
+        {
+            base.SchemaStarted();
+        }
+
+        public void SchemaStopping()
+        {
+            base.SchemaStopping();
+        }
+
+        public override string GetSubscribeTopic()
+        {
+            if (string.IsNullOrEmpty(Topic)) return string.Empty;
+            string subscribeTopic = Topic;
+            // Appends DeviceID unless Topic already ends with it, then always adds "/#". For
+            // example, "home" with device "ab" becomes "home/ab/#".
+            if (!Topic.EndsWith(DeviceID))
+                subscribeTopic += "/" + DeviceID;
+            subscribeTopic += "/#";
+            return subscribeTopic;
+        }
+
+        public override MQTT_ClientBase CreateNewClient(MQTT_ConnectInfos connectInfos, MQTT_ClientInfos clientInfos)
+        {
+            // The client topic must contain the {TopicRelay} placeholder for the relay path to end
+            // up in the publish topic.
+            clientInfos.SetPublishTopic(clientInfos.GetTopic().Replace("{TopicRelay}", RelayTopic));
+            return new MQTT_SHPLGClient(connectInfos, clientInfos);
+        }
+
+        public void Switch(bool onOff)
+        {
+            ((MQTT_SHPLGClient)Client).Switch(onOff);
+        }
+    }
+}

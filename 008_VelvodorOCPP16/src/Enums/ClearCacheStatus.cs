@@ -1,0 +1,10 @@
+namespace Velvodor.OCPP16.Enums {
+  /// <summary>
+  /// Default value 0 is Unknown.
+  /// </summary>
+  public enum ClearCacheStatus {
+    Unknown,
+    Accepted,
+    Rejected
+  }
+}

@@ -1,0 +1,9 @@
+namespace Velvodor.OCPP16.Enums {
+  /// <summary>
+  /// Default value 0 is Unknown.
+  /// </summary>
+  public enum ClearChargingProfileStatus {
+    Unknown,
+    Accepted
+  }
+}

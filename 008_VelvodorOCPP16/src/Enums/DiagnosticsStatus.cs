@@ -1,0 +1,12 @@
+namespace Velvodor.OCPP16.Enums {
+  /// <summary>
+  /// Default value 0 is Unknown.
+  /// </summary>
+  public enum DiagnosticsStatus {
+    Unknown,
+    Idle,
+    Uploaded,
+    UploadFailed,
+    Uploading
+  }
+}

@@ -1,0 +1,15 @@
+namespace Velvodor.OCPP16.Enums {
+  /// <summary>
+  /// Default value 0 is Unknown.
+  /// </summary>
+  public enum MessageTriggers {
+
+    Unknown,
+    BootNotification,
+    DiagnosticsStatusNotification,
+    FirmwareStatusNotification,
+    Heartbeat,
+    MeterValues,
+    StatusNotification
+  }
+}

@@ -1,0 +1,21 @@
+using System.Collections.ObjectModel;
+
+namespace Lorralor.Assemble.Visualization.UI.View
+{
+    /// <summary>
+    /// Gets or sets the list of FileItem's
+    /// </summary>
+    public class MruFolders : ObservableCollection<FileItem>
+    {
+        #region Public Constructors
+
+        /// <summary>
+        /// Starts empty; entries are added by the code that tracks recently used folders.
+        /// </summary>
+        public MruFolders()
+        {
+        }
+
+        #endregion Public Constructors
+    }
+}

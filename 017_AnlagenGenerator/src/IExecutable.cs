@@ -1,0 +1,7 @@
+/// <summary>
+/// A unit of work run by calling Execute.
+/// </summary>
+internal interface IExecutable
+{
+    void Execute();
+}

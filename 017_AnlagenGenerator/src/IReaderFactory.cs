@@ -1,0 +1,7 @@
+/// <summary>
+/// Creates a new value reader each time it is called.
+/// </summary>
+internal interface IReaderFactory
+{
+    IValueSource CreateReader();
+}

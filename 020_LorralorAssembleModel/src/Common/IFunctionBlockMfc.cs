@@ -1,0 +1,6 @@
+namespace Lorralor.Assemble.Model.Common;
+
+public interface IFunctionBlockMfc
+{
+	byte Modus { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Lorralor.Assemble.Model.Common;
+
+public interface IMsgMfc
+{
+	void SendTraceMessage(object sender, string strInfo);
+}

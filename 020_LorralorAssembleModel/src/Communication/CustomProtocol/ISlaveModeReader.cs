@@ -1,0 +1,6 @@
+namespace Lorralor.Assemble.Model.Communication.CustomProtocol;
+
+public interface ISlaveModeReader
+{
+	void SlaveModeReader();
+}

@@ -1,0 +1,200 @@
+using System;
+using Lorralor.Assemble.Model.Communication.Interfaces;
+
+namespace Lorralor.Assemble.Model.Communication.Interfaces;
+
+/// <summary>
+/// Each type is a single bit. FutusModbus uses the top bit, 0x8000000000000000, and bits 0x10,
+/// 0x200 and 0x20000000 are unused.
+/// </summary>
+[Flags]
+public enum CommunicationInterfaceTypeFlags : ulong
+{
+	None = 0uL,
+	Futus = 1uL,
+	FutusModbus = 0x8000000000000000uL,
+	Beckhoff = 2uL,
+	MBus = 4uL,
+	KNXIP = 8uL,
+	KNXTinySerial = 0x20uL,
+	ModbusRTU = 0x40uL,
+	ModbusIP = 0x80uL,
+	EnoceanESP3 = 0x100uL,
+	BacnetIP = 0x400uL,
+	DundH = 0x800uL,
+	Raspberry = 0x1000uL,
+	CustomBusSerial = 0x2000uL,
+	WagoModbus = 0x4000uL,
+	Codesys = 0x8000uL,
+	OpcXml = 0x10000uL,
+	OpcDa = 0x20000uL,
+	OpcUa = 0x40000uL,
+	Wago = 0x80000uL,
+	DaliIP = 0x100000uL,
+	DaliRS232 = 0x200000uL,
+	Snmp = 0x400000uL,
+	EnoceanEVC = 0x800000uL,
+	CustomBusEthernet = 0x1000000uL,
+	WagoSRC = 0x2000000uL,
+	WagoSRCExtension = 0x4000000uL,
+	WagoSRCDali = 0x8000000uL,
+	SmiRS485 = 0x10000000uL,
+	PhoenixModbus = 0x40000000uL,
+	PhoenixAxl = 0x80000000uL,
+	VelvenexModbus = 0x100000000uL,
+	VelvenexModbusTcp = 0x200000000uL,
+	NayaxRS232 = 0x400000000uL,
+	OCPP = 0x800000000uL,
+	MQTT = 0x1000000000uL,
+	MecMeter = 0x2000000000uL,
+	Renvatro = 0x4000000000uL
+}
+/// <summary>
+/// Enumerates the resultierende Types of CommunicationInterfaces.
+/// </summary>
+public enum CommunicationInterfaceTypes : byte
+{
+	Futus = 0,
+	FutusModbus = 100,
+	Beckhoff = 1,
+	MBus = 2,
+	KNXIP = 3,
+	KNXTinySerial = 5,
+	ModbusRTU = 6,
+	ModbusIP = 7,
+	EnoceanESP3 = 8,
+	BacnetIP = 10,
+	DundH = 11,
+	Raspberry = 12,
+	CustomBusSerial = 13,
+	WagoModbus = 14,
+	Codesys = 15,
+	OpcXml = 16,
+	OpcDa = 17,
+	OpcUa = 18,
+	Wago = 19,
+	DaliIP = 20,
+	DaliRS232 = 21,
+	Snmp = 22,
+	EnoceanEVC = 23,
+	CustomBusEthernet = 24,
+	WagoSRC = 25,
+	WagoSRCExtension = 26,
+	WagoSRCDali = 27,
+	SmiRS485 = 28,
+	PhoenixModbus = 30,
+	PhoenixAxl = 31,
+	VelvenexModbus = 32,
+	VelvenexModbusTcp = 33,
+	NayaxRS232 = 34,
+	OCPP = 35,
+	MQTT = 36,
+	MecMeter = 37,
+	Renvatro = 38
+}
+/// <summary>
+/// Enumerates the available attached Settings for a Communication Interface.
+/// </summary>
+public enum InterfaceSettingIndex : byte
+{
+	/// <summary>
+	/// COMPort Name in Windows/Linux
+	/// </summary>
+	COM = 0,
+	//
+	// Summary:
+	//     IP Address
+	IP = 1,
+	//
+	// Summary:
+	//     Port
+	Port = 2,
+	//
+	// Summary:
+	//     BaudRate
+	BaudRate = 3,
+	//
+	// Summary:
+	//     Parity
+	Parity = 4,
+	//
+	// Summary:
+	//     StartBit
+	StartBit = 5,
+	//
+	// Summary:
+	//     DataBits
+	DataBits = 6,
+	//
+	// Summary:
+	//     StopBits
+	StopBits = 7,
+	//
+	// Summary:
+	//     Device ID
+	ID = 8,
+	//
+	// Summary:
+	//     Sleep Time in msec
+	SleepTime = 9,
+	//
+	// Summary:
+	//     Auxilary Information 1
+	Custom1 = 10,
+	//
+	// Summary:
+	//     Auxilary Information 2
+	Custom2 = 11,
+	//
+	// Summary:
+	//     Auxilary Information 3
+	Custom3 = 12,
+	//
+	// Summary:
+	//     Auxilary Information 4
+	Custom4 = 13,
+	//
+	// Summary:
+	//     Auxilary Information 5
+	Custom5 = 14,
+	//
+	// Summary:
+	//     Auxilary Information 6
+	Custom6 = 15,
+	//
+	// Summary:
+	//     Auxilary Information 7
+	Custom7 = 16,
+	//
+	// Summary:
+	//     Auxilary Information 8
+	Custom8 = 17,
+	//
+	// Summary:
+	//     Auxilary Information 9
+	Custom9 = 18,
+	//
+	// Summary:
+	//     Auxilary Information 10
+	Custom10 = 19,
+	//
+	// Summary:
+	//     Timeout for send Requests
+	SendTimeout = 20,
+	//
+	// Summary:
+	//     Timeout for receive Results
+	ReceiveTimeout = 21,
+	//
+	// Summary:
+	//     Communication Encrypted Class
+	TlsEncrypted = 22,
+	//
+	// Summary:
+	//     Do Test communication
+	TestConnection = 100,
+	/// <summary>
+	/// Index 150 marks information that is read only.
+	/// </summary>
+	ReadOnlyInfo1 = 150
+}

@@ -1,0 +1,35 @@
+using System;
+
+namespace Lorralor.Assemble.Model.Connect
+{
+    /// <summary>
+    /// Schema Serialisierung Versionsabhängig.
+    /// </summary>
+    [Serializable]
+    public enum SerializeVersion
+    {
+        /// <summary>
+        /// The order matters because the values are implicit; new versions must only be appended,
+        /// never inserted.
+        /// </summary>
+        V312,
+        V32x,
+        V33x,
+        V400,
+        V410,
+        V420,
+        V500,
+        V501,
+        V502,
+        V510,
+        V511,
+        V520,
+        V521,
+        V530,
+        V531,
+        V532,
+        V533,
+        V534,
+        V540
+    }
+}

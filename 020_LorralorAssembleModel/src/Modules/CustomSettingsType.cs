@@ -1,0 +1,23 @@
+using System;
+
+namespace Lorralor.Assemble.Model.Modules
+{
+    [Serializable]
+    public enum CustomSettingsType : byte
+    {
+        /// <summary>
+        /// The values are positional setting codes; add new ones at the end.
+        /// </summary>
+        Compatiblity50 = 0,
+        Port = 1,
+        PWMFrequence = 2,
+        Baudrate = 3,
+        ReadTimeout = 4,
+        WriteTimeout = 5,
+        Parity = 6,
+        Databits = 7,
+        Stopbits = 8,
+        RTDWire = 9,
+        RTDFilter = 10
+    }
+}

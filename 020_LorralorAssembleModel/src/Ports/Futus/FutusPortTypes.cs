@@ -1,0 +1,70 @@
+namespace Lorralor.Assemble.Model.Ports.Futus
+{
+    public enum AnalogPortType : byte
+    {
+        None, Eingang_010V, Ausgang_010V, Eingang_420MA, Eingang_Stroemung, Eingang_Impuls, Eingang_PWM, Ausgang_PWM, Ausgang_420MA
+    }
+
+    public enum CpuPIDPortModes : byte
+    {
+        Stroemung, Extern
+        , StrOrExt, StrAndExt
+    }
+
+    /// <summary>
+    /// The first four values mirror CpuPIDPortModes, and Deactivated uses the ushort maximum, which
+    /// has no byte counterpart.
+    /// </summary>
+    public enum CpuPIDPortModesUI : ushort
+    {
+        Stroemung = 0, Extern = 1, StrOrExt = 2,
+        StrAndExt = 3
+        , Deactivated = 0xFFFF
+    }
+
+    public enum CpuPIDPortType : byte
+    {
+        None, KTY10Phase, PT1000Phase, KTY10Welle, PT1000Welle
+    }
+
+    public enum MixingPortType : byte
+    {
+        None, KTY10, PT1000, Strahlung, Analog, Thermo,
+        /// <summary>
+        /// Sensor types from Ni100 onward start at 50 and leave a gap after Thermo.
+        /// </summary>
+        Ni100 = 50, Ni120, Ni1000T60250, Ni1000T50150, Ni1000T60250LS, Ni1000T50150LS, Pt100, Pt200, Pt500, Pt1000T200850 = 59
+    }
+
+    public enum PID010VPortType : byte
+    {
+        V010 = 1, PWM = 2
+    }
+
+    public enum PhasePortType : byte
+    {
+        Phasenanschnitt, Wellenpaket
+    }
+
+    public enum RaumTAPortType : byte
+    {
+        None, KTY10
+    }
+
+    public enum RelaisPortTypes : byte
+    {
+        Standard, Manual
+    }
+
+    public enum TemperaturePortType : byte
+    {
+        // TA Raum
+        None, KTY10, PT1000, Strahlung, Stroemung,
+        // TA Leistung
+        Impuls, Widerstand, Wmz,
+        /// <summary>
+        /// This run repeats the MixingPortType values from 50 through 59.
+        /// </summary>
+        Ni100 = 50, Ni120, Ni1000T60250, Ni1000T50150, Ni1000T60250LS, Ni1000T50150LS, Pt100, Pt200, Pt500, Pt1000T200850
+    }
+}

@@ -1,0 +1,206 @@
+namespace Lorralor.Assemble.Model.Ports.Logic
+{
+    public enum BitPortTypes : byte
+    {
+        INPUT, OUTPUT
+    }
+
+    public enum BooleanPortTypes : byte
+    {
+        AND, OR, XOR
+    }
+
+    public enum CascadePortTypes : byte
+    {
+        RUNTIME, STEPS
+    }
+
+    public enum ColorPortTypes : byte
+    {
+        INRGB, INWORD, INCUR, CUR2RGBW
+    }
+
+    public enum ComputePortTypes : byte
+    {
+        ADD, SUB, MUL, DIV
+    }
+
+    public enum ConvertPortConnectors : byte
+    {
+        /// <summary>
+        /// The values fall into groups: 1 and 2 for control inputs, and 11 and up for inputs and
+        /// limits.
+        /// </summary>
+        Current = 1,
+        Freigabe = 2,
+
+        Input = 11,
+        Empty = 12,
+        Direct = 13,
+
+        Min1 = 14,
+        Max1 = 15,
+        Min2 = 16,
+        Max2 = 17
+    }
+
+    public enum ConvertPortTypes : byte
+    {
+        //                      OBERER WERT             UNTERER WERT
+        N2N, // UInt8            UInt8, Int8, UInt16, Int16, UInt32, Int32, Float
+        B2N, // Bit           255dec, FFh (yes)           0h (no)
+        N2B, // Int8, Int16, Int32     = !=0 (yes)          ==0 (no)
+        B2B // Bit
+    }
+
+    public enum DatePortTypes : byte
+    {
+        DAYS, MONTH, WEEK, YEAR
+    }
+
+    public enum DelayPortTypes : byte
+    {
+        Delay, Damp
+    }
+
+    public enum FlipFlopPortTypes : byte
+    {
+        /// <summary>
+        /// DLatch is fixed at 2, so the value 1 is unused; Monoflop and AStabMul take 3 and 4.
+        /// </summary>
+        RS, DLatch = 2, Monoflop, AStabMul
+    }
+
+    public delegate double GetDouble();
+
+    public enum HeatingPortStatus : byte
+    {
+        Inaktiv, Direkt, Frostschutz, Abgeschaltet, EcoSchwelle, Normalbetrieb
+    }
+
+    public enum HeatingPortTypes : byte
+    {
+        KURVE
+    }
+
+    public enum HistoryPortTypes : byte
+    {
+        Local, RemoteOut, RemoteIn, LiveData
+    }
+
+    public interface IChargeOptimizer : IChargeOptimizerBase
+    {
+        bool Freigabe { get; set; }
+
+        void Register(IChargeOptimizerBase cp);
+
+        void Start(Database.IChargePoint cp);
+
+        void PriorityChanged(Database.IChargePoint cp);
+
+        void Remove(Database.IChargePoint cp);
+
+        void Remove(IChargeOptimizerBase cp);
+
+        void SetDeltaPower(double kW);
+
+        void SetTotalPower(double kW);
+
+        long OnDelayTicks { get; set; }
+
+        long OffDelayTicks { get; set; }
+
+        double StartPower { get; set; }
+
+        double Hysterese { get; set; }
+
+        double CurrentPowerTotal { get; }
+
+        int RegisteredPorts { get; }
+
+        int CurrentOn { get; }
+
+        int CurrentOff { get; }
+
+        int SwitchingOn { get; }
+
+        int SwitchingOff { get; }
+    }
+
+    public interface IChargeOptimizerBase
+    {
+        int OptimizerId { get; }
+    }
+
+    public interface IChargeOptimizerPort : IChargeOptimizerBase
+    {
+        void DisplayOutputs();
+    }
+
+    public enum JalousiePortTypes : byte
+    {
+        MitLamellen
+    }
+
+    public enum LanPortTypes : byte
+    {
+        /// <summary>
+        /// WOL takes 0 even though it is listed last.
+        /// </summary>
+        TCP = 1, UDP = 2, WOL = 0, HTTP = 3
+    }
+
+    public enum MemoryPortTypes : byte
+    {
+        DeltaValue, DeltaIndex, AbsoluteValue, AbsoluteIndex
+    }
+
+    public enum MessagePortModes : byte
+    {
+        Both,
+        Active,
+        Inactive
+    }
+
+    public enum MessagePortTypes : byte
+    {
+        /// <summary>
+        /// EMPTY is set to 255, away from the running severity values 0 to 3.
+        /// </summary>
+        INFO, WARNING, ERROR, ALARM, EMPTY = 255
+    }
+
+    public enum MinMaxPortTypes : byte
+    {
+        MAX, MIN, AVG, SUM
+    }
+
+    public enum MuxPortTypes : byte
+    {
+        RemoveOld, KeepOld, Flags
+    }
+
+    public enum ParameterPortConnectors : byte
+    {
+        Current = 1,
+        Min = 11,
+        Max = 12
+    }
+
+    public enum ScalePortTypes : byte
+    {
+        LINE, VALUE
+    }
+
+    public delegate void SetDouble(double value);
+
+    public enum TextPortTypes : byte
+    {
+        OUTBYTES, INBYTES, OUTWORDS, INWORDS
+    }
+
+    public enum TimetablePortTypes : byte
+    {
+        INPUT, OUTPUT
+    }
+}

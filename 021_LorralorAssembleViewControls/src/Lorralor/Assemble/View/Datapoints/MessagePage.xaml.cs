@@ -1,0 +1,6 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Lorralor.Assemble.View.Datapoints
+{
+}

@@ -1,0 +1,18 @@
+using Lorralor.Database;
+using Lorralor.Assemble.Model.Functionblocks;
+using Lorralor.Assemble.Model.Connection;
+using Lorralor.Assemble.Model.Log;
+using System.Windows;
+
+namespace Lorralor.Assemble.ViewModel
+{
+	/// <summary>
+	/// Exposes loading progress; both members are get-only for callers.
+	/// </summary>
+	public interface IBackgroundLoader
+	{
+		int Percentage { get; }
+
+		bool IsLoading { get; }
+	}
+}

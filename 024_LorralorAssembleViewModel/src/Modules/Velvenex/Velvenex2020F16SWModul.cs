@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using Lorralor.Core.Designer;
+using Lorralor.Core.PropertyGrid;
+using Lorralor.Core.PropertyGrid.Attributes;
+using Lorralor.Assemble.Model.Ports;
+using Lorralor.Assemble.Model.Modules;
+using Lorralor.Assemble.Model.Points;
+using Lorralor.Assemble.Model.Serializer;
+using Lorralor.Assemble.ViewModel.Connect;
+
+
+
+namespace Lorralor.Assemble.ViewModel.Modules.Velvenex
+{
+    public class Velvenex2020F16SWModul : VelvenexModulBase, ISerializeMfc
+    {
+	    private static ModulTypes _MODULTYPE;
+	    private static int _PINCOUNT;
+	    public static string[] MyFirmwares;
+
+	    /// <summary>
+	    /// Runs once, on first use of this class, so the factory mappings hold this type only after
+	    /// something has touched the class.
+	    /// </summary>
+	    static Velvenex2020F16SWModul()
+	    {
+		    _MODULTYPE = ModulTypes.Velvenex2020F16SW;
+		    _PINCOUNT = 16;
+		    MyFirmwares = new string[] { "<firmware F16 SW>" };
+		    // The firmware key and OrderNumber use the same string, so a firmware name maps back
+		    // to this type.
+		    ModulFactory.FirmwareToTypeMappings.Add("VELVENEX-2020-F16-12V-SW", typeof(Velvenex2020F16SWModul));
+		    ModulFactory.ModulTypeToTypeMappings.Add(_MODULTYPE, typeof(Velvenex2020F16SWModul));
+	    }
+
+	    private byte _VERSION = 1;
+
+	    public Velvenex2020F16SWModul(SchemaRss schema, string sFirmware, UInt16 iFirmware) : base(schema)
+	    {
+		    // Firmwares is assigned inside this call, before ModulType and PinCount are set.
+		    InitializeFirmware(sFirmware, iFirmware);
+		    ModulType = _MODULTYPE;
+		    PinCount = _PINCOUNT;
+		    InitilaizePinNames();
+		    Options |= ModulSettings.NoSettingsUpload;
+	    }
+
+	    public override string OrderNumber { get { return "VELVENEX-2020-F16-12V-SW"; } }
+	    public override string ClassTypeName { get { return GetType().Name; } }
+
+	    internal override void InitializeFirmware(string Firmware, UInt16 FirmwareID)
+	    {
+		    this.Firmwares = MyFirmwares;
+                // An empty name means the module is identified by FirmwareID; otherwise the name
+                // wins and the ID is ignored.
+                if (Firmware== string.Empty)
+                    this.FirmwareID = FirmwareID;
+                else
+				    this.Firmware = Firmware;
+	    }
+
+	    public override AssignablePortTypes GetPortTypesForPin(Int32 pin)
+	    {
+			    // Every pin is an output, whatever index is passed.
+			    return AssignablePortTypes.eOutput;
+	    }
+	    public void Serialize(SerializeMfc serializer, Stream stream)
+	    {
+		    // In this mode nothing is written, not even the version byte.
+		    if (serializer.MFCONLY) //If we are serializing for firmware update, we can bypass - no settings are uploaded
+			    return;
+		    // The version byte goes before the base payload; DeSerialize reads it first, so the
+		    // two orders must match.
+		    stream.WriteByte(_VERSION);
+		    base.Serialize(serializer, stream);
+	    }
+	    public void DeSerialize(SerializeMfc serializer, Stream stream)
+	    {
+		    // At end of stream ReadByte returns -1, which casts to 255 and ends up in the
+		    // exception below.
+		    byte ver = (byte)stream.ReadByte();
+            if (ver == 1)
+            { base.DeSerialize(serializer, stream); }
+            else
+            {
+                throw new NotSupportedException("Not supported deserialize version: " + ver);
+            }
+	    }
+    }
+
+}

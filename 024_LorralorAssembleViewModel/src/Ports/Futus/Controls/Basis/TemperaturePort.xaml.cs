@@ -1,0 +1,6 @@
+using System;
+namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis{public partial class TemperaturePort:FutusPortControl {public TemperaturePort(BasicPortBase port):base(port){InitializeComponent();ConfigTypeComboBox.ItemsSource=CurrentPort.DesignerTypes;ConfigTypeComboBox.SelectedValue=((Lorralor.Assemble.Model.Ports.PortBaseMfc)CurrentPort.PortMfc).ConfigType;ValueTextBox.Text=CurrentPort.PinValueString;CurrentPort.Current.PinValueChanged+=new Lorralor.Assemble.Model.Common.RssEventHandler(OnPinValueChanged);}void OnPinValueChanged(object e){Dispatcher.BeginInvoke(((Action)(UpdateValueText)),new object[] {});}void ConfigTypeComboBox_SelectionChanged(object e,System.Windows.Controls.SelectionChangedEventArgs i) {
+// A null selection is skipped, because casting null to byte would throw. The new config type is
+// stored on the model and then sent with SetPortConfig, in that order, so the device gets the
+// updated type.
+if(ConfigTypeComboBox.SelectedValue!=null){((Lorralor.Assemble.Model.Ports.PortBaseMfc)CurrentPort.PortMfc).ConfigType=(byte)ConfigTypeComboBox.SelectedValue;CurrentPort.PortMfc.SetPortConfig();}}void ReadValueButton_Click(object e,System.Windows.RoutedEventArgs i){CurrentPort.GetPortValue();ValueTextBox.Text=CurrentPort.PinValueString;}void UpdateValueText(){ValueTextBox.Text=CurrentPort.PinValueString;}}}
