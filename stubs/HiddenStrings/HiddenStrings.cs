@@ -1,0 +1,48 @@
+// Stand-in for the obfuscator's hidden-string calls (shared/PLAN.md, "Hidden strings").
+// The project hides its own strings behind these calls; nothing here decodes them. Each call
+// answers a visible placeholder made from its argument, e.g. "[-158415232]".
+
+internal static class HiddenString
+{
+    public static string Placeholder(int id) => "[" + id + "]";
+}
+
+public static class ck
+{
+    public static string yj(int id) => HiddenString.Placeholder(id);
+}
+
+public static class StringTable
+{
+    public static string Get(int id) => HiddenString.Placeholder(id);
+}
+
+public static class StringResources
+{
+    public static string GetString(int id) => HiddenString.Placeholder(id);
+
+    public static string bx(int id) => HiddenString.Placeholder(id);
+}
+
+public static class StringDecoder
+{
+    public static string Resolve(int id) => HiddenString.Placeholder(id);
+}
+
+public static class EncodedStrings
+{
+    public static string Get(int id) => HiddenString.Placeholder(id);
+}
+
+public static class j
+{
+    public static string eq(int id) => HiddenString.Placeholder(id);
+}
+
+namespace _4CReeS.Win.UI
+{
+    public static class w
+    {
+        public static string ex(int id) => HiddenString.Placeholder(id);
+    }
+}
