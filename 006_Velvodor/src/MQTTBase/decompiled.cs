@@ -608,11 +608,13 @@ namespace Velvodor.MQTTBase
 				}
 				MqttApplicationMessage applicationMessage = new MqttApplicationMessageBuilder().WithTopic(client.ClientInfos.GetPublishTopic()).WithPayload(json2Send).WithAtLeastOnceQoS()
 					.Build();
-				// Waits at most ConnectTimeout milliseconds. An expired wait returns false from
-				// Wait without throwing, so the publish is still counted as successful. A publish
-				// error arrives wrapped in an AggregateException and is handled by the general
-				// catch.
-				MqttClientExtensions.PublishAsync(client.ConnectInfo.Connection.MqttClient, applicationMessage).Wait(client.ConnectInfo.ConnectTimeout);
+				// Waits at most ConnectTimeout seconds, as the connect does; an expired wait is a
+				// timeout. A publish error arrives wrapped in an AggregateException and is handled
+				// by the general catch.
+				if (!MqttClientExtensions.PublishAsync(client.ConnectInfo.Connection.MqttClient, applicationMessage).Wait(TimeSpan.FromSeconds(client.ConnectInfo.ConnectTimeout)))
+				{
+					throw new TimeoutException();
+				}
 				// A successful publish counts as activity and keeps the heartbeat from treating
 				// the connection as stale.
 				client.ConnectInfo.Connection.SetLastReceivedTicks(DateTime.UtcNow.Ticks);
@@ -640,9 +642,6 @@ namespace Velvodor.MQTTBase
 
 		public static bool Stop(IMQTTInputDevice device)
 		{
-			// The timer is disarmed before anything else so no heartbeat runs while the device is
-			// being stopped.
-			heartbeatTimer.Change(-1, -1);
 			if (factory == null)
 			{
 				Initialize();
@@ -651,15 +650,15 @@ namespace Velvodor.MQTTBase
 			{
 				return false;
 			}
+			// The timer is disarmed so no heartbeat runs while the device is being stopped; the
+			// finally block re-arms it while other clients still run.
+			heartbeatTimer.Change(-1, -1);
 			while (!Monitor.TryEnter(syncRoot, 1000))
 			{
 				LogMQTT.Debug(StringResources.GetString(-158415485) + lockStep.ToString());
 			}
 			try
 			{
-				// isRunning is cleared for every device that stops, which suspends heartbeat
-				// processing for all connections.
-				isRunning = false;
 				lockStep = 9;
 				device.StatusInfo = StringResources.GetString(-158415383);
 				MQTT_ClientBase client = device.Client;
@@ -684,6 +683,12 @@ namespace Velvodor.MQTTBase
 				// Runs on every path, including the early false return, so the device is always
 				// detached from its client.
 				device.Client = null;
+				// Heartbeat and reconnect go on while any connection still serves a client.
+				isRunning = connections.Exists(c => c.Clients.Count > 0);
+				if (isRunning)
+				{
+					heartbeatTimer.Change(1000, -1);
+				}
 				Monitor.Exit(syncRoot);
 			}
 		}
@@ -829,8 +834,7 @@ namespace Velvodor.MQTTBase
 			{
 				context.connectInfos.SetStatusInfo(StringResources.GetString(-158415544));
 			}
-			// HeartbeatDelay and ConnectTimeout are taken as seconds here. PublishValues uses
-			// ConnectTimeout as milliseconds.
+			// HeartbeatDelay and ConnectTimeout are taken as seconds, here and in PublishValues.
 			TimeSpan keepAlivePeriod = TimeSpan.FromSeconds(context.connectInfos.HeartbeatDelay);
 			TimeSpan communicationTimeout = TimeSpan.FromSeconds(context.connectInfos.ConnectTimeout);
 			context.mqttClient = factory.CreateMqttClient();

@@ -436,7 +436,7 @@ namespace Velvodor.MQTTPorts
         /// Either argument may be null; only the non-null part is applied, so an energy-only
         /// message leaves the power values from the previous message untouched.
         /// </summary>
-        public void Received(MQTT_ShellyClient.EnergyMeterReading em, MQTT_ShellyClient.EmData emdata)
+        public void Received(MQTT_ShellyClient.Em em, MQTT_ShellyClient.EmData emdata)
         {
             if (emdata != null)
             {
