@@ -48,9 +48,9 @@ namespace Velvodor.MQTTPorts
 
         public override MQTT_ClientBase CreateNewClient(MQTT_ConnectInfos connectInfos, MQTT_ClientInfos clientInfos)
         {
-            // The client topic must contain the {TopicRelay} placeholder for the relay path to end
-            // up in the publish topic.
-            clientInfos.SetPublishTopic(clientInfos.GetTopic().Replace("{TopicRelay}", RelayTopic));
+            // The subscribe topic ends in the "/#" wildcard, which a publish topic must not hold:
+            // the relay's command topic takes its place, e.g. "home/ab/#" gives "home/ab/relay/0/command".
+            clientInfos.SetPublishTopic(clientInfos.GetTopic().Replace("/#", RelayTopic + "/command"));
             return new MQTT_SHPLGClient(connectInfos, clientInfos);
         }
 

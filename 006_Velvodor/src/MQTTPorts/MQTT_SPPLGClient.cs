@@ -43,9 +43,9 @@ namespace Velvodor.MQTTPorts
                 return;
             }
 
-            // Routing uses the numeric id field, not the source string checked above; a message
-            // without id maps to "0".
-            string id = data.id.ToString();
+            // The JSON id is the switch channel (usually 0), not the device: the message goes to
+            // the device that created this client, whose topic it came in on.
+            string id = ClientInfos.CreatorDevice.DeviceID;
             if (RunningDevices.ContainsKey(id))
             {
                 // A registered entry of another device type is passed over without any status
