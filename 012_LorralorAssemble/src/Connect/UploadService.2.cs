@@ -15,7 +15,6 @@ using Lorralor.Assemble.ViewModel.Serializer;
 using Lorralor.Assemble.ViewModel.Station;
 using Lorralor.Assemble.ViewModel.Visualization;
 using Lorralor.Core.Logging;
-using Lorralor.Core.Mail;
 using Lorralor.Assemble.Model.Connect.PebbConnection;
 
 namespace Lorralor.Assemble.Connect

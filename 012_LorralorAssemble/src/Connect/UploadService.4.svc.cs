@@ -7,7 +7,6 @@ using System.Web;
 using System.Xml.XPath;
 using Lorralor.Assemble.Model.Database;
 using Lorralor.Assemble.ViewModel.Common;
-using Lorralor.Core.Security;
 using Lorralor.Assemble.Model.Points;
 using Lorralor.Assemble.Tools.SharedProperty;
 using Lorralor.Assemble.ViewModel.Visualization;

@@ -18,7 +18,6 @@ using System.ServiceModel.Activation;
 using Lorralor.Assemble.Model.Database.Enum;
 using System.Data;
 using Lorralor.Assemble.ViewModel.Visualization.Controls.Elements;
-using Lorralor.Core.Connect;
 using Lorralor.Assemble.Model.Connect.Statistic;
 
 namespace Lorralor.Assemble.Connect

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using WPFLocalizeExtension.Engine;
 
 namespace Lorralor.Core.Globalization
 {

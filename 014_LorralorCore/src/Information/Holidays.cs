@@ -72,7 +72,7 @@ namespace Lorralor.Core.Information
             d = (a - 17) / 25; c = a - a / 4 - (a - d) / 3 + 19 * b + 15;
 
             c = c - (30 * (c / 30));
-            c = c - (c / 28) * ((1 - (c / 28)) * (29 / (c + 1)) * ((21 - b) / 11));
+            c = c - (c / 28) * (1 - (c / 28) * (29 / (c + 1)) * ((21 - b) / 11));
 
             e = Year + Year / 4 + c + 2 - a + a / 4;
             e = e - (7 * (e / 7));

@@ -19,10 +19,9 @@ namespace Lorralor.Core.Services.Licencing
 		bool CheckRegistration(string project, string user, string password, string key);
 
 		/// <summary>
-		/// An overload of CheckRegistration sharing its operation name; WCF needs a distinct Name
-		/// for each overload, otherwise hosting the contract fails.
+		/// An overload of CheckRegistration; WCF needs a distinct operation Name for each overload.
 		/// </summary>
-		[OperationContract()]
+		[OperationContract(Name = "CheckRegistrationByKey")]
 		bool CheckRegistration(string project, string key);
 	}
 }

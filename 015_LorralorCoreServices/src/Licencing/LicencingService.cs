@@ -8,5 +8,18 @@ namespace Lorralor.Core.Services.Licencing
         public LicencingService()
         {
         }
+
+        /// <summary>
+        /// No registration store stands behind this service, so no registration is confirmed.
+        /// </summary>
+        public bool CheckRegistration(string project, string user, string password, string key)
+        {
+            return false;
+        }
+
+        public bool CheckRegistration(string project, string key)
+        {
+            return false;
+        }
     }
 }

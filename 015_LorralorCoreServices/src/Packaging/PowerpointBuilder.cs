@@ -41,7 +41,7 @@ namespace Lorralor.Core.Services.Packaging
 			// Parts shared across slides (layouts, masters, theme, presentation-level properties)
 			// that already exist in this package are reused rather than copied again, so adding
 			// several slides from one source does not duplicate them.
-			if (Wintellect.PowerCollections.Algorithms.Exists(m_RelationshipsToRetain, args.Relationship.RelationshipType.Equals) && base.Package.PartExists(args.AbsoluteTargetUri))
+			if (Array.Exists(m_RelationshipsToRetain, args.Relationship.RelationshipType.Equals) && base.Package.PartExists(args.AbsoluteTargetUri))
 			{
 				args.UseTargetIfExists = true;
 			}

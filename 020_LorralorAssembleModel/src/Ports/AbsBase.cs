@@ -9,7 +9,6 @@ using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Connect;
 using System.Threading;
 using System.IO;
-using Lorralor.Core.Diagnostics;
 
 namespace Lorralor.Assemble.Model.Ports
 {

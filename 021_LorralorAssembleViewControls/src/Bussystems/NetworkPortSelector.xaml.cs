@@ -1,8 +1,6 @@
 using LANRERO.ControllerInitialization.Server;
 using Lorralor.Assemble.Model.Points.Controls;
 using Lorralor.Core;
-using Lorralor.Core.Configurations;
-using Lorralor.Core.FileLogger;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -7,7 +7,6 @@ using System.Security.Policy;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.Model.Drawings;
-using Lorralor.Core.Configuration;
 using System.Windows.Resources;
 using System.Windows;
 using System.Windows.Markup;

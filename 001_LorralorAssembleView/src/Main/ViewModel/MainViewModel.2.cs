@@ -23,7 +23,6 @@ using Lorralor.Assemble.ViewModel.UploadService;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Common.Config;
 using System.ServiceModel;
-using Lorralor.Core.MvvmHelper;
 using Lorralor.Assemble.View.Expression;
 
 namespace Lorralor.Assemble.View.Main.ViewModel

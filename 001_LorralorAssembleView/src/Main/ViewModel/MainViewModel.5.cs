@@ -25,7 +25,6 @@ using Lorralor.Assemble.ViewModel.Globals;
 using System.Reflection.Emit;
 using System.Windows;
 using System.Windows.Media;
-using Lorralor.Core.Main;
 using System.Windows.Media.TextFormatting;
 using Lorralor.Assemble.View.Controls;
 

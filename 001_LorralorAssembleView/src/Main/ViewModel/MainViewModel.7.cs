@@ -18,7 +18,6 @@ using Lorralor.Assemble.ViewModel.ExportImport;
 using Lorralor.Assemble.View.VisualDesigner.ViewModel;
 using System.Collections.Generic;
 using Lorralor.Assemble.Model.Location;
-using Lorralor.Core.Error;
 using Lorralor.Assemble.Model.Communication.KNX;
 using System.Linq;
 using Lorralor.Assemble.Model.Ports.Extensions.KNX;

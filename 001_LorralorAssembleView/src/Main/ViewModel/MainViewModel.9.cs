@@ -25,8 +25,6 @@ using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Modules;
 using Lorralor.Assemble.ViewModel.Modules.ProtocolConfiguration;
 using Lorralor.Assemble.ViewModel.Ribbon;
-using Lorralor.Core.Extensions;
-using Lorralor.Core.FileSystem;
 using Lorralor.Core.Logging;
 using DriverDefinition = Lorralor.Assemble.Model.Modules.ProtocolConfiguration.DriverDefinition;
 using Lorralor.Assemble.ViewModel.Backup;

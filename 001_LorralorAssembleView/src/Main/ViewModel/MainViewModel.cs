@@ -34,7 +34,6 @@ using Lorralor.Assemble.ViewModel.Helper;
 using Lorralor.Assemble.ViewModel.Ports;
 using Lorralor.Assemble.ViewModel.Ports.Logic;
 using Lorralor.Assemble.ViewModel.Usb;
-using Lorralor.Core.Extensions;
 using Lorralor.Core.Logging;
 using Lorralor.Hardware;
 using Lorralor.Statemachines;

@@ -9,7 +9,6 @@ using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Core.Logging;
 using System.Xml.Linq;
-using Lorralor.Core.Security.Cryptography;
 using Lorralor.Assemble.Model.Serializer;
 using FB = Lorralor.Assemble.ViewModel.Connect.FunctionBlock;
 using System.Windows.Controls;

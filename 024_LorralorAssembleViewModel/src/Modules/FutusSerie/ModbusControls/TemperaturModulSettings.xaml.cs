@@ -12,7 +12,6 @@ using Lorralor.Assemble.Model.Communication.Modbus;
 using Lorralor.Assemble.View.Common.ModbusSettingsTemplates;
 using Lorralor.Assemble.View.Common.ModbusSettingsTemplates.Models;
 using Lorralor.Assemble.ViewModel.Common;
-using Lorralor.Core.Networking;
 
 namespace Lorralor.Assemble.ViewModel.Modules.FutusSerie.ModbusControls
 {
