@@ -65,6 +65,8 @@ namespace Lorralor.Core.Logging
 
         public static void Fatal( object message, Exception ex ) { logger.Fatal( message, ex ); }
 
+        public static void Fatal( object message ) { logger.Fatal( message ); }
+
         public static void FatalFormat( string message, params object[] args ) { logger.FatalFormat( message, args ); }
 
         #endregion Public Methods
