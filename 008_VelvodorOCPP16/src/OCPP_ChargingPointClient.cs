@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Velvodor.OCPP16.Networking;
 using Velvodor.OCPP16.Message;
 using Velvodor.OCPP16.MessageBase;
 using Velvodor.OCPP16.Enums;

@@ -119,7 +119,7 @@ namespace Velvodor.OCPP16
         protected override HeartbeatResponse ProcessOnServer(HeartbeatRequest request, ref Boolean sendForward)
         {
             if (this.Trace)
-                this.LogOCPP.Debug($@"Server: Forwarding Heartbeat-Notification to backend ...");
+                LogOCPP.Debug($@"Server: Forwarding Heartbeat-Notification to backend ...");
             DoHeartbeatNotification();
             if (sendForward == true)
                 return null;
@@ -206,7 +206,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request1, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case ChangeConfigurationRequest.ActionName:
                     if (ChangeConfigurationRequest.TryParse(requestData, out ChangeConfigurationRequest request2))
@@ -215,7 +215,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request2, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case ClearCacheRequest.ActionName:
                     if (ClearCacheRequest.TryParse(requestData, out ClearCacheRequest request3))
@@ -224,7 +224,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request3, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case GetDiagnosticsRequest.ActionName:
                     if (GetDiagnosticsRequest.TryParse(requestData, out GetDiagnosticsRequest request4))
@@ -233,7 +233,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request4, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case RemoteStartTransactionRequest.ActionName:
                     if (RemoteStartTransactionRequest.TryParse(requestData, out RemoteStartTransactionRequest request5))
@@ -242,7 +242,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request5, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case RemoteStopTransactionRequest.ActionName:
                     if (RemoteStopTransactionRequest.TryParse(requestData, out RemoteStopTransactionRequest request6))
@@ -251,7 +251,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request6, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case ResetRequest.ActionName:
                     if (ResetRequest.TryParse(requestData, out ResetRequest request7))
@@ -260,7 +260,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request7, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case UnlockConnectorRequest.ActionName:
                     if (UnlockConnectorRequest.TryParse(requestData, out UnlockConnectorRequest request8))
@@ -269,7 +269,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request8, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case UpdateFirmwareRequest.ActionName:
                     if (UpdateFirmwareRequest.TryParse(requestData, out UpdateFirmwareRequest request9))
@@ -278,7 +278,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request9, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case ReserveNowRequest.ActionName:
                     if (ReserveNowRequest.TryParse(requestData, out ReserveNowRequest request10))
@@ -287,7 +287,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request10, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case CancelReservationRequest.ActionName:
                     if (CancelReservationRequest.TryParse(requestData, out CancelReservationRequest request11))
@@ -296,7 +296,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request11, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case DataTransferRequest.ActionName:
                     if (DataTransferRequest.TryParse(requestData, out DataTransferRequest request12))
@@ -305,7 +305,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request12, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case GetConfigurationRequest.ActionName:
                     if (GetConfigurationRequest.TryParse(requestData, out GetConfigurationRequest request13))
@@ -314,7 +314,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request13, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case GetLocalListVersionRequest.ActionName:
                     if (GetLocalListVersionRequest.TryParse(requestData, out GetLocalListVersionRequest request14))
@@ -323,7 +323,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request14, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case SendLocalListRequest.ActionName:
                     if (SendLocalListRequest.TryParse(requestData, out SendLocalListRequest request15))
@@ -332,7 +332,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request15, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case TriggerMessageRequest.ActionName:
                     if (TriggerMessageRequest.TryParse(requestData, out TriggerMessageRequest request16))
@@ -341,7 +341,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request16, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case GetCompositeScheduleRequest.ActionName:
                     if (GetCompositeScheduleRequest.TryParse(requestData, out GetCompositeScheduleRequest request17))
@@ -350,7 +350,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request17, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case ClearChargingProfileRequest.ActionName:
                     if (ClearChargingProfileRequest.TryParse(requestData, out ClearChargingProfileRequest request18))
@@ -359,7 +359,7 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request18, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case SetChargingProfileRequest.ActionName:
                     if (SetChargingProfileRequest.TryParse(requestData, out SetChargingProfileRequest request19))
@@ -368,12 +368,12 @@ namespace Velvodor.OCPP16
                         response = this.ProcessOnClient(request19, ref sendForward);
                     }
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 default:
                     // requestData may be null here; the ternary keeps ToString from being called
                     // on null.
-                    this.LogOCPP.Debug($@"{prefix}: {action} [{requestID}]: {(requestData != null ? requestData.ToString() : null)}");
+                    LogOCPP.Debug($@"{prefix}: {action} [{requestID}]: {(requestData != null ? requestData.ToString() : null)}");
                     break;
             }
         }
@@ -545,13 +545,13 @@ namespace Velvodor.OCPP16
                     if (StartTransactionResponse.TryParse((StartTransactionRequest)request, requestData, out StartTransactionResponse startTransactionResponse))
                         this.ProcessOnClient(startTransactionResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case StopTransactionResponse.ActionName:
                     if (StopTransactionResponse.TryParse((StopTransactionRequest)request, requestData, out StopTransactionResponse stopTransactionResponse))
                         this.ProcessOnClient(stopTransactionResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 // StatusNotification and MeterValues replies are parsed from the request alone;
                 // requestData is not used for them.
@@ -559,42 +559,42 @@ namespace Velvodor.OCPP16
                     if (StatusNotificationResponse.TryParse((StatusNotificationRequest)request, out StatusNotificationResponse statusNotificationResponse))
                         this.ProcessOnClient(statusNotificationResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case MeterValuesResponse.ActionName:
                     if (MeterValuesResponse.TryParse((MeterValuesRequest)request, out MeterValuesResponse meterValuesResponse))
                         this.ProcessOnClient(meterValuesResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case HeartbeatResponse.ActionName:
                     if (HeartbeatResponse.TryParse((HeartbeatRequest)request, requestData, out HeartbeatResponse heartbeatResponse))
                         this.ProcessOnClient(heartbeatResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case BootNotificationResponse.ActionName:
                     if (BootNotificationResponse.TryParse((BootNotificationRequest)request, requestData, out BootNotificationResponse bootNotificationResponse))
                         this.ProcessOnClient(bootNotificationResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case AuthorizeResponse.ActionName:
                     if (AuthorizeResponse.TryParse((AuthorizeRequest)request, requestData, out AuthorizeResponse authorizeResponse))
                         this.ProcessOnClient(authorizeResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 case DataTransferResponse.ActionName:
                     if (DataTransferResponse.TryParse((DataTransferRequest)request, requestData, out DataTransferResponse dataTransferResponse))
                         this.ProcessOnClient(dataTransferResponse, ref sendForward);
                     else
-                        this.LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
+                        LogOCPP.Debug($@"{prefix}: Error parsing JSON request data for {action}.");
                     break;
                 default:
                     // Replies with unhandled action names are only logged, and sendForward comes
                     // back unchanged.
-                    this.LogOCPP.Debug($@"{prefix}: {action} [{requestID}]: {(requestData != null ? requestData.ToString() : null)}");
+                    LogOCPP.Debug($@"{prefix}: {action} [{requestID}]: {(requestData != null ? requestData.ToString() : null)}");
                     break;
             }
             return sendForward;

@@ -1,8 +1,5 @@
 using System;
-using Velvodor.OCPP16.CentralSystem;
-using Velvodor.OCPP16.Data;
 using Velvodor.OCPP16.Enums;
-using Velvodor.OCPP16.Meter;
 
 namespace Velvodor.OCPP16.CLIENT
 {
@@ -162,11 +159,13 @@ namespace Velvodor.OCPP16.CLIENT
             UnlockConnector = null;
             ServerStateChanged = null;
 
-            // Setting ChargingPoint to null also detaches the state and config handlers.
+            // Disposing the charge point removes this connector from it, which sets ChargingPoint to
+            // null and detaches the state and config handlers.
             if (ChargingPoint != null)
             {
                 ChargingPoint.Dispose();
-                ChargingPoint = null;
+                if (ChargingPoint != null)
+                    ChargingPoint = null;
             }
 
             base.Dispose();

@@ -13,7 +13,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Velvodor.OCPP16.Enums;
-using Velvodor.OCPP16.ServerClient;
 
 namespace Velvodor.OCPP16.CLIENT
 {
@@ -333,13 +332,13 @@ namespace Velvodor.OCPP16.CLIENT
         {
             // Sends a status-info to central station
             var req = new StatusNotificationRequest(Connector_Id.Parse(connectorId), (ChargePointStatus)status, ChargePointErrorCodes.NoError, null, null, null, null);
-            SendAndSaveRequest(connectorId, req, _lastStatusRequests); // _lastStatusRequests ist in Velvodor.OCPP16.ServerClient.OCPP_ChargingPointClient definiert
+            SendAndSaveRequest(connectorId, req, _lastStatusRequests); // _lastStatusRequests ist in Velvodor.OCPP16.OCPP_ChargingPointClient definiert
         }
 
         protected override void ProcessOnClient(StatusNotificationResponse response, ref bool sendForward)
         {
             //Response from central station... on our notification-request.
-            RemoveRequest(response.Request.ConnectorId.Value, _lastStatusRequests); // _lastStatusRequests ist in Velvodor.OCPP16.ServerClient.OCPP_ChargingPointClient.Processing definiert
+            RemoveRequest(response.Request.ConnectorId.Value, _lastStatusRequests); // _lastStatusRequests ist in Velvodor.OCPP16.OCPP_ChargingPointClient.Processing definiert
         }
         #endregion
 
@@ -726,7 +725,7 @@ namespace Velvodor.OCPP16.CLIENT
             var req = new StartTransactionRequest(conId, connectorHistory.ActiveIdToken, connectorHistory.StartTimestamp.Value, connectorHistory.StartMeter.Value);
 
             //StartTransactionRequest
-            SendAndSaveRequest(connectorId, req, _lastStartTransRequests); // _lastStartTransRequests ist in Velvodor.OCPP16.ServerClient.OCPP_ChargingPointClient definiert
+            SendAndSaveRequest(connectorId, req, _lastStartTransRequests); // _lastStartTransRequests ist in Velvodor.OCPP16.OCPP_ChargingPointClient definiert
 
             SaveConnectorHistories();
         }
@@ -774,7 +773,7 @@ namespace Velvodor.OCPP16.CLIENT
                     null);
 
                 //StopTransactionRequest
-                SendAndSaveRequest(connectorId, req, req.Timestamp, _lastStopTransRequests); // _lastStopTransRequests ist in Velvodor.OCPP16.ServerClient.OCPP_ChargingPointClient definiert
+                SendAndSaveRequest(connectorId, req, req.Timestamp, _lastStopTransRequests); // _lastStopTransRequests ist in Velvodor.OCPP16.OCPP_ChargingPointClient definiert
 
                 UpdateConnector(connectorHistory);
                 SaveConnectorHistories();
@@ -1133,7 +1132,7 @@ namespace Velvodor.OCPP16.CLIENT
             // Refreshes the ConnectorHistory to this.OCPP_Connectors
             try
             {
-                ((OCPP_ConnectorICLIENT)conClient).UpdateHistory(conHist);
+                ((OCPP_ConnectorICLIENT)conClient).RefreshHistory(conHist);
             }
             catch (Exception ex)
             {

@@ -223,13 +223,13 @@ namespace Velvodor.OCPP16.INTERN
 		/// Create type specific charging point
 		/// </summary>
 		/// <param name="ocpp">			This point	defines the used OCPP_Manager.</param>
-		/// <param name="chargePointID">This point	defines the charge point.</param>
 		/// <param name="connectionPath">This point	defines the connection path used.</param>
+		/// <param name="chargePointID">This point	defines the charge point.</param>
 		/// <returns></returns>
-		private static IOCPP_ChargingPointServer CreateNewTheChargingPoint(OCPP_Manager ocpp, string chargePointID, string connectionPath)
+		private static IOCPP_ChargingPointServer CreateNewTheChargingPoint(OCPP_Manager ocpp, string connectionPath, string chargePointID)
 		{
 			// Static factory; it captures no connector state.
-			return new OCPP_ISERVER(ocpp, chargePointID, connectionPath);
+			return new OCPP_ISERVER(ocpp, connectionPath, chargePointID);
 		}
 
 		/// <summary>

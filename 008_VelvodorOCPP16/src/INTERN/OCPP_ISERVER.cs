@@ -139,7 +139,7 @@ namespace Velvodor.OCPP16.INTERN
             try
             {
                 // Display status
-                ((OCPP_ConnectorISERVER)connector).DoCPStatus(info);
+                ((OCPP_ConnectorISERVER)connector).UpdateHistory(info);
             }
             catch (Exception e)
             {
@@ -210,9 +210,7 @@ namespace Velvodor.OCPP16.INTERN
                     connectorState.CPStatus = ChargePointStatus.Finishing;
                 }
 
-                // Throws InvalidCastException if any listed connector is not an
-                // OCPP_ConnectorISERVER.
-                OCPP_ConnectorBase connector = OCPP_Connectors.Find(x => ((OCPP_ConnectorISERVER)x).ConnectorStatusID == connectorState.ConnectorId);
+                OCPP_ConnectorBase connector = OCPP_Connectors.Find(x => x.ConnectorID == connectorState.ConnectorId);
                 if (connector != null)
                 {
                     DisplayStatusOnConnector(connector, connectorState);
