@@ -45,7 +45,7 @@ namespace Lorralor.Assemble.Model.BECKHOFF
             {
                 _port = port;
                 this._netID = new AmsNetId(amsNetId);
-                this._ip = amsNetId.Substring(0, amsNetId.Length - 4);
+                this._ip = string.Join(".", amsNetId.Split('.'), 0, 4);
                 BeckhoffAdsRouter.AddRoute(new TwinCAT.Ads.TcpRouter.Route(name, _netID, this._ip), this);
             }
             // Reconnecting releases any previous client before a new one is opened.
@@ -90,7 +90,8 @@ namespace Lorralor.Assemble.Model.BECKHOFF
         {
             lock (_lockObject)
             {
-                _adsClient.Read(indexgroup, indexoffset, buffer.AsMemory());
+                if (_adsClient != null)
+                    _adsClient.Read(indexgroup, indexoffset, buffer.AsMemory());
             }
         }
 
@@ -99,7 +100,8 @@ namespace Lorralor.Assemble.Model.BECKHOFF
             lock (_lockObject)
             {
                 ReadOnlyMemory<byte> data = buffer.AsMemory();
-                _adsClient.Write(indexgroup, indexoffset, data);
+                if (_adsClient != null)
+                    _adsClient.Write(indexgroup, indexoffset, data);
             }
         }
     }
