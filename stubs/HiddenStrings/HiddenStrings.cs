@@ -27,6 +27,13 @@ public static class StringResources
 public static class StringDecoder
 {
     public static string Resolve(int id) => HiddenString.Placeholder(id);
+
+    public static string Decode(int id) => HiddenString.Placeholder(id);
+}
+
+public static class StringResourceLoader
+{
+    public static string GetString(int id) => HiddenString.Placeholder(id);
 }
 
 public static class EncodedStrings

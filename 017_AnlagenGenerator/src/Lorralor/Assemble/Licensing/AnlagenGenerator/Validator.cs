@@ -56,9 +56,8 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
             try
             {
                 DeployLX.Licensing.v5.LicenseValidationRequestInfo lvr = new DeployLX.Licensing.v5.LicenseValidationRequestInfo();
-                // This path is relative, so it resolves against the current working directory,
-                // unlike the constructor's path.
-                DeployLX.Licensing.v5.LicenseFile licFile = new DeployLX.Licensing.v5.LicenseFile(StringDecoder.Decode(908753548));
+                // The same file as the constructor's check, in the folder of the executing assembly.
+                DeployLX.Licensing.v5.LicenseFile licFile = new DeployLX.Licensing.v5.LicenseFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), StringDecoder.Decode(908753548)));
                 lvr.LicenseFile = licFile;
                 lvr.OnlyCheckManualLicenseFile = true;
 
@@ -97,9 +96,13 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
 
         public static Validator GetInstance()
         {
-            // The instance comes from ServiceLocator, not from the unused _val field; a null
-            // result is returned as is.
-            return (Validator)ServiceLocator.GetCurrent().Invoke(ServiceLocator.GetContext(), "Pa@W\"BTnO?", null);
+            // One shared instance, made on first use: the licence is checked once per process.
+            lock (_slock)
+            {
+                if (_val == null)
+                    _val = new Validator();
+                return _val;
+            }
         }
 
         public bool NoLicense
