@@ -19,21 +19,22 @@ namespace LANRERO.Generator.Model.BusinessLogic
 
         public static AppConfig OpenAppConfig()
         {
+            AppConfig defaults = new AppConfig()
+            {
+                SystemToCostTypes =
+                {
+                    new SystemToCostType(SystemTypes.PrivateHouse, SystemCostTypes.Standard),
+                    new SystemToCostType(SystemTypes.MultiFlatHouse, SystemCostTypes.Industry),
+                    new SystemToCostType(SystemTypes.Hotel, SystemCostTypes.Industry),
+                    new SystemToCostType(SystemTypes.Business, SystemCostTypes.Industry),
+                    new SystemToCostType(SystemTypes.Industry, SystemCostTypes.Industry)
+                }
+            };
             try
             {
                 if (!File.Exists(AppConfigFile))
                 {
-                    SaveAppConfig(new AppConfig()
-                    {
-                        SystemToCostTypes =
-                        {
-                            new SystemToCostType(SystemTypes.PrivateHouse, SystemCostTypes.Standard),
-                            new SystemToCostType(SystemTypes.MultiFlatHouse, SystemCostTypes.Industry),
-                            new SystemToCostType(SystemTypes.Hotel, SystemCostTypes.Industry),
-                            new SystemToCostType(SystemTypes.Business, SystemCostTypes.Industry),
-                            new SystemToCostType(SystemTypes.Industry, SystemCostTypes.Industry)
-                        }
-                    });
+                    SaveAppConfig(defaults);
                 }
 
                 //DES.
@@ -49,7 +50,9 @@ namespace LANRERO.Generator.Model.BusinessLogic
             catch (System.Exception ex)
             {
                 Log.Error("AppConfigBL.OpenAppConfig",ex);
-                return OpenAppConfig();
+                // A file that cannot be written or read gives the defaults; trying again would
+                // fail the same way.
+                return defaults;
             }
         }
 
@@ -58,6 +61,7 @@ namespace LANRERO.Generator.Model.BusinessLogic
             try
             {
                 if (File.Exists(AppConfigFile)) File.Delete(AppConfigFile);
+                Directory.CreateDirectory(Path.GetDirectoryName(AppConfigFile));
 
                 //DES
                 ICryptoTransform encryptor = new DESCryptoServiceProvider().CreateEncryptor(System.Text.Encoding.ASCII.GetBytes("aghebggf"), System.Text.Encoding.ASCII.GetBytes(encrpytionKey));

@@ -385,8 +385,9 @@ namespace LANRERO.Generator.Model.BusinessLogic
 
                 using (ZipFile zip = new ZipFile())
                 {
-                    zip.AddDirectory(tempDir);
+                    // The password applies to the entries added after it is set.
                     zip.Password = GeneratorKey;
+                    zip.AddDirectory(tempDir);
                     zip.Save(tempFilename);
                 }
 
@@ -568,6 +569,8 @@ namespace LANRERO.Generator.Model.BusinessLogic
             configuration.SelectedAdress = newConfig.SelectedAdress;
             configuration.SystemInfo = newConfig.SystemInfo;
             configuration.Attachments = newConfig.Attachments;
+            // The restored selections sit in the catalogue functions; the configuration lists them.
+            configuration.SelectedFunctions = new System.Collections.ObjectModel.ObservableCollection<Function>(GetSelectedFunctions(configuration));
             Directory.Delete(tempDir, true);
             return configuration;
         }

@@ -259,6 +259,7 @@ namespace LANRERO.Generator.Model.Classes
 			c.UID = this.UID;
 			c.Name = this.Name;
 			c.Prefix = this.Prefix;
+			c.Description = this.Description;
 			c.Extras = this.Extras;
 			c.Note = this.Note;
 			c.Image = this.Image;
@@ -352,7 +353,7 @@ namespace LANRERO.Generator.Model.Classes
 			}
 			// The copy starts with no selection.
 			c.SelectedCount = 0;
-			this.SelectedFunctions = new List<Function>();
+			c.SelectedFunctions = new List<Function>();
 
 			c.InOut = this.InOut == null ? new Lorralor.Assemble.ViewModel.Ports.AssignablePortCounts() : this.InOut;
 			c.FunctionBlockRss = this.FunctionBlockRss;

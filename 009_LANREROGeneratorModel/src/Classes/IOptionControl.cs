@@ -1,5 +1,3 @@
-using LANRERO.Generator.Model.CoreLogic;
-
 namespace LANRERO.Generator.Model.Classes
 {
     /// <summary>

@@ -1,9 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using LANRERO.Interfaces;
 using Lorralor.Assemble.Licensing.Server;
-using Lorralor.VLVM1;
-using Lorralor.VLVM2;
 
 namespace LANRERO.Generator.Model.Classes
 {
