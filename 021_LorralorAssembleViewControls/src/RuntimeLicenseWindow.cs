@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using DevComponents.WpfRibbon;
 using Lorralor.Core.Encryption;
-using Lorralor.Assemble.Licensing;
+using Lorralor.Assemble.Licensing.AnlagenGenerator;
 using Lorralor.Assemble.View.Common;
 using Lorralor.Assemble.ViewModel.Common;
 

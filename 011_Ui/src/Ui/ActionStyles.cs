@@ -6,11 +6,11 @@ public ActionStyles() {
 /// Forwards to the main window's review page; the main window must be a MainWindow2.
 /// </summary>
 public void OnPrimaryAction(object sender, System.Windows.RoutedEventArgs e) {
-((Ui.MainWindow2)System.Windows.Application.Current.MainWindow).reviewPage.ou(sender,
+((Ui.MainWindow2)System.Windows.Application.Current.MainWindow).reviewPage.OnAddFunctionClicked(sender,
 e);
 }
 private void OnGotFocus(object sender, System.Windows.RoutedEventArgs e) {
-((Ui.MainWindow2)System.Windows.Application.Current.MainWindow).reviewPage.ot(sender,
+((Ui.MainWindow2)System.Windows.Application.Current.MainWindow).reviewPage.OnFunctionItemClicked(sender,
 e);
 }
 /// <summary>
@@ -22,7 +22,7 @@ FunctionDetailWindow((LANRERO.Generator.Model.Classes.Function)((System.Windows.
 detailWindow.Show();
 }
 public void OnTertiaryAction(object sender, System.Windows.RoutedEventArgs e) {
-((Ui.MainWindow2)System.Windows.Application.Current.MainWindow).reviewPage.ov(sender,
+((Ui.MainWindow2)System.Windows.Application.Current.MainWindow).reviewPage.OnRemoveFunctionClicked(sender,
 e);
 }
 /// <summary>

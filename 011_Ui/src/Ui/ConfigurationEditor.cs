@@ -95,7 +95,7 @@ namespace Ui
             MainWindow2 win = (MainWindow2)Application.Current.MainWindow;
             // Next is enabled only while at least one function is selected.
             win.nextButton.IsEnabled = Configuration.SelectedFunctions.Count > 0;
-            win.outputPage.ff();
+            win.outputPage.RebuildCaseGroups();
         }
 
         public void OnRemoveFunctionClicked(object sender, RoutedEventArgs e)
@@ -129,7 +129,7 @@ namespace Ui
                 SelectLastFunction();
                 MainWindow2 win = (MainWindow2)Application.Current.MainWindow;
                 win.nextButton.IsEnabled = Configuration.SelectedFunctions.Count > 0;
-                win.outputPage.ff();
+                win.outputPage.RebuildCaseGroups();
             }
         }
         #endregion
@@ -212,6 +212,16 @@ namespace Ui
         private sealed partial class FunctionIdHolder
         {
             public string FunctionId;
+
+            /// <summary>
+            /// True for a selected copy of the catalogue function FunctionId: its ID is that ID,
+            /// the separator and a number.
+            /// </summary>
+            public bool oy(Function function)
+            {
+                int separator = function.ID.LastIndexOf(StringDecoder.Resolve(-973175332));
+                return separator >= 0 && function.ID.Substring(0, separator) == FunctionId;
+            }
         }
     }
 }

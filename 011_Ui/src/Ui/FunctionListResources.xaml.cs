@@ -33,12 +33,12 @@ namespace Ui
         /// </summary>
         private void FunctionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ((MainWindow2)Application.Current.MainWindow).outputPage.fd(sender, e);
+            ((MainWindow2)Application.Current.MainWindow).outputPage.OnSelectionChanged(sender, e);
         } // FunctionList_SelectionChanged
 
         private void FunctionList_Drop(object sender, DragEventArgs e)
         {
-            ((MainWindow2)Application.Current.MainWindow).outputPage.fe(sender, e);
+            ((MainWindow2)Application.Current.MainWindow).outputPage.lvFunctions_Drop(sender, e);
         } // FunctionList_Drop
 
         /// <summary>

@@ -43,10 +43,10 @@ namespace Ui
             // this entry must stay first and the other entries keep their positions to match
             // AttachmentTypes lookups by index.
             AttachmentTypes.Add("Sonstiges");
-            AttachmentTypes.Add(AttachmentType.AnmeldungTeN.ToString());
-            AttachmentTypes.Add(AttachmentType.VertragDenkbareLoesung.ToString());
-            AttachmentTypes.Add(AttachmentType.EinbauprotokollUmbau.ToString());
-            AttachmentTypes.Add(AttachmentType.Visualisierung.ToString());
+            AttachmentTypes.Add(AttachmentType.Schema.ToString());
+            AttachmentTypes.Add(AttachmentType.Buskomponenten.ToString());
+            AttachmentTypes.Add(AttachmentType.Anschlussplan.ToString());
+            AttachmentTypes.Add(AttachmentType.Sonstige.ToString());
             // The address type ids 0, 1 and 2 double as list indexes: OnLoaded selects addressList
             // by SelectedAdress.Id, so the order added here must match the ids.
             AddressTypes.Add(new AddressType(0));

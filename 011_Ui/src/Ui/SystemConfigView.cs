@@ -273,7 +273,7 @@ namespace Ui
                     Configuration.CasesFunction[0].Functions.Add(function);
                 }
                 Configuration.CasesFunction.Remove(lastCase);
-                Configuration.CasesFunction[0].SumInOut = Configuration.CasesFunction[0].Functions.Sum(f => f.InOut);
+                Configuration.CasesFunction[0].SumInOut = Configuration.CasesFunction[0].Functions.Sum(f => f.TotalInOut);
 
                 removeCaseButton.IsEnabled = Configuration.CasesFunction.Count > 1;
                 RecalculateCosts();
@@ -413,7 +413,7 @@ namespace Ui
             }
         }
 
-        private void lvFunctions_Drop(object sender, DragEventArgs e)
+        public void lvFunctions_Drop(object sender, DragEventArgs e)
         {
             // Any drop indicator borders are hidden before anything else, so they disappear even
             // when the drop is rejected.
@@ -477,10 +477,10 @@ namespace Ui
                 // fbItem.Case is changed a few lines below. Both cases then get their SumInOut
                 // recomputed.
                 Configuration.CasesFunction.Where(c => c.Id == fbItem.Case).First().Functions.Remove(fbItem);
-                Configuration.CasesFunction.Where(c => c.Id == fbItem.Case).First().SumInOut = Configuration.CasesFunction.Where(c => c.Id == fbItem.Case).First().Functions.Sum(f => f.InOut);
+                Configuration.CasesFunction.Where(c => c.Id == fbItem.Case).First().SumInOut = Configuration.CasesFunction.Where(c => c.Id == fbItem.Case).First().Functions.Sum(f => f.TotalInOut);
 
                 caseItem.Functions.Add(fbItem);
-                caseItem.SumInOut = caseItem.Functions.Sum(f => f.InOut);
+                caseItem.SumInOut = caseItem.Functions.Sum(f => f.TotalInOut);
 
                 fbItem.Case = caseItem.Id;
 
@@ -657,14 +657,14 @@ namespace Ui
                 var con = input.FindConnector(setting.ConID);
                 switch (setting.InputType)
                 {
-                    case InputTypes.Value:
+                    case InputTypes.Number:
                         con.Value = setting.Selected;
                         break;
-                    case InputTypes.Checkbox:
+                    case InputTypes.Boolean:
                         // A checkbox is stored as 100 when checked and 0 otherwise.
                         con.Value = setting.Selected > 0 ? 100 : 0;
                         break;
-                    case InputTypes.TextBox:
+                    case InputTypes.String:
                         con.Value = new DoubleN(setting.SelectedString);
                         break;
                     case InputTypes.TimeRange:
@@ -859,7 +859,7 @@ namespace Ui
                     Configuration.CasesFunction.Add(new Case(fb.Case));
                 }
                 Configuration.CasesFunction.Where(c => c.Id == fb.Case).First().Functions.Add(fb);
-                Configuration.CasesFunction.Where(c => c.Id == fb.Case).First().SumInOut = Configuration.CasesFunction.Where(c => c.Id == fb.Case).First().Functions.Sum(f => f.InOut);
+                Configuration.CasesFunction.Where(c => c.Id == fb.Case).First().SumInOut = Configuration.CasesFunction.Where(c => c.Id == fb.Case).First().Functions.Sum(f => f.TotalInOut);
             }
             RecalculateCosts();
             NotifyPropertyChanged("TotalSumInOut");

@@ -38,6 +38,14 @@ namespace Ui
          public PredicateCache()
          {
          }
+
+         /// <summary>
+         /// The settings window the user is working in.
+         /// </summary>
+         internal bool nt(SettingsWindow window)
+         {
+            return window.IsActive;
+         }
       }
    }
 }

@@ -416,7 +416,7 @@ namespace Lorralor.Assemble.View.Main.View
             // again automatically.
             if (Lorralor.Assemble.View.Properties.Settings.Default.FirstRun)
             {
-                if (!Assemble.Licensing.Validator.GetInstance().SharedLicense.IsActivated)
+                if (!Assemble.Licensing.AnlagenGenerator.Validator.GetInstance().SharedLicense.IsActivated)
                 {
                     this.ShowRegistrationWindow();
                 }
@@ -435,7 +435,7 @@ namespace Lorralor.Assemble.View.Main.View
         {
             // An activated licence hides the Register button and shows the server status;
             // otherwise only the status is hidden and the button keeps its current visibility.
-            if (Lorralor.Assemble.Licensing.Validator.GetInstance().SharedLicense.IsActivated)
+            if (Lorralor.Assemble.Licensing.AnlagenGenerator.Validator.GetInstance().SharedLicense.IsActivated)
             {
                 this.buttonRegisterAssemble.Visibility = System.Windows.Visibility.Collapsed;
                 this.actualServerStatusBox.Visibility = System.Windows.Visibility.Visible;
@@ -1458,7 +1458,7 @@ namespace Lorralor.Assemble.View.Main.View
             {
                 // Raises LicenseRefresh after a new key is entered, so Globals_LicenseRefresh
                 // updates the status bar. Errors are logged and the window stays as it was.
-                Assemble.Licensing.Validator.GetInstance().EnterNewKey();
+                Assemble.Licensing.AnlagenGenerator.Validator.GetInstance().EnterNewKey();
                 Lorralor.Assemble.ViewModel.Common.Globals.OnLicenseRefresh();
             }
             catch(Exception ex)
