@@ -29,7 +29,7 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
                 // WasUnlockedThisTime is only true on the run that unlocked the licence, so the
                 // message box appears once rather than at every start.
                 if (SharedLicense.WasUnlockedThisTime)
-                    System.Windows.MessageBox.Show(Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753628)), Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753431)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                    ShowUnlocked();
             }
             catch (DeployLX.Licensing.v5.NoLicenseException)
             {
@@ -43,6 +43,14 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
         }
 
         private static object _slock = new object();
+
+        /// <summary>
+        /// Tells the user that the licence is now unlocked.
+        /// </summary>
+        private static void ShowUnlocked()
+        {
+            System.Windows.MessageBox.Show(Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753628)), Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753431)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+        }
 
         public static string GetExecutingDirectory()
         {
@@ -68,7 +76,7 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
                     _license = lic;
                 Lorralor.Core.Logging.Log.Debug(StringDecoder.Decode(908753592) + SharedLicense.LicenseId + StringDecoder.Decode(908753620) + SharedLicense.SerialNumber);
                 if (SharedLicense.WasUnlockedThisTime)
-                    System.Windows.MessageBox.Show(Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753628)), Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753431)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                    ShowUnlocked();
 
                 // True means validation did not throw; it does not by itself mean a new key was
                 // entered.
