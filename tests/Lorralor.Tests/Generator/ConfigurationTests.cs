@@ -77,7 +77,8 @@ namespace Lorralor.Tests.Generator
         public void SavedConfigurationOpensWithItsSelections()
         {
             Configuration configuration = SelectedConfiguration();
-            string file = Path.Combine(root, "plant.Acfg");
+            // SaveConfig stages the archive in a temp folder named after the file.
+            string file = Path.Combine(root, "plant-" + Guid.NewGuid().ToString("N") + ".Acfg");
 
             Assert.True(ConfigurationBL.SaveConfig(configuration, configuration.SelectedFunctions.ToList(), file, appConfig));
             using (var zip = ZipFile.Read(file))
