@@ -17,12 +17,14 @@ namespace Lorralor.Tests.Generator
         readonly string catalogue = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "FunctionPool", "Data.xml");
         readonly string root = Path.Combine(Path.GetTempPath(), "generator-" + Guid.NewGuid().ToString("N"));
         readonly AppConfig appConfig;
+        readonly bool poolExisted;
 
         public ConfigurationTests()
         {
             Lorralor.Core.Logging.Log.Initialize("Generator");
             Directory.CreateDirectory(root);
             appConfig = new AppConfig() { FunctionblockDir = root };
+            poolExisted = Directory.Exists(Path.GetDirectoryName(catalogue));
             Directory.CreateDirectory(Path.GetDirectoryName(catalogue));
             if (File.Exists(catalogue))
                 File.Move(catalogue, Path.Combine(root, "Data.xml.kept"));
@@ -33,6 +35,8 @@ namespace Lorralor.Tests.Generator
         public void Dispose()
         {
             File.Delete(catalogue);
+            if (!poolExisted)
+                Directory.Delete(Path.GetDirectoryName(catalogue));
             if (File.Exists(Path.Combine(root, "Data.xml.kept")))
                 File.Move(Path.Combine(root, "Data.xml.kept"), catalogue);
             Directory.Delete(root, true);
