@@ -29,7 +29,7 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
                 // WasUnlockedThisTime is only true on the run that unlocked the licence, so the
                 // message box appears once rather than at every start.
                 if (SharedLicense.WasUnlockedThisTime)
-                    System.Windows.MessageBox.Show(Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753628)), Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753431)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                    ShowUnlocked();
             }
             catch (DeployLX.Licensing.v5.NoLicenseException)
             {
@@ -44,6 +44,14 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
 
         private static object _slock = new object();
 
+        /// <summary>
+        /// Tells the user that the licence is now unlocked.
+        /// </summary>
+        private static void ShowUnlocked()
+        {
+            System.Windows.MessageBox.Show(Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753628)), Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753431)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+        }
+
         public static string GetExecutingDirectory()
         {
             // CodeBase is a URI, so it is parsed and LocalPath is used to get a file-system path.
@@ -56,9 +64,8 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
             try
             {
                 DeployLX.Licensing.v5.LicenseValidationRequestInfo lvr = new DeployLX.Licensing.v5.LicenseValidationRequestInfo();
-                // This path is relative, so it resolves against the current working directory,
-                // unlike the constructor's path.
-                DeployLX.Licensing.v5.LicenseFile licFile = new DeployLX.Licensing.v5.LicenseFile(StringDecoder.Decode(908753548));
+                // The same file as the constructor's check, in the folder of the executing assembly.
+                DeployLX.Licensing.v5.LicenseFile licFile = new DeployLX.Licensing.v5.LicenseFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), StringDecoder.Decode(908753548)));
                 lvr.LicenseFile = licFile;
                 lvr.OnlyCheckManualLicenseFile = true;
 
@@ -69,7 +76,7 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
                     _license = lic;
                 Lorralor.Core.Logging.Log.Debug(StringDecoder.Decode(908753592) + SharedLicense.LicenseId + StringDecoder.Decode(908753620) + SharedLicense.SerialNumber);
                 if (SharedLicense.WasUnlockedThisTime)
-                    System.Windows.MessageBox.Show(Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753628)), Lorralor.Core.Globalization.Languages.GetResourceString(StringDecoder.Decode(908753431)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                    ShowUnlocked();
 
                 // True means validation did not throw; it does not by itself mean a new key was
                 // entered.
@@ -97,9 +104,13 @@ namespace Lorralor.Assemble.Licensing.AnlagenGenerator
 
         public static Validator GetInstance()
         {
-            // The instance comes from ServiceLocator, not from the unused _val field; a null
-            // result is returned as is.
-            return (Validator)ServiceLocator.GetCurrent().Invoke(ServiceLocator.GetContext(), "Pa@W\"BTnO?", null);
+            // One shared instance, made on first use: the licence is checked once per process.
+            lock (_slock)
+            {
+                if (_val == null)
+                    _val = new Validator();
+                return _val;
+            }
         }
 
         public bool NoLicense
