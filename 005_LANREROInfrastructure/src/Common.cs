@@ -27,7 +27,24 @@ namespace LANRERO.Infrastructure
         Roomi,
         AXVF1152,
         AXVF2152,
-        MM3
+        MM3,
+        // Models the runtime knows by its own name; GetController does not return them.
+        KW_520_ePLC,
+        KW_52_RTC,
+        KW_52_RTC_ePLC,
+        KW_874,
+        KW_USD,
+        Olimex,
+        Olimex_A64,
+        Olimex_quadSDRAM,
+        PhoenixAXCF3152,
+        PhoenixMPC100,
+        Tinkerboard,
+        VL4,
+        VL5,
+        WindowsCE,
+        WindowsIoT,
+        WindowsX64
     }
 
     public static class Common

@@ -52,5 +52,46 @@ public enum NullReasons : byte
 	/// <summary>
 	/// string value
 	/// </summary>
-	String
+	String,
+	/// <summary>
+	/// The reasons the ports and drivers give beyond the general ones, numbered on from 11.
+	/// </summary>
+	None,
+	Undefined,
+	NoValue,
+	Missing,
+	NotAvailable,
+	Invalid,
+	Error,
+	TimeoutError,
+	DivisionByZero,
+	Locked,
+	Reset,
+	SetPin,
+	Defined,
+	Hide,
+	BLANK,
+	Value,
+	FUNCTION,
+	DoesNotExists,
+	NotSelected,
+	NotSended,
+	ReadingEntry,
+	ParameterInvalid,
+	IllegalPortValue,
+	IllegalPhysicalResult,
+	NoValidAnswer,
+	MaxPos,
+	MinNeg,
+	NullOutInvalid,
+	NullOutStackOvFlow,
+	WrongInputLengthError,
+	WrongInputMerkError,
+	WaitingDataOrUnitIsNotActive,
+	NoMakeupAir,
+	InvalidValueAsResource,
+	EnOnll,
+	glInaktiv,
+	gtICS,
+	vnt23
 }

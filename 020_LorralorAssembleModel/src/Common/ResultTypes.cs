@@ -48,5 +48,9 @@ public enum ResultTypes : byte
 	/// <summary>
 	/// Filter to show all messages.
 	/// </summary>
-	SUMMARY = byte.MaxValue
+	SUMMARY = byte.MaxValue,
+	/// <summary>
+	/// A result whose type is not decided; as 0 it passes every filter.
+	/// </summary>
+	Undefined = 0
 }

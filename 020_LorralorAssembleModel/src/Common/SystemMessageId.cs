@@ -123,5 +123,18 @@ public enum SystemMessageId
 	ConfigPackLoaderConnectorNotFound = 6506,
 	ConfigPackLoaderConnectionNotFound = 6507,
 	ConfigPackLoaderInvalidProperty = 6508,
-	InvalidVersionReceived = 6510
+	InvalidVersionReceived = 6510,
+	/// <summary>
+	/// The runtime also names messages by their number, and the schema start and stop messages by
+	/// what they report.
+	/// </summary>
+	S1001 = SaveDataOfType,
+	S1002 = LoadDataOfType,
+	S1005 = SaveDataOfTypeFailed,
+	S1006 = LoadDataOfTypeFailed,
+	S1011 = SchemaStarted,
+	S1511 = LoadError,
+	S4303 = DataRepairedByCRC,
+	SchemaStops = SchemaStopping,
+	SchemaReload = SchemaRestarting
 }

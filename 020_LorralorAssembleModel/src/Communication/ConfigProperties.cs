@@ -97,5 +97,14 @@ public enum ConfigProperties : ushort
 	DataTransfer = 86,
 	EnergyData = 87,
 	ChargingStation = 88,
-	Vehicle = 89
+	Vehicle = 89,
+	/// <summary>
+	/// Port properties sent to the visualization: the port mode, the port's trace flag and its
+	/// configuration type; and the EnOcean sender id and teach-in result.
+	/// </summary>
+	Mode = 90,
+	Trace = 91,
+	ExternConfig = 92,
+	OfflineVisualMsg_SenderID = 93,
+	SndTeachInRslt = 94
 }

@@ -324,7 +324,7 @@ namespace Lorralor.Assemble.Model.Communication
         public static void SetController(string controllerName, string version)
         {
             SetControllerName(controllerName);
-            SetRunningController(Common.GetController(controllerName));
+            SetRunningController(LANRERO.Infrastructure.Common.GetController(controllerName));
             // The displayed version string has the name in front, e.g. "VL5" and "1.2" give "VL5
             // 1.2".
             SetControllerVersion(controllerName + @" " + version);
@@ -334,13 +334,13 @@ namespace Lorralor.Assemble.Model.Communication
             SetWindowsController(GlobalsMfc.RunningController == Controller.WindowsIoT || GlobalsMfc.RunningController == Controller.Windows || GlobalsMfc.RunningController == Controller.WindowsX64 || GlobalsMfc.RunningController == Controller.WindowsCE);
             // The KW_52_RTC models count as Olimex A20 boards as well as having a real-time clock,
             // so more than one flag can be true for the same controller.
-            SetOlimexA20Controller(GlobalsMfc.RunningController == Controller.A20Olimex || GlobalsMfc.RunningController == Controller.KW_52_RTC_ePLC || GlobalsMfc.RunningController == Controller.KW_52_RTC || GlobalsMfc.RunningController == Controller.Olimex_quadSDRAM);
-            SetCanSetTime(GlobalsMfc.RunningController == Controller.KW_874 || GlobalsMfc.RunningController == Controller.VL4 || GlobalsMfc.RunningController == Controller.VL5 || GlobalsMfc.RunningController == Controller.Tinkerboard || GlobalsMfc.RunningController == Controller.Olimex_A64 || GlobalsMfc.RunningController == Controller.PI || GlobalsMfc.RunningController == Controller.Olimex_Lime2 || GlobalsMfc.RunningController == Controller.KW_520_ePLC || GlobalsMfc.RunningController == Controller.A20Olimex || GlobalsMfc.RunningController == Controller.Olimex_quadSDRAM || GlobalsMfc.RunningController == Controller.Olimex);
+            SetOlimexA20Controller(GlobalsMfc.RunningController == Controller.A20MICRO || GlobalsMfc.RunningController == Controller.KW_52_RTC_ePLC || GlobalsMfc.RunningController == Controller.KW_52_RTC || GlobalsMfc.RunningController == Controller.Olimex_quadSDRAM);
+            SetCanSetTime(GlobalsMfc.RunningController == Controller.KW_874 || GlobalsMfc.RunningController == Controller.VL4 || GlobalsMfc.RunningController == Controller.VL5 || GlobalsMfc.RunningController == Controller.Tinkerboard || GlobalsMfc.RunningController == Controller.Olimex_A64 || GlobalsMfc.RunningController == Controller.Raspberry || GlobalsMfc.RunningController == Controller.A20LIME2 || GlobalsMfc.RunningController == Controller.KW_520_ePLC || GlobalsMfc.RunningController == Controller.A20MICRO || GlobalsMfc.RunningController == Controller.Olimex_quadSDRAM || GlobalsMfc.RunningController == Controller.Olimex);
             // The ARP connection is limited to the two AXCF models, a subset of the controllers
             // flagged as Phoenix below.
-            SetConnectToArpPlc(GlobalsMfc.RunningController == Controller.PhoenixAXCF2152 || GlobalsMfc.RunningController == Controller.PhoenixAXCF3152);
-            SetPhoenixController(GlobalsMfc.RunningController == Controller.PhoenixAXCF2152 || GlobalsMfc.RunningController == Controller.PhoenixAXCF3152 || GlobalsMfc.RunningController == Controller.KW_USD || GlobalsMfc.RunningController == Controller.PhoenixMPC100);
-            SetWagoController(GlobalsMfc.RunningController == Controller.WAGO_PFC100 || GlobalsMfc.RunningController == Controller.WAGO_PFC200);
+            SetConnectToArpPlc(GlobalsMfc.RunningController == Controller.AXCF2152 || GlobalsMfc.RunningController == Controller.PhoenixAXCF3152);
+            SetPhoenixController(GlobalsMfc.RunningController == Controller.AXCF2152 || GlobalsMfc.RunningController == Controller.PhoenixAXCF3152 || GlobalsMfc.RunningController == Controller.KW_USD || GlobalsMfc.RunningController == Controller.PhoenixMPC100);
+            SetWagoController(GlobalsMfc.RunningController == Controller.PFC1 || GlobalsMfc.RunningController == Controller.PFC2);
 
         }
 

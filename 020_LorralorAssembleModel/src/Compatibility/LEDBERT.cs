@@ -7,6 +7,10 @@ namespace Lorralor.Assemble.Model.Compatibility
         /// </summary>
         Runtime = 1,
         Schema = 2,
-        IsOnline = 3
+        IsOnline = 3,
+        /// <summary>
+        /// The online LED shows the connection to the server.
+        /// </summary>
+        SERVERCONNECT = IsOnline
     }
 }

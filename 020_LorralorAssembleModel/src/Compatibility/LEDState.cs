@@ -13,6 +13,18 @@ namespace Lorralor.Assemble.Model.Compatibility
         GreenYellow = 4,
         GreenRed = 5,
         YellowRed = 6,
-        GreenYellowRed = 7
+        GreenYellowRed = 7,
+        /// <summary>
+        /// The runtime's states by the colour they show: starting yellow, loading a schema green
+        /// and yellow, errors red (with yellow for schema and serializing errors), a connected
+        /// client green, a stopped server off.
+        /// </summary>
+        Startup = Yellow,
+        LOAD_SCHEMA = GreenYellow,
+        Error = Red,
+        SCHEMA_ERROR = YellowRed,
+        SERIALIZE_ERROR = YellowRed,
+        CLIENTCONNECTED = Green,
+        SERVER_STOPPED = None
     }
 }

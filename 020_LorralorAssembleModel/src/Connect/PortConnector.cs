@@ -1629,12 +1629,12 @@ namespace Lorralor.Assemble.Model.Connect
 
 		public DataItem CreateHistoryIntervalDataItem()
 		{
-            return new DataItem(ConfigProperties.HistoryInterval, port.FunctionBlock.Serializer.SerializeUint(GetHistoryInterval1), port.FunctionBlock.Guid, port.FBAddress, ConID);
+            return new DataItem(ConfigProperties.GetHistoryInterval1, port.FunctionBlock.Serializer.SerializeUint(GetHistoryInterval1), port.FunctionBlock.Guid, port.FBAddress, ConID);
 		}
 
 		public ConfigItem CreateHistoryIntervalConfigItem()
 		{
-		    return new ConfigItem(0, ConfigProperties.HistoryInterval, port.FunctionBlock.Serializer.SerializeUint(GetHistoryInterval1),
+		    return new ConfigItem(0, ConfigProperties.GetHistoryInterval1, port.FunctionBlock.Serializer.SerializeUint(GetHistoryInterval1),
 		        port.FunctionBlock.Guid, port.FBAddress, ConID);
 		}
 

@@ -157,7 +157,7 @@ namespace Lorralor.Assemble.Model.Ports
                 {
                     // Input outside the table's X range, or fewer than two values, gives a
                     // ConvertError null value instead of extrapolating.
-                    return NullReasons.ConvertError;
+                    return NullReasons.ConversionError;
                 }
             }
 
@@ -173,7 +173,7 @@ namespace Lorralor.Assemble.Model.Ports
             {
                 if (FindScaleValuesX(dInput) == false)
                 {
-                    return NullReasons.ConvertError;
+                    return NullReasons.ConversionError;
                 }
             }
 
@@ -189,7 +189,7 @@ namespace Lorralor.Assemble.Model.Ports
             {
                 if (FindScaleValuesX(dInput) == false)
                 {
-                    return NullReasons.ConvertError;
+                    return NullReasons.ConversionError;
                 }
                 // Table lookup returns the lower point's Y of the segment without interpolating,
                 // rounded once and kept in dYValue for later calls in the same segment.

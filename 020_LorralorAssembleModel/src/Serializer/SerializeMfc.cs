@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.ViewModel.Common;
 
 namespace Lorralor.Assemble.Model.Serializer
 {

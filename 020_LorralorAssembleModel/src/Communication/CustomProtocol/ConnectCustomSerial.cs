@@ -268,7 +268,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
                     _modemState = 0;
                     _connector.Disconnect(); //避免死机
                     LogMfc.Debug("短信发送完毕[" + res + "]至" + customPort.PhoneNumber.Value + "：" + message);
-                    MsgMfc.SendMessage(customPort, SystemMessageId.PortSetOutputFailed, res.ToString(), message, customPort.PhoneNumber.Value.ToString());
+                    MsgMfc.SendMessage(customPort, SystemMessageId.PortSetValueFailed, res.ToString(), message, customPort.PhoneNumber.Value.ToString());
                 }
                 else if (Trace)
                 {
@@ -278,7 +278,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
             catch (Exception e)
             {
                 LogMfc.DebugExc($"发送短信失败", e);
-                MsgMfc.SendMessage(customPort, SystemMessageId.PortSetOutputFailed, e.Message, res.ToString(), customPort.PhoneNumber.Value.ToString());
+                MsgMfc.SendMessage(customPort, SystemMessageId.PortSetValueFailed, e.Message, res.ToString(), customPort.PhoneNumber.Value.ToString());
             }
             finally
             {

@@ -275,7 +275,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
                     }
 
                     if (!ret)
-                        return NullReasons.ZeroDivision;
+                        return NullReasons.DivisionByZero;
                 }
                 else if (eFutusType == ByteOrders.HexStringOfBytes)
                 {
@@ -288,7 +288,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
             catch (Exception ex)
             {
                 LogMfc.DebugExc("Value, Convert", ex);
-                return NullReasons.ZeroDivision;
+                return NullReasons.DivisionByZero;
             }
             return result;
         }
@@ -300,7 +300,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
         private static DoubleN GetRawPortValue(byte[] bData, ByteOrders eFutusType, bool bSigned)
         {
             byte[] tmp;
-            DoubleN dRes = NullReasons.ZeroDivision;
+            DoubleN dRes = NullReasons.DivisionByZero;
 
             if (bData.Length == 1)
             {
@@ -319,7 +319,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
                         if (b == 0x40)
                             dRes = 15;
                         else if (b < 0x31 || b > 0x34)
-                            dRes = NullReasons.ZeroDivision;
+                            dRes = NullReasons.DivisionByZero;
                         else
                             dRes = (double) (b - 0x31);
                         break;
@@ -334,7 +334,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
                         else if (b1 == '@')
                             dRes = 13;
                         else if (b1 < '1' || b1 > ':')
-                            dRes = NullReasons.ZeroDivision;
+                            dRes = NullReasons.DivisionByZero;
                         else
                             dRes = (double) (b1 - 0x31);
                         break;
@@ -422,7 +422,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
         private void SetInvalidValue(PortConnector connector, bool regelausgang, ResultInfo oResult)
         {
             if (oResult.MustStop)
-                connector.SetValueFromPin(NullReasons.ReadingTimeout, false);
+                connector.SetValueFromPin(NullReasons.TimeoutError, false);
             else
                 connector.SetValueFromPin((regelausgang ? connector.Max : connector.Min), false);
         }
@@ -733,7 +733,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
                             else if (boolByte == (int)portConfigItem.Max)
                                 dValue = portConfigItem.Connector.Max;
                             else
-                                dValue = NullReasons.ZeroDivision;
+                                dValue = NullReasons.DivisionByZero;
                         }
                         else
                         {
@@ -749,7 +749,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
                 {
                     LogMfc.DebugExc("Can not read data from: ", exc);
                     oResult = ResultInfo.Add(oResult, new ResultInfo(exc));
-                    portConfigItem.Connector.ChangeValue(NullReasons.ReadingTimeout, DateTime.Now.Ticks);    //Keine Daten gekommen
+                    portConfigItem.Connector.ChangeValue(NullReasons.TimeoutError, DateTime.Now.Ticks);    //Keine Daten gekommen
                 }
             }
 

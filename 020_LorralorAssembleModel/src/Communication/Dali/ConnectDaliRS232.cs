@@ -91,7 +91,7 @@ namespace Lorralor.Assemble.Model.Communication.Dali
             Compatibility.MonitorExt.Enter( _lockObject );
             try
             {
-                if ( !IsOpen() ) return ( Common.DoubleN ) Common.NullReasons.NotConnected;
+                if ( !IsOpen() ) return ( Common.DoubleN ) Common.NullReasons.CommunicationError;
 
                 try
                 {

@@ -65,7 +65,7 @@ namespace Lorralor.Assemble.Model.Communication.Dali
             Compatibility.MonitorExt.Enter( _lockObject );
             try
             {
-                if ( !IsOpen() ) return ( Common.DoubleN ) Common.NullReasons.NotConnected;
+                if ( !IsOpen() ) return ( Common.DoubleN ) Common.NullReasons.CommunicationError;
 
                 //DA1=1,DA2=2,DA3=4,DA4=8,DA5=10h,DA6=20h,DA7=40h,DAL=80h,DAA=100h
                 byte addr = ( byte ) ( Math.Pow( 2, daliLine ) );
@@ -83,13 +83,13 @@ namespace Lorralor.Assemble.Model.Communication.Dali
                 // Low byte is DaliLow, high byte DaliMid.
                 _txData[ 3 ] = BitConverter.ToUInt16( new byte[] { ( byte ) ( command.DaliLow ), ( byte ) ( command.DaliMid ) }, 0 );
 
-                if ( _modbusConnection.WriteMultiRegister( addr, 100, _txData, trace ) == false ) return ( Common.DoubleN ) Common.NullReasons.NotConnected;
+                if ( _modbusConnection.WriteMultiRegister( addr, 100, _txData, trace ) == false ) return ( Common.DoubleN ) Common.NullReasons.CommunicationError;
 
                 var returnValue = _modbusConnection.ReadMulti( addr, Modbus.ReadFunctions.eReadHoldingRegisters, 101, 5, trace );
                 // An answer counts only when all five registers came back, the first carries the
                 // 0x12 marker in its high byte and the fourth echoes this request's transaction
                 // counter; anything else may be a stale reply.
-                if ( returnValue.Length == 5 && returnValue[ 0 ] != ( Common.DoubleN ) Common.NullReasons.NotConnected && ( byte ) ( BitConverter.GetBytes( ( UInt16 ) returnValue[ 0 ].Value )[ 1 ] ) == 18 && returnValue[ 3 ] == ( double ) _transactionCounter )
+                if ( returnValue.Length == 5 && returnValue[ 0 ] != ( Common.DoubleN ) Common.NullReasons.CommunicationError && ( byte ) ( BitConverter.GetBytes( ( UInt16 ) returnValue[ 0 ].Value )[ 1 ] ) == 18 && returnValue[ 3 ] == ( double ) _transactionCounter )
                 {
                     return ( returnValue[ 2 ] );
                 }

@@ -698,7 +698,7 @@ namespace Lorralor.Assemble.Model.Communication.Interfaces
                             }
                             break;
 						case CommunicationInterfaceTypes.FutusModbus:
-							result = new Communication.Futus.FutusModbusComPort() { ConnectionType = Modbus.ConnectionTypes.RTU };
+							result = new FutusModbusComPort() { ConnectionType = Modbus.ConnectionTypes.RTU };
 							break;
 						case CommunicationInterfaceTypes.VelvenexModbus:
 							result = new Communication.Velvenex.VelvenexModbusComPort();

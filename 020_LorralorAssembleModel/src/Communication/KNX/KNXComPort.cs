@@ -705,7 +705,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                 // With a positive error code the value is first marked MissingData, but the switch
                 // below still runs and may overwrite it with a decoded value.
                 if (errorCode > 0)
-                    port_.Current.Value = NullReasons.MissingData;
+                    port_.Current.Value = NullReasons.Missing;
                 Ports.Extensions.KNX.DataPointTypes dataType = (Ports.Extensions.KNX.DataPointTypes)port_.ConfigType;
                 if (port_.Trace)
                     LogMfc.Debug($"    => from Address {port_.Modul.Address.ToString()}, Type: {dataType.ToString()}");
@@ -757,7 +757,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                             // set to the ExceedsMinMax null reason instead, so a misconfigured
                             // range shows up as missing data rather than as a wrong number.
                             if (val8 > port_.Current.Max || val8 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val8, port_.ReadBeforeWrite, true);
 
@@ -766,7 +766,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val8 > port_.Current.Max || val8 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val8, port_.ReadBeforeWrite, true);
 
@@ -784,7 +784,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val0 > port_.Current.Max || val0 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val0, port_.ReadBeforeWrite, true);
 
@@ -793,7 +793,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val0 > port_.Current.Max || val0 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val0, port_.ReadBeforeWrite, true);
 
@@ -811,7 +811,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val7 > port_.Current.Max || val7 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val7, port_.ReadBeforeWrite, true);
                                                        
@@ -820,7 +820,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val7 > port_.Current.Max || val7 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val7, port_.ReadBeforeWrite, true);
 
@@ -838,7 +838,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val_8 > port_.Current.Max || val_8 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_8, port_.ReadBeforeWrite, true);
                              
@@ -847,7 +847,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val_8 > port_.Current.Max || val_8 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_8, port_.ReadBeforeWrite, true);
 
@@ -865,7 +865,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val9 > port_.Current.Max || val9 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val9, port_.ReadBeforeWrite, true);
                             
@@ -874,7 +874,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val9 > port_.Current.Max || val9 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val9, port_.ReadBeforeWrite, true);
 
@@ -892,7 +892,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val_12 > port_.Current.Max || val_12 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_12, port_.ReadBeforeWrite, true);
             
@@ -902,7 +902,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val_12 > port_.Current.Max || val_12 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_12, port_.ReadBeforeWrite, true);
 
@@ -920,7 +920,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val_13 > port_.Current.Max || val_13 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_13, port_.ReadBeforeWrite, true);
                               
@@ -929,7 +929,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val_13 > port_.Current.Max || val_13 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_13, port_.ReadBeforeWrite, true);
 
@@ -947,7 +947,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                                 break;
 
                             if (val_14 > port_.Current.Max || val_14 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_14, port_.ReadBeforeWrite, true);
                             
@@ -956,7 +956,7 @@ namespace Lorralor.Assemble.Model.Communication.KNX
                         else
                         {
                             if (val_14 > port_.Current.Max || val_14 < port_.Current.Min)
-                                port_.Current.SetValueFromPin(NullReasons.ExceedsMinMax, port_.ReadBeforeWrite, true);
+                                port_.Current.SetValueFromPin(NullReasons.OutOfRange, port_.ReadBeforeWrite, true);
                             else
                                 port_.Current.SetValueFromPin(val_14, port_.ReadBeforeWrite, true);
 

@@ -72,7 +72,7 @@ namespace Lorralor.Assemble.Model.Communication.MecMeter
 				// result instead of an exception from the snapshot.
 				if (!File.Exists(ck.yj(-1314768035)))
 				{
-					return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { ck.yj(-1314768059) }, withStackTrace: true);
+					return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { ck.yj(-1314768059) }, stop: true);
 				}
 				MM3Snapshot.Initialize();
 				bConnected = true;
@@ -83,7 +83,7 @@ namespace Lorralor.Assemble.Model.Communication.MecMeter
 				string strInfo = ck.yj(-1314768021);
 				LogMfc.DebugExc(ck.yj(-1314767952), ex);
 				MsgMfc.SendExceptionMessage(GlobalsMfc.Schema, strInfo + ck.yj(-1314742391) + ex.Message, ex);
-				return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { ck.yj(-1314768059) }, withStackTrace: true);
+				return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { ck.yj(-1314768059) }, stop: true);
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace Lorralor.Assemble.Model.Communication.MecMeter
 				else
 				{
 					// oConnectInfo is null here, so the detail name passed is always null.
-					resultInfo = new ResultInfo(SystemMessageId.CantConnect, new string[1] { oConnectInfo?.DetailName }, withStackTrace: true);
+					resultInfo = new ResultInfo(SystemMessageId.CantConnect, new string[1] { oConnectInfo?.DetailName }, stop: true);
 				}
 			}
 			catch (Exception ex)

@@ -750,7 +750,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 // Byte is handled above, so only types that are not listed here end up as
                 // InvalidData.
                 default:
-                    value = (DoubleN)NullReasons.InvalidData;
+                    value = (DoubleN)NullReasons.Invalid;
                     break;
             }
 

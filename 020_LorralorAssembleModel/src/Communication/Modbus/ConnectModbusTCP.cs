@@ -432,7 +432,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
         {
             if (ComInterface == null || ComInterface.LockObject == null)
             {
-                return (DoubleN)NullReasons.NoConnect;
+                return (DoubleN)NullReasons.CommunicationError;
             }
             MonitorExt.Enter(this.ComInterface.LockObject);
             try
@@ -445,7 +445,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 
                 if (!IsOpen())
                 {
-                    return (DoubleN)NullReasons.NoConnect;
+                    return (DoubleN)NullReasons.CommunicationError;
                 }
                 uint len;
                 // The transaction id passed is always 0; responses are matched on their first two
@@ -496,7 +496,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
         {
             if (ComInterface == null || ComInterface.LockObject == null)
             {
-                return (DoubleN)NullReasons.NoConnect;
+                return (DoubleN)NullReasons.CommunicationError;
             }
             MonitorExt.Enter(this.ComInterface.LockObject);
             try
@@ -508,7 +508,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 
                 if (!IsOpen())
                 {
-                    return (DoubleN)NullReasons.NoConnect;
+                    return (DoubleN)NullReasons.CommunicationError;
                 }
                 uint len;
                 _WriteBuild(0, address, registerID, (byte)function, count, this._write_message, out len);

@@ -191,7 +191,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 						break;
 					}
 					default:
-						return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "ComPort" }, writeLog: true);
+						return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "ComPort" }, stop: true);
 					}
 					if (log)
 					{
@@ -225,19 +225,19 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 				}
 				else
 				{
-					return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "Connect Type" }, writeLog: true);
+					return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "Connect Type" }, stop: true);
 				}
 			}
 			catch (TimeoutException exc)
 			{
 				ConnectFailed(exc, text);
-				return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "Connect Timeout Try=#" + _connectRetries + " '" + text + "' \t\t" + exc.Message + "\t\t" }, writeLog: true);
+				return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "Connect Timeout Try=#" + _connectRetries + " '" + text + "' \t\t" + exc.Message + "\t\t" }, stop: true);
 			}
 			catch (Exception ex)
 			{
 				ConnectFailed(ex, text);
 				MsgMfc.SendExceptionMessage(GlobalsMfc.Schema, "Connect to " + ConnectionType.ToString() + " " + text + " FAILED. Try #" + _connectRetries + "\t\t" + ex.Message, ex);
-				return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "Connect" }, writeLog: true);
+				return new ResultInfo(SystemMessageId.ComPortMissing, new string[1] { "Connect" }, stop: true);
 			}
 			return ResultInfo.OK;
 		}
@@ -298,7 +298,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 					// skipped and no socket or serial port is touched.
 					if (DateTime.UtcNow.Ticks < _nextConnectTicks)
 					{
-						return new ResultInfo(SystemMessageId.ConnectSkipped, new string[1] { _connectInfo.DetailName }, writeLog: true);
+						return new ResultInfo(SystemMessageId.ConnectSkipped, new string[1] { _connectInfo.DetailName }, stop: true);
 					}
 					LogMfc.Debug("Re Start modbus connect " + _connectInfo.DetailName);
 					try
@@ -351,7 +351,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 				}
 				else
 				{
-					result = new ResultInfo(SystemMessageId.CantConnect, new string[1] { "ComCan" }, writeLog: true);
+					result = new ResultInfo(SystemMessageId.CantConnect, new string[1] { "ComCan" }, stop: true);
 				}
 			}
 			catch (Exception exc)
@@ -449,7 +449,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 						{
 							MonitorExt.Exit2(ConnectInfo.LockObject, port);
 						}
-						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address + " ,Name:" + ConnectInfo.Name }, writeLog: true);
+						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address + " ,Name:" + ConnectInfo.Name }, stop: true);
 					}
 					if (connector.Value.HasValue)
 					{
@@ -482,7 +482,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 						{
 							MonitorExt.Exit2(ConnectInfo.LockObject, port);
 						}
-						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address + " ,Name:" + ConnectInfo.Name }, writeLog: true);
+						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address + " ,Name:" + ConnectInfo.Name }, stop: true);
 					}
 				}
 				return ResultInfo.OK;
@@ -574,18 +574,18 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 						// single timeout keeps the last good value.
 						if (ConnectRetries > 2)
 						{
-							connector.SetValueFromPin(DoubleN.GetNull(NullReasons.Fail), true);
+							connector.SetValueFromPin(DoubleN.GetNull(NullReasons.Error), true);
 						}
-						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "Timeoutcommand, register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address }, writeLog: true);
+						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "Timeoutcommand, register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address }, stop: true);
 					}
 					catch (CRCException)
 					{
 						LogMfc.Debug(string.Format("GetPortValue Addr {0},Name {1} Timeouterror [{2},{3}]", port.Modul.Address, modbusPortConfigItem.Name, modbusPortConfigItem.RegisterID, modbusPortConfigItem.FunctionRead));
 						if (ConnectRetries > 2)
 						{
-							connector.SetValueFromPin(DoubleN.GetNull(NullReasons.Fail), true);
+							connector.SetValueFromPin(DoubleN.GetNull(NullReasons.Error), true);
 						}
-						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "crcerror, register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address }, writeLog: true);
+						return new ResultInfo(SystemMessageId.ComPortCommandError, new string[1] { "crcerror, register: " + modbusPortConfigItem.RegisterID + " Addr: " + port.Modul.Address }, stop: true);
 					}
 				}
 				if (port.Trace)
@@ -617,7 +617,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 			// consumers see that the reading is invalid.
 			if (doubleN > conn.Max || doubleN < conn.Min)
 			{
-				conn.SetValueFromPin(DoubleN.GetNull(NullReasons.RangeViolation), port.ReadBeforeWrite);
+				conn.SetValueFromPin(DoubleN.GetNull(NullReasons.OutOfRange), port.ReadBeforeWrite);
 			}
 			else
 			{

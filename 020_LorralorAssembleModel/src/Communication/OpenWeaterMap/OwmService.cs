@@ -682,7 +682,7 @@ namespace Lorralor.Assemble.Model.Communication.OpenWeaterMap {
                 }
             }
             else
-                pushValues (values, NullReasons.NoConnection);
+                pushValues (values, NullReasons.CommunicationError);
         }
 
         private void pushValues (OwmWeatherValues values, int inHours) {
@@ -764,7 +764,7 @@ namespace Lorralor.Assemble.Model.Communication.OpenWeaterMap {
                     values.Clouds = forecast.Clouds.All;
                 }
             } else {
-                pushValues (values, NullReasons.NoConnection);
+                pushValues (values, NullReasons.CommunicationError);
             }
         }
 

@@ -251,7 +251,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                     if (counter > 10)
                     {
                         LogMfc.Debug(StringTable.Get(-1314682727) + counter.ToString() + StringTable.Get(-1314682689));
-                        ToggleConnection(NullReasons.NoComm);
+                        ToggleConnection(NullReasons.CommunicationError);
                     }
                     else if (counter > 2)
                     {
@@ -261,7 +261,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                 catch (Exception exception)
                 {
                     LogMfc.DebugExc(StringTable.Get(-1314682782), exception);
-                    ToggleConnection(NullReasons.NoComm);
+                    ToggleConnection(NullReasons.CommunicationError);
                     // After any other error the connection is dropped and _modbus is set to null.
                     // The next pass then finds _modbus null and ends the loop.
                     if (_modbus != null)
@@ -287,7 +287,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
             // instead of stale values.
             _cyclicThread = null;
             // Wird weder sauber abgeschaltet noch retriggert watchdog wird wieder aktiv
-            ToggleConnection(NullReasons.Uninitialized);
+            ToggleConnection(NullReasons.Initial);
             LogMfc.Debug(StringTable.Get(-1314682819));
         }
 
@@ -820,7 +820,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                     // are exempt because their bit patterns can be negative.
                     if (portValueNoKali < (DoubleN)(-32765d) && port.Modul.Options.HasFlag(ModulSettings.IsDigital) == false)
                     {
-                        portValueNoKali = (DoubleN)NullReasons.BusFailure;
+                        portValueNoKali = (DoubleN)NullReasons.CommunicationError;
                         _SetValueFromPin(portValueNoKali, conf, connector, port, null);
                     }
                     else
@@ -1701,7 +1701,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                     }
                     else
                     {
-                        value = (DoubleN)NullReasons.ScaleError;
+                        value = (DoubleN)NullReasons.ConversionError;
                         connector.SetValueFromPin(value, port.ReadBeforeWrite, true);
                         return;
                     }
@@ -1758,7 +1758,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
         {
             if (info.MustStop)
             {
-                connector.SetValueFromPin((DoubleN)NullReasons.NoComm, false);
+                connector.SetValueFromPin((DoubleN)NullReasons.CommunicationError, false);
                 return info;
             }
             if (value < connector.Min || value > connector.Max)

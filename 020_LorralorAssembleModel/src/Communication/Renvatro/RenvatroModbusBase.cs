@@ -1298,7 +1298,7 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
                                 }
                                 if (tempValue < port.Current.Min || tempValue > port.Current.Max)
                                 {
-                                    port.Current.SetValueFromPin((DoubleN)NullReasons.ValueOutOfRange, port.ReadBeforeWrite);
+                                    port.Current.SetValueFromPin((DoubleN)NullReasons.OutOfRange, port.ReadBeforeWrite);
                                     ret = ResultInfo.Add(ret, new ResultInfo(SystemMessageId.ValueOutOfRange, new string[] { tempValue.ToString(), port.GetModulInfo() }, true));
                                     return ret;
                                 }
@@ -1307,7 +1307,7 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
                             }
                             else
                             {
-                                port.Current.SetValueFromPin((DoubleN)NullReasons.InvalidConvert, port.ReadBeforeWrite);
+                                port.Current.SetValueFromPin((DoubleN)NullReasons.ConversionError, port.ReadBeforeWrite);
                             }
                             return ret;
                         }

@@ -162,9 +162,9 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
 				} catch (Exception) {
 					return result;
 				}
-				ThreadManager.ExitRS485 ();
 				}
 			finally {
+				ThreadManager.ExitRS485 ();
 				MonitorExt.Exit (LockObject);
 				}
 			if (completed && (Trace | trace)) {

@@ -1292,7 +1292,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
         {
             if (result.MustStop)
             {
-                SetNullValue(connector, NullReasons.ComError, readBeforeWrite);
+                SetNullValue(connector, NullReasons.CommunicationError, readBeforeWrite);
                 return result;
             }
             else
@@ -1381,7 +1381,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
         {
             if (result.MustStop)
             {
-                connector.SetValueFromPin((DoubleN)NullReasons.ComError, readBeforeWrite);
+                connector.SetValueFromPin((DoubleN)NullReasons.CommunicationError, readBeforeWrite);
                 return result;
             }
             // -1 is the module's marker for an output with no result.
@@ -1612,7 +1612,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                         result = PortIO.GetValueWiderstand(this._rs485, port, out value);
                         if (result.MustStop)
                         {
-                            port.Current.SetValueFromPin((DoubleN)NullReasons.ComError, port.ReadBeforeWrite);
+                            port.Current.SetValueFromPin((DoubleN)NullReasons.CommunicationError, port.ReadBeforeWrite);
                             return result;
                         }
                         if (value == -272.0)
@@ -1647,7 +1647,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                                 port.Current.SetValueFromPin(scaled, port.ReadBeforeWrite);
                         }
                         else
-                            port.Current.SetValueFromPin((DoubleN)NullReasons.NoConversion, port.ReadBeforeWrite);
+                            port.Current.SetValueFromPin((DoubleN)NullReasons.ConversionError, port.ReadBeforeWrite);
                     }
                     else if (port.PortType == PortTypes.RaumTA)
                     {
@@ -1656,7 +1656,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                             result = PortIO.GetValueTemperatur(this._rs485, port, out value);
                             if (result.MustStop)
                             {
-                                port.Current.SetValueFromPin((DoubleN)NullReasons.ComError, port.ReadBeforeWrite);
+                                port.Current.SetValueFromPin((DoubleN)NullReasons.CommunicationError, port.ReadBeforeWrite);
                                 return result;
                             }
                             RaumTAPortMfc raumTaPortMfc = (RaumTAPortMfc)port;
@@ -1952,7 +1952,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                             }
                         }
                         else
-                            port.Current.SetValueFromPin((DoubleN)NullReasons.ComError, port.ReadBeforeWrite);
+                            port.Current.SetValueFromPin((DoubleN)NullReasons.CommunicationError, port.ReadBeforeWrite);
                     }
                     else
                     {

@@ -25,7 +25,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
     /// fixed register blocks, with the port's MAddress as the offset. Ports of type Modbus are
     /// passed on to the base class.
     /// </summary>
-    public class TorvonixModbusComPort : ModbusComPort
+    public class FutusModbusComPort : ModbusComPort
     {
         #region Enume
 
@@ -230,7 +230,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
 
         #endregion
         #region Init
-        public TorvonixModbusComPort()
+        public FutusModbusComPort()
         {
             ConnectionType = Lorralor.Assemble.Model.Communication.Modbus.ConnectionTypes.RTU;
         }
@@ -1094,7 +1094,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
             {
                 if (port.Modul == null)
                 {
-                    return new ResultInfo(SystemMessageId.ComPortMissing, new[] { "TorvonixModbusComPort.SetMode" }, true);
+                    return new ResultInfo(SystemMessageId.ComPortMissing, new[] { "FutusModbusComPort.SetMode" }, true);
                 }
                 if (port.PortType == PortTypes.Modbus)
                 {

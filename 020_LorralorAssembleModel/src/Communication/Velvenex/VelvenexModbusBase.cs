@@ -1428,7 +1428,7 @@ namespace Lorralor.Assemble.Model.Communication.Velvenex
                                 }
                                 else
                                 {
-                                    port.Current.SetValueFromPin(NullReasons.InvalidConfigValue, port.ReadBeforeWrite);
+                                    port.Current.SetValueFromPin(NullReasons.ConfigError, port.ReadBeforeWrite);
                                 }
                             }
                             else

@@ -153,7 +153,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                     // After more than 10 failed cycles in a row, all inputs are marked
                     // NoConnection. The loop keeps retrying.
                     if(tryCount > 10) {
-                        ResetValues(NullReasons.NoConnection);
+                        ResetValues(NullReasons.CommunicationError);
                     }
                 }
             }
@@ -938,7 +938,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             // When the overall result must stop, the connector is set to NoConnection and the
             // value is ignored.
             if(ri.MustStop) {
-                pcon.SetValueFromPin((DoubleN)NullReasons.NoConnection, false);
+                pcon.SetValueFromPin((DoubleN)NullReasons.CommunicationError, false);
                 return ri;
             }
             // Values beyond the tolerance band are flagged OutOfRange and reported. Values that
@@ -1110,11 +1110,11 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                         if(daliConfig != null) {
                             cmd = daliConfig.Command;
                         } else {
-                            connector.SetValueFromPin((DoubleN)NullReasons.ConfigMissing, true);
+                            connector.SetValueFromPin((DoubleN)NullReasons.ConfigError, true);
                             return ResultInfo.OK;
                         }
                     } else {
-                        connector.SetValueFromPin((DoubleN)NullReasons.ConfigMissing, true);
+                        connector.SetValueFromPin((DoubleN)NullReasons.ConfigError, true);
                         return ResultInfo.OK;
                     }
                 } else {
@@ -1133,7 +1133,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                     // A timeout only nulls the value after more than 2 timeouts on the connector
                     // or more than 2 connection retries.
                     if(connector.TimeoutCount > 2 || ConnectRetries > 2) {
-                        connector.SetValueFromPin((DoubleN)NullReasons.NoConnection, true);
+                        connector.SetValueFromPin((DoubleN)NullReasons.CommunicationError, true);
                     }
                     return new ResultInfo(SystemMessageId.ComPortCommandError, new string[] { String.Format(ck.yj(-1314712469), port.Modul.Address, port.Name, (DaliPortType)port.ConfigType, addyDaliID, cmd) }, true);
                 }
@@ -1240,11 +1240,11 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                         if(daliConfig != null) {
                             cmd = daliConfig.Command;
                         } else {
-                            connector.SetValueFromPin((DoubleN)NullReasons.ConfigMissing, true);
+                            connector.SetValueFromPin((DoubleN)NullReasons.ConfigError, true);
                             return ResultInfo.OK;
                         }
                     } else {
-                        connector.SetValueFromPin((DoubleN)NullReasons.ConfigMissing, true);
+                        connector.SetValueFromPin((DoubleN)NullReasons.ConfigError, true);
                         return ResultInfo.OK;
                     }
                 } else {

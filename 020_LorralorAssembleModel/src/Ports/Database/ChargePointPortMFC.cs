@@ -796,7 +796,7 @@ namespace Lorralor.Assemble.Model.Ports.Database
                     }
                     else
                     {
-                        Current.Value = NullReasons.NOVALUE;
+                        Current.Value = NullReasons.NoValue;
                     }
                 }
                 #endregion

@@ -427,7 +427,7 @@ namespace Lorralor.Assemble.Model.Ports.Extensions
                     {
                         if (dTemp > RoomTemp.Max || dTemp < RoomTemp.Min)
                         {
-                            RoomTemp.Value = NullReasons.OutOfBounds;
+                            RoomTemp.Value = NullReasons.OutOfRange;
                         }
                         else
                         {

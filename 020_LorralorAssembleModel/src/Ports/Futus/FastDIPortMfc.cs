@@ -60,7 +60,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         /// <param name="parent">Parent-ADC-Modul</param>
         /// <param name="iMAddress">Port address in ADC-Module</param>
         public FastDIPortMfc(AnyModulMfc parent, ushort iMAddress)
-            : base(parent, iMAddress, PortTypes.PIcom)
+            : base(parent, iMAddress, PortTypes.FastDI)
         {
             InitFastDIPortMfc();
         }
@@ -69,7 +69,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         /// <param name="fb">Parent Function Block</param>
         /// <param name="iFBAddress">Portaddress in FunctionBlock</param>
         public FastDIPortMfc(FunctionBlockMfc fb, ushort iFBAddress)
-            : base(fb, iFBAddress, PortTypes.PIcom)
+            : base(fb, iFBAddress, PortTypes.FastDI)
         {
             InitFastDIPortMfc();
         }

@@ -62,7 +62,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         /// <param name="parent">Parent-ADC-Modul</param>
         /// <param name="iMAddress">Portaddress in ADC-Module</param>
         public ImpulsPortMfc(AnyModulMfc parent, ushort iMAddress)
-            : base(parent, iMAddress, PortTypes.General2Pin)
+            : base(parent, iMAddress, PortTypes.Impuls)
         {
             InitImpulsPortMfc();
         }
@@ -81,7 +81,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         /// <param name="fb">Parent Function Block</param>
         /// <param name="iFBAddress">Portaddress in FunctionBlock</param>
         public ImpulsPortMfc(FunctionBlockMfc fb, ushort iFBAddress)
-            : base(fb, iFBAddress, PortTypes.General2Pin)
+            : base(fb, iFBAddress, PortTypes.Impuls)
         {
             InitImpulsPortMfc();
         }

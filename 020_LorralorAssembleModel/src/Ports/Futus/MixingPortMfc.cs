@@ -90,13 +90,13 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         #region Constructors
 
         public MixingPortMfc(AnyModulMfc parent, ushort iMAddress)
-            : base(parent, iMAddress, PortTypes.MixingPort)
+            : base(parent, iMAddress, PortTypes.Mixing)
         {
             Initialize();
         }
 
         public MixingPortMfc(FunctionBlockMfc fb, ushort iFBAddress)
-            : base(fb, iFBAddress, PortTypes.MixingPort)
+            : base(fb, iFBAddress, PortTypes.Mixing)
         {
             Initialize();
         }

@@ -641,12 +641,12 @@ namespace Lorralor.Assemble.Model.Ports.Logic
                     }
                     else
                     {
-                        OutTimeString.Value = NullReasons.InvalidValue;
+                        OutTimeString.Value = NullReasons.Invalid;
                     }
                 }
                 else
                 {
-                    OutTimeString.Value = NullReasons.InvalidValue;
+                    OutTimeString.Value = NullReasons.Invalid;
                 }
             }
         }

@@ -204,7 +204,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
         if (FreigabeEuI)
           _computeOutputValue(0); // rebuild fromStart
         else
-          Current.Value = NullReasons.NotActive;
+          Current.Value = NullReasons.OutOfOrder;
       }
       finally
       {

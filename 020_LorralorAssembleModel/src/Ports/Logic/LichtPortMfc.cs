@@ -274,7 +274,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
       outStatus_ = 0;
       OutStatus.Value = outStatus_;
       // The output starts in the Init null state rather than 0 until the logic sets a value.
-      OutPercent.Value = (DoubleN)NullReasons.Init;
+      OutPercent.Value = (DoubleN)NullReasons.Initial;
       commandType = WaitCommandTypes.none;
 
       Active.Value = Active.Min;

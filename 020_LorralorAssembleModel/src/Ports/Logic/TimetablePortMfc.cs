@@ -488,7 +488,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 				if (null == m_Timetable || !ConnectorUseDeltaMinutes.Value.HasValueGT0 || !UseStartFrom.Value.HasValue)
 				{
 					for (int i = 0; i < TimeValues.Length; i++)
-						TimeValues[i].Value = NullReasons.IsNotValid;
+						TimeValues[i].Value = NullReasons.Invalid;
 
 					return;
 				}

@@ -60,7 +60,7 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.EEP
             t.Db0 = Bits.SetBit(t.Db0, 4, true);
             // The connector value from Min to Max is mapped to 0 to 255, e.g. the midpoint gives
             // about 127.
-            t.Db3 = (byte) MathMfc.RangeValue(connector.Value.Value, connector.Min, connector.Max, 0, 0xFF);
+            t.Db3 = (byte) MathMfc.RangeValue(connector.Value.Value, 0, 0xFF, connector.Min, connector.Max);
             return t;
         }
     }
