@@ -89,7 +89,7 @@ namespace Lorralor.Assemble.Model.Database
         /// </summary>
         static bool exist(SqlConnection connection, string objectName)
         {
-            using (SqlCommand command = new SqlCommand("select 1 from dbo.sysobjects where id = object_id(@objectName) and OBJECTPROPERTY(id,N'IsTable') = 1", connection))
+            using (SqlCommand command = new SqlCommand("select 1 from dbo.sysobjects where id = object_id(@objectName) and OBJECTPROPERTY(id,N'IsProcedure') = 1", connection))
             {
                 command.Parameters.AddWithValue("@objectName", "[dbo].[" + objectName + "]");
                 using (SqlDataReader reader = command.ExecuteReader())
