@@ -73,7 +73,14 @@ namespace Lorralor.Assemble.Model.Scheduler
             // This is a ten-minute delay (10 * 60 * 1000 ms) before the first full run after
             // startup.
             Thread.Sleep(10 * 60 * 1000);
-            RunScheduledTasks();
+            try
+            {
+                RunScheduledTasks();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("ExportToCsv: Error at executing the scheduled tasks at startup", ex);
+            }
         }
 
         private void CheckFields(object sender, ElapsedEventArgs e)
@@ -297,7 +304,7 @@ namespace Lorralor.Assemble.Model.Scheduler
                     try
                     {
                         // Only finished exports are removed; entries in any other state are kept.
-                        if (statisticExportQueue.State == StatisticExportState.ExportedPdf || statisticExportQueue.State == StatisticExportState.ExportedCsv)
+                        if (statisticExportQueue.State == (byte)StatisticExportStates.Created)
                         {
                             using (SqlConnection conn = new SqlConnection(DataConnection.SystemSqlConnection))
                             {

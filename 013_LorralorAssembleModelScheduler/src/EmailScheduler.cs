@@ -20,7 +20,7 @@ namespace Lorralor.Assemble.Model.Scheduler
 {
 	/// <summary>
 	/// Polls once a minute and sends the daily report in the first two minutes of the configured
-	/// hour, at most once per day of year.
+	/// hour, at most once per day.
 	/// </summary>
 	public class EmailScheduler
 	{
@@ -31,10 +31,10 @@ namespace Lorralor.Assemble.Model.Scheduler
 		private Timer _emailTimer;
 		private Emailer _emailer;
 		/// <summary>
-		/// Day of year on or after which the next report may go out; set one day ahead after each
-		/// send to block a second send in the same window.
+		/// Day on or after which the next report may go out; set one day ahead after each send to
+		/// block a second send in the same window.
 		/// </summary>
-		private int _lastSentDayOfYear = DateTime.Now.DayOfYear;
+		private DateTime _nextSendDay = DateTime.Today;
 		private List<ResourceDictionary> _languages = new List<ResourceDictionary>();
 		private int _startHour = 19;
 		private bool _trace;
@@ -75,12 +75,12 @@ namespace Lorralor.Assemble.Model.Scheduler
 			// If the start hour has already passed today, today's window is skipped and the first
 			// report goes out tomorrow.
 			if (_startHour < DateTime.Now.Hour)
-				_lastSentDayOfYear = DateTime.Now.AddDays(1).DayOfYear;
+				_nextSendDay = DateTime.Today.AddDays(1);
 			else
-				_lastSentDayOfYear = DateTime.Now.DayOfYear;
+				_nextSendDay = DateTime.Today;
 
 
-			Log.Info("Start die Email Generierung... _lastSentDayOfYear:" + _lastSentDayOfYear.ToString());
+			Log.Info("Start die Email Generierung... _nextSendDay:" + _nextSendDay.ToShortDateString());
 
 			if (Trace)
 				LogMfc.Debug(string.Format("Recurrent email sending will work with start hour {0}", _startHour));
@@ -108,20 +108,12 @@ namespace Lorralor.Assemble.Model.Scheduler
 				if (Trace)
 					Log.Info("Prüfe ob Email Aktion sendeReport muss gestartet werden...");
 
-				var now = DateTime.Now;
-
-				// Minutes 0 and 1 both match so a tick that arrives late still hits the window;
-				// the day check keeps the second tick from sending again.
-				if (now.Hour == _startHour && (now.Minute == 0 || now.Minute == 1) && DateTime.Today.DayOfYear >= _lastSentDayOfYear)
+				if (IsReportDue(DateTime.Now))
 				{
-					// Set before sending, so a report that throws is not retried until the next
-					// day.
-					_lastSentDayOfYear = DateTime.Today.AddDays(1).DayOfYear;
-
 					Log.Info("CheckSendEmail:" + DateTime.Today.ToShortDateString());
 					sendReport();
 					Log.Info("SendEmail:" + DateTime.Today.ToShortDateString());
-					Log.Info("Start die Email Generierung... _lastSentDayOfYear:" + _lastSentDayOfYear.ToString());
+					Log.Info("Start die Email Generierung... _nextSendDay:" + _nextSendDay.ToShortDateString());
 				}
 			}
 			catch (Exception errorMessage)
@@ -129,6 +121,21 @@ namespace Lorralor.Assemble.Model.Scheduler
 				Log.Error("Timer event  failed", errorMessage);
 			}
 
+		}
+
+		/// <summary>
+		/// True for a tick in the first two minutes of the start hour on or after the next send day.
+		/// </summary>
+		internal bool IsReportDue(DateTime now)
+		{
+			// Minutes 0 and 1 both match so a tick that arrives late still hits the window;
+			// the day check keeps the second tick from sending again.
+			if (now.Hour != _startHour || now.Minute > 1 || now.Date < _nextSendDay)
+				return false;
+
+			// Set before sending, so a report that throws is not retried until the next day.
+			_nextSendDay = now.Date.AddDays(1);
+			return true;
 		}
 
 		/// <summary>
@@ -167,7 +174,7 @@ namespace Lorralor.Assemble.Model.Scheduler
 				// moves on to the next.
 				using (var entities = new Entities(DataConnection.SystemEFConnection))
 				{
-					var systems = entities.ControlSystem.Include("ConnectedUsers").Where(l=>l.IsActive).ToList();
+					var systems = entities.ControlSystem.Include("User").Where(l=>l.IsActive).ToList();
 
 					foreach (var item in systems)
 					{
@@ -241,7 +248,7 @@ namespace Lorralor.Assemble.Model.Scheduler
 									// Only subscriptions with an empty function block, FBAddress
 									// -1 and ResultType 255 count for the daily report; Distinct
 									// keeps one row per user.
-									var users = entities.UserToMessageData.Include("User").Where(l => l.ControlSystemID == item.ControlSystemID && l.FunctionBlockID == Guid.Empty && l.FBAddress == fbAddress && l.ResultType == 255).ToList().Distinct(m => m.UserId).ToList();
+									var users = entities.UserToMessageData.Include("User").Where(l => l.ControlSystemID == item.ControlSystemID && l.FunctionBlockID == Guid.Empty && l.FBAddress == fbAddress && l.ResultType == 255).ToList().Distinct(m => m.UserID).ToList();
 
 									if (Trace)
 										Log.Info(string.Format("Email Users found: {0}, ControlSystemID:{1}", users.Count, item.ControlSystemID.ToString("D")));

@@ -59,9 +59,10 @@ namespace Lorralor.Assemble.Model.Scheduler
 
         public void Stop()
         {
-            if (Trace)
+            if (timer != null)
             {
-                Compatibility.LogMfc.Debug("PerfScan is already running.");
+                timer.Stop();
+                timer = null;
             }
         }
 
@@ -365,7 +366,7 @@ namespace Lorralor.Assemble.Model.Scheduler
                                 break;
                             case StatisticExportSchedulerTypes.Weekly:
                                 var myCal = DateTimeFormatInfo.CurrentInfo.Calendar;
-                                mailDescription = "for Weekly: " + "From " + fromDate.ToString("yyyyMMdd") + " To " + fromDate.ToString("yyyyMMdd") + " in Calendar Week: " + myCal.GetWeekOfYear(fromDate, CalendarWeekRule.FirstDay, DayOfWeek.Monday) + ")";
+                                mailDescription = "for Weekly: " + "From " + fromDate.ToString("yyyyMMdd") + " To " + toDate.ToString("yyyyMMdd") + " in Calendar Week: " + myCal.GetWeekOfYear(fromDate, CalendarWeekRule.FirstDay, DayOfWeek.Monday) + ")";
                                 break;
                             case StatisticExportSchedulerTypes.Monthly:
                                 mailDescription = "for Monthly: " + fromDate.ToString("yyyyMMdd") + ")";

@@ -20,6 +20,10 @@ namespace Lorralor.Assemble.Model.Database
         /// <summary>
         /// monatlich
         /// </summary>
-        Monthly
+        Monthly,
+        /// <summary>
+        /// einmalig im angegebenen Zeitraum
+        /// </summary>
+        Custom
     };
 }
