@@ -894,10 +894,10 @@ namespace Lorralor.Assemble.Model.Scheduler
                                 var exportBlock    = exportFunction.FindPort(fbGuid);
                                 var exportResource = exportBlock.FindConnector(conId);
 
-                                // Logic ports with ConId above 13 take their label from the port's
+                                // Convert ports with ConId above 13 take their label from the port's
                                 // configured type combined with the ConId. All other ports are
                                 // labelled by ConId alone.
-                                if (exportBlock.PortType == PortTypes.Logic && exportResource.ConId > 13)
+                                if (exportBlock.PortType == PortTypes.Convert && exportResource.ConId > 13)
                                 {
                                     var portType = ((ConvertPortTypes)exportBlock.ConfigType).ToString();
                                     resLabel = Lorralor.Assemble.ViewModel.Common.Globals.GetConnectorLabel(exportResource.ResourceName, portType + exportResource.ConId.ToString(), languages[0]);
