@@ -108,8 +108,16 @@ namespace Lorralor.Assemble.Model.Scheduler
 				if (Trace)
 					Log.Info("Prüfe ob Email Aktion sendeReport muss gestartet werden...");
 
-				if (IsReportDue(DateTime.Now))
+				var now = DateTime.Now;
+
+				// Minutes 0 and 1 both match so a tick that arrives late still hits the window;
+				// the day check keeps the second tick from sending again.
+				if (now.Hour == _startHour && (now.Minute == 0 || now.Minute == 1) && DateTime.Today >= _nextSendDay)
 				{
+					// Set before sending, so a report that throws is not retried until the next
+					// day.
+					_nextSendDay = DateTime.Today.AddDays(1);
+
 					Log.Info("CheckSendEmail:" + DateTime.Today.ToShortDateString());
 					sendReport();
 					Log.Info("SendEmail:" + DateTime.Today.ToShortDateString());
@@ -121,21 +129,6 @@ namespace Lorralor.Assemble.Model.Scheduler
 				Log.Error("Timer event  failed", errorMessage);
 			}
 
-		}
-
-		/// <summary>
-		/// True for a tick in the first two minutes of the start hour on or after the next send day.
-		/// </summary>
-		internal bool IsReportDue(DateTime now)
-		{
-			// Minutes 0 and 1 both match so a tick that arrives late still hits the window;
-			// the day check keeps the second tick from sending again.
-			if (now.Hour != _startHour || now.Minute > 1 || now.Date < _nextSendDay)
-				return false;
-
-			// Set before sending, so a report that throws is not retried until the next day.
-			_nextSendDay = now.Date.AddDays(1);
-			return true;
 		}
 
 		/// <summary>
