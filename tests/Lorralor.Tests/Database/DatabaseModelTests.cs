@@ -40,8 +40,15 @@ namespace Lorralor.Tests.Database
                         Assert.Equal(navigation.RelationshipName, entity.NavigationProperties[property.Name].RelationshipType.Name);
                 }
             }
-            Assert.Equal(model.GetItems<AssociationType>().Select(a => a.Name).OrderBy(n => n),
-                         assembly.GetCustomAttributes<EdmRelationshipAttribute>().Select(r => r.RelationshipName).OrderBy(n => n));
+            var relationships = assembly.GetCustomAttributes<EdmRelationshipAttribute>().ToList();
+            Assert.Equal(model.GetItems<AssociationType>().Select(a => a.Name).OrderBy(n => n), relationships.Select(r => r.RelationshipName).OrderBy(n => n));
+            foreach (var relationship in relationships)
+            {
+                var association = model.GetItem<AssociationType>("Lorralor.Assemble.Model.Database." + relationship.RelationshipName);
+                Assert.Equal(relationship.IsForeignKey, association.IsForeignKey);
+                Assert.Equal(relationship.Role1Multiplicity + " " + relationship.Role2Multiplicity,
+                             association.AssociationEndMembers[relationship.Role1Name].RelationshipMultiplicity + " " + association.AssociationEndMembers[relationship.Role2Name].RelationshipMultiplicity);
+            }
         }
     }
 }
