@@ -53,3 +53,14 @@ namespace _4CReeS.Win.UI
         public static string ex(int id) => HiddenString.Placeholder(id);
     }
 }
+
+public static class StringCipher
+{
+    // The cipher text itself is the placeholder; nothing is decrypted.
+    public static string Decrypt(string cipherText, string passPhrase) => "[" + cipherText + "]";
+}
+
+public static class CipherKey
+{
+    public const string Phrase = "[CipherKey.Phrase]";
+}

@@ -85,7 +85,7 @@ namespace Lorralor.Assemble.Model.Communication.Dali
 
                 if ( _modbusConnection.WriteMultiRegister( addr, 100, _txData, trace ) == false ) return ( Common.DoubleN ) Common.NullReasons.CommunicationError;
 
-                var returnValue = _modbusConnection.ReadMulti( addr, Modbus.ReadFunctions.eReadHoldingRegisters, 101, 5, trace );
+                var returnValue = _modbusConnection.ReadMulti( addr, Modbus.ReadFunctions.F3_Read_Holding_Registers, 101, 5, trace );
                 // An answer counts only when all five registers came back, the first carries the
                 // 0x12 marker in its high byte and the fourth echoes this request's transaction
                 // counter; anything else may be a stale reply.

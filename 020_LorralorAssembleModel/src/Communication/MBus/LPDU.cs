@@ -13,6 +13,8 @@ namespace Lorralor.Assemble.Model.Communication.MBus {
 		public const byte MSG_SHORT = 0x10;      //短帧特征字符啊
 
 		public const byte MSG_END = 0x16;
+		/// <summary>What Parse returns for a frame it accepted.</summary>
+		public const string LPDU_OK = "";
 
 
 		public const int CMD_RESET = 0x53;    //初始化序列

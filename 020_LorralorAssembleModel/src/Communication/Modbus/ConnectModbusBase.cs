@@ -7,6 +7,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
     using Lorralor.Assemble.Model.Ports.Extensions;
 	using System;
 	using System.Text;
+	using Lorralor.Assemble.ZENVOTRO3V32;
 
 	public abstract class ConnectModbusBase
 	{
@@ -59,6 +60,14 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 		public abstract bool WriteRegisterDouble(byte address, ushort registerId, ushort value, bool trace);
 
         public abstract bool WriteMultiRegister(byte address, ushort registerId, ushort[] value, bool trace);
+
+        /// <summary>
+        /// Reads one unsigned 16-bit register in Modbus byte order.
+        /// </summary>
+        public DoubleN Read(byte address, ushort registerID, ReadFunctions function, ushort count, bool trace)
+        {
+            return Read(address, registerID, function, count, trace, DataTypes.Register, false, ByteOrders.High_Reg_High_Byte);
+        }
 
         /// <summary>
         /// Convenience overload that drops the error-response flag.
@@ -171,7 +180,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
             {
                 AdjustProtocol(protocol);
                 message_length = 0;
-                message_length = FFIManager.Encode(message, MODBUS_MAX_BUFFER_LENGTH, address, function, registerId, count);
+                message_length = ModbusStackNative.BuildReadRequest(message, MODBUS_MAX_BUFFER_LENGTH, address, function, registerId, count);
             }
             finally
             {
@@ -263,7 +272,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 }
 
                 // Everything below shares the static protocol state and the static scratch
-                // buffers, so it must stay inside this lock. AdjustProtocol, FFIManager.Decode and
+                // buffers, so it must stay inside this lock. AdjustProtocol, ModbusStackNative.DecodeResponse and
                 // Decode all need it.
                 MonitorExt.Try2Enter(_protected, 201, 2000);
                 try
@@ -275,17 +284,17 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     byte function = (byte)rfunction;
                     UInt16 register_length = count;
                     UInt16[] response_registers = new UInt16[count];
-                    // FFIManager.Decode writes the function code it finds in the frame back
+                    // ModbusStackNative.DecodeResponse writes the function code it finds in the frame back
                     // through the pointer. The check that follows depends on that written-back
                     // value.
-                    FFIManager.Decode(message, (UInt16)message_length, &address, &function, &register_length,
+                    ModbusStackNative.DecodeResponse(message, (UInt16)message_length, &address, &function, &register_length,
                                        response_registers, (byte)register_length);
                     _protected.IsBlockingId = 231;
 
                     // A reply whose function code differs from the request, or an RTU frame whose
                     // checksum fails, is treated like a checksum error. The catch below turns it
                     // into CommunicationError.
-                    if (function != (byte)rfunction || (type == 1 && !MessageDecoder.CheckCalculatedCRC(ref message, message_length)))
+                    if (function != (byte)rfunction || (type == 1 && !CrcHelper.CheckCrc(ref message, message_length)))
                     {
                         throw new CRCException();
                     }
@@ -336,11 +345,11 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 				_protected.IsBlockingId = 222;
 
 				byte function = (byte)config.FunctionRead;
-				FFIManager.Decode(message, (UInt16)message_length, &address, &function, &quantity,
+				ModbusStackNative.DecodeResponse(message, (UInt16)message_length, &address, &function, &quantity,
 									response_registers, (byte)quantity);
 				_protected.IsBlockingId = 232;
 
-				if (function != (byte)config.FunctionRead || (type == 1 && !MessageDecoder.CheckCalculatedCRC(ref message, message_length)))
+				if (function != (byte)config.FunctionRead || (type == 1 && !CrcHelper.CheckCrc(ref message, message_length)))
 				{
 					throw new CRCException();
 				}
@@ -438,11 +447,11 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 // The requested function is saved first because Decode overwrites function with
                 // the code found in the reply.
                 byte requested_function = function;
-                FFIManager.Decode(message, (UInt16)message_length, &address, &function, &quantity,
+                ModbusStackNative.DecodeResponse(message, (UInt16)message_length, &address, &function, &quantity,
                                         response_registers, (byte)quantity);
                 _protected.IsBlockingId = 233;
 
-                if (function != requested_function || (type == 1 && !MessageDecoder.CheckCalculatedCRC(ref message, message_length)))
+                if (function != requested_function || (type == 1 && !CrcHelper.CheckCrc(ref message, message_length)))
                 {
                     throw new CRCException();
                 }
@@ -799,7 +808,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
             {
                 AdjustProtocol(protocol);
                 message_length = 0;
-                message_length = FFIManager.EncodeSingle(message, MODBUS_MAX_BUFFER_LENGTH, address, (byte)WriteFunctions.F6_Preset_Single_Register, registerId, value);
+                message_length = ModbusStackNative.BuildWriteRequest(message, MODBUS_MAX_BUFFER_LENGTH, address, (byte)WriteFunctions.F6_Write_Single_Register, registerId, value);
             }
             finally
             {
@@ -817,7 +826,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
             {
                 AdjustProtocol(protocol);
                 message_length = 0;
-                message_length = FFIManager.Encode(message, MODBUS_MAX_BUFFER_LENGTH, address, (byte)WriteFunctions.F16_Write_Multiple_Registers, registerId, values, (ushort)values.Length);
+                message_length = ModbusStackNative.BuildWriteMultipleRequest(message, MODBUS_MAX_BUFFER_LENGTH, address, (byte)WriteFunctions.F16_Write_Multiple_Registers, registerId, values, (ushort)values.Length);
             }
             finally
             {
@@ -837,7 +846,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 return;
             }
 
-            FFIManager.Decode(0, protocol);
+            ModbusStackNative.Init(0, protocol);
 
             _currentProtocol = protocol;
         }
@@ -875,8 +884,8 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 
             switch (config.FunctionWrite)
             {
-                case WriteFunctions.F5_Force_Single_Coil:
-                case WriteFunctions.F6_Preset_Single_Register:
+                case WriteFunctions.F5_Write_Coil:
+                case WriteFunctions.F6_Write_Single_Register:
 
                     UInt16 vu16;
                     // A negative value is sent as its 16-bit two's complement. Example: -2 is sent
@@ -893,7 +902,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     {
                         LogMfc.Debug("write coil/register value=" + value.ToString() + ",ui16=" + vu16.ToString());
                     }
-                    fixed_message_length = FFIManager.EncodeSingle(response_message, MODBUS_MAX_BUFFER_LENGTH, address,
+                    fixed_message_length = ModbusStackNative.BuildWriteRequest(response_message, MODBUS_MAX_BUFFER_LENGTH, address,
                                            (byte)config.FunctionWrite, (ushort)config.RegisterID, vu16);
                     break;
                 case WriteFunctions.F15_Force_Multiple_Coils:
@@ -913,7 +922,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     }
                     ui16_data[0] = buf[0];
                     ui16_data[1] = buf[1];
-                    fixed_message_length = FFIManager.Encode(response_message, MODBUS_MAX_BUFFER_LENGTH, address,
+                    fixed_message_length = ModbusStackNative.BuildWriteMultipleRequest(response_message, MODBUS_MAX_BUFFER_LENGTH, address,
                                                   (byte)WriteFunctions.F15_Force_Multiple_Coils, (ushort)config.RegisterID, ui16_data, (ushort)config.Quantity);
 
                     // The coil data sits at different offsets: 13 and 14 for protocol 0, or 7 and
@@ -929,7 +938,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     {
                         response_message[7] = buf[1];
                         response_message[8] = buf[0];
-                        byte[] xresult_crc = MessageDecoder.CreateCalculatedCheckSum(ref response_message, (int)fixed_message_length - 2);
+                        byte[] xresult_crc = CrcHelper.CalculateCrc(ref response_message, (int)fixed_message_length - 2);
                         response_message[9] = xresult_crc[0];
                         response_message[10] = xresult_crc[1];
                     }
@@ -1087,7 +1096,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     // count, so it should match the number of registers built here.
                     if (ui16_data != null && ui16_data.Length > 0)
                     {
-                        fixed_message_length = FFIManager.Encode(response_message, MODBUS_MAX_BUFFER_LENGTH, address,
+                        fixed_message_length = ModbusStackNative.BuildWriteMultipleRequest(response_message, MODBUS_MAX_BUFFER_LENGTH, address,
                                                     (byte)config.FunctionWrite, (ushort)config.RegisterID, ui16_data, (ushort)config.Quantity);
                     }
 

@@ -450,7 +450,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 uint len;
                 // The transaction id passed is always 0; responses are matched on their first two
                 // bytes in _write_and_read_bytes.
-                _WriteBuild(0, address, config.RegisterID, (byte)config.FunctionRead, config.Quantity, this._write_message, out len);
+                CreateReadMessage(0, address, config.RegisterID, (byte)config.FunctionRead, config.Quantity, this._write_message, out len);
 
                 int re;
                 _write_and_read_bytes(trace, _write_message, (int)len, out re);
@@ -511,7 +511,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     return (DoubleN)NullReasons.CommunicationError;
                 }
                 uint len;
-                _WriteBuild(0, address, registerID, (byte)function, count, this._write_message, out len);
+                CreateReadMessage(0, address, registerID, (byte)function, count, this._write_message, out len);
 
                 int re;
                 _write_and_read_bytes(trace, _write_message, (int)len, out re);
@@ -555,7 +555,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 				// 100 + 2 = 12 registers in one request.
 				ushort num = (ushort)(lastConfig.RegisterID - config.MultiConfigs.First().RegisterID + lastConfig.Quantity);
 				uint len;
-				_WriteBuild(0, address, config.RegisterID, (byte)config.FunctionRead, num, this._write_message, out len);
+				CreateReadMessage(0, address, config.RegisterID, (byte)config.FunctionRead, num, this._write_message, out len);
 
 				int re;
 				_write_and_read_bytes(trace, _write_message, (int)len, out re);
@@ -590,7 +590,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 
                 uint len;
 
-                _WriteBuild(0, address, startRegister, (byte)function, quantity, _write_message, out len);
+                CreateReadMessage(0, address, startRegister, (byte)function, quantity, _write_message, out len);
 
                 int re;
                 _write_and_read_bytes(trace, _write_message, (int)len, out re);
@@ -878,7 +878,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     this.TraceDebug("TraceWrite" + value.ToString());
                 }
                 uint len;
-                _WriteBuild((byte)0, address, (ModbusPortConfigItem)config, value, trace, _write_message, out len);
+                CreateWriteMessage((byte)0, address, (ModbusPortConfigItem)config, value, trace, _write_message, out len);
                 this._stream.Flush();
                 _SendToTcpc(_write_message, (int)len);
                 if (trace)
@@ -950,7 +950,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 }
                 uint len;
                 
-                _WriteBuild((byte)0, address, registerId, value, _write_message, out  len);
+                CreateWriteRegisterMessage((byte)0, address, registerId, value, _write_message, out  len);
                 this._stream.Flush();
                 _SendToTcpc(_write_message, (int)len);
                 if (trace)
@@ -1008,7 +1008,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 
 				uint len;
                
-                _WriteBuild((byte)0, address, registerId, value, _write_message, out len);
+                CreateWriteMultiRegisterMessage((byte)0, address, registerId, value, _write_message, out len);
                 this._stream.Flush();
                 _SendToTcpc(_write_message, (int)len);
                 if (trace)

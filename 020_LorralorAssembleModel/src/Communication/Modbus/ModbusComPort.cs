@@ -730,7 +730,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 				if (port.PortType == PortTypes.WagoRBG)
 				{
 					_ = ((IModbusPortConfig)port).ModbusConfig.Items[0];
-					DoubleN doubleN = _modbus.Read((byte)port.Modul.Address, 12, ReadFunctions.ReadInputRegisters, 1, port.Trace);
+					DoubleN doubleN = _modbus.Read((byte)port.Modul.Address, 12, ReadFunctions.F4_Read_Input_Registers, 1, port.Trace);
 					// The value read from input register 12 is XORed with a fixed mask. The result
 					// is written to register 38, and that write decides the outcome.
 					int code = (int)doubleN.Value ^ 0xAFDE;

@@ -115,7 +115,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
             }
             if (!tcpFormat)
             {
-                var crc2 = MsgFunctions.CalculateCRC(ref MsgSend, size - 2);
+                var crc2 = CrcHelper.CalculateCrc(ref MsgSend, size - 2);
                 MsgSend[size - 2] = crc2[0];
                 MsgSend[size - 1] = crc2[1];
             }
@@ -206,7 +206,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 answer[i] = Convert.ToByte(msg[i]);
             if (!tcpFormat)
             {
-                var crc2 = MsgFunctions.CalculateCRC(ref answer, 6);
+                var crc2 = CrcHelper.CalculateCrc(ref answer, 6);
                 answer[6] = crc2[0];
                 answer[7] = crc2[1];
             }

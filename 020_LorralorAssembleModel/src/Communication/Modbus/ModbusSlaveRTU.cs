@@ -325,7 +325,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 {
                     if ((this._i > 1) && this.msgfunction_right(this._datenstreamaufgenommen[1]))       // I>1 bedeutet 2 Bytes uns msgfunction_right bedeutet Arrayelemnt 1 mit Funktionscodes
                     {
-                        if (this._i >= 8 && MsgFunctions.CRC_Calc(ref this._datenstreamaufgenommen, _i))
+                        if (this._i >= 8 && CrcHelper.CheckCrc(ref this._datenstreamaufgenommen, _i))
                         {
                             if (Trace) LogMfc.Debug("### Gerätenr.: " + this._datenstreamaufgenommen[0].ToString() + " Modbusfunktion: " + this._datenstreamaufgenommen[1].ToString() + " Gesamtnachrichtengesamtlänge: " + _i.ToString() + " ###");
                             this.sendModbusSlaveToSlave();   // Daten vollständig -> bearbeiten
@@ -470,7 +470,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                 }
                 int _gadr = this._datenstreamaufgenommen[0];    // Adresssatz am Byte 0 z.Bsp. 112 ist die Adresse des Slaves
 
-                if ((_gadr == this._slaveAddress) && MsgFunctions.CRC_Calc(ref this._datenstreamaufgenommen, _i))   // Adressen übereinstimmend 
+                if ((_gadr == this._slaveAddress) && CrcHelper.CheckCrc(ref this._datenstreamaufgenommen, _i))   // Adressen übereinstimmend 
                 {
                     var msgfunction = this._datenstreamaufgenommen[1];
 
@@ -652,7 +652,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
             MsgSend[0] = Convert.ToByte(msgExceptionSlave); // Zielvariablen hier deklariert
             MsgSend[1] = Convert.ToByte(msgExceptioncode + 128);    // Funktionscode + 128 kennzeichnet die Fehlermeldung
             MsgSend[2] = ExceptionCode; // Auswahl der Fehlerart
-            byte[] crc = MsgFunctions.CalculateCRC(ref MsgSend, psize - 2);
+            byte[] crc = CrcHelper.CalculateCrc(ref MsgSend, psize - 2);
             MsgSend[psize - 2] = crc[0];
             MsgSend[psize - 1] = crc[1];
 

@@ -748,6 +748,25 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
                     _buffer = new byte[receiveBufferSize];
                 }
 
+                public TcpClient TcpClient => _tcpClient;
+
+                /// <summary>
+                /// Null once the connection is closed.
+                /// </summary>
+                public NetworkStream Stream => _tcpClient.Connected ? _tcpClient.GetStream() : null;
+
+                public byte[] Buffer => _buffer;
+
+                /// <summary>
+                /// Ticks of the last data received; the timeout check compares it with now.
+                /// </summary>
+                public long LastActivity => Interlocked.Read(ref _lastActivity);
+
+                public void UpdateActivity(long ticks)
+                {
+                    Interlocked.Exchange(ref _lastActivity, ticks);
+                }
+
             }
         }
 

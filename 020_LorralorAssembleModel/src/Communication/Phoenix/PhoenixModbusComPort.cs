@@ -301,7 +301,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
 
             try
             {
-                DoubleN[] inputRegister = _modbus.ReadMulti(1, ReadFunctions.ReadInputRegister, address, quantity, false);
+                DoubleN[] inputRegister = _modbus.ReadMulti(1, ReadFunctions.F4_Read_Input_Registers, address, quantity, false);
                 inputRegisters.CopyFromArray(inputRegister, address, quantity);
             }
             finally
@@ -316,7 +316,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
 
             try
             {
-                DoubleN[] outputRegister = _modbus.ReadMulti(1, ReadFunctions.ReadInputRegister, address, quantity, false);
+                DoubleN[] outputRegister = _modbus.ReadMulti(1, ReadFunctions.F4_Read_Input_Registers, address, quantity, false);
                 outputRegisters.CopyFromArray(outputRegister, address, quantity);
             }
             finally
@@ -519,7 +519,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
 
                 if (_modbus.WriteMultiRegister(1, offSet, instructionNumbers, Trace))
                 {
-                    DoubleN[] responseNumbers = _modbus.ReadMulti(1, ReadFunctions.ReadInputRegister, readinput, 7, Trace);
+                    DoubleN[] responseNumbers = _modbus.ReadMulti(1, ReadFunctions.F4_Read_Input_Registers, readinput, 7, Trace);
 
                     bool ok = true;
                     // The reply code is the request code with bit 15 set: 0x42 becomes 32834
@@ -597,7 +597,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                 if (ok)
                 {
                     // Lese Answer
-                    responseNumbers = _modbus.ReadMulti(1, ReadFunctions.ReadInputRegister, readinput, inputByteSize, Trace);
+                    responseNumbers = _modbus.ReadMulti(1, ReadFunctions.F4_Read_Input_Registers, readinput, inputByteSize, Trace);
                     // A success reply starts with 32833 (0x8041, the read code with bit 15 set).
                     // Fewer than 7 words are rejected before any word past index 0 is accessed.
                     if (responseNumbers.Length < 7 || responseNumbers[0] != (DoubleN)32833d)
@@ -869,7 +869,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                         try
                         {
                             double modbusValue = ConvertDoubleNToModbusValue(connector.Value, conf, connector, port);
-                            ConnectModbusBase._PrepWSingle(1, slaveAddress, conf, modbusValue, port.Trace, buffIn, out responseDataLength);
+                            ConnectModbusBase.CreateWriteMessage(1, slaveAddress, conf, modbusValue, port.Trace, buffIn, out responseDataLength);
                             if (Trace)
                             {
                                 LogMfc.Debug(StringTable.Get(-1314683846) + port.Name + StringTable.Get(-1314683428) + connector.Value.Value.ToString() + StringTable.Get(-1314745672) + slaveAddress.ToString(StringTable.Get(-1314743516)) + StringTable.Get(-1314683446) + LENGTH_WRITE.ToString() + StringTable.Get(-1314724683) + conf.RegisterID.ToString(StringTable.Get(-1314742906)));
@@ -948,7 +948,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                     port.PortMonitorEnter();// muss noch die Character-Pause abwarten!
                     try
                     {
-                        ConnectModbusBase._PrepRSingle(1, slaveAddress, conf.RegisterID, (byte)conf.FunctionRead, theReadQuantity, buffIn, out responseDataLength);
+                        ConnectModbusBase.CreateReadMessage(1, slaveAddress, conf.RegisterID, (byte)conf.FunctionRead, theReadQuantity, buffIn, out responseDataLength);
                         if (responseDataLength > 0)
                         {
                             tmpRecv = SendAndReceive(connector, buffIn, responseDataLength, expLen, out result);
@@ -1554,7 +1554,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
         public override string[] GetAllModules()
         {
             string[] modules = new string[125];
-            DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.ReadInputRegister, 8240, 64, false);
+            DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.F4_Read_Input_Registers, 8240, 64, false);
             for (int a = 0; a < values.Length; a++)
             {
                 if (values[a] == null || !values[a].HasValueGT0)

@@ -163,14 +163,14 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             LogMfc.Debug(ck.yj(-1314711064));
         }
         void ReadInputs(UInt16 registerAdress, ushort quantity) {
-            DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.ReadHoldingRegisters, registerAdress, quantity, false);
+            DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, registerAdress, quantity, false);
             inputValues.adq(values, registerAdress, quantity);
         }
         void ReadOutputs(UInt16 registerAdress, ushort quantity) {
             // Output words sit 512 registers above the input words on the bus, but they are cached
             // from index 0. So bus register 512 + n is stored at outputValues[n], and
             // ReadOutputRegister subtracts 512 to match.
-            DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.ReadHoldingRegisters, (UInt16)(registerAdress + 512), quantity, false);
+            DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, (UInt16)(registerAdress + 512), quantity, false);
             outputValues.adq(values, registerAdress, quantity);
         }
         void ResetValues(NullReasons reason) {
@@ -253,7 +253,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                         int speed = Convert.ToInt32(port.Modul.Settings[CustomSettingsType.Speed]);
                         DoubleN t = ReadAnalogValue(port.Modul, speed, (byte)port.MAddress
                             , 0xc, cfg.RegisterIDWagoInput, cfg.RegisterIDWagoOutput
-                            , ReadFunctions.ReadInputRegisters, 1, port.Trace, DataTypes.SInt16, false, ByteOrders.None);
+                            , ReadFunctions.F4_Read_Input_Registers, 1, port.Trace, DataTypes.Register, false, ByteOrders.High_Reg_High_Byte);
                         if(t.HasValue) {
                             // The value read from register 0xC is XORed with 0xAFDE and written to
                             // register 38. If the read has no value, configuration fails.
@@ -451,7 +451,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                 // This reads up to 64 entries and stops at the first empty or zero one. Slots
                 // after that stay null.
                 string[] modules = new string[125];
-                DoubleN[] vals = _modbus.ReadMulti(1, ReadFunctions.ReadHoldingRegisters, 0x2030, 64, false);
+                DoubleN[] vals = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, 0x2030, 64, false);
                 for(int i = 0; i < vals.Length; i++)
                 {
                     if(vals[i] != (DoubleN)(DummyClass)null && vals[i].HasValueGT0) {
@@ -894,7 +894,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             MonitorExt.Enter(ConnectInfo.LockObject);
             try {
                 // 8 registers hold four 32-bit values, with the low word first.
-                values = _modbus.ReadMulti(1, ReadFunctions.ReadHoldingRegisters, register, 8, port.Trace);
+                values = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, register, 8, port.Trace);
             } finally {
                 MonitorExt.Exit(ConnectInfo.LockObject);
             }
@@ -1194,7 +1194,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                         }
                         // The error flag is always the bit right after the state bit.
                         errorBitNo = bitNo + 1;
-                        res = _modbus.ReadMulti(1, ReadFunctions.ReadHoldingRegisters, register, 1, port.Trace);
+                        res = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, register, 1, port.Trace);
                     } finally {
                         MonitorExt.Exit(ConnectInfo.LockObject);
                     }
@@ -1668,7 +1668,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                     }
                     // Read-modify-write under the connection lock keeps the other channels' bits
                     // in the same register unchanged.
-                    DoubleN[] res = _modbus.ReadMulti(1, ReadFunctions.ReadHoldingRegisters, register, 1, port.Trace);
+                    DoubleN[] res = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, register, 1, port.Trace);
                     byte[] val = new byte[] {
                         (byte)(res[0].Value % 256),
                         (byte)(res[0].Value / 256),
@@ -1754,17 +1754,17 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
 
         private bool AcknowledgeRBG(UInt16 addr) {
             // Bit 2, the acknowledge bit.
-            return BitIsSet(0, RS485Bits.Bit2, addr);
+            return BitIsSet(0, RS485Bits.InitializeBit, addr);
         }
 
         private bool MotorMoving(UInt16 addr) {
             // Bit 0 of the cached input word.
-            return BitIsSet(0, RS485Bits.Bit0, addr);
+            return BitIsSet(0, RS485Bits.TransmitBit, addr);
         }
 
         private bool ToggleRBG(UInt16 addr) {
             // Bit 1, the handshake toggle bit.
-            return BitIsSet(0, RS485Bits.Bit1, addr);
+            return BitIsSet(0, RS485Bits.ReceiveBit, addr);
         }
 
         /// <summary>
@@ -1826,15 +1826,15 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
         }
 
         private bool AcknowledgeRBG(byte addr) {
-            return BitIsSet(0, RS485Bits.Bit2, addr, (byte)0);
+            return BitIsSet(0, RS485Bits.InitializeBit, addr, (byte)0);
         }
 
         private bool MotorMoving(byte addr) {
-            return BitIsSet(0, RS485Bits.Bit0, addr, (byte)0);
+            return BitIsSet(0, RS485Bits.TransmitBit, addr, (byte)0);
         }
 
         private bool ToggleRBG(byte addr) {
-            return BitIsSet(0, RS485Bits.Bit1, addr, (byte)0);
+            return BitIsSet(0, RS485Bits.ReceiveBit, addr, (byte)0);
         }
 
         /// <summary>
@@ -1915,7 +1915,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             MonitorExt.Enter(ConnectInfo.LockObject);
             try {
                 UInt32 readlen = 0;
-                ConnectModbusBase.CreateReadRequestTelegram(1, physicalAddress, startRegister, (byte)readFunction, countValues,
+                ConnectModbusBase.CreateReadMessage(1, physicalAddress, startRegister, (byte)readFunction, countValues,
                    telegramBuffer, out readlen);
                 // A telegram of length 0 means it could not be built, and nothing is sent.
                 if(readlen > 0) {
@@ -1958,7 +1958,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                             // registers.
                             registerCount = (ushort)((c.RegisterID - cfg.MultiConfigs.First().RegisterID) + c.Quantity);
                         }
-                        ConnectModbusBase.CreateReadRequestTelegram(1, (byte)port.MAddress, cfg.RegisterID, (byte)cfg.FunctionRead, registerCount, telegramBuffer, out readlen);
+                        ConnectModbusBase.CreateReadMessage(1, (byte)port.MAddress, cfg.RegisterID, (byte)cfg.FunctionRead, registerCount, telegramBuffer, out readlen);
                         if(Trace || port.Trace) {
                             LogMfc.Debug(ck.yj(-1314711641) + sw.ElapsedMilliseconds.ToString());
                             sw.Restart();
@@ -2009,7 +2009,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                 MonitorExt.Enter(ConnectInfo.LockObject);
                 try {
                     try {
-                        ConnectModbusBase.CreateWriteTelegram(1, (byte)port.MAddress, register, value, telegramBuffer, out readlen);
+                        ConnectModbusBase.CreateWriteRegisterMessage(1, (byte)port.MAddress, register, value, telegramBuffer, out readlen);
                         if(readlen > 0) {
                             isOk = SendAndReceive(port.Modul, telegramBuffer, readlen, (byte)port.MAddress, cfg.RegisterIDWagoOutput,
                                               cfg.RegisterIDWagoInput, port.Trace);
@@ -2054,7 +2054,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                         try {
                             double data = ConvertDoubleNToModbusValue(
                                 connector.Value, cfg, connector, (BasicPortBaseMfc)port);
-                            ConnectModbusBase.CreateWriteTelegram(1, (byte)port.MAddress, cfg, data, port.Trace, telegramBuffer, out readlen);
+                            ConnectModbusBase.CreateWriteMessage(1, (byte)port.MAddress, cfg, data, port.Trace, telegramBuffer, out readlen);
                             if(readlen > 0) {
                                 isOk = SendAndReceive(port.Modul, telegramBuffer, readlen, (byte)port.MAddress, cfg.RegisterIDWagoOutput,
                                     cfg.RegisterIDWagoInput, port.Trace);
@@ -2119,7 +2119,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                     // current state is written back so the terminal sees a change and takes the
                     // new data.
                     ackValue = !MotorMoving(low);
-                    FillRBGbool(ref low, RS485Bits.Bit0, ackValue);
+                    FillRBGbool(ref low, RS485Bits.TransmitBit, ackValue);
                     ok = WriteData(low, high, OutputPC);
                 } else {
                     ok = false;
@@ -2192,8 +2192,8 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             int readlen;
             byte[] val = ReadRegister(module, registerIn, registerOut, timeout, expectedLen, trace, out readlen);
             // The answer is accepted only at the exact length, from this port's address, with the
-            // requested function, and when k.gqi agrees.
-            if(readlen == expectedLen && val[0] == (byte)port.MAddress && val[1] == (byte)config.FunctionRead && k.gqi(ref val, readlen)) {
+            // requested function, and when the checksum agrees.
+            if(readlen == expectedLen && val[0] == (byte)port.MAddress && val[1] == (byte)config.FunctionRead && CrcHelper.CheckCrc(ref val, readlen)) {
                 try {
                     if(config.MultiConfigs.Count > 0) {
                         ModbusPortConfigItem lastC = config.MultiConfigs.Last();
@@ -2226,7 +2226,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             int readlen = 0;
             byte[] val = ReadRegister(module, registerIn, registerOut, timeout, expectedLen, trace, out readlen);
             // Here any nonzero address is accepted.
-            if(readlen == expectedLen && val[0] != 0 && val[1] == (byte)readFunction && k.gqi(ref val, readlen)) {
+            if(readlen == expectedLen && val[0] != 0 && val[1] == (byte)readFunction && CrcHelper.CheckCrc(ref val, readlen)) {
                 t = ConnectModbusBase.DecodeValue(val, readlen, 1, physicalAddress, readFunction, countValues, dataType, signed, order, trace);
             }
             return t;
@@ -2305,7 +2305,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                         handShakeAck = isAck;
                         // Copying the terminal's toggle into our bit 1 acknowledges the chunk and
                         // lets the terminal send the next one.
-                        FillRBGbool(ref ackValue, RS485Bits.Bit1, isAck);
+                        FillRBGbool(ref ackValue, RS485Bits.ReceiveBit, isAck);
                         WriteData(ackValue, ackHigh, registerOut);
                         checkAckCounter++;
                     } else {
@@ -2374,7 +2374,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
             // thrown away. Each round sleeps pollInterval * 2 ms, and the loop stops after about
             // 1000 ms in total.
             while(ack != oldAck && wMove < 1000) {
-                FillRBGbool(ref readValue, RS485Bits.Bit1, ack);
+                FillRBGbool(ref readValue, RS485Bits.ReceiveBit, ack);
                 WriteData(readValue, high, registerOut);
                 Thread.Sleep(lg);
                 ReadOutputRegister(registerOut, out readValue, out high);
@@ -2639,7 +2639,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                             // CFMU sends a 40 frame and then a 7B request, and it arms 5B for the
                             // next part.
                             if(cfields[i] == CFields.CFMU) {
-                                SendMBusShortFrame(port, CFields.CF40);
+                                SendMBusShortFrame(port, CFields.CFMU);
                                 SendMBusShortFrame(port, CFields.CF7B);
                                 port.MultiMessageNextCommand = CFields.CF5B;
                             } else {
