@@ -34,7 +34,7 @@ public static class ArrayExt
 		return result;
 	}
 
-	public static byte[] CopyFromByteArray(byte[] source, int start, int length)
+	public static byte[] CopyFromByteArray(this byte[] source, int start, int length)
 	{
 		byte[] result = new byte[length];
 		Buffer.BlockCopy(source, start, result, 0, length);

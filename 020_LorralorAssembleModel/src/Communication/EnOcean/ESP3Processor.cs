@@ -366,7 +366,7 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean
 
                         if (UTIpacket.ResponseExpected && UTIpacket.Response == UniversalTeachIn.Responses.None)
                         {
-                            if (UTIpacket.Request == UniversalTeachIn.Requests.TeachOut || UTIpacket.Request == UniversalTeachIn.Requests.Null || UTIpacket.Request == UniversalTeachIn.Requests.TeachInOut)
+                            if (UTIpacket.Request == UniversalTeachIn.Requests.TeachOut || UTIpacket.Request == UniversalTeachIn.Requests.TeachIn || UTIpacket.Request == UniversalTeachIn.Requests.TeachInOut)
                             {
                                 EEPParser port;
                                 if (SenderInPortlist(packet.SenderId, UTIpacket.DevRadioType, out port))

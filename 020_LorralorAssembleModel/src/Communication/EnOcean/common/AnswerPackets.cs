@@ -1,7 +1,7 @@
 using System.Text;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Ports.Extensions;
-using Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets.UniversalTeachIn;
+using static Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets.UniversalTeachIn;
 
 namespace Lorralor.Assemble.Model.Communication.EnOcean.common
 {

@@ -47,7 +47,7 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets
         /// c is the full payload data length, including the code byte. For example, WR_LEARNMODE
         /// uses 7: 1 code + 1 enable + 1 mode + 4 timeout.
         /// </summary>
-        private ESP3SmackPacket(SmackCodes b, short c) : base(ESP3PacketTypes.EVC_SMART_ACK, c, 0)
+        private ESP3SmackPacket(SmackCodes b, short c) : base(ESP3PacketTypes.SMART_ACK_COMMAND, c, 0)
         {
             Payload.Data[0] = (byte)b;
         }

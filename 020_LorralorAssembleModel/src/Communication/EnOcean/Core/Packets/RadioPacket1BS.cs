@@ -1,7 +1,6 @@
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication.EnOcean.Core.Address;
 using Lorralor.Assemble.Model.Communication.EnOcean.common;
-using Lorralor.Assemble.Model.MemoryComm;
 using Lorralor.Assemble.Model.Ports.Extensions;
 
 namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets {

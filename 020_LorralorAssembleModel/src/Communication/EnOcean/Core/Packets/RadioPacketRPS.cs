@@ -1,6 +1,5 @@
 using Lorralor.Assemble.Model.Communication.EnOcean.Core.Address;
 using Lorralor.Assemble.Model.Communication.EnOcean.common;
-using Lorralor.Assemble.Model.Communication.EnOcean.protocol.generic_profiles.communication;
 using Lorralor.Assemble.Model.Ports.Extensions;
 
 namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets {

@@ -6,7 +6,7 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets {
     public RadioPacketRPS_F6(ESP3RawPacket rawPacket) : base(rawPacket) { }
 
     public RadioPacketRPS_F6(EnoceanId senderId, EnoceanId destinationId) : base(senderId,
-                                                                                 EnoceanRadioTypes.Radio_RPS_F6,
+                                                                                 EnoceanRadioTypes.RadioRPS_F6,
                                                                                  destinationId) { }
 
     protected internal override void ParseData() {

@@ -18,7 +18,7 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets {
 
     private FunctionCodes FunctionCode;
 
-    public RemoteManagePackage(FunctionCodes functionCode) : base(ESP3PacketTypes.REMOTE_MAN_COMMAND, 0, 0x00) {
+    public RemoteManagePackage(FunctionCodes functionCode) : base(ESP3PacketTypes.REMOTE_MANAGE, 0, 0x00) {
       FunctionCode = functionCode;
     }
 
