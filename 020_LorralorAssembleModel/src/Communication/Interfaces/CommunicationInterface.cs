@@ -1278,7 +1278,7 @@ namespace Lorralor.Assemble.Model.Communication.Interfaces
             this.InputPorts = new PortBaseMfcList();
             this.OutputPorts = new PortBaseMfcList();
 
-            this._TimedCommandQueue = new Lorralor.Assemble.Model.Common.TimedCommandQueue(_Schema, "Communication_Queue_" + id, 0);
+            this._TimedCommandQueue = new TimedCommandQueue(_Schema, "Communication_Queue_" + id, 0);
 
             this.CheckAllOutputPortsAtOnce = false;
             

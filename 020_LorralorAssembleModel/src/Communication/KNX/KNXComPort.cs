@@ -1049,5 +1049,31 @@ namespace Lorralor.Assemble.Model.Communication.KNX
             return ResultInfo.OK;
         }
         #endregion
+
+        #region Module addressing
+        // The bus has no addressable modules to query, readdress or reset.
+
+        public ResultInfo ChangeAddress(ulong iOldAddress, ulong iNewAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo ResetModul(ulong iAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo GetModulType(int timeout, ulong iAddress, out int iFutusType, out string strFirmware, out string strFullFirmware)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo GetFirstModulType(int timeout, out ulong iAddress, out int iFutusType, out string strFirmware, out string strFullFirmware)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
     }
 }

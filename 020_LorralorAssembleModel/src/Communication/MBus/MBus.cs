@@ -614,5 +614,53 @@ namespace Lorralor.Assemble.Model.Communication.MBus {
 
         #endregion
 
+
+        #region Module addressing
+        // The bus has no addressable modules to query, readdress or reset.
+
+        public ResultInfo ChangeAddress(ulong iOldAddress, ulong iNewAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo ResetModul(ulong iAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo GetModulType(int timeout, ulong iAddress, out int iFutusType, out string strFirmware, out string strFullFirmware)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo GetFirstModulType(int timeout, out ulong iAddress, out int iFutusType, out string strFirmware, out string strFullFirmware)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
+        // Meters have no port configuration or mode to write or read.
+
+        public ResultInfo SetPortConfig(BasicPortBaseMfc port)
+        {
+            return ResultInfo.OK;
+        }
+
+        public ResultInfo GetPortConfig(BasicPortBaseMfc port)
+        {
+            return ResultInfo.OK;
+        }
+
+        public ResultInfo SetPortMode(KombiPortBaseMfc port)
+        {
+            return ResultInfo.OK;
+        }
+
+        public ResultInfo GetPortMode(KombiPortBaseMfc port)
+        {
+            return ResultInfo.OK;
+        }
+
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using OCPP;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Compatibility;
@@ -283,5 +282,31 @@ namespace Lorralor.Assemble.Model.Communication.OCPP
             return ResultInfo.OK;
         }
         #endregion
+
+        #region Module addressing
+        // The bus has no addressable modules to query, readdress or reset.
+
+        public ResultInfo ChangeAddress(ulong iOldAddress, ulong iNewAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo ResetModul(ulong iAddress)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo GetModulType(int timeout, ulong iAddress, out int iFutusType, out string strFirmware, out string strFullFirmware)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ResultInfo GetFirstModulType(int timeout, out ulong iAddress, out int iFutusType, out string strFirmware, out string strFullFirmware)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
     }
 }
