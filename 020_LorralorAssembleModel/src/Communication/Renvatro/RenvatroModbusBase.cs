@@ -313,9 +313,7 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
                 if (port.Current.IsInput)
                 {
                     ushort baseValue = (ushort)(moduleBaseValue + port.MAddress);
-                    // The ResultInfo.Add return value is discarded, so a failure of this write
-                    // does not reach chillRI.
-                    ResultInfo.Add(chillRI, WriteRegister((byte)0, baseValue, port, Trace));
+                    chillRI = ResultInfo.Add(chillRI, WriteRegister((byte)0, baseValue, port, Trace));
                 }
                 if (chillRI.CanContinue)
                 {
@@ -367,9 +365,10 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
                 }
                 if (GetVelvenexAnalogModulConfigType((ModulTypes)port.Modul.ModulType) != ModulConfigTypes.OTHER)
                 {
-                    // This offset does not subtract pinsDI, unlike SetPortConfig, so on modules
-                    // with DIs it reads a different register than the one written.
-                    ushort configRegister = (ushort)(GetModuleBaseRegister(port.Modul) + RenvatroModbusBase.MODBUS_HR_CONF_XC_BASE + port.MAddress);
+                    // Indexed from the first non-DI pin, as SetPortConfig writes it.
+                    int pinsDI;
+                    GetVelvenexModulPins(port.Modul.ModulType, out _, out _, out _, out _, out pinsDI, out _, out _, out _, out _);
+                    ushort configRegister = (ushort)(GetModuleBaseRegister(port.Modul) + RenvatroModbusBase.MODBUS_HR_CONF_XC_BASE + port.MAddress - pinsDI);
                     if (port.PortType == PortTypes.Analog || port.PortType == PortTypes.FastDI)
                     {
                         DoubleN r = LockedReadHoldingRegister(configRegister, port, Trace);

@@ -593,7 +593,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
             catch (Exception ex)
             {
                 ResultInfo tmp = new ResultInfo(ex);
-                ResultInfo.Add(rs, tmp);
+                rs = ResultInfo.Add(rs, tmp);
                 LogMfc.Debug("SaveVisualization " + ex.Message);
             }
             return rs;
@@ -614,7 +614,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
             catch (Exception ex)
             {
                 ResultInfo tmp = new ResultInfo(ex);
-                ResultInfo.Add(rs, tmp);
+                rs = ResultInfo.Add(rs, tmp);
                 LogMfc.Debug("SaveRssSchema " + ex.Message);
             }
             return rs;
@@ -1263,7 +1263,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                     LogMfc.Debug("WriteFileCrc02 " + ex.Message);
                     // A failure while closing the backup is added to the result, while a failure
                     // on the data file replaces it.
-                    ResultInfo.Add(rs, new ResultInfo(ex, string.Empty, ResultTypes.Undefined));
+                    rs = ResultInfo.Add(rs, new ResultInfo(ex, string.Empty, ResultTypes.Undefined));
                 }
                 ThreadManager.ExitPhysIO();
             }//finally

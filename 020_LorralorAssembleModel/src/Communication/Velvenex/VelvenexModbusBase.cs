@@ -343,9 +343,7 @@ namespace Lorralor.Assemble.Model.Communication.Velvenex
                     if (port.Current.IsInput)
                     {
                         ushort reg = (ushort)(moduleBaseAKS2020Address + port.MAddress);
-                        // The returned result is not assigned, so a failure here does not change
-                        // subResult.
-                        ResultInfo.Add(subResult, SetAnalogOutputValue(0, reg, port, Trace));
+                        subResult = ResultInfo.Add(subResult, SetAnalogOutputValue(0, reg, port, Trace));
                     }
 
                     //if SetPortValue fails or SetMode fails then the port is not canconnect
@@ -403,10 +401,10 @@ namespace Lorralor.Assemble.Model.Communication.Velvenex
 
                 if (configType != ModulConfigTypes.OTHER)
                 {
-                    // Unlike SetPortConfig, this register is not reduced by nrDI. Reading back
-                    // config for a module with DI pins therefore addresses a different register
-                    // than the one written.
-                    ushort universalConfigReg = (ushort)(GetModuleBaseRegister(port.Modul) + MODBUS_HR_CONF_XC_BASE + port.MAddress);
+                    // Indexed from the first non-DI pin, as SetPortConfig writes it.
+                    int nrDI;
+                    GetVelvenexModulPins((ushort)port.Modul.ModulType, out _, out _, out _, out _, out nrDI, out _, out _, out _, out _);
+                    ushort universalConfigReg = (ushort)(GetModuleBaseRegister(port.Modul) + MODBUS_HR_CONF_XC_BASE + port.MAddress - nrDI);
                     if (port.PortType == PortTypes.Analog || port.PortType == PortTypes.FastDI)
                     {
                         DoubleN result = LockedReadHoldingRegister(universalConfigReg, port, Trace);
