@@ -6,7 +6,6 @@ using System.Threading;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.DeviceExtensions.Futus;
 
 namespace Lorralor.Assemble.Model.Communication.MBus {
     /// <summary>
