@@ -164,14 +164,14 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
         }
         void ReadInputs(UInt16 registerAdress, ushort quantity) {
             DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, registerAdress, quantity, false);
-            inputValues.adq(values, registerAdress, quantity);
+            inputValues.CopyFromArray(values, registerAdress, quantity);
         }
         void ReadOutputs(UInt16 registerAdress, ushort quantity) {
             // Output words sit 512 registers above the input words on the bus, but they are cached
             // from index 0. So bus register 512 + n is stored at outputValues[n], and
             // ReadOutputRegister subtracts 512 to match.
             DoubleN[] values = _modbus.ReadMulti(1, ReadFunctions.F3_Read_Holding_Registers, (UInt16)(registerAdress + 512), quantity, false);
-            outputValues.adq(values, registerAdress, quantity);
+            outputValues.CopyFromArray(values, registerAdress, quantity);
         }
         void ResetValues(NullReasons reason) {
             for(int i = 0; i < inputValues.Length; i++)
