@@ -18,6 +18,13 @@ namespace Lorralor.Assemble.Model.Modules
         Databits = 7,
         Stopbits = 8,
         RTDWire = 9,
-        RTDFilter = 10
+        RTDFilter = 10,
+        Speed = 11,
+        PWMModulType = 12,
+        ModulPwmFreq = 13,
+        Frequency = 14,
+        MODBUS_SERIAL_SPEED = 15,
+        CommunicationPLC_Port_Timeoutres = 16,
+        CommunicationPLC_Port_Timeoutrese = 17
     }
 }

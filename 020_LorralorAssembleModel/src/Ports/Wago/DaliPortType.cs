@@ -5,6 +5,6 @@ namespace Lorralor.Assemble.Model.Ports.Wago
     /// </summary>
     public enum DaliPortType : byte
     {
-        Broadcast, Actor, Group, Scene, Individual
+        Broadcast, Actor, Group, Scene, Individual, ActorBasicV2Switch, ActorCompleteV2ReadMultiColorRGB
     }
 }
