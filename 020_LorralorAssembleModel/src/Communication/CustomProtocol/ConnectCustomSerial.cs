@@ -42,8 +42,8 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
             ReadTimeout = NZ(connectInfo.GetIntSetting(InterfaceSettingIndex.ReceiveTimeout, int.MinValue));
             this._modemState = 0;
             _serialPort = new SerialPortProtocolConnector(comPort, baudRate, parity, stopBits, dataBits);
-            _serialPort.Std.ReadTimeout = ReadTimeout;
-            _serialPort.Std.WriteTimeout = WriteTimeout;
+            _serialPort.GetPort().ReadTimeout = ReadTimeout;
+            _serialPort.GetPort().WriteTimeout = WriteTimeout;
             _connector = _serialPort;
             LogMfc.Debug("创建短信猫串口连接，COM:" + comPort + ",WaitAfterWriteTimeout:" + WaitAfterWriteTimeout + ",WaitForPrefixTimeout:" + WaitForPrefixTimeout + ",WriteTimeout:" + WriteTimeout + ",ReadTimeout:" + ReadTimeout);
         }
@@ -66,9 +66,9 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
             StringBuilder trace = new StringBuilder();
             try
             {
-                _serialPort.Std.DtrEnable = true;
-                _serialPort.Std.RtsEnable = true;
-                _serialPort.Std.Encoding = Encoding.ASCII;
+                _serialPort.GetPort().DtrEnable = true;
+                _serialPort.GetPort().RtsEnable = true;
+                _serialPort.GetPort().Encoding = Encoding.ASCII;
                 this._isUcs = false;
                 this._isCpmsPresent = true;
                 AppendTrace(customPort, trace, "+++分析短信猫状态...");
@@ -651,7 +651,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
             if (_serialPort.DiscardBuffer()) // clear request
             {
                 byte[] bytes = Encoding.ASCII.GetBytes(command + "\r");
-                _serialPort.Std.BaseStream.Write(bytes, 0, bytes.Length);
+                _serialPort.GetPort().BaseStream.Write(bytes, 0, bytes.Length);
             }
             // The caller's timeout is spent twice: once sleeping here before reading, and again as
             // the per-byte wait inside SmsModemReadString, so a 6000 ms timeout can take well over
@@ -669,7 +669,7 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
         string SmsModemReadString(int timeout)
         {
             StringBuilder sb = new StringBuilder();
-            _serialPort.Std.ReadTimeout = timeout;
+            _serialPort.GetPort().ReadTimeout = timeout;
             string s = string.Empty;
             do
             {

@@ -552,6 +552,15 @@ namespace Lorralor.Assemble.Model.Communication.OpcXml
         }
 
 
+        /// <summary>
+        /// Sets attribute id of the web method (the attribute names given to the constructor) to
+        /// the value in its XML form.
+        /// </summary>
+        public void SerializeParameter(Object value, int id)
+        {
+            _webMethodAttributes[id].Value = value is bool b ? XmlConvert.ToString(b) : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         public void SerializeParameter(Object element, int id, XmlSerializer xs)
         {
             StringBuilder _tmp = new StringBuilder();
