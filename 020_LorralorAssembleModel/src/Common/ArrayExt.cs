@@ -58,6 +58,19 @@ public static class ArrayExt
 	}
 
 	/// <summary>
+	/// The inverse of ConvertUintToByteArray for up to four bytes, least significant first.
+	/// </summary>
+	public static int ConvertByteArrayToInt(this byte[] bytes)
+	{
+		int value = 0;
+		for (int i = bytes.Length - 1; i >= 0; i--)
+		{
+			value = (value << 8) | bytes[i];
+		}
+		return value;
+	}
+
+	/// <summary>
 	/// Appends the bytes as two hex digits each, separated by blanks.
 	/// </summary>
 	public static void Bytes2HexString(byte[] data, int offset, int length, StringBuilder sb)
