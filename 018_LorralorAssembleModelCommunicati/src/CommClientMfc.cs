@@ -38,7 +38,7 @@ namespace Lorralor.Assemble.Model.Communication
 
 		private bool _isStarting;
 
-		private SerializeMfc _serializerNormal = new SerializeMfc(compress: true);
+		private SerializeMfc _serializerNormal = new SerializeMfc(true);
 
 		private MemoryStream _visuMemoryStream = new MemoryStream();
 
@@ -131,11 +131,11 @@ namespace Lorralor.Assemble.Model.Communication
 				// version resends the first payload.
 				if (_visuMemoryStream.Length == 0L)
 				{
-					SerializeMfc serializeMfc = new SerializeMfc(compress: true);
+					SerializeMfc serializeMfc = new SerializeMfc(true);
 					_visuMemoryStream.Write(serializeMfc.SerializeString(_schema.ControlSystemGuid));
 					_visuMemoryStream.Write(serializeMfc.SerializeString(version));
 				}
-				_processDataClient.ProcessType(MessageType.HandShake, _visuMemoryStream.ToArray());
+				_processDataClient.ProcessType(MessageType.HandShake, _visuMemoryStream.ToArray(), string.Empty);
 				LogMfc.Debug(DateTime.Now.ToString() + " PingOnlineServer End");
 			}
 			catch (Exception)
@@ -210,7 +210,7 @@ namespace Lorralor.Assemble.Model.Communication
 					_dataThread.Name = "Client communication manager (begin)";
 					_dataThread.Priority = ThreadPriority.BelowNormal;
 					_dataThread.Start();
-					MsgMfc.SendMessage(_schema, SystemMessageId.COMMUNICATION, mpPars: new string[1]
+					MsgMfc.SendMessage(_schema, SystemMessageId.Started, new string[1]
 					{
 						"CommClientMfc has been started"
 					});
@@ -432,7 +432,7 @@ namespace Lorralor.Assemble.Model.Communication
 							using (MemoryTributary stream = new MemoryTributary())
 							{
 								_configPack.Serialize(_serializerNormal, stream);
-								_processDataClient.ProcessType(MessageType.GetConfigData, stream.ToArray());
+								_processDataClient.ProcessType(MessageType.GetConfigData, stream.ToArray(), string.Empty);
 							}
 							// Success needs both the right response type and a config callback
 							// that accepts the payload. Either failure blinks the server LED and
@@ -612,7 +612,7 @@ namespace Lorralor.Assemble.Model.Communication
 			{
 				array = _serializerNormal.Serialize(pointsInformation);
 			}
-			_processDataClient.ProcessType(MessageType.OnlineSendNetworkConfiguration, array);
+			_processDataClient.ProcessType(MessageType.OnlineSendNetworkConfiguration, array, string.Empty);
 			return _processDataClient.ResponseType == MessageType.Validate;
 		}
 
@@ -654,8 +654,8 @@ namespace Lorralor.Assemble.Model.Communication
 		private bool SendRemotePackToLocalServer(FunctionBlockMfc item)
 		{
 			ThreadManager.Wait4Single();
-			SerializeMfc serializer = new SerializeMfc(compress: true);
-			bool flag = item.Packs.RemoteDataPack.SendToDataClient(MessageType.DataSnapshot, serializer, _processDataClient);
+			SerializeMfc serializer = new SerializeMfc(true);
+			bool flag = item.Packs.RemoteDataPack.SendToDataClient(MessageType.DataSnapshot, serializer, _processDataClient, string.Empty, null);
 			// Child blocks are visited only when the parent pack was accepted, so one failure
 			// skips the whole subtree on this pass.
 			if (flag)
@@ -688,7 +688,7 @@ namespace Lorralor.Assemble.Model.Communication
 				{
 					((IDisposable)memoryStream)?.Dispose();
 				}
-				_processDataClient.ProcessType(MessageType.AddPointsNetworkConfiguration, array);
+				_processDataClient.ProcessType(MessageType.AddPointsNetworkConfiguration, array, string.Empty);
 				return _processDataClient.ResponseType == MessageType.Validate;
 			}
 			catch (Exception ex)
@@ -709,7 +709,7 @@ namespace Lorralor.Assemble.Model.Communication
 			{
 				LogMfc.Debug("SendHistoryData: Begin(" + item.Name);
 			}
-			bool flag = item.Packs.OnlineHistoryPack.SendToDataClient(MessageType.HistorySnapshot, _serializerNormal, _processDataClient);
+			bool flag = item.Packs.OnlineHistoryPack.SendToDataClient(MessageType.HistorySnapshot, _serializerNormal, _processDataClient, string.Empty, null);
 			item.Packs.OnlineHistoryPack.FullInitialPack = false;
 			// Child history goes out only when the parent succeeded. FullInitialPack is cleared
 			// whatever the result.
@@ -733,7 +733,7 @@ namespace Lorralor.Assemble.Model.Communication
 			{
 				_hardDataLastTick = DateTime.Now.Ticks;
 				LogMfc.Debug("SendMaximumRequest: Full system update");
-				SerializeMfc serializer = new SerializeMfc(compress: true);
+				SerializeMfc serializer = new SerializeMfc(true);
 				if (_schema.SendVisualizationDataOnline(_processDataClient, Trace, serializer))
 				{
 					LogMfc.Debug("SendMaximumRequest: End");
@@ -746,8 +746,8 @@ namespace Lorralor.Assemble.Model.Communication
 
 		public bool SendOnlineVisualizationData()
 		{
-			SerializeMfc serializer = new SerializeMfc(compress: true);
-			bool result = _schema.Packs.OnlineVisualizationPack.SendToDataClient(MessageType.OnlineData, serializer, _processDataClient);
+			SerializeMfc serializer = new SerializeMfc(true);
+			bool result = _schema.Packs.OnlineVisualizationPack.SendToDataClient(MessageType.OnlineData, serializer, _processDataClient, string.Empty, null);
 			if (!SendOnlineVisualizationDataFunctionBlocks(_schema.FunctionBlock))
 			{
 				result = false;
@@ -758,8 +758,8 @@ namespace Lorralor.Assemble.Model.Communication
 		private bool SendOnlineVisualizationDataFunctionBlocks(FunctionBlockMfc item)
 		{
 			item.GetVisualOnline();
-			SerializeMfc serializer = new SerializeMfc(compress: true);
-			bool result = item.Packs.OnlineVisualizationPack.SendToDataClient(MessageType.OnlineData, serializer, _processDataClient);
+			SerializeMfc serializer = new SerializeMfc(true);
+			bool result = item.Packs.OnlineVisualizationPack.SendToDataClient(MessageType.OnlineData, serializer, _processDataClient, string.Empty, null);
 			// Unlike history and remote data, every child is visited even after a failure. The
 			// combined result is false if any send failed.
 			for (int i = 0; i < item.FunctionBlockList.Count; i++)
@@ -832,9 +832,9 @@ namespace Lorralor.Assemble.Model.Communication
 		{
 			if (pack.Count > 0)
 			{
-				SerializeMfc serializer = new SerializeMfc(compress: true);
+				SerializeMfc serializer = new SerializeMfc(true);
 				byte[] array = pack.SerializeBegin(serializer);
-				_processDataClient.ProcessType(MessageType.OnlineMessage, array);
+				_processDataClient.ProcessType(MessageType.OnlineMessage, array, string.Empty);
 				if (_processDataClient.ResponseType == MessageType.Validate)
 				{
 					pack.SerializeCommit();
@@ -850,9 +850,9 @@ namespace Lorralor.Assemble.Model.Communication
 		{
 			if (pack.Count > 0)
 			{
-				SerializeMfc serializer = new SerializeMfc(compress: true);
+				SerializeMfc serializer = new SerializeMfc(true);
 				byte[] array = pack.SerializeBegin(serializer);
-				_processDataClient.ProcessType(MessageType.OnlineMultiMessage, array);
+				_processDataClient.ProcessType(MessageType.OnlineMultiMessage, array, string.Empty);
 				if (_processDataClient.ResponseType == MessageType.Validate)
 				{
 					pack.SerializeCommit();

@@ -13,6 +13,7 @@ namespace Lorralor.Assemble.Model.Communication
     using Lorralor.Assemble.Model.Points;
     using Lorralor.Assemble.Model.Serializer;
     using Lorralor.Assemble.ViewModel.Connect;
+    using SchemaView = Lorralor.Assemble.ViewModel.Visualization.Schema;
     using Lorralor.Core.Globalization;
     using Lorralor.Core.Logging;
 

@@ -1501,6 +1501,7 @@ namespace Lorralor.Assemble.Model.Communication
             else
             {
                 ccp.IsActive = true;
+                messageType = MessageType.ConfigData;
                 byte systemStatistikMode = 0;
                 csCache = null;
 

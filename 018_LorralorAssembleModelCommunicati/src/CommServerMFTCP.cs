@@ -601,7 +601,7 @@ namespace Lorralor.Assemble.Model.Communication
                         for (int j = 0; j < ml.Count; j++)
                         {
                             MessageItem curItem = (MessageItem)ml[j];
-                            curMyst.MessagePack.Enqueue(new MessageItem(curItem.ResultType, curItem.FBGuid, curItem.FBAddress, curItem.ConnectorID, curItem.ConnectorID, curItem.MessageID, curItem.MessageText, curItem.StackTrace));
+                            curMyst.MessagePack.Enqueue(new MessageItem(curItem.ResultType, curItem.FBGuid, curItem.FBAddress, curItem.ConnectorID, curItem.ConnectionID, curItem.MessageID, curItem.MessageText, curItem.StackTrace));
 
                         }
 

@@ -229,7 +229,7 @@ namespace Lorralor.Assemble.Model.Communication
         {
             try
             {
-                MessageType returnType = MessageType.MSG_CLOSE_CONNECTION;
+                MessageType returnType = MessageType.Disconnect;
                 byte[] returnValue = new byte[0];
 
                 cData.CCP.SetResponse(returnType, returnValue);
@@ -266,43 +266,43 @@ namespace Lorralor.Assemble.Model.Communication
 
                 switch (cData.ReadType)
                 {
-                    case MessageType.MSG_DB_REQUEST_AGGREGATED_WORKING_CYCLES:
-                        trafficType = TrafficType.ClientSingle;
+                    case MessageType.CommVersionRequest:
+                        trafficType = TrafficType.Other;
                         if (Trace) { LogMfc.Debug("RG-" + remoteAddress + "::>>" + " DB-Verfahren->Version->" + cData.CCP.UseVersion.ToString()); }
                         break;
-                    case MessageType.MSG_DB_REQUEST_PROCESS_INSTANCE_KEY:
-                        trafficType = TrafficType.GlobalWorking;
+                    case MessageType.ConfigurationPack:
+                        trafficType = TrafficType.Visualization;
                         break;
-                    case MessageType.MSG_DB_ITEM_PROCESS_INSTANCE:
-                        trafficType = TrafficType.Upload;
+                    case MessageType.DataPack:
+                        trafficType = TrafficType.Statistic;
                         break;
-                    case MessageType.MSG_DB_CURRENS:
-                    case MessageType.MSG_DB_COMPATIBILITY:
-                        trafficType = TrafficType.GlobalStatic;
+                    case MessageType.MessagePack:
+                    case MessageType.MultiMessagePack:
+                        trafficType = TrafficType.Message;
                         break;
-                    case MessageType.MSG_DB_REQUEST_GLOBAL_STATUS:
-                        trafficType = TrafficType.Download;
+                    case MessageType.ConfigPack:
+                        trafficType = TrafficType.Config;
                         break;
-                    case MessageType.MSG_WEB_REQUEST_DOCUMENT_APPROVAL:
-                        trafficType = TrafficType.ClientSingle;
-                        Log.Info("RG-" + remoteAddress + ":: MSG_WEB_REQUEST_DOCUMENT_APPROVAL");
+                    case MessageType.ServerIPRequest:
+                        trafficType = TrafficType.Other;
+                        Log.Info("RG-" + remoteAddress + ":: ServerIPRequest");
                         break;
-                    case MessageType.MSG_DB_ITEM_PROCESS_INSTANCES:
-                        trafficType = TrafficType.Upload;
+                    case MessageType.DataPointsPack:
+                        trafficType = TrafficType.Statistic;
                         break;
-                    case MessageType.MSG_WEB_REQUEST_DOCUMENT:
-                    case MessageType.MSG_DB_REQUEST_PROCESS_INSTANCE_SMART_DELETE_AND_READ:
-                        trafficType = TrafficType.ClientSingle;
+                    case MessageType.PointsPack:
+                    case MessageType.NetworkPack:
+                        trafficType = TrafficType.Other;
                         break;
                     default:
                         Log.Error("RG-" + remoteAddress + "->Invalid Type->" + cData.ReadType.ToString() + "-No response found!");
-                        trafficType = TrafficType.None;
+                        trafficType = TrafficType.Invalid;
                         break;
                 }
             }
             catch (Exception ex1)
             {
-                trafficType = TrafficType.None;
+                trafficType = TrafficType.Invalid;
                 // Marks the reply as failed, so the retry check below sees a database error and
                 // counts it.
                 cData.CCP.ResponseFailed();
@@ -389,7 +389,7 @@ namespace Lorralor.Assemble.Model.Communication
         private static string httpServer_RestoreRetry(ClientData cData)
         {
             string sRetry = "NONE";
-            if (cData.CCP.ResponseType == MessageType.MSG_DB_ERROR)
+            if (cData.CCP.ResponseType == MessageType.ResponseFailed)
             {
                 int errorHash = cData.ReadType.GetHashCode() ^ cData.ReadValue.GetHashCode();
 

@@ -8,7 +8,6 @@ using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Communication.Network.Client;
 using Lorralor.Assemble.Model.Communication.Torvonix;
-using Lorralor.Assemble.Model.Core;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Points;

@@ -101,7 +101,7 @@ namespace Lorralor.Assemble.Model.Communication
         private static void TriggerVisualizationOnlineChanged(List<ControlSystem> changedCS)
         {
             if (VisualizationOnlineChanged != null)
-                VisualizationOnlineChanged.Invoke(changedCS, new EventArgs());
+                VisualizationOnlineChanged.Invoke(changedCS, new System.EventArgs());
         }
     }
 }

@@ -136,8 +136,9 @@ namespace Lorralor.Assemble.View.Controls
 			workerUsb.RunWorkerCompleted += new RunWorkerCompletedEventHandler(WorkerUsbRunWorkerCompleted);
 
 
-			const string pass = "VlvM2-Upload";
-			const string user = "VlvM2-Upload";
+			// The link key byte and its position, the pair the live-debug client passes.
+			const string pass = "21";
+			const string user = "3";
 			client = new CommClientVMTCP(Convert.ToByte(pass), Convert.ToByte(user));
 			clientusb = new CommClientVMUSB(Convert.ToByte(pass), Convert.ToByte(user));
 

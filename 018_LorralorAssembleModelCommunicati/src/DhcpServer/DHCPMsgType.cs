@@ -8,8 +8,9 @@ namespace Lorralor.Assemble.Model.Communication.DhcpServer
     {
         /// <summary>
         /// The numbers are the DHCP message-type option values used on the wire, so they must not
-        /// be renumbered.
+        /// be renumbered. ZERO stands for a packet without the option.
         /// </summary>
+        ZERO = 0,
         DHCPDISCOVER = 1,
         DHCPOFFER = 2,
         DHCPREQUEST = 3,

@@ -203,9 +203,9 @@ namespace Lorralor.Assemble.Model.Communication.DhcpServer
                     // empty string.
                     for (int i = 0; i < hLength; i++)
                     {
-                        // Each byte is written as lowercase hex without padding and without
-                        // separators. Example: {0x00,0x1A} gives "01a".
-                        sReturn += dByte[i].ToString("x");
+                        // Each byte is written as two uppercase hex digits without separators,
+                        // as PhysicalAddress writes it. Example: {0x00,0x1A} gives "001A".
+                        sReturn += dByte[i].ToString("X2");
                     }
 
                 }

@@ -136,5 +136,11 @@ public enum SystemMessageId
 	S1511 = LoadError,
 	S4303 = DataRepairedByCRC,
 	SchemaStops = SchemaStopping,
-	SchemaReload = SchemaRestarting
+	SchemaReload = SchemaRestarting,
+	/// <summary>
+	/// The link's names (MySocketThread, ProcessDataClientBase) for the messages above.
+	/// </summary>
+	ConnectionSendingData = SendDataOfType,
+	ConnectionReceivingData = ReceiveDataFailed,
+	DataProcessSch4800 = InvalidVersionReceived
 }

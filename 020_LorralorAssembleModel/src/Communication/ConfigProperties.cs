@@ -106,5 +106,9 @@ public enum ConfigProperties : ushort
 	Trace = 91,
 	ExternConfig = 92,
 	OfflineVisualMsg_SenderID = 93,
-	SndTeachInRslt = 94
+	SndTeachInRslt = 94,
+
+	// The link's names (CommClientQuaveTix, MySocketThread) for the properties above.
+	Assignment = ModulAssignment,
+	VISUALIZATION_CONTROLDATE = Visualization
 }
