@@ -23,6 +23,16 @@ namespace Lorralor.Assemble.Model.Communication
         {
             get { return Server.LanguageResDic; }
         }
+
+        public object Languages
+        {
+            get { return Server.Languages; }
+        }
+
+        public void UpdateTraffic(object oPara)
+        {
+            Server.UpdateTraffic((UpdateTrafficParameter)oPara);
+        }
   
 
         public Guid CsGuid

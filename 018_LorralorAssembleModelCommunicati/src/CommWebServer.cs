@@ -233,7 +233,7 @@ namespace Lorralor.Assemble.Model.Communication
                 byte[] returnValue = new byte[0];
 
                 cData.CCP.SetResponse(returnType, returnValue);
-                httpServer.Send(cData);
+                httpServer.Send(cData, Trace);
             }
             catch (Exception ex)
             {
@@ -432,7 +432,7 @@ namespace Lorralor.Assemble.Model.Communication
 
         private int httpServer_SendResponse(ClientData cData)
         {
-            return httpServer.Send(cData);
+            return httpServer.Send(cData, Trace);
         }
 
         private void httpServer_EnqueueReadyEvent(string remoteAddress)

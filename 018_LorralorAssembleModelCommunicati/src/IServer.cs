@@ -18,6 +18,14 @@ namespace Lorralor.Assemble.Model.Communication
     /// </summary>
     public interface IServer
     {
+        /// <summary>
+        /// A client's message was read into its ClientData; the handler answers through Send.
+        /// </summary>
+        event DataReceivedDelegate DataReceived;
+        /// <summary>
+        /// A request that is not for the data server; the handler closes it.
+        /// </summary>
+        event DataReceivedDelegate DataDummyReceived;
         void Start();
         void Stop();
         int Send(ClientData clientData, bool messageTrace);

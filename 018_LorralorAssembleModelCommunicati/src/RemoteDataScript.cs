@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using RestSharp.Contrib;
+using System.Web;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.Model.Common;
 
