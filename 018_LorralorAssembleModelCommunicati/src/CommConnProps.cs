@@ -123,6 +123,22 @@ namespace Lorralor.Assemble.Model.Communication
 			_mResponseValue = new[] {(byte) _mUseVersion};
 		}
 
+		/// <summary>
+		/// A controller asks for the address to reach the portal at; the request starts with its
+		/// control system Guid. The answer (ServerIPData) is this server's host name, or empty for
+		/// a system that is not active here, which leaves the controller's setting unchanged.
+		/// </summary>
+		public virtual void ProcessServerIPRequest(byte[] data, string remoteAddress, string serverHostname, ServerCache serverCache)
+		{
+			using (var requestData = new MemoryStream(data))
+			{
+				Guid.TryParse(Deserializer.DeSerializeString(requestData), out _mCsGuid);
+			}
+
+			_mResponseType = MessageType.ServerIPData;
+			_mResponseValue = Serializer.SerializeString(serverCache.IsControlSystemActive(_mCsGuid) ? serverHostname : string.Empty);
+		}
+
 		public virtual PointsInformation GetPointsInformation(
 			byte[] data)
 		{
