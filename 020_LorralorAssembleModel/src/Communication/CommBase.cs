@@ -1,17 +1,15 @@
-using System;
-
 namespace Lorralor.Assemble.Model.Communication
 {
     /// <summary>
     /// The codec of the designer-to-controller link. A message is its MessageType byte followed by
-    /// the payload; the payload is XOR-ed with the link key, the type byte stays plain. The owner
-    /// supplies one byte of the key (missingByte at missingBytePos), so a client built with a wrong
-    /// pair garbles every payload and already fails the version handshake.
+    /// the payload; the payload is XOR-ed with a key stream drawn from the link key, the type byte
+    /// stays plain. The owner supplies one byte of the key (missingByte at missingBytePos); with a
+    /// wrong pair every payload byte comes out garbled, so the version handshake already fails.
     /// </summary>
     public class CommBase
     {
         /// <summary>
-        /// The highest protocol version this side speaks; a peer asking for more gets this one.
+        /// The highest protocol version this side speaks.
         /// </summary>
         public const uint MaxUseVersion = 2;
 
@@ -22,7 +20,7 @@ namespace Lorralor.Assemble.Model.Communication
             0xB6, 0x77, 0xDF, 0x92, 0xED, 0x70, 0xD5, 0xA7
         };
 
-        private readonly byte[] _key = (byte[])LinkKey.Clone();
+        private readonly uint _keySeed;
         protected uint _useVersion;
 
         /// <summary>
@@ -30,11 +28,27 @@ namespace Lorralor.Assemble.Model.Communication
         /// </summary>
         protected CommBase()
         {
+            _keySeed = Seed(LinkKey);
         }
 
         public CommBase(byte missingByte, byte missingBytePos)
         {
-            _key[missingBytePos % _key.Length] = missingByte;
+            byte[] key = (byte[])LinkKey.Clone();
+            key[missingBytePos % key.Length] = missingByte;
+            _keySeed = Seed(key);
+        }
+
+        /// <summary>
+        /// FNV-1a over the key, so that every key byte changes the whole key stream.
+        /// </summary>
+        private static uint Seed(byte[] key)
+        {
+            uint seed = 2166136261;
+            foreach (byte b in key)
+            {
+                seed = (seed ^ b) * 16777619;
+            }
+            return seed;
         }
 
         public bool Trace { get; set; }
@@ -45,15 +59,15 @@ namespace Lorralor.Assemble.Model.Communication
         public uint UseVersion => _useVersion;
 
         /// <summary>
-        /// Version 0 is refused; any other is agreed, capped at MaxUseVersion.
+        /// Agrees a version from 1 to MaxUseVersion; any other is refused.
         /// </summary>
         public bool SetUseVersion(uint version)
         {
-            if (version < 1)
+            if (version < 1 || version > MaxUseVersion)
             {
                 return false;
             }
-            _useVersion = Math.Min(version, MaxUseVersion);
+            _useVersion = version;
             return true;
         }
 
@@ -81,13 +95,18 @@ namespace Lorralor.Assemble.Model.Communication
         }
 
         /// <summary>
-        /// XOR with the key from the payload's first byte on; the same call encrypts and decrypts.
+        /// XOR with the key stream (xorshift from the key's seed), restarted for every payload; the
+        /// same call encrypts and decrypts.
         /// </summary>
         protected void Crypt(byte[] source, int sourceOffset, byte[] target, int targetOffset, int length)
         {
+            uint state = _keySeed;
             for (int i = 0; i < length; i++)
             {
-                target[targetOffset + i] = (byte)(source[sourceOffset + i] ^ _key[i % _key.Length]);
+                state ^= state << 13;
+                state ^= state >> 17;
+                state ^= state << 5;
+                target[targetOffset + i] = (byte)(source[sourceOffset + i] ^ (state >> 24));
             }
         }
     }
