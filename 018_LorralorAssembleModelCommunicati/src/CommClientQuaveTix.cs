@@ -479,12 +479,7 @@ namespace Lorralor.Assemble.Model.Communication
                         // and Invoke blocks the receive thread until that finishes. Any exception
                         // thrown there, including one from a handler, surfaces here and is
                         // reported as a null schema.
-                        Application.Current.Dispatcher.Invoke(new Action(() =>
-                            {
-                                SchemaView data = new SchemaView();
-                                data.CreateFromArrayZipped(receivedData.ToArray());
-                                this.OnSchemaReceived(new SchemaEventArgs(data));
-                            }));
+                        this.ReceiveSchemaOnDispatcher(receivedData);
                     }
                     catch (Exception)
                     {
@@ -603,6 +598,20 @@ namespace Lorralor.Assemble.Model.Communication
                         return;
                     }
             }
+        }
+
+        /// <summary>
+        /// Kept out of ProcessReceivedData, so that the other messages are handled where WPF cannot
+        /// be loaded (the runtime under Mono).
+        /// </summary>
+        private void ReceiveSchemaOnDispatcher(MemoryStream receivedData)
+        {
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    SchemaView data = new SchemaView();
+                    data.CreateFromArrayZipped(receivedData.ToArray());
+                    this.OnSchemaReceived(new SchemaEventArgs(data));
+                }));
         }
 
         private void ProcessMessages(Stream receivedData)
