@@ -192,7 +192,12 @@ namespace Lorralor.Assemble.Model.Communication
                     MsgMfc.SendExceptionMessage(Schema, "SMS Error while waiting for request", e);
                     CloseListener();
                     Thread.Sleep(3000);
-                    ListenAtPort();
+                    // Stop also ends Accept with an exception; the port is bound again only while
+                    // the server is still meant to run.
+                    if (isRunning)
+                    {
+                        ListenAtPort();
+                    }
                 }
             }
 

@@ -22,6 +22,7 @@ namespace Lorralor.Tests.Link
     public class LinkTests : IDisposable
     {
         private readonly CommServerMFTCP server = new CommServerMFTCP(new FixedNetworkManager());
+        private readonly Thread serverThread;
 
         public LinkTests()
         {
@@ -29,7 +30,8 @@ namespace Lorralor.Tests.Link
             probe.Start();
             server.ServerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            new Thread(server.Start) { IsBackground = true }.Start();
+            serverThread = new Thread(server.Start) { IsBackground = true };
+            serverThread.Start();
             // Wait until the server listens; the probing connection is dropped by its thread.
             for (int i = 0; ; i++)
             {
@@ -172,6 +174,14 @@ namespace Lorralor.Tests.Link
             Assert.Equal(2, secondAnswers);
             first.Disconnect();
             second.Disconnect();
+        }
+
+        [Fact]
+        public void StopReleasesThePort()
+        {
+            server.Stop("test");
+            Assert.True(serverThread.Join(10000));
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", server.ServerPort));
         }
 
         private class FixedNetworkManager : INetworkManager
