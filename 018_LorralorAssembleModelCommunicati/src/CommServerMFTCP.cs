@@ -192,7 +192,12 @@ namespace Lorralor.Assemble.Model.Communication
                     MsgMfc.SendExceptionMessage(Schema, "SMS Error while waiting for request", e);
                     CloseListener();
                     Thread.Sleep(3000);
-                    ListenAtPort();
+                    // Stop also ends Accept with an exception; the port is bound again only while
+                    // the server is still meant to run.
+                    if (isRunning)
+                    {
+                        ListenAtPort();
+                    }
                 }
             }
 
@@ -601,7 +606,7 @@ namespace Lorralor.Assemble.Model.Communication
                         for (int j = 0; j < ml.Count; j++)
                         {
                             MessageItem curItem = (MessageItem)ml[j];
-                            curMyst.MessagePack.Enqueue(new MessageItem(curItem.ResultType, curItem.FBGuid, curItem.FBAddress, curItem.ConnectorID, curItem.ConnectorID, curItem.MessageID, curItem.MessageText, curItem.StackTrace));
+                            curMyst.MessagePack.Enqueue(new MessageItem(curItem.ResultType, curItem.FBGuid, curItem.FBAddress, curItem.ConnectorID, curItem.ConnectionID, curItem.MessageID, curItem.MessageText, curItem.StackTrace));
 
                         }
 
