@@ -14,6 +14,8 @@ public static class ConvertExt
 
 	public static byte[] FromBase64(string base64) => Convert.FromBase64String(base64);
 
+	public static double GetTotalSeconds(this TimeSpan span) => span.TotalSeconds;
+
 	/// <summary>
 	/// Hex digits with an optional "0x" prefix, e.g. "0x1A2B" or "1a2b".
 	/// </summary>

@@ -162,7 +162,7 @@ namespace Lorralor.Assemble.Model.Communication
         /// <summary>
         /// Keeps at most one entry per target. A match is taken out of its slot, the rest shift
         /// left, and the new item goes in the last used slot, so the count stays the same. With
-        /// checkTime, an incoming item whose ail() is lower than the queued one is dropped and the
+        /// checkTime, an incoming item whose GetTicks() is lower than the queued one is dropped and the
         /// queue is left unchanged.
         /// </summary>
         private void EnqueueMerged(ConfigItem item, long ticks, bool checkTime)
@@ -174,7 +174,7 @@ namespace Lorralor.Assemble.Model.Communication
             {
                 if (this.IsSameTarget((ConfigItem)this.ItemArray[iPeek], item))
                 {
-                    if (checkTime && this.ItemArray[iPeek].ail() > item.ail())
+                    if (checkTime && this.ItemArray[iPeek].GetTicks() > item.GetTicks())
                     {
                         LogMfc.Debug("FBGuid: " + item.FBGuid + ", Address: " + (object)item.FBAddress + ", ConnectorID: " + (object)item.ConnectorID + ", Property: " + (object)item.Property + " -> is not at right time and will be discarded.");
                         return;

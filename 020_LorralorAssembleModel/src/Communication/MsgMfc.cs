@@ -1,9 +1,7 @@
 using System;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;
 
 namespace Lorralor.Assemble.Model.Communication
@@ -15,7 +13,7 @@ namespace Lorralor.Assemble.Model.Communication
     /// sender, and null, stands for GlobalsMfc.Schema. Without a schema the message only goes to
     /// the debug log.
     /// </summary>
-    public static class MsgMfc
+    public static partial class MsgMfc
     {
         /// <summary>
         /// While false, messages are dropped (e.g. while the designer writes many values).
@@ -102,6 +100,11 @@ namespace Lorralor.Assemble.Model.Communication
             SendExceptionMessage(port, "ComputeResult " + (port?.Name ?? string.Empty), exception);
         }
 
+        /// <summary>
+        /// The schema of a module or interface sender (MsgMfc.Interfaces.cs).
+        /// </summary>
+        static partial void SchemaOfInterfaceSender(object sender, ref SchemaMfc schema);
+
         public static MessageItem SendResult(object sender, ResultInfo result)
         {
             return SendResult(sender, result, false, true);
@@ -125,11 +128,8 @@ namespace Lorralor.Assemble.Model.Communication
                     conId = connector.ConID;
                     sender = connector.Port;
                     break;
-                case AnyModulMfc modul:
-                    schema = modul.Schema;
-                    break;
-                case CommunicationInterface communicationInterface:
-                    schema = communicationInterface.Schema;
+                default:
+                    SchemaOfInterfaceSender(sender, ref schema);
                     break;
             }
             switch (sender)

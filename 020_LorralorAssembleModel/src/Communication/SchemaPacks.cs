@@ -64,18 +64,19 @@ namespace Lorralor.Assemble.Model.Communication
 			{
 				// With a function block, both visualization packs are bound to the schema's
 				// control system guid and the block's guid.
-				OfflineVisualizationPack = new DataPack(allowDups: true, 20, _schema.ControlSystemGuid, _fb.Guid);
-				OnlineVisualizationPack = new DataPack(allowDups: true, 20, _schema.ControlSystemGuid, _fb.Guid);
+				OfflineVisualizationPack = new DataPack(pLatestValueOnly: true, 20, _schema.ControlSystemGuid, _fb.Guid);
+				OnlineVisualizationPack = new DataPack(pLatestValueOnly: true, 20, _schema.ControlSystemGuid, _fb.Guid);
 			}
 			else
 			{
-				OfflineVisualizationPack = new DataPack(allowDups: true);
-				OnlineVisualizationPack = new DataPack(allowDups: true);
+				OfflineVisualizationPack = new DataPack(pLatestValueOnly: true);
+				OnlineVisualizationPack = new DataPack(pLatestValueOnly: true);
 			}
-			// History is the only data pack that drops duplicates and may not shrink.
-			OnlineHistoryPack = new DataPack(allowDups: false);
+			// History is the only data pack that keeps every value, not only the latest per point,
+			// and may not shrink.
+			OnlineHistoryPack = new DataPack(pLatestValueOnly: false);
 			OnlineHistoryPack.AllowShrink = false;
-			RemoteDataPack = new DataPack(allowDups: true);
+			RemoteDataPack = new DataPack(pLatestValueOnly: true);
 		}
 
 		/// <summary>

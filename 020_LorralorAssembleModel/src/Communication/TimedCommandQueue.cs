@@ -90,6 +90,12 @@ namespace Lorralor.Assemble.Model.Communication
             }
         }
 
+        /// <summary>
+        /// When the worker last went through its loop; the runtime restarts a queue (or the
+        /// schema) whose worker has not come by for too long.
+        /// </summary>
+        public DateTime LastCommandTime = DateTime.Now;
+
         public void SetName(string name)
         {
             _QueueName = "CommandQueue_" + name;
@@ -207,6 +213,7 @@ namespace Lorralor.Assemble.Model.Communication
             MsgMfc.SendTraceMessage(_schema, _QueueName + ": ThreadAlive Start");
             while (_isRunning)
             {
+                LastCommandTime = DateTime.Now;
                 if (Trace)
                 {
                     MsgMfc.SendTraceMessage(_schema, _QueueName + ": ThreadAlive " + _reloadMS.ToString());

@@ -705,8 +705,14 @@ namespace Lorralor.Assemble.Model.Connect
                 }
                 this.SinkFBAddress = (ushort)serializer.DeSerializeCount(stream);
                 this.SinkPortConID = (byte)stream.ReadByte();
-                PortBaseMfc portBaseByAddress = fBById2.FindFBAddress(this.sourceFBAddress);
-                PortBaseMfc portBaseByAddress2 = fBById.FindFBAddress(this.sinkFBAddress);
+                PortBaseMfc portBaseByAddress = fBById2 != null ? fBById2.FindFBAddress(this.sourceFBAddress) : null;
+                PortBaseMfc portBaseByAddress2 = fBById != null ? fBById.FindFBAddress(this.sinkFBAddress) : null;
+                // An end whose block or port is not in the schema cannot be attached. The entry
+                // has been read completely, so the caller can leave it out and go on loading.
+                if (portBaseByAddress == null || portBaseByAddress2 == null)
+                {
+                    throw new InvalidDataException("PortConnection end not found: " + this.SourceFBGuid + "/" + this.sourceFBAddress.ToString() + " -> " + sourceFBGuid + "/" + this.sinkFBAddress.ToString());
+                }
                 this.Source = portBaseByAddress.FindConnector(this.sourcePortConID);
                 if (this.Source == null)
                 {

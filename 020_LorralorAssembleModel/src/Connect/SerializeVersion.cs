@@ -30,6 +30,8 @@ namespace Lorralor.Assemble.Model.Connect
         V532,
         V533,
         V534,
-        V540
+        V540,
+        V503,
+        V504
     }
 }

@@ -346,7 +346,7 @@ namespace Lorralor.Assemble.Model.Ports
                     port.ConnectorList.Add(pcAlarm);
                     // Subscriptions are made only on first activation, so repeated Activate calls
                     // do not add handlers twice.
-                    port.EnterPassivePortMonitor(OnPortConfigChanged);
+                    port.AddConfigChangedFbHandler(OnPortConfigChanged);
                     pcSource.ValueTypeChanged += new RssEventHandler(OnSourceValueTypeChanged);
                 }
                 if (valueType == PortConnectorValueTypes.Number)
@@ -438,7 +438,7 @@ namespace Lorralor.Assemble.Model.Ports
                     // The handler is removed by a new delegate of the same method and target,
                     // which matches the one added in Activate.
                     pcSource.ValueTypeChanged -= new RssEventHandler(OnSourceValueTypeChanged);
-                    port.ExitPassivePortMonitor(OnPortConfigChanged);
+                    port.RemoveConfigChangedFbHandler(OnPortConfigChanged);
                     port.ConnectorList.Remove(pcAlarm);
                     port.ConnectorList.Remove(pcQuit);
                     activated = false;

@@ -3,9 +3,7 @@ using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Modules;
-using Lorralor.Assemble.XmlSchema;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Formulas;
 
 namespace Lorralor.Assemble.Model.Ports
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using DateTimeExtensions;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Communication.Bacnet;

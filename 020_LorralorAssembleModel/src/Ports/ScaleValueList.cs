@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lorralor.Assemble.Model.Base;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.Model.Communication.Channel;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Assemble.Model.Ports.Logic;
-using Lorralor.Assemble.Model.Profile;
 using Lorralor.Assemble.Model.Serializer;
 
 

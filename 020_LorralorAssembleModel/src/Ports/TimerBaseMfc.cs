@@ -137,25 +137,25 @@ namespace Lorralor.Assemble.Model.Ports
             dOnValue = Input.Max;
 
             //Init am Einschaltgeraet Connectors
-            onTimeMin = new PortConnector(orgStatus, (Byte)Connectors.OnTimeMin, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 1, 2147483647));
+            onTimeMin = new PortConnector(orgStatus, (Byte)Connectors.OnTimeMin, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 1, 2147483647));
             onTimeMin.Send2Flash = true;
             onTimeMin.AlternateValueTypes = new PortConnectorValueTypes[] { PortConnectorValueTypes.Number };
-            onTimeMax = new PortConnector(orgStatus, (Byte)Connectors.OnTimeMax, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 1, 2147483647));
+            onTimeMax = new PortConnector(orgStatus, (Byte)Connectors.OnTimeMax, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 1, 2147483647));
             onTimeMax.Send2Flash = true;
             onTimeMax.AlternateValueTypes = new PortConnectorValueTypes[] { PortConnectorValueTypes.Number };
-            offTimeMin = new PortConnector(orgStatus, (Byte)Connectors.OffTimeMin, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 1, 2147483647));
+            offTimeMin = new PortConnector(orgStatus, (Byte)Connectors.OffTimeMin, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 1, 2147483647));
             offTimeMin.Send2Flash = true;
             offTimeMin.AlternateValueTypes = new PortConnectorValueTypes[] { PortConnectorValueTypes.Number };
-            offTimeMax = new PortConnector(orgStatus, (Byte)Connectors.OffTimeMax, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 1, 2147483647));
+            offTimeMax = new PortConnector(orgStatus, (Byte)Connectors.OffTimeMax, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 1, 2147483647));
             offTimeMax.Send2Flash = true;
             offTimeMax.AlternateValueTypes = new PortConnectorValueTypes[] { PortConnectorValueTypes.Number };
-            nachlaufzeit = new PortConnector(orgStatus, (Byte)Connectors.Nachlaufzeit, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 1, 2147483647));
+            nachlaufzeit = new PortConnector(orgStatus, (Byte)Connectors.Nachlaufzeit, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 1, 2147483647));
             nachlaufzeit.Send2Flash = true;
             nachlaufzeit.AlternateValueTypes = new PortConnectorValueTypes[] { PortConnectorValueTypes.Number };
-            verzoegerung = new PortConnector(orgStatus, (Byte)Connectors.Verzoegerung, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 1, 2147483647));
+            verzoegerung = new PortConnector(orgStatus, (Byte)Connectors.Verzoegerung, false, false, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 1, 2147483647));
             verzoegerung.Send2Flash = true;
             verzoegerung.AlternateValueTypes = new PortConnectorValueTypes[] { PortConnectorValueTypes.Number };
-            laufzeit = new PortConnector(orgStatus, (Byte)Connectors.Laufzeit, false, true, new PortConnectorValues(PortConnectorValueTypes.SignedInt, PortConnectorValueTypes.SignedInt, 0, 2147483647));
+            laufzeit = new PortConnector(orgStatus, (Byte)Connectors.Laufzeit, false, true, new PortConnectorValues(PortConnectorValueTypes.SignedInt, 0, 0, 2147483647));
             laufzeit.Send2Flash = true;
             reset = new PortConnector(orgStatus, (Byte)Connectors.Reset, false, false, PortConnectorValueTypes.OnOff);
             reset.CanChangeLimits = false;

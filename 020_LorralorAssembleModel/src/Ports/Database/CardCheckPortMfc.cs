@@ -37,19 +37,19 @@ namespace Lorralor.Assemble.Model.Ports.Database
 		public CardCheckPortMfc(FunctionBlockMfc fb, ushort iFBAddress)
 			: base(fb, iFBAddress, PortTypes.CardCheck)
 		{
-			Current = new PortConnector(this, 1, hasError: false, isModifiable: true, PortConnectorValueTypes.EquiState);
+			Current = new PortConnector(this, 1, bIsInput: false, bIsOutput: true, PortConnectorValueTypes.EquiState);
 			// Default release delay in seconds, limited to 0 to 9000 with fixed limits; the timer
 			// multiplies it by 1000.
-			_defaultValue = new PortConnector(this, 13, hasError: false, isModifiable: false, new PortConnectorValues(PortConnectorValueTypes.mu16Value, 2, 0.0, 9000.0));
+			_defaultValue = new PortConnector(this, 13, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.mu16Value, 2, 0.0, 9000.0));
 			_defaultValue.Send2Flash = true;
 			_defaultValue.CanChangeLimits = false;
-			_resultCardNr = new PortConnector(this, 14, hasError: true, isModifiable: false, PortConnectorValueTypes.Int32Value);
-			_validationStopSession = new PortConnector(this, 15, hasError: false, isModifiable: true, PortConnectorValueTypes.EquiState);
+			_resultCardNr = new PortConnector(this, 14, bIsInput: true, bIsOutput: false, PortConnectorValueTypes.Int32Value);
+			_validationStopSession = new PortConnector(this, 15, bIsInput: false, bIsOutput: true, PortConnectorValueTypes.EquiState);
 			// Range starts at -1 so "no device" can be expressed; ConnectorValueChanged also falls
 			// back to -1 when unset.
-			_deviceId = new PortConnector(this, 16, hasError: false, isModifiable: false, new PortConnectorValues(PortConnectorValueTypes.mu16Value, 0, -1.0, 32767.0));
+			_deviceId = new PortConnector(this, 16, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.mu16Value, 0, -1.0, 32767.0));
 			_deviceId.Send2Flash = true;
-			_typeCheck = new PortConnector(this, 17, hasError: false, isModifiable: false, new PortConnectorValues(PortConnectorValueTypes.mu16Value, 0, 0.0, 3.0));
+			_typeCheck = new PortConnector(this, 17, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.mu16Value, 0, 0.0, 3.0));
 			_typeCheck.Send2Flash = true;
 			// Initial interval is 1 second unless a delay above 0 is set; SchemaStarted and
 			// ResetDefaultValueTimer restart it with the configured value anyway.

@@ -109,36 +109,36 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 		private void Initialize()
 		{
 			base.CanChangeConfig = false;
-			Current = new PortConnector(this, 1, data: true, control: true, new PortConnectorValues(PortConnectorValueTypes.Number, 1, -50.0, 200.0));
+			Current = new PortConnector(this, 1, bIsInput: true, bIsOutput: true, new PortConnectorValues(PortConnectorValueTypes.Number, 1, -50.0, 200.0));
 			Current.AlternateValueTypes = new PortConnectorValueTypes[1] { PortConnectorValueTypes.Number };
 			Current.CanChangeLimits = true;
 			Current.SignalUnchangedValues = true;
 			Current.AllowManySinkConnections = false;
 			Current.SinkConnectionListRequired = true;
 			Current.IsImportantForLogic = true;
-			RunTime = new PortConnector(this, 11, data: false, control: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 99999.0));
+			RunTime = new PortConnector(this, 11, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 99999.0));
 			RunTime.Send2Flash = true;
 			RunTime.CanChangeLimits = false;
-			WaitTime = new PortConnector(this, 12, data: false, control: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 999.0));
+			WaitTime = new PortConnector(this, 12, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 999.0));
 			WaitTime.Send2Flash = true;
 			WaitTime.CanChangeLimits = false;
-			FlushTime = new PortConnector(this, 13, data: false, control: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 999.0));
+			FlushTime = new PortConnector(this, 13, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 999.0));
 			FlushTime.Send2Flash = true;
 			FlushTime.CanChangeLimits = false;
-			SwitchTime = new PortConnector(this, 14, data: false, control: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 9999.0));
+			SwitchTime = new PortConnector(this, 14, bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0.0, 9999.0));
 			SwitchTime.Send2Flash = true;
 			SwitchTime.CanChangeLimits = false;
-			Selected = new PortConnector(this, 16, data: false, control: true, new PortConnectorValues(PortConnectorValueTypes.Number, 0.0, Current.SinkConnectionsCount));
+			Selected = new PortConnector(this, 16, bIsInput: false, bIsOutput: true, new PortConnectorValues(PortConnectorValueTypes.Number, 0.0, Current.SinkConnectionsCount));
 			Selected.CanChangeLimits = false;
-			Waiting = new PortConnector(this, 17, data: false, control: true, PortConnectorValueTypes.OnOff);
+			Waiting = new PortConnector(this, 17, bIsInput: false, bIsOutput: true, PortConnectorValueTypes.OnOff);
 			Waiting.CanChangeLimits = false;
-			Flushing = new PortConnector(this, 18, data: false, control: true, PortConnectorValueTypes.OnOff);
+			Flushing = new PortConnector(this, 18, bIsInput: false, bIsOutput: true, PortConnectorValueTypes.OnOff);
 			Flushing.CanChangeLimits = false;
-			OnLimit = new PortConnector(this, 19, data: false, control: false, PortConnectorValueTypes.Number);
+			OnLimit = new PortConnector(this, 19, bIsInput: false, bIsOutput: false, PortConnectorValueTypes.Number);
 			OnLimit.AlternateValueTypes = new PortConnectorValueTypes[1] { PortConnectorValueTypes.Number };
 			OnLimit.Value = 0.0;
 			OnLimit.Send2Flash = true;
-			OffLimit = new PortConnector(this, 20, data: false, control: false, PortConnectorValueTypes.Number);
+			OffLimit = new PortConnector(this, 20, bIsInput: false, bIsOutput: false, PortConnectorValueTypes.Number);
 			OffLimit.AlternateValueTypes = new PortConnectorValueTypes[1] { PortConnectorValueTypes.Number };
 			OffLimit.Value = 0.0;
 			OffLimit.Send2Flash = true;
@@ -206,7 +206,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
 		private PortConnector CreateRequestConnector(int index)
 		{
-			return new PortConnector(this, (byte)(32 + index), data: true, control: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, -50.0, 200.0))
+			return new PortConnector(this, (byte)(32 + index), bIsInput: true, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, -50.0, 200.0))
 			{
 				CanChangeLimits = true,
 				IsImportantForLogic = true
@@ -215,12 +215,12 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
 		private PortConnector CreateActiveConnector(int index)
 		{
-			return new PortConnector(this, (byte)(48 + index), data: false, control: true, PortConnectorValueTypes.OnOff);
+			return new PortConnector(this, (byte)(48 + index), bIsInput: false, bIsOutput: true, PortConnectorValueTypes.OnOff);
 		}
 
 		private PortConnector CreateMaxTempConnector(int index)
 		{
-			return new PortConnector(this, (byte)(64 + index), data: false, control: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, -50.0, 200.0))
+			return new PortConnector(this, (byte)(64 + index), bIsInput: false, bIsOutput: false, new PortConnectorValues(PortConnectorValueTypes.Number, 0, -50.0, 200.0))
 			{
 				CanChangeLimits = true,
 				Send2Flash = true
@@ -229,7 +229,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
 		private PortConnector CreateDeactivateConnector(int index)
 		{
-			return new PortConnector(this, (byte)(80 + index), data: false, control: false, PortConnectorValueTypes.OnOff)
+			return new PortConnector(this, (byte)(80 + index), bIsInput: false, bIsOutput: false, PortConnectorValueTypes.OnOff)
 			{
 				Send2Flash = true,
 				Value = 0.0
