@@ -83,7 +83,7 @@ namespace Lorralor.Assemble.Model.Connect
 
 		public UIElement ConnectorToolTip
 		{
-            get { return connToolTip; }
+            get { return (UIElement)connToolTip; }
             set
             {
                 connToolTip = value;
@@ -97,7 +97,8 @@ namespace Lorralor.Assemble.Model.Connect
 		//-------------------------------------------------------------------------
 		byte order;
 		PortConnector conn;
-		UIElement connToolTip;
+		// Held as object, so the runtime loads this class where WPF is missing (Mono).
+		object connToolTip;
 		public byte Order { get { return order; } }
 		public PortConnector Connector { get { return conn; } }
 

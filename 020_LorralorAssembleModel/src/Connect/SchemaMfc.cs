@@ -110,9 +110,15 @@ namespace Lorralor.Assemble.Model.Connect
         public ushort NextInterfaceId = 1;
 
         /// <summary>
-        /// Shared colour of the output connectors in the designer.
+        /// Shared colour of the output connectors in the designer. Held as object, so the
+        /// runtime loads this class where WPF is missing (Mono).
         /// </summary>
-        public Brush ConnectorOutputBrush;
+        public Brush ConnectorOutputBrush
+        {
+            get { return (Brush)connectorOutputBrush; }
+            set { connectorOutputBrush = value; }
+        }
+        private object connectorOutputBrush;
 
         /// <summary>
         /// Set on controller images that run as production test.
