@@ -128,5 +128,21 @@ namespace Lorralor.Tests.Model
             connection.ConvertValue();
             Assert.Equal(20d, sink.Value1.Value.Value);
         }
+
+        [Fact]
+        public void ConnectionToAnUnknownBlockIsLeftOutWhenLoading()
+        {
+            var schema = new SchemaMfc(new LogicPortFactory());
+            FunctionBlockMfc fb = schema.FunctionBlock;
+            var source = new ComputePortMfc(fb, 1);
+            var sink = new ComputePortMfc(fb, 2);
+            var connection = new PortConnectionMfc(fb, source.Current, sink.Value1, new PortConnectionValues());
+            connection.SinkFBGuid = Guid.NewGuid().ToString();
+
+            SchemaMfc loaded = Reload(schema);
+            Assert.NotNull(loaded.FunctionBlock.FindFBAddress(1));
+            Assert.NotNull(loaded.FunctionBlock.FindFBAddress(2));
+            Assert.Equal(0, loaded.FunctionBlock.PortConnectionList.Connections.Count);
+        }
     }
 }

@@ -8,7 +8,7 @@ using System.Windows.Threading;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.Model.Common.Processor;
+using static Lorralor.Assemble.Model.Common.Processor;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Helpers;
 using Lorralor.Assemble.Model.Modules;

@@ -7,7 +7,7 @@ namespace LANRERO.Runtime.Simulator
 	using Lorralor.Assemble.Model.Connect;
 	using Lorralor.Assemble.Model.Communication;
 	using Lorralor.Assemble.Model.Common;
-	using Lorralor.Assemble.Model.Common.Processor;
+	using static Lorralor.Assemble.Model.Common.Processor;
 	using Lorralor.Assemble.Model.Ports;
 	using Lorralor.Assemble.Model.Compatibility;
 	using Lorralor.Assemble.Model.Points;
