@@ -137,6 +137,12 @@ public enum SystemMessageId
 	S4303 = DataRepairedByCRC,
 	SchemaStops = SchemaStopping,
 	SchemaReload = SchemaRestarting,
+	SchemaStopped = Stopped,
+	LoadSchemaFailed = LoadConfigPackError,
+	/// <summary>
+	/// A message that is only its text.
+	/// </summary>
+	sngString = None,
 	/// <summary>
 	/// The link's names (MySocketThread, ProcessDataClientBase) for the messages above.
 	/// </summary>

@@ -85,7 +85,9 @@ namespace Lorralor.Assemble.Model.Compatibility
 
         private static string systemDiskId()
         {
-            string root = Path.GetPathRoot(Environment.SystemDirectory).TrimEnd('\\');
+            // Off Windows there is no system directory (Mono gives ""); the system disk there holds "/".
+            string systemDirectory = Environment.SystemDirectory;
+            string root = Path.GetPathRoot(systemDirectory.Length > 0 ? systemDirectory : "/").TrimEnd('\\');
             using (ManagementObjectSearcher search = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_LogicalDisk.DeviceID='" + root + "'} WHERE ResultClass=Win32_DiskPartition"))
             {
                 foreach (ManagementObject partition in search.Get())
@@ -95,7 +97,9 @@ namespace Lorralor.Assemble.Model.Compatibility
                     {
                         foreach (ManagementObject disk in search2.Get())
                         {
-                            return disk["SerialNumber"].ToString();
+                            // A disk without a serial number gives null.
+                            if (disk["SerialNumber"] != null)
+                                return disk["SerialNumber"].ToString();
                         }
                     }
                 }

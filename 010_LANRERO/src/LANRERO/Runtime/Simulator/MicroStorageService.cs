@@ -3,21 +3,15 @@ using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Threading;
-using Lorralor.Assemble.ViewModel.Monitor;
 using Lorralor.Core.Logging;
 using System.Timers;
 using log4net;
 using Lorralor.Assemble.ViewModel.Common;
-using Lorralor.Assemble.Model.Monitor;
 using Lorralor.Assemble.Model.Database;
-using Lorralor.Assemble.Model.Statistic;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.ViewModel.Scheduler;
 using Lorralor.Assemble.Model.Scheduler;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.ViewModel.Mobile;
-using Lorralor.Assemble.ViewModel.Tracing;
 using System.IO.Ports;
 using LANRERO.Runtime.Simulator.Properties;
 
@@ -147,7 +141,7 @@ namespace LANRERO.Runtime.Simulator
                 {
                     Config.Configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 
-                    var SystemConnection1 = Config.Configuration.ConnectionStrings.ConnectionStrings["Lorralor.Assemble.MicroStorageService.Properties.Settings.SystemConnection"].ConnectionString;
+                    var SystemConnection1 = Config.Configuration.ConnectionStrings.ConnectionStrings["LANRERO.Runtime.Simulator.Properties.Settings.SystemConnection"].ConnectionString;
                     var trace1 = System.Convert.ToBoolean(Config.GetApplicationConfig("Trace"));
                     var serverHostname1 = Config.GetApplicationConfig("ServerHostname");
                     var emailSendHour1 = System.Convert.ToInt32(Config.GetApplicationConfig("EmailSendHour"));
@@ -173,9 +167,9 @@ namespace LANRERO.Runtime.Simulator
 
                     try
                     {
-                        // Both intervals get the same value. Convert.ToUInt32 throws on a negative
+                        // Both intervals get the same value. uint.Parse throws on a missing, negative
                         // or non-numeric value, which triggers the fallback of 1.
-                        ConstMfc.ClientRequestInterval = ConstMfc.OnlineVisualInterval = System.Convert.ToUInt32(Config.GetApplicationConfig("ServerPollingInterval"));
+                        ConstMfc.ClientRequestInterval = ConstMfc.OnlineVisualInterval = uint.Parse(Config.GetApplicationConfig("ServerPollingInterval"));
                     }
                     catch (Exception)
                     {
@@ -205,6 +199,8 @@ namespace LANRERO.Runtime.Simulator
                 FlashMfc.FirmwareDirectoryName = FlashMfc.VolumeName + @"\Firmware";
                 FlashMfc.StatDirectoryName = FlashMfc.VolumeName + @"\Statistic";
                 FlashMfc.MsgDirectoryName = FlashMfc.VolumeName + @"\Messages";
+                FlashMfc.CertificateDirectoryName = FlashMfc.VolumeName + @"\Certificates";
+                FlashMfc.InitializeFlash();
 
 
                 // Written to the current directory, which is the program folder after the call
@@ -226,12 +222,12 @@ namespace LANRERO.Runtime.Simulator
                     Framework.IsActivated = false;
                 }
                 // The edition is fixed here, so the switch below always takes the Neureus branch.
-                edition = MicroStorageMode.Neureus;
+                edition = MicroStorageMode.NereusEdition;
 
                 var bStarted = false;
                 switch (edition)
                 {
-                    case MicroStorageMode.Neureus:
+                    case MicroStorageMode.NereusEdition:
                         Log.Debug("Licensed Type: Runtime Simulator");
                         bStarted = StartNeureusEdition(bStarted);
                         break;

@@ -11,6 +11,7 @@ namespace LANRERO.Runtime.Simulator
 	using Lorralor.Assemble.Model.Ports;
 	using Lorralor.Assemble.Model.Compatibility;
 	using Lorralor.Assemble.Model.Points;
+	using Futus = Lorralor.Assemble.Model.Communication.Torvonix;
 
 	/// <summary>
 	/// Owns the lifecycle of the global schema: loading from flash with a backup fallback,
@@ -217,6 +218,11 @@ namespace LANRERO.Runtime.Simulator
             if (!LicenseKey.IsValid())
 			{
 				LogMfc.Debug("OnStart error -12: Service is not activated!");
+				// The received schema is dropped and refused, so the worker may take the next one.
+				NewSchema = null;
+				NewSchemaRSS = null;
+				IsLoadingNewSchema = false;
+				Framework.Server.SendLoadAnswer(false);
 				return;
 			}
 
@@ -596,7 +602,7 @@ namespace LANRERO.Runtime.Simulator
 				((ProcessDataOnline) Framework.PDC).SetGlobalSchema(GlobalsMfc.Schema);
 			}
 
-			Framework.Client.Schema = GlobalsMfc.Schema;
+			Framework.Client.SetSchema(GlobalsMfc.Schema);
 		}
 	}
 }

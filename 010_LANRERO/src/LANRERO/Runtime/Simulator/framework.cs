@@ -52,6 +52,39 @@ namespace LANRERO.Runtime.Simulator
             }
         }
 
+        /// <summary>
+        /// Starts the runtime for the service: the TCP server for the designer on its own thread, the online
+        /// client and the worker thread; then waits until a schema runs, loaded from the flash or received from
+        /// the designer. Server and Client are set before the wait, which uses both.
+        /// </summary>
+        public static bool Start(IProcessDataClient pdc, MicroStorageService service)
+        {
+            PDC = pdc;
+            _service = service;
+            NetworkManager = new WindowsNetworkManager();
+
+            Server = new CommServerMFTCP(NetworkManager);
+            Server.SchemaLoadedFunction = Server_SchemaLoadedFunction;
+            Server.FirmwareLoadedFunction = Server_FirmwareLoadedFunction;
+            Server.ConfigLoadedFunction = Server_ConfigLoadedFunction;
+            Server.IsLicenseActiveFunction = Server_IsLicenseActiveFunction;
+            Server.NetworkConfigChanged += Server_NetworkConfigChanged;
+            Server.TimeConfigChanged += Server_TimeConfigChanged;
+            Server.LicenseKeyChanged += Server_LicenseKeyChanged;
+            ServerThread = new Thread(Server.Start);
+            ServerThread.Start();
+
+            Client = new CommClientMfc(pdc, NetworkManager);
+            Client.ConfigLoadedFunction = Client_ConfigLoadedFunction;
+            Client.SendStatisticAtRestart = SendStatisticAtRestart;
+
+            IsRunning = true;
+            StartWorkerThread();
+
+            WaitForSchemaOrLoad();
+            return true;
+        }
+
         public static void StartWorkerThread()
         {
             ThreadStart threadStart = new ThreadStart(DoWork);
@@ -527,6 +560,8 @@ namespace LANRERO.Runtime.Simulator
                 ServerThread.Abort();
                 Thread.Sleep(5000);
             }
+            // A thread runs once: the server starts again on a new one.
+            ServerThread = new Thread(Server.Start);
             ServerThread.Start();
         }
 
