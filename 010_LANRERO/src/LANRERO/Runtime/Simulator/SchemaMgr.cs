@@ -92,7 +92,7 @@ namespace LANRERO.Runtime.Simulator
 				try
 				{
 					// A failed version file write is ignored and start continues.
-					File.WriteAllText(FlashMfc.SchemaDirectoryName + "\\version", GlobalsMfc.Schema.LoadedVersionNumber.ToString());
+					File.WriteAllText(FlashMfc.SchemaDirectoryName + "version", GlobalsMfc.Schema.LoadedVersionNumber.ToString());
 				}
 				catch (Exception)
 				{
