@@ -422,6 +422,14 @@ namespace Lorralor.Assemble.Model.Connect
 
 		#region Eigenschaften
 		/// <summary>
+		/// Name for traces and lists: the port's name and the connector ID, e.g. "Pump:1".
+		/// </summary>
+		public string Name
+		{
+			get { return (Port == null ? string.Empty : Port.Name) + ":" + ConID.ToString(); }
+		}
+
+		/// <summary>
 		/// Gets/Sets AutoConnectName.
 		/// </summary>
 		public string AutoConnectName

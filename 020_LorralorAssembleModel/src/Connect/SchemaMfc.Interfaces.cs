@@ -155,6 +155,12 @@ namespace Lorralor.Assemble.Model.Connect
             modbusSlave.Start(this);
         }
 
+        partial void OnSendBusSlaveValue(int registerId, PortConnector connector)
+        {
+            if (modbusSlave != null)
+                modbusSlave.SendValue(registerId, connector);
+        }
+
         partial void StartInterfaces()
         {
             foreach (AnyModulMfc modul in ModulesMfc.Values)

@@ -110,6 +110,13 @@ namespace Lorralor.Assemble.Model.Connect
         public ushort NextInterfaceId = 1;
 
         /// <summary>
+        /// Where values sent by other controllers (network) and by a Modbus master (bus slave)
+        /// arrive.
+        /// </summary>
+        public readonly NetRcvPortList NetRcvPorts = new NetRcvPortList();
+        public readonly BusSlaveRcvPortList BusSlaveRcvPorts = new BusSlaveRcvPortList();
+
+        /// <summary>
         /// Shared colour of the output connectors in the designer. Held as object, so the
         /// runtime loads this class where WPF is missing (Mono).
         /// </summary>
@@ -146,6 +153,16 @@ namespace Lorralor.Assemble.Model.Connect
         partial void DisposeInterfaces();
         partial void SetInterfacesSerializeCompatiblity(SerializeVersion version);
         partial void OnReorderInputPorts();
+        partial void OnSendBusSlaveValue(int registerId, PortConnector connector);
+
+        /// <summary>
+        /// Hands a bus slave send port's value to the Modbus slave, which answers the master's
+        /// reads of that register with it.
+        /// </summary>
+        public void SendBusSlaveValue(int registerId, PortConnector connector)
+        {
+            OnSendBusSlaveValue(registerId, connector);
+        }
 
         public FunctionBlockMfc FunctionBlock
         {

@@ -25,6 +25,7 @@ namespace Lorralor.Assemble.Model.Modules
         Frequency = 14,
         MODBUS_SERIAL_SPEED = 15,
         CommunicationPLC_Port_Timeoutres = 16,
-        CommunicationPLC_Port_Timeoutrese = 17
+        CommunicationPLC_Port_Timeoutrese = 17,
+        UDPServerPort = 18
     }
 }

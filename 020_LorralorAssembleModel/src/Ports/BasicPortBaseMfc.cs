@@ -729,6 +729,20 @@ namespace Lorralor.Assemble.Model.Ports
                 return false;
         }
 
+        /// <summary>
+        /// Writes one connector of the port (a channel of a bus device), gated like SetPortValue().
+        /// </summary>
+        public bool SetPortValue(PortConnector connector)
+        {
+            if (FreigabeErr == false || IsNotAvailable || FunctionBlock.FreigabeExt == false || _isReading)
+                return false;
+            ResultInfo ri = new SetValueCommand(this, connector).Execute();
+            if (ri.CanContinue)
+                SetValueOkTicks = DateTime.Now.Ticks;
+            CheckResult(ri);
+            return ri.CanContinue;
+        }
+
         public virtual bool GetPortConfig()
         {
             if (FreigabeEIC == false)

@@ -151,7 +151,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
 
             // The alarm is switched on only while the schema runs, and off again in
             // SchemaStopping.
-            _alarmBase.Activate();
+            _alarmBase.Activate(Current.ValueType);
 
         }
 

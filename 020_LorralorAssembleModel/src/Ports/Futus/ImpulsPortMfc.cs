@@ -159,7 +159,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
                 // As a fast output, Current accepts any value from 0 to int.MaxValue, Total
                 // becomes an output, the alarm is off and Reset is exposed. In any other mode
                 // Reset is taken out of the list.
-                Current.SetValueTypeOrLimits(PortConnectorValueTypes.Number, 0d, int.MaxValue, 0); //VR1.3.1 v3.1.5
+                Current.SetValueTypeOrLimits(PortConnectorValueTypes.Number, 0d, int.MaxValue, 0, true); //VR1.3.1 v3.1.5
                 Total.IsOutput = true;
                 _alarmBase.Deactivate();
                 DisableKalibri();

@@ -297,14 +297,14 @@ namespace Lorralor.Assemble.Model.Ports.Futus
                 PortMonitorExit();
             }
             // Runs after the monitor is released, outside the locked section.
-            _absBase.eau();
+            _absBase.Activate();
         }
 
         public override void SchemaStopping()
         {
             base.SchemaStopping();
             Stop("Schema stopping");
-            _absBase.eav();
+            _absBase.Deactivate();
         }
 
         private void CreateMaxMoveNearArea()

@@ -3,7 +3,6 @@ namespace Lorralor.Assemble.Model.Ports.Futus
     using System;
     using System.IO;
     using Common;
-    using CVSSerive.Core;
     using Lorralor.Assemble.Model.Communication;
     using Lorralor.Assemble.Model.Connect;
     using Lorralor.Assemble.Model.Modules;
@@ -290,16 +289,16 @@ namespace Lorralor.Assemble.Model.Ports.Futus
                 PortMonitorExit();
             }
 
-            this._alarmBase.ebi();
-            _absBase.eau();
+            this._alarmBase.Activate(Current.ValueType);
+            _absBase.Activate();
         }
 
         public override void SchemaStopping()
         {
             base.SchemaStopping();
             Interrupt(ck.yj(-1314873707));
-            _alarmBase.ebj();
-            _absBase.eav();
+            _alarmBase.Deactivate();
+            _absBase.Deactivate();
         }
 
         private void CreateMaxMoveNearArea()

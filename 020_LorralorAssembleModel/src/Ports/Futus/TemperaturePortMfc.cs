@@ -3,6 +3,7 @@ using System.IO;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
+using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Assemble.Model.Serializer;
 
 namespace Lorralor.Assemble.Model.Ports.Futus
@@ -14,7 +15,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
     /// offset. An alarm watches Current while the schema runs. Ports built on the function block
     /// get their module later (SetModul).
     /// </summary>
-    public class TemperaturePortMfc : BasicPortBaseMfc, ITimedGetValue, ISerializeMfc, IAlarmBaseMfc, IInterruptMfc
+    public class TemperaturePortMfc : BasicPortBaseMfc, ITimedGetValue, ISerializeMfc, IAlarmBaseMfc, IInterruptMfc, IModbusPortConfig
     {
         public enum Connectors : byte
         {
@@ -29,6 +30,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         public PortConnector Kalibri;
 
         private PortConnector _interruptActive;
+        private readonly ModbusPortConfig _modbusConfig = new ModbusPortConfig();
 
         const byte serVersion = 1;
 
@@ -80,6 +82,14 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         public PortConnector InterruptActive
         {
             get { return _interruptActive; }
+        }
+
+        /// <summary>
+        /// The register of the pin where the module is read through Modbus (PLC couplers).
+        /// </summary>
+        public ModbusPortConfig ModbusConfig
+        {
+            get { return _modbusConfig; }
         }
 
         public object GetAlarmBase()
