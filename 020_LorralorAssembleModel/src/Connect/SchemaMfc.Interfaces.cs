@@ -161,13 +161,21 @@ namespace Lorralor.Assemble.Model.Connect
                 modbusSlave.SendValue(registerId, connector);
         }
 
-        partial void StartInterfaces()
+        /// <summary>
+        /// The modules get their COM port before the ports are initialized, so a port's first
+        /// configuration and value go to the device.
+        /// </summary>
+        partial void InitializeModules()
         {
             foreach (AnyModulMfc modul in ModulesMfc.Values)
             {
                 if (ComPorts.Exists(c => c.ConnectInfo != null && modul.ConnectionObject != null && c.ConnectInfo.ID == modul.ConnectionObject.ID))
                     modul.Initialize();
             }
+        }
+
+        partial void StartInterfaces()
+        {
             foreach (CommunicationInterface communicationInterface in Interfaces.Values)
             {
                 if (communicationInterface.IsActive)

@@ -148,6 +148,7 @@ namespace Lorralor.Assemble.Model.Connect
         partial void InitializeInterfaces();
         partial void SerializeInterfaces(SerializeMfc serializer, Stream stream);
         partial void DeSerializeInterfaces(SerializeMfc serializer, Stream stream);
+        partial void InitializeModules();
         partial void StartInterfaces();
         partial void StopInterfaces();
         partial void DisposeInterfaces();
@@ -239,6 +240,7 @@ namespace Lorralor.Assemble.Model.Connect
                 isRunning = true;
                 CommandQueue.Start();
                 functionBlock.ForEachPort(port => port.SchemaStarted());
+                InitializeModules();
                 functionBlock.ForEachPort(port =>
                 {
                     port.InitializePort();

@@ -86,15 +86,17 @@ namespace Lorralor.Assemble.Model.Ports
             // are misread.
             if (serializer.COPYMODE == false)
             {
+                // A port not yet assigned to a module stores the ID that no module has
+                // (address and interface UInt16.MaxValue), as version 1 rebuilds it.
                 if (_serV > 1)
                 {
-                    stream.Write(serializer.SerializeUlong(Modul.ID));
+                    stream.Write(serializer.SerializeUlong(Modul == null ? UInt16.MaxValue * 100000ul + UInt16.MaxValue : Modul.ID));
                 }
                 else
                 {
                     // Version 1 stores only the 16-bit module address; DeSerialize rebuilds the
                     // module ID from it together with the port type's communication interface.
-                    ushort mid = (ushort)Modul.Address;
+                    ushort mid = Modul == null ? UInt16.MaxValue : (ushort)Modul.Address;
                     serializer.SerializeCount(stream, (UInt32)mid); // Nur zur Kompatibilität bis V3.12
                 }
             }
