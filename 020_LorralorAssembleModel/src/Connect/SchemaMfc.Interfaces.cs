@@ -155,13 +155,27 @@ namespace Lorralor.Assemble.Model.Connect
             modbusSlave.Start(this);
         }
 
-        partial void StartInterfaces()
+        partial void OnSendBusSlaveValue(int registerId, PortConnector connector)
+        {
+            if (modbusSlave != null)
+                modbusSlave.SendValue(registerId, connector);
+        }
+
+        /// <summary>
+        /// The modules get their COM port before the ports are initialized, so a port's first
+        /// configuration and value go to the device.
+        /// </summary>
+        partial void InitializeModules()
         {
             foreach (AnyModulMfc modul in ModulesMfc.Values)
             {
                 if (ComPorts.Exists(c => c.ConnectInfo != null && modul.ConnectionObject != null && c.ConnectInfo.ID == modul.ConnectionObject.ID))
                     modul.Initialize();
             }
+        }
+
+        partial void StartInterfaces()
+        {
             foreach (CommunicationInterface communicationInterface in Interfaces.Values)
             {
                 if (communicationInterface.IsActive)
