@@ -189,6 +189,18 @@ public enum InterfaceSettingIndex : byte
 	// Summary:
 	//     Communication Encrypted Class
 	TlsEncrypted = 22,
+	/// <summary>
+	/// Address of the device on its bus, e.g. the AMS Net ID of a Beckhoff coupler
+	/// </summary>
+	Address = 23,
+	/// <summary>
+	/// ADS index group of the Beckhoff outputs (Ausgänge)
+	/// </summary>
+	BeckhoffPortA = 24,
+	/// <summary>
+	/// ADS index group of the Beckhoff inputs (Eingänge)
+	/// </summary>
+	BeckhoffPortE = 25,
 	//
 	// Summary:
 	//     Do Test communication
