@@ -25,6 +25,13 @@ namespace Lorralor.Assemble.Model.Modules
         Frequency = 14,
         MODBUS_SERIAL_SPEED = 15,
         CommunicationPLC_Port_Timeoutres = 16,
-        CommunicationPLC_Port_Timeoutrese = 17
+        CommunicationPLC_Port_Timeoutrese = 17,
+        UDPServerPort = 18,
+        AXLFRS485_BAUDRATE = 19,
+        AXLFRS485_BITLENGTH = 20,
+        AXLFRS485_PARITY = 21,
+        AXLFRS485_STOPBITS = 22,
+        AXLFRTD_FILTER = 23,
+        AXLFRTD_LEITER = 24
     }
 }
