@@ -1,4 +1,3 @@
-using DebugTools;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Compatibility;

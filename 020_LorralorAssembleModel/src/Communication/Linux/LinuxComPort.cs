@@ -5,9 +5,7 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.FutusPort.Interfaces;
 using Lorralor.Assemble.Model.Ports;
-using Lorralor.Assemble.Model.Singleton;
 
 namespace Lorralor.Assemble.Model.Communication.Linux
 {

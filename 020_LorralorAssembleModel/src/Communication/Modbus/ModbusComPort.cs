@@ -5,16 +5,11 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Extensions;
-using Lorralor.Assemble.Model.Wires;
 using System.Timers;
 using Lorralor.Assemble.Model.Compatibility;
-using DateTimeExtensions;
 using System.Threading;
 using Lorralor.Assemble.Model.Communication.Interfaces;
-using Lorralor.Assemble.Model.Compatibility.Tasking;
-using OpcDA;
 using System.IO.Ports;
-using FutekCalcEngine;
 
 namespace Lorralor.Assemble.Model.Communication.Modbus
 {
@@ -158,7 +153,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 						// 502 is the standard Modbus TCP port. It is used only when the setting is
 						// absent.
 						int tcpPort = 502;
-						if (_connectInfo.Settings.ContainsKey(InterfaceSettingIndex.Port))
+						if (_connectInfo.Settings.ContainsKey((byte)InterfaceSettingIndex.Port))
 						{
 							tcpPort = _connectInfo.GetIntSetting(InterfaceSettingIndex.Port);
 						}
@@ -175,7 +170,7 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 						// Stop bits default to One when the setting is absent. If it is present,
 						// it must name a StopBits member, case-insensitive, or Enum.Parse throws
 						// and the connect counts as failed.
-						StopBits stopBits = ((!_connectInfo.Settings.ContainsKey(InterfaceSettingIndex.StopBits)) ? StopBits.One : ((StopBits)Enum.Parse(typeof(StopBits), _connectInfo.GetStringSetting(InterfaceSettingIndex.StopBits), ignoreCase: true)));
+						StopBits stopBits = ((!_connectInfo.Settings.ContainsKey((byte)InterfaceSettingIndex.StopBits)) ? StopBits.One : ((StopBits)Enum.Parse(typeof(StopBits), _connectInfo.GetStringSetting(InterfaceSettingIndex.StopBits), ignoreCase: true)));
 						int baudRate = _connectInfo.GetIntSetting(InterfaceSettingIndex.BaudRate, 9600);
 						// Parity has no default, so a missing or unparsable value throws and goes
 						// through ConnectFailed.

@@ -7,7 +7,6 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.PHOENIX;
 using Lorralor.Assemble.Model.Ports;
-using Lorralor.Assemble.Model.WAGO;
 
 namespace Lorralor.Assemble.Model.Communication.Phoenix
 {

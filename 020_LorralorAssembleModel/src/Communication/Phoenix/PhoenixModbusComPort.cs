@@ -12,7 +12,7 @@ using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.PHOENIX;
 using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Core.Logging;
-using Lorralor.Assemble.Model.Ports.Torvonix;
+using Lorralor.Assemble.Model.Ports.Futus;
 using Lorralor.Assemble.Model.Ports;
 
 namespace Lorralor.Assemble.Model.Communication.Phoenix

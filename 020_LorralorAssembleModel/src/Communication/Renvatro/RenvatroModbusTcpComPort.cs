@@ -49,7 +49,7 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
             _renvatroIP = _connectInfo.GetStringSetting(InterfaceSettingIndex.IP);
             // Default Modbus TCP port, used only when the settings contain no Port entry.
             int port = (502);
-            if ( ( _connectInfo.Settings.ContainsKey(InterfaceSettingIndex.Port)) == true )
+            if ( ( _connectInfo.Settings.ContainsKey((byte)InterfaceSettingIndex.Port)) == true )
             {
                 port = _connectInfo.GetIntSetting(InterfaceSettingIndex.Port, int.MinValue);
             }

@@ -8,12 +8,9 @@ using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Communication.Linux;
 using Lorralor.Assemble.Model.Communication.Modbus;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Interfaces;
-using Lorralor.Assemble.Model.LibV01;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;
-using Lorralor.Assemble.Model.Ports.Torvonix;
-using Lorralor.Assemble.Model.Wm;
+using Lorralor.Assemble.Model.Ports.Futus;
 using Lorralor.Assemble.Model.Compatibility; /*VmcIncludes // do not remove this line it will be replaced by the program */
 using System.IO.Ports; /*VmcIncludes // do not remove this line it will be replaced by the program */
 using static Lorralor.Assemble.Model.Communication.Modbus.ConnectModbusRTU; /*VmcIncludes // do not remove this line it will be replaced by the program */

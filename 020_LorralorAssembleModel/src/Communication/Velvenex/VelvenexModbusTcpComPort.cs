@@ -40,7 +40,7 @@ namespace Lorralor.Assemble.Model.Communication.Velvenex
             _ip = _connectInfo.GetStringSetting(InterfaceSettingIndex.IP);
             int port = 502;
             // Port 502 is used unless a Port setting exists; the setting then replaces it.
-            if (_connectInfo.Settings.ContainsKey(InterfaceSettingIndex.Port)) port = _connectInfo.GetIntSetting(InterfaceSettingIndex.Port, Int32.MinValue); // IP:502
+            if (_connectInfo.Settings.ContainsKey((byte)InterfaceSettingIndex.Port)) port = _connectInfo.GetIntSetting(InterfaceSettingIndex.Port, Int32.MinValue); // IP:502
             p = _ip + ":" + port.ToString();
             _modbus = new ConnectModbusTCP(ConnectInfo, _ip, port, _sendTimeout, _receiveTimeout);
 

@@ -2,7 +2,9 @@ namespace Lorralor.Assemble.Model.Ports.Futus
 {
     public enum AnalogPortType : byte
     {
-        None, Eingang_010V, Ausgang_010V, Eingang_420MA, Eingang_Stroemung, Eingang_Impuls, Eingang_PWM, Ausgang_PWM, Ausgang_420MA
+        None, Eingang_010V, Ausgang_010V, Eingang_420MA, Eingang_Stroemung, Eingang_Impuls, Eingang_PWM, Ausgang_PWM, Ausgang_420MA,
+        // Futus Modbus modules
+        Voltage10V, Current20mA, Current10V, Resistance2000, Resistance3000, DI, DI2
     }
 
     public enum CpuPIDPortModes : byte
@@ -33,7 +35,9 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         /// <summary>
         /// Sensor types from Ni100 onward start at 50 and leave a gap after Thermo.
         /// </summary>
-        Ni100 = 50, Ni120, Ni1000T60250, Ni1000T50150, Ni1000T60250LS, Ni1000T50150LS, Pt100, Pt200, Pt500, Pt1000T200850 = 59
+        Ni100 = 50, Ni120, Ni1000T60250, Ni1000T50150, Ni1000T60250LS, Ni1000T50150LS, Pt100, Pt200, Pt500, Pt1000T200850 = 59,
+        // Futus Modbus modules
+        Temperature, Temperature3000, Temperature4_20000, VoltageValve, Current4_20mA
     }
 
     public enum PID010VPortType : byte
@@ -65,6 +69,8 @@ namespace Lorralor.Assemble.Model.Ports.Futus
         /// <summary>
         /// This run repeats the MixingPortType values from 50 through 59.
         /// </summary>
-        Ni100 = 50, Ni120, Ni1000T60250, Ni1000T50150, Ni1000T60250LS, Ni1000T50150LS, Pt100, Pt200, Pt500, Pt1000T200850
+        Ni100 = 50, Ni120, Ni1000T60250, Ni1000T50150, Ni1000T60250LS, Ni1000T50150LS, Pt100, Pt200, Pt500, Pt1000T200850,
+        // Futus Modbus modules
+        Resistance, Temperatur3000R, DI, Custom, Current4_20000R, WmzLiter
     }
 }
