@@ -1,3 +1,4 @@
+using SnmpSharpNet;
 using Lorralor.Assemble.Model.Common;
 
 namespace Lorralor.Assemble.Model.Communication.Snmp

@@ -1,3 +1,4 @@
+using SnmpSharpNet;
 namespace Lorralor.Assemble.Model.Communication.Snmp
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+using SnmpSharpNet;
 using System;
 
 namespace Lorralor.Assemble.Model.Communication.Snmp
