@@ -3,7 +3,6 @@ using Opc.Ua.Client;
 using System;
 using System.Collections.Generic;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.Communication.Opc;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Ports.Extensions;
 

@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using System.Resources;
 using System.IO;
 using System.Threading;
-using Lorralor.Assemble.Model.Communication.Opc;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Ports.Extensions;
