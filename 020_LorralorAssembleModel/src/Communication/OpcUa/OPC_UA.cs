@@ -468,12 +468,12 @@ namespace Lorralor.Assemble.Model.Communication.OpcUa
                             if (Opc.Ua.StatusCode.IsBad(readValueResults[j].StatusCode))
                             {
                                 builtInType = BuiltInType.StatusCode;
-                                string displayValue = Utils.Format("{0}", readValueResults[j].StatusCode);
+                                string displayValue = Opc.Ua.Utils.Format("{0}", readValueResults[j].StatusCode);
                             }
                             else
                             {
                                 builtInType = Opc.Ua.TypeInfo.Construct(readValueResults[j].Value).BuiltInType;
-                                string displayValue = Utils.Format("{0}", readValueResults[j].Value);
+                                string displayValue = Opc.Ua.Utils.Format("{0}", readValueResults[j].Value);
                             }
                         }
                         else
@@ -483,17 +483,17 @@ namespace Lorralor.Assemble.Model.Communication.OpcUa
                                 continue;
                             }
 
-                            string referenceText = Utils.Format("{0}", references[j - atributesToReadCount]);
+                            string referenceText = Opc.Ua.Utils.Format("{0}", references[j - atributesToReadCount]);
 
                             if (Opc.Ua.StatusCode.IsBad(readValueResults[j].StatusCode))
                             {
                                 builtInType = BuiltInType.Null;
-                                string displayValue = Utils.Format("{0}", readValueResults[j].StatusCode);
+                                string displayValue = Opc.Ua.Utils.Format("{0}", readValueResults[j].StatusCode);
                             }
                             else
                             {
                                 builtInType = Opc.Ua.TypeInfo.Construct(readValueResults[j].Value).BuiltInType;
-                                string displayValue = Utils.Format("{0}", readValueResults[j].Value);
+                                string displayValue = Opc.Ua.Utils.Format("{0}", readValueResults[j].Value);
                             }
                         }
 
