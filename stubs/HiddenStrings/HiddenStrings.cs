@@ -64,3 +64,12 @@ public static class CipherKey
 {
     public const string Phrase = "[CipherKey.Phrase]";
 }
+
+public static class cb
+{
+    public static string xi() => "[cb.xi]";
+
+    public static string xj() => "[cb.xj]";
+
+    public static string gqw() => "[cb.gqw]";
+}

@@ -1,4 +1,5 @@
 using Lorralor.Assemble.Model.Compatibility;
+using Lorralor.Assemble.Model.Connect;
 using System;
 using System.IO.Ports;
 using System.Text;

@@ -357,7 +357,7 @@ namespace Lorralor.Assemble.Model.Communication.SMI
                         // value stops it.
                         if (connector.Value.HasValueGT0)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.Start, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.MoveUp, connector.Value.Value);
                         }
                         else
                         {
@@ -367,7 +367,7 @@ namespace Lorralor.Assemble.Model.Communication.SMI
                     case VLConnectorId_SmiPort.ActBw:   //11
                         if (connector.Value.HasValueGT0)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.StartMinus, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.MoveDown, connector.Value.Value);
                         }
                         else
                         {
@@ -381,7 +381,7 @@ namespace Lorralor.Assemble.Model.Communication.SMI
                         {
                             if (oPort.PSteps2Move.Value.HasValueGT0)
                             {
-                                _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.MoveFW, oPort.PSteps2Move.Value.Value);
+                                _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.StepUp, oPort.PSteps2Move.Value.Value);
                             }
                         }
                         break;
@@ -390,7 +390,7 @@ namespace Lorralor.Assemble.Model.Communication.SMI
                         {
                             if (oPort.PSteps2Move.Value.HasValueGT0)
                             {
-                                _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.MoveBW, oPort.PSteps2Move.Value.Value);
+                                _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.StepDown, oPort.PSteps2Move.Value.Value);
                             }
                         }
                         break;
@@ -399,19 +399,19 @@ namespace Lorralor.Assemble.Model.Communication.SMI
                     case VLConnectorId_SmiPort.MoveToTeach: // 16
                         if (connector.Value.HasValue)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.MoveToTeach, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.ToPos1, connector.Value.Value);
                         }
                         break;
                     case VLConnectorId_SmiPort.MoveToSoll: // 17
                         if (connector.Value.HasValue)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.MoveToSoll, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.Position, connector.Value.Value);
                         }
                         break;
                     case VLConnectorId_SmiPort.RotationTo: // 20
                         if (connector.Value.HasValue)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.RotationTo, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.Rotation, connector.Value.Value);
                         }
                         break;
                     // Unlike RotationTeachRight, the left teach is sent only for values greater
@@ -419,20 +419,20 @@ namespace Lorralor.Assemble.Model.Communication.SMI
                     case VLConnectorId_SmiPort.RotationTeachLeft: // 18
                         if (connector.Value.HasValueGT0)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.RotationTeachLeft, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.SetPos1, connector.Value.Value);
                         }
 
                         break;
                     case VLConnectorId_SmiPort.RotationTeachRight: // 21
                         if (connector.Value.HasValue)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.RotationTeachRight, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.SetPos2, connector.Value.Value);
                         }
                         break;
                     case VLConnectorId_SmiPort.Cycle: // 19
                         if (connector.Value.HasValueGT0)
                         {
-                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.Cycle, connector.Value.Value);
+                            _oSmiProc.Action(port.MAddress, SmiProcessor.SmiMotorActions.ToPos2, connector.Value.Value);
                         }
                         break;
                 }
