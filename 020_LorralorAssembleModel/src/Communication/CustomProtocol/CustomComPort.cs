@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
-using Lorralor.Assemble.Model.Process;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Communication.Interfaces;

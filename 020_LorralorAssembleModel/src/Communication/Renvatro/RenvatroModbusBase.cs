@@ -99,7 +99,7 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
         /// </summary>
         public override void CreateIndexes(CommunicationInterface interf)
         {
-            AnyModulMfc[] modulList = interf.Schema.ModulesMfc.Values.Where(mm => mm.CommunicationInterface == MfcInterface).OrderBy(m => m.ComAdr).ToArray();
+            AnyModulMfc[] modulList = interf.Schema.ModulesMfc.Values.Where(mm => mm.ConnectionObject == interf).OrderBy(m => m.Address).ToArray();
             for (int i = 0; i < modulList.Length; i++)
             {
                 AnyModulMfc v = modulList[i];

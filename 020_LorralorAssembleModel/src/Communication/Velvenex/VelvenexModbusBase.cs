@@ -94,7 +94,7 @@ namespace Lorralor.Assemble.Model.Communication.Velvenex
             // Only modules on this interface are counted. The array is indexed by Address, so
             // addresses must stay below 256 or the write throws.
             AnyModulMfc[] sortedModuls = interf.Schema.ModulesMfc.Values
-                                               .Where(m => m.Interface == interf)
+                                               .Where(m => m.ConnectionObject == interf)
                                                .OrderBy(m => m.Address).ToArray();
 
             for (int i = 0; i < sortedModuls.Length; i++)

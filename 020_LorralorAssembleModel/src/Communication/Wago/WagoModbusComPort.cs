@@ -16,6 +16,7 @@ using Lorralor.Assemble.Model.Communication.Modbus;
 using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Communication.Dali;
 using Lorralor.Assemble.Model.Communication.MBus;
+using Lorralor.Assemble.Model.Communication.Phoenix;
 using Lorralor.Assemble.Model.Ports.Wago;
 using Lorralor.Assemble.Model.WAGO.Dali;
 using MbxRcvMessage = Wago.DaliConfiguration.Communication.MbxRcvMessage;
@@ -48,7 +49,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
         /// </summary>
         private Dictionary<byte, byte[]> mbusFragments = new Dictionary<byte, byte[]>();
         public WagoModbusComPort() {
-            ConnectionType = ConnectionTypes.TCP;
+            ConnectionType = Modbus.ConnectionTypes.TCP;
             DisconnectAtTimeout = false;
             ConnectModbusTCP mc = _modbus as ConnectModbusTCP;
             if(mc != null) {
