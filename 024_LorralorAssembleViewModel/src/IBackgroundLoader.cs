@@ -1,7 +1,3 @@
-using Lorralor.Database;
-using Lorralor.Assemble.Model.Functionblocks;
-using Lorralor.Assemble.Model.Connection;
-using Lorralor.Assemble.Model.Log;
 using System.Windows;
 
 namespace Lorralor.Assemble.ViewModel

@@ -26,7 +26,7 @@ namespace Lorralor.Assemble.ViewModel
 		//
 		//   askPath:
 		//     The ask path.
-		void Save(SchemaRss schema, bool askPath);
+		void Save(SchemaRss schema, bool askPath = false);
 
 		/// <summary>
 		/// Writes schema bytes that are already serialized under a name, with no SchemaRss instance

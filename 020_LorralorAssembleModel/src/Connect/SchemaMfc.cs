@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Windows.Media;
@@ -108,6 +109,15 @@ namespace Lorralor.Assemble.Model.Connect
         public bool IsHeaderOnlyMF;
 
         public ushort NextInterfaceId = 1;
+
+        /// <summary>
+        /// The plugins of the schema's plugin ports: the DLLs by file name, their loaded
+        /// assemblies, and the plugin objects by name with the DLL each comes from.
+        /// </summary>
+        public Dictionary<string, byte[]> PluginDllDict = new Dictionary<string, byte[]>();
+        public Dictionary<string, System.Reflection.Assembly> PluginAssemblyDict = new Dictionary<string, System.Reflection.Assembly>();
+        public Dictionary<string, object> PluginObjectDict = new Dictionary<string, object>();
+        public Dictionary<string, string> PluginObject2DllDict = new Dictionary<string, string>();
 
         /// <summary>
         /// Shared colour of the output connectors in the designer. Held as object, so the
@@ -447,7 +457,8 @@ namespace Lorralor.Assemble.Model.Connect
             stream.Write(serializer.SerializeUint(MessageRepeatInterval));
             stream.Write(serializer.SerializeByteArray(Points));
             SerializeInterfaces(serializer, stream);
-            functionBlock.Serialize(serializer, stream);
+            // Through the interface, so a designer block (FunctionBlockRss) adds its own data.
+            serializer.Serialize(stream, functionBlock);
         }
 
         /// <summary>
@@ -478,7 +489,7 @@ namespace Lorralor.Assemble.Model.Connect
                     return;
                 DeSerializeInterfaces(serializer, stream);
                 DeserializedModules();
-                functionBlock.DeSerialize(serializer, stream);
+                serializer.DeSerialize(stream, functionBlock);
                 ApplyVirtualConnections();
             }
             finally

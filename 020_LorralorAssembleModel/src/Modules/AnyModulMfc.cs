@@ -199,6 +199,15 @@ namespace Lorralor.Assemble.Model.Modules
         #endregion
 
         /// <summary>
+        /// The module group of the module's series (series number times ten, e.g. 600 for series
+        /// 60).
+        /// </summary>
+        public ushort ModuleGroup
+        {
+            get { return (ushort)((ushort)HWSerie * 10); }
+        }
+
+        /// <summary>
         /// Liefert die ID
         /// </summary>
         public ulong ID

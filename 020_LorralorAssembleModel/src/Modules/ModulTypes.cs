@@ -253,6 +253,20 @@ namespace Lorralor.Assemble.Model.Modules
         Renvatro4PWMOutput = 10005,
         Renvatro16Temperature = 10009,
         Renvatro8Relay = 10011,
-        Renvatro4AnalogIO = 10019
+        Renvatro4AnalogIO = 10019,
+
+        /// <summary>
+        /// Module kinds the designer's project conversion and hardware assignment name (none is
+        /// NotDefined).
+        /// </summary>
+        NotDefined = 0, BERT = 40001, BERTblack = 40002, SRC = 40003, Bert = BERT, Bert_BiDirectional = 40005,
+        ComSplit = 40006, DynamicComSplit = 40007, DynamicInOut = 40008, COLOR_DISPLAY = 40009,
+        MODBUS_MASTER_RTU = 40010, MODBUS_SLAVE_RTU = 40011, PRESENCE_SENSOR = 40012,
+        PRESENCE_SENSOR_COFLUENT = 40013, PERIPHERAL = 40014, PERIPHERAL_OPTIONAL = 40015,
+        IMPULSE_INPUT = 40016, LIGHTSENSOR = 40017, SENSORUNIT = 40018, SENSORUNIT_CO2 = 40019,
+        DUAL_SENSOR = 40020, SENSOR_EIB = 40021, SENSOR_ANALOG = 40022, BACNET_SENSOR = 40023,
+        CO2_SENSOR = 40024, CO2_SENSOR_24 = 40025, CO2_SENSOR_WITH_RELAY = 40026, TEMPERATURE_SENSOR_24 = 40027,
+        MODUL_CPU_RSS08 = 40028, MODUL_CPU_RSS60 = 40029, MODUL_CPU_ECOCIP_500 = 40030,
+        MODUL_CPU_ECOCIP_510 = 40031, MODUL_CPU_ECOCIP_530 = 40032, MODUL_GENERIC_MFC = 40033
     }
 }

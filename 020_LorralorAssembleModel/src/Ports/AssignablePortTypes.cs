@@ -48,6 +48,19 @@ namespace Lorralor.Assemble.Model.Ports
         SMI = 1099511627776,
         Nayax = 2199023255552,
         OCPP = 4398046511104,
-        MQTT = 8796093022208
+        MQTT = 8796093022208,
+
+        /// <summary>
+        /// The pin kinds the designer's hardware assignment asks for (BasicPortBase.IsAssignableTo).
+        /// </summary>
+        Sensor_NTC = 1uL << 14, Resistor_1 = 1uL << 15, Resistor_2 = 1uL << 16, Resistor_3 = 1uL << 17,
+        Resistor_6 = 1uL << 18, Resistor_7 = 1uL << 19, Resistor_8 = 1uL << 26, Humitidy = 1uL << 27,
+        Pressure = 1uL << 28, Temperature_NTC_UNI_V = 1uL << 29, Bus_UART = 1uL << 44, Bus_Slave = 1uL << 45,
+        ActivateSensor = 1uL << 46, SpecificData = 1uL << 47, HART_Data_1 = 1uL << 48,
+        HART_CalData_1 = 1uL << 49, HART_CMD_CA = 1uL << 50, HART_CMD_CB = 1uL << 51, HART_CMD_CC = 1uL << 52,
+        HART_CMD_CD = 1uL << 53, HART_CMD_E2 = 1uL << 54, UART_Sensor = 1uL << 55, SPS_15V = 1uL << 56,
+        NTC_Activate = 1uL << 57, UART_Rx_Tx_Data = 1uL << 58, Zss_3 = 1uL << 59, Act_Rth_Nohart = 1uL << 60,
+        CAN_Receiver = 1uL << 61, CAN_Transmitter = 1uL << 62, CAN_Receive = 1uL << 63, Analog = AO010V,
+        Digital_Out = DO, Temperature = RTD, Bus_Master = Modbus
     }
 }

@@ -116,7 +116,20 @@ namespace Lorralor.Assemble.Model.Ports
         WagoThreePowerMeasure = 400,
         WagoDali = 401,
         WagoRBG = 402,
-        WagoBuildingExtensions = 499
+        WagoBuildingExtensions = 499,
         #endregion
+
+        /// <summary>
+        /// Pin kinds the designer's hardware assignment names (BasicPortBase.IsAssignableTo) and the
+        /// bus-load estimate counts.
+        /// </summary>
+        ANALOG_INPUT = 1000, ANALOG_INPUT2 = 1001, ANALOG_OUTPUT = 1002, REAL = 1003, INTEGER = 1004,
+        BINARY = 1005, PULSES = 1006, UPTR = 1007, RS485 = 1008, ZSS = 1009, SENSOR_NTC = 1010,
+        SENSOR_CLASSIC = 1011, EXTENSION_DEW_POINT = 1012, EXTENSION_PRESSURE = 1013, ACTIVATE_HART = 1014,
+        ACTIVATE_RTH_NOHART = 1015, NTC_ACTIVATE_RTH = 1016, HART_DATA = 1017, HART_CONFIG = 1018,
+        HART_CALDATA = 1019, HART_CALDATA_CONFIG = 1020, HART_CMD_CA_197 = 1021, HART_CMD_CB_198 = 1022,
+        HART_CMD_CC_199 = 1023, HART_CMD_CD_200 = 1024, HART_CMD_E2_227 = 1025, UART_SENSOR = 1026,
+        SPOWER = 1027, STRING_RX = 1028, STRING_TX = 1029, CAN = 1030, CANRX = 1031, CANTX = 1032,
+        PT_Output = 1033, PT_Group = 1034, PT_BcnetDevice = 1035, EnOcean = Enocean
     }
 }

@@ -55,9 +55,7 @@ namespace Lorralor.Assemble.ViewModel.Commands
                     // message otherwise receives the external code.
                     Log.Info(string.Format(Globals.GetResourceValue("GetAllModulesCommand_TypInfo"), address, fwversion));
 
-                    // The address is cut down to 16 bits before being widened back, so only its
-                    // low 16 bits reach the factory.
-                    Modul = ModulFactory.CreateModul(_Schema, (ulong)(ushort)address, externalcode, (ushort)65535, typeid.ToString());
+                    Modul = ModulFactory.CreateModul(_Schema, address, externalcode, (ushort)65535, typeid.ToString());
                     if (Modul != null)
                     {
                         Modul.FullFirmware = fwversion;

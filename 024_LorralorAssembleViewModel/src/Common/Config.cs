@@ -240,24 +240,25 @@ namespace Lorralor.Assemble.ViewModel.Common
         }
 
         /// <summary>
-        /// Starts as the default Color with every channel zero until assigned.
+        /// Starts as the default Color with every channel zero until assigned. The colours are
+        /// held as object, so Config also loads where WPF is missing.
         /// </summary>
-        private static Color _CommentColor;
+        private static object _CommentColor;
 
         public static Color CommentColor
         {
-            get { return _CommentColor; }
+            get { return _CommentColor != null ? (Color)_CommentColor : default(Color); }
             set
             {
                 _CommentColor = value;
             }
         }
 
-        private static Color _CommentTextColor;
+        private static object _CommentTextColor;
 
         public static Color CommentTextColor
         {
-            get { return _CommentTextColor; }
+            get { return _CommentTextColor != null ? (Color)_CommentTextColor : default(Color); }
             set
             {
                 _CommentTextColor = value;

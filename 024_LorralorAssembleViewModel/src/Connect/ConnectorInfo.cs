@@ -168,6 +168,8 @@ namespace Lorralor.Assemble.ViewModel.Connect
             byte version = (byte)stream.ReadByte();
             switch (version)
             {
+                // 0 marks the same layout written for the PreBig51..Big51 versions.
+                case 0:
                 case 1:
                     this.Id = serializer.DeSerializeULong(stream);
                     // The Guid travels as its text form and is parsed back here, so the stored

@@ -173,9 +173,9 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (CurrentVersion > 20)
             {//24
-                stream.WriteByte(MainColor.R);
-                stream.WriteByte(MainColor.G);
-                stream.WriteByte(MainColor.B);
+                stream.WriteByte(MainColorRgb[0]);
+                stream.WriteByte(MainColorRgb[1]);
+                stream.WriteByte(MainColorRgb[2]);
             }
 
             if (CurrentVersion > 22) //22 unnötig werden jetzt einfach übersprungen, aber noch einmal neu serialisiert
@@ -375,7 +375,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
                                 var rd = (byte)stream.ReadByte();
                                 var gn = (byte)stream.ReadByte();
                                 var bl = (byte)stream.ReadByte();
-                                MainColor = System.Windows.Media.Color.FromRgb(rd, gn, bl);
+                                MainColorRgb = new[] { rd, gn, bl };
                             }
                             catch (Exception)
                             {

@@ -570,9 +570,9 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
         private Block CreateTitle(string title)
         {
-            // The title takes the layout colour at 30 pt bold. The text comes from string.Format
-            // on the given format string with the title and DisplayName as arguments.
-            var result = new Paragraph() { Foreground = new SolidColorBrush(Globals.LayoutColor), FontWeight = System.Windows.FontWeights.Bold, FontSize = 30, Inlines = { string.Format("Text_0_of_1_", title, this.DisplayName) } };
+            // The title takes the layout colour at 30 pt bold. The text is the resource
+            // "Text_0_of_1_" with the title and DisplayName filled in.
+            var result = new Paragraph() { Foreground = new SolidColorBrush(Globals.LayoutColor), FontWeight = System.Windows.FontWeights.Bold, FontSize = 30, Inlines = { string.Format(Globals.GetResourceValue("Text_0_of_1_"), title, this.DisplayName) } };
             return result;
         }
 

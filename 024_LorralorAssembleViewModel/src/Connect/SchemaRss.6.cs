@@ -41,25 +41,6 @@ namespace Lorralor.Assemble.ViewModel.Connect
         }
 
         /// <summary>
-        /// Report title, bold at size 19, with no color set, so it inherits the document's
-        /// foreground. A null text becomes empty.
-        /// </summary>
-        private Block CreateTitle(string content)
-        {
-            Paragraph paragraph = new Paragraph
-            {
-                FontWeight = FontWeights.Bold,
-                FontSize = 19
-            };
-            if (string.IsNullOrEmpty(content))
-            {
-                content = string.Empty;
-            }
-            paragraph.Inlines.Add(content);
-            return paragraph;
-        }
-
-        /// <summary>
         /// Plain body text at size 14. A null text becomes empty.
         /// </summary>
         private Paragraph CreateTextParagraph(string content)
@@ -261,7 +242,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             {
                 Foreground = new SolidColorBrush(Globals.LayoutColor),
                 FontSize = 24,
-                Inlines = { string.Format("page_header_template", content, DisplayName) }
+                Inlines = { string.Format(Globals.GetResourceValue("page_header_template"), content, DisplayName) }
             };
         }
 
@@ -289,7 +270,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
                 Foreground = new SolidColorBrush(Globals.LayoutColor),
                 FontSize = 24
             };
-            paragraph.Inlines.Add(string.Format("bacnet_server_page_title_col",
+            paragraph.Inlines.Add(string.Format(Globals.GetResourceValue("bacnet_server_page_title_col"),
                 content, DisplayName, Globals.GetResourceValue("bacnet_server_page_column_colon_title"), index));
             return paragraph;
         }
@@ -520,8 +501,9 @@ namespace Lorralor.Assemble.ViewModel.Connect
         }
 
         /// <summary>
-        /// Removal path. For each target, the one-argument UpdateFromNN(version) call strips what
-        /// the target format lacks. Where a two-argument call comes first, it also adds the
+        /// Removal path. For each target, the one-argument UpdateFromNN(version) call, or above
+        /// UpdateFrom33 the RemoveNNFeatures step of SchemaRss.7 it stands for, strips what the
+        /// target format lacks. Where a two-argument call comes first, it also adds the
         /// features up to that target. An exception ends the remaining steps and is only logged, so
         /// the project can be left partly converted.
         /// </summary>
@@ -546,59 +528,59 @@ namespace Lorralor.Assemble.ViewModel.Connect
                         break;
                     case SerializeVersion.VERSION_31:
                         UpdateFrom31(version, SerializeVersion);
-                        UpdateFrom40(version);
+                        Remove36Features(version);
                         break;
                     case SerializeVersion.VERSION_32:
                         UpdateFrom32(version, SerializeVersion);
-                        UpdateFrom41(version);
+                        Remove35Features(version);
                         break;
                     case SerializeVersion.VERSION_33:
                         UpdateFrom33(version, SerializeVersion);
-                        UpdateFrom42(version);
+                        Remove34Features(version);
                         break;
                     case SerializeVersion.VERSION_40:
                         UpdateFrom40(version, SerializeVersion);
-                        UpdateFrom50(version);
+                        Remove33Features(version);
                         break;
                     case SerializeVersion.VERSION_41:
                         UpdateFrom41(version, SerializeVersion);
-                        UpdateFrom501(version);
+                        Remove32Features(version);
                         break;
                     case SerializeVersion.VERSION_42:
                         UpdateFrom42(version, SerializeVersion);
-                        UpdateFrom502(version);
+                        Remove31Features(version);
                         break;
                     case SerializeVersion.VERSION_50:
                         UpdateFrom50(version, SerializeVersion);
-                        UpdateFrom510(version);
+                        Remove30Features(version);
                         break;
                     case SerializeVersion.VERSION_501:
                         UpdateFrom501(version, SerializeVersion);
-                        UpdateFrom511(version);
+                        Remove29Features(version);
                         break;
                     case SerializeVersion.VERSION_502:
                         UpdateFrom502(version, SerializeVersion);
-                        UpdateFrom520(version);
+                        Remove28Features(version);
                         break;
                     case SerializeVersion.VERSION_510:
                         UpdateFrom510(version, SerializeVersion);
-                        UpdateFrom521(version);
+                        Remove27Features(version);
                         break;
                     case SerializeVersion.VERSION_511:
                         UpdateFrom511(version, SerializeVersion);
-                        UpdateFrom530(version);
+                        Remove26Features(version);
                         break;
                     case SerializeVersion.VERSION_520:
                         UpdateFrom520(version, SerializeVersion);
-                        UpdateFrom531(version);
+                        Remove25Features(version);
                         break;
                     case SerializeVersion.VERSION_521:
                         UpdateFrom521(version, SerializeVersion);
-                        UpdateFrom532(version);
+                        Remove24Features(version);
                         break;
                     case SerializeVersion.VERSION_530:
                         UpdateFrom530(version, SerializeVersion);
-                        UpdateFrom533(version);
+                        Remove23Features(version);
                         break;
                     // VERSION_531 is the only case here with no removal step; only features are
                     // added.
@@ -927,7 +909,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
         /// </summary>
         void UpdateFrom33(SerializeVersion version)
         {
-            UpdateFrom40(version);
+            Remove36Features(version);
 
             List<ModulBase> lstModuls = new List<ModulBase>();
             foreach (ModulBase modul in ModulesRss.Values)

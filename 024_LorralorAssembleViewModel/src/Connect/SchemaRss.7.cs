@@ -4,30 +4,11 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Points;
 using Lorralor.Assemble.ViewModel.Communication;
 using Lorralor.Assemble.ViewModel.Modules;
-using Lorralor.Assemble.ViewModel.BacNet;
 using bm = Lorralor.Assemble.Model.Modules;
-using cp = Lorralor.Assemble.Model.CloudPortal;
 using cs = Lorralor.Core.Services;
 using ci = Lorralor.Assemble.Model.Communication.Interfaces;
 using cit = Lorralor.Assemble.Model.Communication.Interfaces.CommunicationInterfaceTypes;
-using iec = Lorralor.Assemble.ViewModel.IEC61131;
-using p = Lorralor.Assemble.ViewModel.Project;
-using pb = Lorralor.Assemble.ViewModel.Point.BacNet;
-using pct = Lorralor.Assemble.ViewModel.Project.ParameterCollectionTypes;
 using vc = Lorralor.Assemble.ViewModel.Common;
-using vp = Lorralor.Assemble.ViewModel.Point;
-using ppc = Lorralor.Assemble.ViewModel.Project.ProjectParameterCommunication;
-using ppg = Lorralor.Assemble.ViewModel.Project.ProjectParameterGeneral;
-using ppm = Lorralor.Assemble.ViewModel.Project.ProjectParameterModules;
-using ppp = Lorralor.Assemble.ViewModel.Project.ProjectParameterPoint;
-using pps = Lorralor.Assemble.ViewModel.Project.ProjectParameterSPS;
-using psc = Lorralor.Assemble.ViewModel.Project.ProjectService;
-using pvd = Lorralor.Assemble.ViewModel.Project.ProjectValueDummy;
-using vsc = Lorralor.Assemble.ViewModel.Snmp;
-using vst = Lorralor.Assemble.ViewModel.Structure;
-using ll = Lorralor.Assemble.Model.Logical;
-using Lorralor.Assemble.ViewModel.Program;
-using Lorralor.Assemble.ViewModel.Variables;
 
 namespace Lorralor.Assemble.ViewModel.Connect
 {
@@ -172,7 +153,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
         private void Remove32Features(SerializeVersion e)
         {
-            Remove31Featues(e); 
+            Remove31Features(e); 
             int i;
 
             List<ModulBase> removeModules = new List<ModulBase>();
@@ -211,7 +192,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             FunctionBlock.Remove510Features(e);
         }
 
-        private void Remove31Featues(SerializeVersion e)
+        private void Remove31Features(SerializeVersion e)
         {
             // This step only chains downward and adds the function block counterpart.
             Remove30Features(e);

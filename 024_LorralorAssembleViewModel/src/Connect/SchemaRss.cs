@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Xml.Linq;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.ComProtocolls;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;

@@ -44,9 +44,8 @@ namespace Lorralor.Assemble.ViewModel.Ports
     {
       get
       {
-        // Being unassigned means holding the NoModule placeholder; a null module counts as
-        // assigned here.
-        if (this.Modul == FunctionBlock.Schema.NoModule)
+        // Being unassigned means holding the NoModule placeholder or no module at all.
+        if (this.Modul == null || this.Modul == FunctionBlock.Schema.NoModule)
         {
           return false;
         }

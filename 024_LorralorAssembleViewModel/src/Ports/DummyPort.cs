@@ -37,7 +37,7 @@ namespace Lorralor.Assemble.ViewModel.Ports
         {
             return string.Empty;
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new PortControl();
         }

@@ -4,15 +4,9 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
-using Lorralor.Assemble.ViewModel.Connect.Targets.Controls;
-using VL.Core.Collections;
-using VL.Core.Transactions;
 using Lorralor.Assemble.Model.Serializer;
-using Lorralor.Assemble.ViewModel.Controls.Dialogs;
 using Lorralor.Assemble.Model.Common;
 using System.IO;
-using Lorralor.Assemble.ViewModel.Controls;
-using Lorralor.Assemble.ViewModel.Controls.Designer.Connect;
 
 namespace Lorralor.Assemble.ViewModel.Ports
 {

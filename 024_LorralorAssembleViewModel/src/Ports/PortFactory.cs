@@ -69,11 +69,11 @@ namespace Lorralor.Assemble.ViewModel.Ports
             {
                 switch (mfcPort.PortType)
                 {
-                    case PortTypes.Function: return new FunctionBlockPort((FunctionBlockPortMfc)mfcPort);
-                    case PortTypes.MessageOut: return new MessagePort((MessagePortMfc)mfcPort);
+                    case PortTypes.FunctionBlock: return new FunctionBlockPort((FunctionBlockPortMfc)mfcPort);
+                    case PortTypes.Message: return new MessagePort((MessagePortMfc)mfcPort);
                     case PortTypes.MinMax: return new MinMaxPort((MinMaxPortMfc)mfcPort);
-                    case PortTypes.BooleanValue: return new BooleanPort((BooleanPortMfc)mfcPort);
-                    case PortTypes.Flipflop: return new FlipFlopPort((FlipFlopPortMfc)mfcPort);
+                    case PortTypes.Boolean: return new BooleanPort((BooleanPortMfc)mfcPort);
+                    case PortTypes.FlipFlop: return new FlipFlopPort((FlipFlopPortMfc)mfcPort);
                     case PortTypes.Compare: return new ComparePort((ComparePortMfc)mfcPort);
                     case PortTypes.Compute: return new ComputePort((ComputePortMfc)mfcPort);
                     case PortTypes.Calc: return new CalcPort((CalcPortMfc)mfcPort);
@@ -83,13 +83,13 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     case PortTypes.Delay: return new DelayPort((DelayPortMfc)mfcPort);
                     case PortTypes.Summary: return new SummaryPort((SummaryPortMfc)mfcPort);
                     case PortTypes.UpDownCounter: return new UpDownCounterPort((UpDownCounterPortMfc)mfcPort);
-                    case PortTypes.KwhCounter: return new KwhPort((KwhPortMfc)mfcPort);
-                    case PortTypes.ParameterValue: return new ParameterPort((ParameterPortMfc)mfcPort);
-                    case PortTypes.SystemInformation: return new SystemInfoPort((SystemInfoPortMfc)mfcPort);
+                    case PortTypes.Kwh: return new KwhPort((KwhPortMfc)mfcPort);
+                    case PortTypes.Parameter: return new ParameterPort((ParameterPortMfc)mfcPort);
+                    case PortTypes.SystemInfo: return new SystemInfoPort((SystemInfoPortMfc)mfcPort);
                     case PortTypes.NetRcv: return new NetRcvPort((NetRcvPortMfc)mfcPort);
                     case PortTypes.NetSnd: return new NetSndPort((NetSndPortMfc)mfcPort);
-                    case PortTypes.BusSlaveIn: return new BusSlaveRcvPort((BusSlaveRcvPortMfc)mfcPort);
-                    case PortTypes.BusSlaveOut: return new BusSlaveSndPort((BusSlaveSndPortMfc)mfcPort);
+                    case PortTypes.BusSlaveRcv: return new BusSlaveRcvPort((BusSlaveRcvPortMfc)mfcPort);
+                    case PortTypes.BusSlaveSnd: return new BusSlaveSndPort((BusSlaveSndPortMfc)mfcPort);
                     case PortTypes.Comment: return new CommentPort((CommentPortMfc)mfcPort);
                     case PortTypes.Switch: return new SwitchPort((SwitchPortMfc)mfcPort);
                     case PortTypes.Emsel: return new EmselPort((EmselPortMfc)mfcPort);
@@ -98,7 +98,7 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     case PortTypes.Sine: return new SinePort((SinePortMfc)mfcPort);
                     case PortTypes.Timer: return new TimerPort((TimerPortMfc)mfcPort);
                     case PortTypes.TimeRange: return new TimeRangePort((TimeRangePortMfc)mfcPort);
-                    case PortTypes.Heiz: return new HeatingPort((HeatingPortMfc)mfcPort);
+                    case PortTypes.Heating: return new HeatingPort((HeatingPortMfc)mfcPort);
                     case PortTypes.Heatlin: return new HeatlinPort((HeatlinPortMfc)mfcPort);
                     case PortTypes.Heatout: return new HeatoutPort((HeatoutPortMfc)mfcPort);
                     case PortTypes.History: return new HistoryPort((HistoryPortMfc)mfcPort);
@@ -107,8 +107,8 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     case PortTypes.Plugin: return new PluginPort((PluginPortMfc)mfcPort);
                     case PortTypes.Analog: return new AnalogPort((AnalogPortMfc)mfcPort);
                     case PortTypes.FastDI: return new FastDIPort((FastDIPortMfc)mfcPort);
-                    case PortTypes.Impulse: return new ImpulsPort((ImpulsPortMfc)mfcPort);
-                    case PortTypes.Wzlm: return new WmzPort((WmzPortMfc)mfcPort);
+                    case PortTypes.Impuls: return new ImpulsPort((ImpulsPortMfc)mfcPort);
+                    case PortTypes.Wmz: return new WmzPort((WmzPortMfc)mfcPort);
                     case PortTypes.RaumTA: return new RaumTAPort((RaumTAPortMfc)mfcPort);
                     case PortTypes.Phase: return new PhasePort((PhasePortMfc)mfcPort);
                     case PortTypes.TimePhase: return new TimePhasePort((TimePhasePortMfc)mfcPort);
@@ -117,21 +117,21 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     case PortTypes.Temperature: return new TemperaturePort((TemperaturePortMfc)mfcPort);
                     case PortTypes.TemperatureCustom: return new TemperaturePortCustom((TemperaturePortCustomMfc)mfcPort);
                     case PortTypes.Thermo: return new ThermoPort((ThermoPortMfc)mfcPort);
-                    case PortTypes.PID: return new CpuPIDPort((CpuPIDPortMfc)mfcPort);
-                    case PortTypes.PID_0_10V: return new CpuPID010VPort((CpuPID010VPortMfc)mfcPort);
-                    case PortTypes.PID_VM_0_10V: return new PID010VPort((PID010VPortMfc)mfcPort);
+                    case PortTypes.CpuPID: return new CpuPIDPort((CpuPIDPortMfc)mfcPort);
+                    case PortTypes.CpuPID010V: return new CpuPID010VPort((CpuPID010VPortMfc)mfcPort);
+                    case PortTypes.PID010V: return new PID010VPort((PID010VPortMfc)mfcPort);
                     case PortTypes.Mixing: return new MixingPort((MixingPortMfc)mfcPort);
                     case PortTypes.Mixing2: return new MixingPort2((MixingPort2Mfc)mfcPort);
                     case PortTypes.Valve: return new ValvePort((ValvePortMfc)mfcPort);
-                    case PortTypes.PIDComplete: return new PIDPort((PIDPortMfc)mfcPort);
+                    case PortTypes.PID: return new PIDPort((PIDPortMfc)mfcPort);
                     case PortTypes.Cascade: return new CascadePort((CascadePortMfc)mfcPort);
                     case PortTypes.Cascade2: return new Cascade2Port((Cascade2PortMfc)mfcPort);
                     case PortTypes.Priority: return new PriorityPort((PriorityPortMfc)mfcPort);
                     case PortTypes.Date: return new DatePort((DatePortMfc)mfcPort);
                     case PortTypes.MBus: return new MBusPort((MBusPortMfc)mfcPort);
                     case PortTypes.Modbus: return new ModbusPort((ModbusPortMfc)mfcPort);
-                    case PortTypes.RBG: return new RBGPort((RBGPortMfc)mfcPort);
-                    case PortTypes.Visiomodul: return new RoomiPort((RoomiPortMfc)mfcPort);
+                    case PortTypes.WagoRBG: return new RBGPort((RBGPortMfc)mfcPort);
+                    case PortTypes.Roomi: return new RoomiPort((RoomiPortMfc)mfcPort);
                     case PortTypes.Bacnet: return new BacnetPort((BacnetPortMfc)mfcPort);
                     case PortTypes.Codesys: return new CodesysPort((CodesysPortMfc)mfcPort);
                     case PortTypes.OpcXml: return new OpcXmlPort((OpcXmlPortMfc)mfcPort);
@@ -141,8 +141,8 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     // Only the view-model and model class names are crossed here (KnxOut builds
                     // KNXInPort, KnxIn builds KNXOutPort), so a change to either mapping must keep
                     // the model cast and the wrapper class in step.
-                    case PortTypes.KnxOut: return new KNXInPort((KNXInPortMfc)mfcPort);
-                    case PortTypes.KnxIn: return new KNXOutPort((KNXOutPortMfc)mfcPort);
+                    case PortTypes.KNXOut: return new KNXInPort((KNXInPortMfc)mfcPort);
+                    case PortTypes.KNXIn: return new KNXOutPort((KNXOutPortMfc)mfcPort);
                     case PortTypes.Enocean: return new EnoceanPort((EnoceanPortMfc)mfcPort);
                     case PortTypes.Bit: return new BitPort((BitPortMfc)mfcPort);
                     case PortTypes.Timetable: return new TimetablePort((TimetablePortMfc)mfcPort);
@@ -165,13 +165,13 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     case PortTypes.MQTTIO: return new MQTTIOPort((MQTTIOPortMfc)mfcPort);
                     case PortTypes.CustomProtocol: return new CustomProtocolPort((CustomProtocolPortMfc)mfcPort);
                     case PortTypes.Sms: return new SmsPort((SmsPortMfc)mfcPort);
-                    case PortTypes.RBGDali: return new DaliPort((DaliPortMfc)mfcPort);
-                    case PortTypes.ThreePowerMeasure: return new ThreePowerMeasurePort((ThreePowerMeasurePortMfc)mfcPort);
+                    case PortTypes.WagoDali: return new DaliPort((DaliPortMfc)mfcPort);
+                    case PortTypes.WagoThreePowerMeasure: return new ThreePowerMeasurePort((ThreePowerMeasurePortMfc)mfcPort);
                     case PortTypes.Jalousie: return new JalousiePort((JalousiePortMfc)mfcPort);
                     case PortTypes.Color: return new ColorPort((ColorPortMfc)mfcPort);
                     case PortTypes.Text: return new TextPort((TextPortMfc)mfcPort);
                     case PortTypes.Licht: return new LichtPort((LichtPortMfc)mfcPort);
-                    case PortTypes.SMI: return new SmiPort((SmiPortMfc)mfcPort);
+                    case PortTypes.Smi: return new SmiPort((SmiPortMfc)mfcPort);
                     case PortTypes.File: return new FilePort((FilePortMfc)mfcPort);
                     default:
                         // An unknown PortType is logged with its value and returns null, same as a
@@ -281,7 +281,7 @@ namespace Lorralor.Assemble.ViewModel.Ports
                         }
                     }
                     return new Futus.Controls.Basis.AnalogPort(port);
-                case PortTypes.Impulse:
+                case PortTypes.Impuls:
                     // On FUM070 only mode 6 is removed; Impulse, Wzlm and Temperature all apply
                     // this same single removal.
                     if (port.Modul != null && port.Modul.ModulType == ModulTypes.FUM070)
@@ -289,7 +289,7 @@ namespace Lorralor.Assemble.ViewModel.Ports
                         port.DesignerTypes.Remove(6);
                     }
                     return new Futus.Controls.Basis.ImpulsPort(port);
-                case PortTypes.Wzlm:
+                case PortTypes.Wmz:
                     if (port.Modul != null && port.Modul.ModulType == ModulTypes.FUM070)
                     {
                         port.DesignerTypes.Remove(6);

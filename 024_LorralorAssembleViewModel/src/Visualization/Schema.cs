@@ -182,9 +182,11 @@ namespace Lorralor.Assemble.ViewModel.Visualization
                   { Axis.MVArh, "MVArh" }
               };
 
-        public static SolidColorBrush IsFlashingBrush = new SolidColorBrush(Colors.Green);
-        public static SolidColorBrush IsNotFlashingBrush = new SolidColorBrush(Colors.Black);
-        public static SolidColorBrush IsChangedBrush = new SolidColorBrush(Colors.Orange);
+        // Made on first use and held as object, so the schema also loads where WPF is missing.
+        private static object isFlashingBrush, isNotFlashingBrush, isChangedBrush;
+        public static SolidColorBrush IsFlashingBrush => (SolidColorBrush)(isFlashingBrush ?? (isFlashingBrush = new SolidColorBrush(Colors.Green)));
+        public static SolidColorBrush IsNotFlashingBrush => (SolidColorBrush)(isNotFlashingBrush ?? (isNotFlashingBrush = new SolidColorBrush(Colors.Black)));
+        public static SolidColorBrush IsChangedBrush => (SolidColorBrush)(isChangedBrush ?? (isChangedBrush = new SolidColorBrush(Colors.Orange)));
 
         public Schema()
         {
@@ -1152,23 +1154,23 @@ namespace Lorralor.Assemble.ViewModel.Visualization
 
             switch (resultType)
             {
-                case ResultTypes.Information:
+                case ResultTypes.INFO:
                     Log.Info("DEBUG MESSAGE: " + message + messageEnd);
                     break;
-                case ResultTypes.Warning:
+                case ResultTypes.WARNING:
                     Log.Warn("WARNING MESSAGE: " + message + messageEnd, null);
                     break;
-                case ResultTypes.Error:
+                case ResultTypes.ERROR:
                     Log.Error("ERROR MESSAGE: " + message + messageEnd, null);
                     break;
-                case ResultTypes.Fatal:
+                case ResultTypes.ALARM:
                     Log.Fatal("FATAL MESSAGE: " + message + messageEnd, null);
                     break;
-                case ResultTypes.Port:
+                case ResultTypes.PORTMESSAGE:
                     LogPortMessage(fbGuid, fbAddress, message, messageEnd, messageText);
                     break;
 #pragma warning disable 612
-                case ResultTypes.Service:
+                case ResultTypes.TRACE:
 #pragma warning restore 612
                     Log.Info("SERVICE LOG: " + message + messageEnd);
                     break;
@@ -1227,23 +1229,23 @@ namespace Lorralor.Assemble.ViewModel.Visualization
 
                     switch ((MessagePortTypes) message.ConfigType)
                     {
-                        case MessagePortTypes.Information:
+                        case MessagePortTypes.INFO:
                             Log.Info("DEBUG MESSAGE: " + output);
                             break;
-                        case MessagePortTypes.Warning:
+                        case MessagePortTypes.WARNING:
                             Log.Warn("WARNING MESSAGE: " + output);
                             break;
 
-                        case MessagePortTypes.Error:
+                        case MessagePortTypes.ERROR:
                             Log.Error("ERROR MESSAGE: " + output);
                             break;
 
-                        case MessagePortTypes.Fatal:
+                        case MessagePortTypes.ALARM:
                             Log.Fatal("FATAL MESSAGE: " + output, null);
                             break;
 
 
-                        case MessagePortTypes.NoType:
+                        case MessagePortTypes.EMPTY:
                             Log.Info("DEBUG MESSAGE: " + output);
                             break;
                         default:
@@ -1432,18 +1434,18 @@ namespace Lorralor.Assemble.ViewModel.Visualization
 
             switch (resultType)
             {
-                case ResultTypes.Information:
+                case ResultTypes.INFO:
                     return "DEBUG MESSAGE: " + message + ret;
-                case ResultTypes.Warning:
+                case ResultTypes.WARNING:
                     return "WARNING MESSAGE: " + message + ret;
-                case ResultTypes.Error:
+                case ResultTypes.ERROR:
                     return "ERROR MESSAGE: " + message + ret;
-                case ResultTypes.Fatal:
+                case ResultTypes.ALARM:
                     return "FATAL MESSAGE: " + message + ret;
-                case ResultTypes.Port:
+                case ResultTypes.PORTMESSAGE:
                     return GetPortMessage(fbGuid, fbAddress, message, ret, messageText, resDict, ip, csname, receivedateTime, out fbName, out subject);
 #pragma warning disable 612
-                case ResultTypes.Service:
+                case ResultTypes.TRACE:
 #pragma warning restore 612
                     return "SERVICE LOG: " + message + ret;
                 default:
@@ -1506,19 +1508,19 @@ namespace Lorralor.Assemble.ViewModel.Visualization
 
                     switch ((MessagePortTypes) message.ConfigType)
                     {
-                        case MessagePortTypes.Information:
+                        case MessagePortTypes.INFO:
                             return "DEBUG MESSAGE: " + output;
 
-                        case MessagePortTypes.Warning:
+                        case MessagePortTypes.WARNING:
                             return "WARNING MESSAGE: " + output;
 
-                        case MessagePortTypes.Error:
+                        case MessagePortTypes.ERROR:
                             return "ERROR MESSAGE: " + output;
 
-                        case MessagePortTypes.Fatal:
+                        case MessagePortTypes.ALARM:
                             return "FATAL MESSAGE: " + output;
 
-                        case MessagePortTypes.NoType:
+                        case MessagePortTypes.EMPTY:
                             return msgText;
                         default:
                             return string.Empty;

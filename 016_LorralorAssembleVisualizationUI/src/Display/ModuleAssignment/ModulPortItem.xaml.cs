@@ -27,7 +27,7 @@ namespace Lorralor.Assemble.Visualization.UI.Display.ModuleAssignment
   {
     #region Members
     
-    Lorralor.Assemble.ViewModel.Visualization.ViewModelBase _viewModel;
+    Lorralor.Assemble.ViewModel.ViewModelBase _viewModel;
 
     #endregion
     #region Constructor
@@ -172,7 +172,7 @@ namespace Lorralor.Assemble.Visualization.UI.Display.ModuleAssignment
 
     #region Properties
 
-    public Lorralor.Assemble.ViewModel.Visualization.ViewModelBase ViewModel
+    public Lorralor.Assemble.ViewModel.ViewModelBase ViewModel
     {
         get { return _viewModel; }
         set { _viewModel = value; }

@@ -22,7 +22,7 @@ namespace Lorralor.Assemble.Visualization.UI.ViewModel.ModuleAssignment
     /// View model for one module tile: it mirrors the module's ports as a collection of port items
     /// and sets tile width and title font size by module type.
     /// </summary>
-    public class Modul : VL.ViewModelBase
+    public class Modul : Lorralor.Assemble.ViewModel.ViewModelBase
     {
         private VL.Module _module;
         private ObservableCollection<Visualization.UI.Display.ModuleAssignment.ModulPortItem> _portItems = new ObservableCollection<Visualization.UI.Display.ModuleAssignment.ModulPortItem>();
@@ -194,7 +194,7 @@ namespace Lorralor.Assemble.Visualization.UI.ViewModel.ModuleAssignment
     /// View model for one pin of a module: the assigned port, its live value, its label and the
     /// pin's layout sizes.
     /// </summary>
-    public class ModulPortItemViewModel : VL.ViewModelBase, IDisposable
+    public class ModulPortItemViewModel : Lorralor.Assemble.ViewModel.ViewModelBase, IDisposable
     {
         private UInt32 _mAddress;
         private VL.Module _modul;

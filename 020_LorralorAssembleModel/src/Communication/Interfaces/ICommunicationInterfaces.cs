@@ -11,6 +11,7 @@ namespace Lorralor.Assemble.Model.Communication.Interfaces;
 public enum CommunicationInterfaceTypeFlags : ulong
 {
 	None = 0uL,
+	NotDefined = None,
 	Futus = 1uL,
 	FutusModbus = 0x8000000000000000uL,
 	Beckhoff = 2uL,
@@ -90,7 +91,21 @@ public enum CommunicationInterfaceTypes : byte
 	OCPP = 35,
 	MQTT = 36,
 	MecMeter = 37,
-	Renvatro = 38
+	Renvatro = 38,
+
+	/// <summary>
+	/// Interface kinds the designer's project conversion and bus-load estimate name; CI_ names
+	/// stand for the bus types above, NotDefined for an interface without a type.
+	/// </summary>
+	PD = 39, EIB_KNX = 40, BACNET_MSTP = 41, D_SUB = 42, SDCARD = 43, DSUB19 = 44, SDCARD19 = 45, EIB19 = 46,
+	IMPULSE_INPUT = 47, MEMORYSENSOR = 48, NTC100K3990K = 49, NTC20K3380K = 50, PT1000 = 51, DDC_0_10V = 52,
+	DDC_0_20MA = 53, NTC10K3380K = 54, TUNNELING = 55, ETHERNET_GATEWAY1 = 56, ETHERNET_GATEWAY2 = 57,
+	GPSINT = 58, ETHERNET_INT = 59, ETHERNET_EXT = 60, M_BUS = 61, CAN1 = 62, CAN2 = 63, CAN1_EXT = 64,
+	CAN2_EXT = 65, S_BUS = 66, RETROFIT = 67, RETROFIT_2 = 68, MODBUSSRV_ECOCIP_500 = 69,
+	MODBUSSRV_ECOCIP_510 = 70, MODBUSSRV_ECOCIP_530 = 71, CI_Analog = 72, CI_BMeM = 73, CI_Ethernet = 74,
+	CI_MQTT_Server = 75, CI_PLC = 76, CI_Serial = 77, CI_Time = 78, CI_iFoxOpc = 79, NoToken_SubInterface = 80,
+	CI_Bacnet = BacnetIP, CI_MQTT = MQTT, CI_ModbusRTUMaster = ModbusRTU, CI_ModbusRTUSlave = FutusModbus,
+	CI_ModbusTCPIP = ModbusIP, NONE = 254, NotDefined = 255
 }
 /// <summary>
 /// Enumerates the available attached Settings for a Communication Interface.
@@ -196,5 +211,20 @@ public enum InterfaceSettingIndex : byte
 	/// <summary>
 	/// Index 150 marks information that is read only.
 	/// </summary>
-	ReadOnlyInfo1 = 150
+	ReadOnlyInfo1 = 150,
+
+	/// <summary>
+	/// The names the bus-load estimate reads the settings by.
+	/// </summary>
+	IS_BaudRate = BaudRate, IS_SleepTime = SleepTime, IS_TimeoutRead = ReceiveTimeout, IS_TimeoutWrite = SendTimeout
+}
+
+/// <summary>
+/// How loaded an interface's bus is (the designer's bus-load estimate).
+/// </summary>
+public enum CommunicationInterfaceBusLoad : byte
+{
+	OK = 0,
+	WARNING = 1,
+	ERROR = 2
 }

@@ -37,7 +37,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             this.RefreshAtConfigChange = true;
             this.ResourceName = "_CPORT_CARDCHECK";
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new CardCheck();
         }

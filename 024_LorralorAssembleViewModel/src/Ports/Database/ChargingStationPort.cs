@@ -44,7 +44,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
         {
             return Globals.GetResourceValue("CPORT_" + this.ResourceName + "_" + iConID.ToString(), string.Empty);
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new ChargingStation();
         }

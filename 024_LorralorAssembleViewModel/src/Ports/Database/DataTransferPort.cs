@@ -48,7 +48,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             return ((DataTransferPortTypes)this.PortMfc.ConfigType).ToString();
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new DataTransfer();
         }

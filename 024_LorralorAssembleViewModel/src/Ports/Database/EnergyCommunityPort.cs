@@ -42,7 +42,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             this.AddDesignerType((byte)EnergyCommunityPortTypes.EnergyCommunity_Receive, EnergyCommunityPortTypes.EnergyCommunity_Receive.ToString());
             this.AddDesignerType((byte)EnergyCommunityPortTypes.File, EnergyCommunityPortTypes.File.ToString());
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new EnergyCommunity();
         }

@@ -47,7 +47,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
         {
             return ((EnergyDataPortTypes)this.PortMfc.ConfigType).ToString();
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new EnergyData();
         }

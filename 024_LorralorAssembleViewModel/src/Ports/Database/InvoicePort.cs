@@ -35,7 +35,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             this.RefreshAtConfigChange = true;
             this.ResourceName = "_CPORT_INVOICE";
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Invoice();
         }

@@ -36,7 +36,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             this.ResourceName = "_CPORT_SYSTEMSTATE";
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new SystemState();
         }

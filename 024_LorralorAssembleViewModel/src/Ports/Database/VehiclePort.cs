@@ -34,7 +34,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             this.RefreshAtConfigChange = true;
             this.ResourceName = "_CPORT_VEHICLESTATE";
         }
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Vehicle();
         }

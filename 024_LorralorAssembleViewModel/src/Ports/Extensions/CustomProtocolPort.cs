@@ -106,7 +106,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                 return null;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         { return new CustomProtocol(); }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             return null;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         { return new DundH(); }
 
         public void Serialize(SerializeMfc serializer, Stream stream)

@@ -213,7 +213,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
         
         /// <summary>Gets the port control.</summary>
         /// <returns></returns>
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Controls.Extensions.Enocean();
         }

@@ -30,7 +30,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
         #region UserControl
         /// <summary>Gets the port control.</summary>
         /// <returns></returns>
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             // There is no port control, so callers get null.
             return null;

@@ -54,7 +54,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 			}
 		}
 
-		public override System.Windows.Controls.UserControl GetPortControl()
+		public override object GetPortControl()
 		{
 			return new KNXOut();
 		}

@@ -85,7 +85,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 			}
 		}
 
-		public override UserControl GetPortControl()
+		public override object GetPortControl()
 		{
 			return new MBus();
 		}

@@ -107,7 +107,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 			}
 		}
 
-		public override UserControl GetPortControl()
+		public override object GetPortControl()
 		{
 			return new MQTT();
 		}

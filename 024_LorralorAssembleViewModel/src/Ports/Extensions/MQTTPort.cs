@@ -80,7 +80,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             return Lorralor.Assemble.ViewModel.Common.Globals.GetResourceValue(@"FB.Port." + ResourceName + "." + iConID.ToString());
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new MQTT();
         }

@@ -82,7 +82,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             return null;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Modbus();
         }

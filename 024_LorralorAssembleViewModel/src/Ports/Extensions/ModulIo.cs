@@ -48,7 +48,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions {
 		/// <returns>
 		///   <see cref="UserControl" />
 		/// </returns>
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new Roomi();
 		}
 
@@ -128,7 +128,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions {
 		/// <returns>
 		///   <see cref="UserControl" />
 		/// </returns>
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new Controls.Extensions.Smi();
 		}
 
@@ -220,7 +220,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions {
 		/// <returns>
 		///   <see cref="UserControl" />
 		/// </returns>
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new Controls.Extensions.Sms();
 		}
 
@@ -311,7 +311,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions {
 		/// <returns>
 		///   <see cref="UserControl" />
 		/// </returns>
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new Controls.Extensions.Snmp();
 		}
 

@@ -48,7 +48,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             return 16;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Nayax();
         }

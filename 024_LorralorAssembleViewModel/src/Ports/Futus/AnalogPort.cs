@@ -175,7 +175,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		/// <returns>
 		///   <see cref="UserControl" />
 		/// </returns>
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			switch((AnalogPortType) PortMfc.ConfigType) {
 				// Spannungseingang
 				case AnalogPortType.Input010V:

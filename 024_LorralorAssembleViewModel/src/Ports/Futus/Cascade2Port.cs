@@ -58,7 +58,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		/// <returns>
 		///   <see cref="UserControl" />
 		/// </returns>
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new Controls.Logic.Cascade2();
 		}
 

@@ -82,7 +82,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return 32;
         }
 
-        public override System.Windows.Controls.UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Cascade();
         }

@@ -92,7 +92,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 			return ((CpuPIDPortType)PortMfc.ConfigType).ToString();
 		}
 
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new CpuPID();
 		}
 

@@ -38,7 +38,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 			AddDesignerType( (byte)TemperaturePortType.FastDeviceInput, TemperaturePortType.FastDeviceInput.ToString() );
 		}
 
-		public override UserControl GetPortControl() {
+		public override object GetPortControl() {
 			return new FastDI();
 		}
 

@@ -46,7 +46,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return 15;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return (UserControl) new Lorralor.Assemble.ViewModel.Ports.Controls.Logic.Licht();
         }

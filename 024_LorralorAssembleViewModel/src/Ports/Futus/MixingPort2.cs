@@ -47,7 +47,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return 21;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return (UserControl) new Mixing2();
         }

@@ -76,7 +76,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             this.PortModes.Add((byte) 3, this.GetResourcePortsValue(j.eq(-1740083924)));
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return (UserControl) new PID010V();
         }

@@ -41,7 +41,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             this.AddDesignerType((byte) 0, string.Empty);
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return (UserControl) new PID();
         }

@@ -45,7 +45,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return 48;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return (UserControl) new Lorralor.Assemble.ViewModel.Ports.Controls.Logic.Priority();
         }

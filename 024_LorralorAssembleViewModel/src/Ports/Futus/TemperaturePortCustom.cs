@@ -57,7 +57,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
         /// Jeder Port hat ein Kontroll-Element welches der Port zurückgibt
         /// Das Kontroll-Element wird zur Programmier-Zeit für die Kommunikation bereits eingebaut
         /// </summary>
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             // A new control is created on every call; callers get no shared instance.
             return new TemperatureCustom();

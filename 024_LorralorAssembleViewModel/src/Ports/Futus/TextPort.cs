@@ -60,7 +60,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return ((Model.Ports.Logic.TextPortTypes)PortMfc.ConfigType).ToString();
         }
 
-        public override System.Windows.Controls.UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Controls.Logic.TextPort();
         }

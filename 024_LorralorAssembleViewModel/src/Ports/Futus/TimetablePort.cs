@@ -55,7 +55,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return ((Model.Ports.Logic.TimetablePortTypes)PortMfc.ConfigType).ToString();
         }
 
-        public override System.Windows.Controls.UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Controls.Logic.Timetable();
         }

@@ -47,7 +47,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             return 15;
         }
 
-        public override System.Windows.Controls.UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Controls.Logic.Valve();
         }

@@ -51,7 +51,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         }
         #region Visio-PropertyConnector
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Awattar();
         }

@@ -47,7 +47,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             AddDesignerType(0, string.Empty);
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new BusSlaveRcv();
         }

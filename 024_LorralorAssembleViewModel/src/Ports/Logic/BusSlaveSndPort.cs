@@ -172,7 +172,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
 
         #region Visio-PropertyConnector
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new BusSlaveSnd();
         }

@@ -52,7 +52,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             return ((ChargeOptimizerPortMfc.ChargeOptimizerPortTypes)PortMfc.ConfigType).ToString();
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new ChargeOptimizer();
         }

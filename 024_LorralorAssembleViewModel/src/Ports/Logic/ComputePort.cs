@@ -10,8 +10,9 @@ using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
 namespace Lorralor.Assemble.ViewModel.Ports.Logic
 {
     /// <summary>
-    /// Logic port offering four comparison modes, whose designer data is a one-byte version
-    /// followed by the base port data.
+    /// Logic port that adds, subtracts, multiplies or divides its two values (ComputePortTypes,
+    /// as its model port computes them), whose designer data is a one-byte version followed by
+    /// the base port data.
     /// </summary>
     public class ComputePort : LogicPortBase, ISerializeMfc
     {
@@ -29,14 +30,14 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             ResourceName = "computeCellPort";
             // The mode ids are the enum values and the labels their names, so renaming an enum
             // member changes the label shown.
-            this.AddDesignerType((int)ComputePortTypes.LessThan     ,   ComputePortTypes.LessThan.ToString());
-            this.AddDesignerType((int)ComputePortTypes.GreaterThan  ,   ComputePortTypes.GreaterThan.ToString());
-            this.AddDesignerType((int)ComputePortTypes.Equals       ,   ComputePortTypes.Equals.ToString());
-            this.AddDesignerType((int)ComputePortTypes.NotEquals    ,   ComputePortTypes.NotEquals.ToString());
+            this.AddDesignerType((int)ComputePortTypes.ADD     ,   ComputePortTypes.ADD.ToString());
+            this.AddDesignerType((int)ComputePortTypes.SUB     ,   ComputePortTypes.SUB.ToString());
+            this.AddDesignerType((int)ComputePortTypes.MUL     ,   ComputePortTypes.MUL.ToString());
+            this.AddDesignerType((int)ComputePortTypes.DIV     ,   ComputePortTypes.DIV.ToString());
         }
         public override string GetCurrentTypeName()
         { return ((ComputePortTypes)PortMfc.ConfigType).ToString(); }
-        public override UserControl GetPortControl() { return new Compute(); }
+        public override object GetPortControl() { return new Compute(); }
 
         byte _ver = 1;
         public void Serialize(SerializeMfc serializer, Stream stream)

@@ -37,7 +37,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         /// </summary>
         public override byte GetDefaultConnectorId() { return 25; }
         public override string GetDefaultConnectorFormat() { return String.Empty; }
-        public override UserControl GetPortControl() { return new Date(); }
+        public override object GetPortControl() { return new Date(); }
 
         #region Compatiblity
         /// <summary>

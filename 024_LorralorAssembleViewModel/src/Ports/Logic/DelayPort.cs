@@ -67,7 +67,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             _featuresChanged = true;
             base.Update_64_CL(_CompatiblityVersion);
         }
-        public override UserControl GetPortControl() { return new Delay(); }
+        public override object GetPortControl() { return new Delay(); }
         byte _ver = 1;
         public void Serialize(SerializeMfc serializer, Stream stream)
         {

@@ -25,7 +25,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             this.AddDesignerType(0, String.Empty);
         }
 
-        public override UserControl GetPortControl() { return new Emsel(); }
+        public override object GetPortControl() { return new Emsel(); }
 
         #region Compatiblity
         /// <summary>

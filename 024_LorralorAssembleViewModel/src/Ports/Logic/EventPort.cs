@@ -28,7 +28,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             this.AddDesignerType(0, String.Empty);
         }
 
-        public override UserControl GetPortControl() { return new Event(); }
+        public override object GetPortControl() { return new Event(); }
 
         #region Compatiblity
         /// <summary>

@@ -74,7 +74,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         /// </summary>
         private List<PortConnector> ConnectorAddingList { get => _connectorAddingList; set => _connectorAddingList = value; }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new FunctionBlock();
         }

@@ -46,7 +46,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             AddDesignerType(0, string.Empty);
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Heatout();
         }

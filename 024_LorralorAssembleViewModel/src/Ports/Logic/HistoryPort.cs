@@ -74,7 +74,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             Lorralor.Core.Logging.Log.Warn(Globals.GetResourceValue("Histroy.Translation.Compatibility"));
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new History();
         }

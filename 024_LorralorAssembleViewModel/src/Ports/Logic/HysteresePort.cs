@@ -37,7 +37,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         }
 
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Hysterese();
         }

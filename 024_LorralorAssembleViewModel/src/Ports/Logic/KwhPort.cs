@@ -78,7 +78,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             return 14;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
              return new Kwh();
         }

@@ -60,7 +60,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         /// Gibt das UserControl des Port zurück
         /// </summary>
         /// <returns></returns>
-        public override System.Windows.Controls.UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Lorralor.Assemble.ViewModel.Ports.Controls.Logic.NetRcv();
 		}

@@ -6,7 +6,6 @@ using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
 using Lorralor.Assemble.View.Common;
-using VL.Core.Transactions;
 using Lorralor.Assemble.Model.Serializer;
 using System.IO;
 
@@ -98,7 +97,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         }
 
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Plugin();
         }

@@ -3,7 +3,6 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 using System.IO;
 using Lorralor.Assemble.Model.Serializer;
 using System;
@@ -49,7 +48,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             return ((ScalePortTypes)PortMfc.ConfigType).ToString();
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Scale();
         }

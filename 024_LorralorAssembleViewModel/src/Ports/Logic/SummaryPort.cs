@@ -7,7 +7,6 @@ using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Logic
 {
@@ -80,7 +79,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             return 14;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Summary();
         }

@@ -3,7 +3,6 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.Model.Serializer;
 using System.IO;
@@ -46,7 +45,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             AddDesignerType(0, string.Empty);
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Switch();
         }

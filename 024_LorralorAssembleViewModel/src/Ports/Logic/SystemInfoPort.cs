@@ -4,7 +4,6 @@ using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 using System.IO;
 using Lorralor.Assemble.Model.Serializer;
 using System;
@@ -44,7 +43,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             AddDesignerType(0, string.Empty);
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new SystemInfo();
         }

@@ -8,7 +8,6 @@ using Lorralor.Assemble.View.Common;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Logic
 {
@@ -51,7 +50,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         }
 
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new TimeRange();
         }

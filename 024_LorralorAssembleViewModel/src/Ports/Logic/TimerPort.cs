@@ -8,7 +8,6 @@ using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Logic
 {
@@ -45,7 +44,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             AddDesignerType(0, string.Empty);
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new Timer();
         }

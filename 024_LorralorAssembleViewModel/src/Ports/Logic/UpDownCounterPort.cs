@@ -6,7 +6,6 @@ using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using VL.Core.Transactions;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Logic
 {
@@ -57,7 +56,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             ((PortConnectionMfc)obj).ModeProp.EmptyValue = (DoubleN)(DummyClass)null;
         }
 
-        public override UserControl GetPortControl()
+        public override object GetPortControl()
         {
             return new UpDownCounter();
         }
