@@ -451,10 +451,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             // The method returns before anything is touched, so the project stays as it was.
             if (!Globals.IsActivated(true) && Globals.CurrentSchema.GetDataPoints() > 32)
             {
-                MessageBox.Show(Application.Current.MainWindow,
-                    Globals.GetResourceValue("versionchange_max_heapsize_exceeded"),
-                    Globals.GetResourceValue("central_unit"), MessageBoxButton.OK,
-                    MessageBoxImage.Hand);
+                ShowVersionChangeRefused();
                 return;
             }
             // This must be read before CurrentVersion is set. After that, SerializeVersion reports
@@ -498,6 +495,17 @@ namespace Lorralor.Assemble.ViewModel.Connect
             // This is raised on every path that passes the activation check, even when a
             // conversion step threw and was only logged.
             Globals.OnSchemaVersionChanged();
+        }
+
+        /// <summary>
+        /// In its own method, so the version change also runs where WPF is missing.
+        /// </summary>
+        private static void ShowVersionChangeRefused()
+        {
+            MessageBox.Show(Application.Current.MainWindow,
+                Globals.GetResourceValue("versionchange_max_heapsize_exceeded"),
+                Globals.GetResourceValue("central_unit"), MessageBoxButton.OK,
+                MessageBoxImage.Hand);
         }
 
         /// <summary>

@@ -554,7 +554,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
         
         public List<ModulBase> GetModulesForInterface(ushort interfaceId)
         {
-            return ModulesRss.Values.Where(m => m.ComInterface.Id == interfaceId).ToList();
+            return ModulesRss.Values.Where(m => m.ComInterface != null && m.ComInterface.Id == interfaceId).ToList();
         }
 
         /// <summary>

@@ -92,7 +92,14 @@ namespace Lorralor.Assemble.ViewModel.Modules
         /// </summary>
         public CommunicationInterfaceRSS ComInterface
         {
-            get { return Schema.InterfacesRss.FirstOrDefault(i => i.ComInterface == ConnectionObject); }
+            get
+            {
+                if (ConnectionObject == null)
+                    return null;
+                // A module on an interface the schema doesn't list (the "no module" one) still answers with its interface.
+                return Schema.InterfacesRss.FirstOrDefault(i => i.ComInterface == ConnectionObject)
+                    ?? new CommunicationInterfaceRSS(ConnectionObject);
+            }
         }
 
         public void AddPort(BasicPortBase port)

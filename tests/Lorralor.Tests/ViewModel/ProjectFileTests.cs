@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Lorralor.Assemble.Model.Common;
+using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Logic;
@@ -125,26 +126,31 @@ namespace Lorralor.Tests.ViewModel
         }
 
         [Fact]
-        public void OlderFileVersionKeepsWhatItHoldsAndLosesTheRest()
+        public void DowngradeToAnOlderVersionAndBackKeepsWhatBothHold()
         {
             SchemaRss schema = NewProject();
-            schema.CurrentVersion = 26;
-            SchemaRss older = new BinaryImport().OpenSchema(Save(schema, "older"));
+            Globals.CurrentSchema = schema;
+            schema.AddInterface(CommunicationInterfaceTypes.ETHERNET_EXT);
+            schema.AddInterface(CommunicationInterfaceTypes.TUNNELING);
 
-            Assert.Equal(26, older.CurrentVersion);
-            Assert.Equal(SerializeVersion.VERSION_41, older.SerializeVersion);
+            schema.UpdateSchema(21);
+            Assert.Equal(SerializeVersion.VERSION_31, schema.SerializeVersion);
+            Assert.Equal(CommunicationInterfaceTypes.ETHERNET_EXT, schema.InterfacesRss.Single().ComInterface.Type);
+            SchemaRss older = new BinaryImport().OpenSchema(Save(schema, "older"));
+            Assert.Equal(21, older.CurrentVersion);
             Assert.Equal("Main street 1", older.Street);
-            Assert.Equal("aW1hZ2U=", older.Images["logo"]);
             Assert.Empty(older.Options);
             Assert.Empty(older.VectorGraphics);
-            Assert.Null(older.ProtectionPassword);
 
-            older.CurrentVersion = 36;
+            Globals.CurrentSchema = older;
+            older.UpdateSchema(36);
             older.VectorGraphics.Add("pump", "<svg/>");
             SchemaRss newer = new BinaryImport().OpenSchema(Save(older, "newer"));
             Assert.Equal(36, newer.CurrentVersion);
-            Assert.Equal("Main street 1", newer.Street);
+            Assert.Equal(CommunicationInterfaceTypes.ETHERNET_EXT, newer.InterfacesRss.Single().ComInterface.Type);
             Assert.Equal("<svg/>", newer.VectorGraphics["pump"]);
+            Assert.Equal("Outside", newer.FunctionBlock.FindPort(1).CustomName);
+            Assert.Equal(1, newer.FunctionBlock.PortConnectionList.Connections.Count);
             Assert.Equal("Circuit 1", ((FunctionBlockRss)newer.FunctionBlock.FunctionBlockList.Values[0]).Name);
         }
 
