@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Xml.Linq;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.ComProtocolls;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;
@@ -555,7 +554,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
         
         public List<ModulBase> GetModulesForInterface(ushort interfaceId)
         {
-            return ModulesRss.Values.Where(m => m.ComInterface.Id == interfaceId).ToList();
+            return ModulesRss.Values.Where(m => m.ComInterface != null && m.ComInterface.Id == interfaceId).ToList();
         }
 
         /// <summary>
