@@ -28,6 +28,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows;
+using MessageType = Lorralor.Assemble.Model.Communication.MessageType;
 
 namespace Lorralor.Assemble.View.Controls
 {

@@ -181,6 +181,21 @@ public struct DoubleN : ISerializeMfc, IEquatable<DoubleN>
 	public static DoubleN operator /(DoubleN a, DoubleN b) => a.IsNumber && b.IsNumber ? new DoubleN(a._value / b._value) : NotANumber(a, b);
 
 	/// <summary>
+	/// The weekly time range a time-range connector holds (see TimeRange); an empty one when it
+	/// holds none.
+	/// </summary>
+	public static TimeRange ToTimeRange(DoubleN value)
+	{
+		if (!value.IsNumber) return new TimeRange();
+		long v = (long)value._value;
+		return new TimeRange((int)(v / 100000000), (int)(v / 1000000 % 100), (int)(v / 10000 % 100), (int)(v / 100 % 100), (int)(v % 100));
+	}
+
+	public static string ToTimeRangeString(double value) => ToTimeRange(value).ToString();
+
+	public static string ToTimeRangeTimeString(double value) => ToTimeRange(value).ToTimeString();
+
+	/// <summary>
 	/// Arithmetic with a null gives that null (the left one first); with a string, a conversion
 	/// error.
 	/// </summary>

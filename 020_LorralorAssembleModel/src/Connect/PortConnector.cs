@@ -431,6 +431,14 @@ namespace Lorralor.Assemble.Model.Connect
 		}
 
 		/// <summary>
+		/// The connector's name in traces: its port's name and its ID.
+		/// </summary>
+		public string Name
+		{
+			get { return (port != null ? port.Name : string.Empty) + "." + ConID.ToString(); }
+		}
+
+		/// <summary>
 		/// Gets wether PortConnector should ignore empty values (!value.HasValue)
 		/// </summary>
 		public bool IgnoreEmptyValues
@@ -1540,6 +1548,22 @@ namespace Lorralor.Assemble.Model.Connect
 
 		    // The timer starts disarmed (dueTime -1). ChangeValue arms it for a single shot.
 		    t = new Timer(RecallProcessor, null, -1, -1);
+		}
+
+		/// <summary>
+		/// A boolean output connector.
+		/// </summary>
+		public PortConnector(PortBaseMfc pPort, byte iConID)
+			: this(pPort, iConID, false, true, PortConnectorValueTypes.Boolean)
+		{
+		}
+
+		/// <summary>
+		/// A boolean input connector, or an output one when bIsInput is false.
+		/// </summary>
+		public PortConnector(PortBaseMfc pPort, byte iConID, bool bIsInput)
+			: this(pPort, iConID, bIsInput, !bIsInput, PortConnectorValueTypes.Boolean)
+		{
 		}
 
 		public PortConnector(PortBaseMfc pPort, byte iConID, bool bIsInput, bool bIsOutput, PortConnectorValueTypes portValueType)

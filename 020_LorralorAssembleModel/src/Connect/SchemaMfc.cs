@@ -862,7 +862,7 @@ namespace Lorralor.Assemble.Model.Connect
             });
             if (trace)
                 LogMfc.Debug("SendVisualizationData " + pack.Count.ToString());
-            return pack.SendToDataClient(MessageType.VisualizationData, serializer, pdc, remoteAddress, null);
+            return pack.SendToDataClient(Communication.MessageType.VisualizationData, serializer, pdc, remoteAddress, null);
         }
 
         #endregion

@@ -32,6 +32,12 @@ namespace Lorralor.Assemble.Model.Connect
         V534,
         V540,
         V503,
-        V504
+        V504,
+        /// <summary>
+        /// Names the ports use: the versions before V312, and the sixteenth version by number.
+        /// </summary>
+        V211 = -2,
+        V220 = -1,
+        Version16 = 16
     }
 }

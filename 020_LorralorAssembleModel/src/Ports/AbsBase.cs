@@ -292,6 +292,7 @@ namespace Lorralor.Assemble.Model.Ports
         private PortConnector pcInvert4Flash;
         private PortBaseMfc port;
         private bool activated = false;
+        private bool stopped = false;
 
         public AlarmBaseMfc(PortConnector pcCurrent)
         {
@@ -530,12 +531,28 @@ namespace Lorralor.Assemble.Model.Ports
         {
         }
 
+        /// <summary>
+        /// The alarm follows its source from the schema's start until it stops.
+        /// </summary>
+        public void StartMonitoring()
+        {
+            stopped = false;
+            Recompute();
+        }
+
+        public void StopMonitoring()
+        {
+            stopped = true;
+        }
+
         public void ConnectorValueChanged(PortConnector connector)
         {
             try
             {
                 if (connector == pcSource)
                 {
+                    if (stopped)
+                        return;
                     ComputeAlarm();
                     return;
                 }

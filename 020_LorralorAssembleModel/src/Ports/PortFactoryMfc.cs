@@ -1,5 +1,4 @@
 using System;
-using Lorralor.Assemble.Model.Base;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports.Database;
 using Lorralor.Assemble.Model.Ports.Extensions;

@@ -209,7 +209,7 @@ namespace Lorralor.Assemble.Model.Ports
             }
         }
 
-        internal void huresetTimerBaseParamZusaetze()
+        public void SchemaStarted()
         {
             huHaveLastOn = true;
             ResetInit();
@@ -223,7 +223,7 @@ namespace Lorralor.Assemble.Model.Ports
             }
         }
 
-        internal void Timer_InitCompleted()
+        public void SchemaStopping()
         {
             Timer_Stop();
         }

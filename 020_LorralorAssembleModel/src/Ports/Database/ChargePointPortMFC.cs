@@ -6,7 +6,6 @@ using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports.Database;
-using Lorralor.Helper.NetHelper;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Communication;
 using System.IO;
@@ -18,7 +17,6 @@ using Velvodor.OCPP16.MessageBase;
 using Velvodor.OCPP16.TCP;
 using System.Net;
 using System.Globalization;
-using Lorralor.Helper;
 
 namespace Lorralor.Assemble.Model.Ports.Database
 {

@@ -40,5 +40,17 @@ namespace Lorralor.Assemble.Model.Ports.Database
             get;
             set;
         }
+
+        /// <summary>
+        /// Released by the optimizer (Switch), waiting to be released (DelayOn) or blocked
+        /// (DelayOff), and the power it draws in kW.
+        /// </summary>
+        bool Switch { get; }
+
+        bool DelayOn { get; }
+
+        bool DelayOff { get; }
+
+        double Power { get; }
     }
 }

@@ -8,14 +8,13 @@ namespace Lorralor.Assemble.Model.Ports.Extensions
     using Lorralor.Assemble.Model.Connect;
     using Lorralor.Assemble.Model.Common;
     using Lorralor.Assemble.Model.Serializer;
-    using Lorralor.Assemble.Model.Controls;
     using Lorralor.Assemble.Model.Compatibility;
     using Lorralor.Assemble.Model.Communication;
     using System.Runtime.CompilerServices;
 
     public class RoomiPortMfc
         : LogicPortBaseMfc
-        , Lorralor.Tools.ITimedGetValue
+        , ITimedGetValue
         , Lorralor.Assemble.Model.Serializer.ISerializeMfc
         , IDisposable
     {

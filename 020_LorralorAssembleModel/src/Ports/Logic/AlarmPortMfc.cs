@@ -1,12 +1,9 @@
 using System;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.Model.Commands;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Schemas;
 using Lorralor.Assemble.Model.Serializer;
 using System.IO;
-using Lorralor.Assemble.Model.Enums;
 
 namespace Lorralor.Assemble.Model.Ports.Logic
 {

@@ -309,7 +309,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
                     {
                         // A bit counts as on only when its value equals the connector maximum; any
                         // other value clears it.
-                        Bits.SetBit(ref value, (int)bitNumber.Value.Value, bitValue.Value == bitValue.Max);
+                        value = Bits.SetBit(value, (int)bitNumber.Value.Value, bitValue.Value == bitValue.Max);
                     }
                 }
 

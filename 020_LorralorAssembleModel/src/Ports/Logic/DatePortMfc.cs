@@ -3,12 +3,8 @@ using System.Globalization;
 using System.Linq;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication;
-using Lorralor.Assemble.Model.Controller;
-using Lorralor.Assemble.Model.Function;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Serializer;
-using Lorralor.Assemble.Model.ControlMsg;
-using Lorralor.Assemble.Model.CellFlow;
 using DateTimeExtensions;
 using DateTimeExtensions.WorkingDays;
 

@@ -7,7 +7,6 @@ using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.Meta;
 
 
 namespace Lorralor.Assemble.Model.Ports.Logic
@@ -70,7 +69,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
         public override void SchemaStopping()
         {
             base.SchemaStopping();
-            _EventTimerBase.SchemaStopped();
+            _EventTimerBase.SchemaStopping();
         }
 
         public override void Dispose()

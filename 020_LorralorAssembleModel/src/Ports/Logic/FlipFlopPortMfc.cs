@@ -8,7 +8,6 @@ using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Compatibility;
-using Lorralor.Assemble.Model.Meta;
 
 namespace Lorralor.Assemble.Model.Ports.Logic
 {

@@ -4,12 +4,8 @@ using System.IO;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Connect.DynAssembly;
-using Lorralor.Assemble.Model.EventArgs;
-using Lorralor.Assemble.Model.Log;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
-using Lorralor.Assemble.Model.Sys;
 
 namespace Lorralor.Assemble.Model.Ports.Logic {
     /// <summary>

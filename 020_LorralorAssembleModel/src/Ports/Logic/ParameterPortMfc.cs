@@ -2,11 +2,7 @@ using System;
 using System.IO;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Connect.DynAssembly;
-using Lorralor.Assemble.Model.EventArgs;
-using Lorralor.Assemble.Model.Log;
 using Lorralor.Assemble.Model.Ports.Logic;
-using Lorralor.Assemble.Model.Sys;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.Model.Communication;
 

@@ -197,7 +197,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 			ManageMultiPortConnector(ref MaxTemps, ref Deactivates, CreateMaxTempConnector, CreateDeactivateConnector);
 			// Selected is 1-based with 0 for none, so its maximum equals the number of consumers.
 			// It is clamped when the count shrinks.
-			Selected.SetValueTypeOrLimits(Selected.ValueType, 0.0, base.ConnectorCount, 0, canChange: true);
+			Selected.SetValueTypeOrLimits(Selected.ValueType, 0.0, base.ConnectorCount, 0, true);
 			if (Selected.Value > (DoubleN)Selected.Max)
 			{
 				Selected.Value = (DoubleN)Selected.Max;

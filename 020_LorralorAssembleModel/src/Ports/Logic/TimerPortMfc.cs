@@ -27,7 +27,7 @@ namespace Lorralor.Assemble.Model.Ports.Logic
     /// </summary>
     public class TimerPortMfc : LogicPortBaseMfc, ITimedGetValue, vmse::ISerializeMfc
     {
-        Lorralor.Assemble.Model.Ports.Logic.TimerBaseMfc timer;
+        Lorralor.Assemble.Model.Ports.TimerBaseMfc timer;
         public vmcv::PortConnector Input;
         private const byte vmts_VERSION = 0x01;
       
