@@ -177,7 +177,12 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
     public enum MuxPortTypes : byte
     {
-        RemoveOld, KeepOld, Flags
+        RemoveOld, KeepOld, Flags,
+        /// <summary>
+        /// The names of the designer: Mux passes the selected input on, Demux passes the input to
+        /// the selected output, MuxFast is Mux.
+        /// </summary>
+        Mux = RemoveOld, Demux = KeepOld, MuxFast = Flags
     }
 
     public enum ParameterPortConnectors : byte
