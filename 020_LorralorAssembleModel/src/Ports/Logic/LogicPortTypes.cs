@@ -85,7 +85,13 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
     public enum HistoryPortTypes : byte
     {
-        Local, RemoteOut, RemoteIn, LiveData
+        Local, RemoteOut, RemoteIn, LiveData,
+        /// <summary>
+        /// The names of the designer: the value is written to history on each change
+        /// (ValueTrigger), every time base (TimeTrigger), every time base when it changed
+        /// (TimeTriggerOnChange), or the hours Input was on are counted (ServiceCounter).
+        /// </summary>
+        ValueTrigger = Local, ServiceCounter = RemoteOut, TimeTrigger = RemoteIn, TimeTriggerOnChange = LiveData
     }
 
     public interface IChargeOptimizer : IChargeOptimizerBase
@@ -152,7 +158,12 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
     public enum MemoryPortTypes : byte
     {
-        DeltaValue, DeltaIndex, AbsoluteValue, AbsoluteIndex
+        DeltaValue, DeltaIndex, AbsoluteValue, AbsoluteIndex,
+        /// <summary>
+        /// The names of the designer: ReadWrite writes and reads the addressed cell, Write only
+        /// writes it, Sequential shifts each written value in, Read only reads.
+        /// </summary>
+        ReadWrite = DeltaValue, Write = DeltaIndex, Sequential = AbsoluteValue, Read = AbsoluteIndex
     }
 
     public enum MessagePortModes : byte
@@ -167,7 +178,14 @@ namespace Lorralor.Assemble.Model.Ports.Logic
         /// <summary>
         /// EMPTY is set to 255, away from the running severity values 0 to 3.
         /// </summary>
-        INFO, WARNING, ERROR, ALARM, EMPTY = 255
+        INFO, WARNING, ERROR, ALARM, EMPTY = 255,
+        /// <summary>
+        /// The names of the visualization for the severities, and of the designer for the kinds of
+        /// message port: the Out kinds send a message when Input switches, AckOut keeps it active
+        /// until Ack; the In kinds show Input.
+        /// </summary>
+        Information = INFO, Warning = WARNING, Error = ERROR, Fatal = ALARM, NoType = EMPTY,
+        SimpleOut = 0, AckOut = 1, AckIn = 2, SimpleIn = 3, UploadOut = 4
     }
 
     public enum MinMaxPortTypes : byte
@@ -201,7 +219,12 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
     public enum TextPortTypes : byte
     {
-        OUTBYTES, INBYTES, OUTWORDS, INWORDS
+        OUTBYTES, INBYTES, OUTWORDS, INWORDS,
+        /// <summary>
+        /// The names of the designer: the selected text is only shown (ReadOnly), or written back
+        /// from Current (Write); the Event kinds also pulse Changed when it changes.
+        /// </summary>
+        ReadOnly = OUTBYTES, WriteEvent = INBYTES, Write = OUTWORDS, ReadWriteEvent = INWORDS
     }
 
     public enum TimetablePortTypes : byte
