@@ -12,7 +12,12 @@ namespace Lorralor.Assemble.Model.Ports.Logic
 
     public enum CascadePortTypes : byte
     {
-        RUNTIME, STEPS
+        RUNTIME, STEPS,
+        /// <summary>
+        /// The names of the designer: stages by their run time (In, Input) or in fixed order (Out,
+        /// Output).
+        /// </summary>
+        In = RUNTIME, Out = STEPS, Input = RUNTIME, Output = STEPS
     }
 
     public enum ColorPortTypes : byte
