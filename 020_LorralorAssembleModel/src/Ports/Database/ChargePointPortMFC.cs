@@ -534,7 +534,7 @@ namespace Lorralor.Assemble.Model.Ports.Database
                 if (Trace) LogMfc.Debug(_STR("CHR0007") + switch_Allow_OCPP_Server.ChargePointID + _STR("CON0001") + switch_Allow_OCPP_Server.ConnectorID + _STR("CHR0019") + token.ToString() + _STR("SSI0011"));
                 // ConnectorValueChanged sets autoResetEventIdToken whenever conChargeRelease
                 // changes; without that event the wait runs the full 7000 ms and the card is
-                // rejected as Concurrent_Tx.
+                // rejected as ConcurrentTx.
                 if (autoResetEventIdToken.WaitOne(7000))
                 {
                     if (conChargeRelease.Value.HasValueGT0 != currentChargerelease)
@@ -543,12 +543,12 @@ namespace Lorralor.Assemble.Model.Ports.Database
                         return new IdTagInfo(AuthorizationStatus.Accepted, DateTime.UtcNow.AddHours(1), null);
                     }
                     if (Trace) LogMfc.Debug(_STR("CHR0007") + switch_Allow_OCPP_Server.ChargePointID + _STR("CON0001") + switch_Allow_OCPP_Server.ConnectorID + _STR("CHR0019") + token.ToString() + _STR("SSI0012"));
-                    return new IdTagInfo(AuthorizationStatus.Concurrent_Tx, DateTime.UtcNow.AddMinutes(1), null);
+                    return new IdTagInfo(AuthorizationStatus.ConcurrentTx, DateTime.UtcNow.AddMinutes(1), null);
 
                 }
-                // Timeout: no release change within 7 seconds is reported as Concurrent_Tx with a
+                // Timeout: no release change within 7 seconds is reported as ConcurrentTx with a
                 // one-minute expiry, not as Invalid.
-                return new IdTagInfo(AuthorizationStatus.Concurrent_Tx, DateTime.UtcNow.AddMinutes(1), null);
+                return new IdTagInfo(AuthorizationStatus.ConcurrentTx, DateTime.UtcNow.AddMinutes(1), null);
             }
 
             // A file named after the card in the card folder accepts the card without asking the
@@ -604,7 +604,7 @@ namespace Lorralor.Assemble.Model.Ports.Database
             autoResetEvent[i] = null;
 
             LogMfc.Debug(_STR("CHR0008") + switch_Allow_OCPP_Server.ChargePointID + _STR("CHR0023") + i + _STR("CHR0019") + token.ToString() + _STR("CHR0009"));
-            return new IdTagInfo(AuthorizationStatus.Concurrent_Tx, DateTime.UtcNow.AddMinutes(1), null);
+            return new IdTagInfo(AuthorizationStatus.ConcurrentTx, DateTime.UtcNow.AddMinutes(1), null);
         }
 
         public override void ConnectorValueChanged(PortConnector connector)
