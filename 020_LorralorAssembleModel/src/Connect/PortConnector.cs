@@ -422,20 +422,20 @@ namespace Lorralor.Assemble.Model.Connect
 
 		#region Eigenschaften
 		/// <summary>
+		/// Name for traces and lists: the port's name and the connector ID, e.g. "Pump:1".
+		/// </summary>
+		public string Name
+		{
+			get { return (Port == null ? string.Empty : Port.Name) + ":" + ConID.ToString(); }
+		}
+
+		/// <summary>
 		/// Gets/Sets AutoConnectName.
 		/// </summary>
 		public string AutoConnectName
 		{
 			get { return autoConnectName; }
 			set { autoConnectName = value; }
-		}
-
-		/// <summary>
-		/// The connector's name in traces: its port's name and its ID.
-		/// </summary>
-		public string Name
-		{
-			get { return (port != null ? port.Name : string.Empty) + "." + ConID.ToString(); }
 		}
 
 		/// <summary>

@@ -33,11 +33,18 @@ namespace Lorralor.Assemble.Model.Connect
         V540,
         V503,
         V504,
+
         /// <summary>
-        /// Names the ports use: the versions before V312, and the sixteenth version by number.
+        /// Names the ports compare by: the 2.x formats come before V312, and V3 is the last 3.x
+        /// format. They take numbers of their own so the values above stay as they are.
         /// </summary>
+        V200 = -3,
         V211 = -2,
         V220 = -1,
+        V3 = V33x,
+        /// <summary>
+        /// The sixteenth version by number.
+        /// </summary>
         Version16 = 16
     }
 }
