@@ -103,9 +103,15 @@ namespace Lorralor.Assemble.Model.Ports.Extensions
             }
         }
 
-        public override void SchemaStarted()
+        /// <summary>
+        /// The device starts once the module has its com port, when the port is initialized at
+        /// the schema's start.
+        /// </summary>
+        public override void OnInitializePort()
         {
-            base.SchemaStarted();
+            base.OnInitializePort();
+            if (device != null || FunctionBlock == null || !FunctionBlock.Schema.IsRunning)
+                return;
             MQTTComPort comPort = Modul == null ? null : Modul.ComPort as MQTTComPort;
             device = CreateDevice();
             if (device == null || comPort == null)
