@@ -20,6 +20,7 @@ namespace Lorralor.Tests.Ports
     /// <summary>
     /// The computing ports that stand on a module: the time relay and the MQTT device port.
     /// </summary>
+    [Collection("LogicPorts")]
     public class LogicPortModuleTests : IClassFixture<MosquittoBroker>
     {
         private readonly MosquittoBroker broker;

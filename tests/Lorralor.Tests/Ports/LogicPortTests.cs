@@ -10,6 +10,14 @@ using Xunit;
 
 namespace Lorralor.Tests.Ports
 {
+    /// <summary>
+    /// A running schema uses the process-wide logic processor, which stopping a schema stops: the
+    /// tests that run schemas run one after another, apart from the others.
+    /// </summary>
+    [CollectionDefinition("LogicPorts", DisableParallelization = true)]
+    public class LogicPortsCollection { }
+
+    [Collection("LogicPorts")]
     public class LogicPortTests
     {
         /// <summary>
