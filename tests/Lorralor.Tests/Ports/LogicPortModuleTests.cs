@@ -12,6 +12,7 @@ using Lorralor.Assemble.Model.Ports.Futus;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Tests.Velvodor;
 using MQTTnet;
+using MQTTnet.Client;
 using MQTTnet.Client.Options;
 using Xunit;
 
@@ -96,7 +97,7 @@ namespace Lorralor.Tests.Ports
             try
             {
                 var client = new MqttFactory().CreateMqttClient();
-                await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", broker.OpenPort).WithClientId("logictest").Build(), CancellationToken.None);
+                await client.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer(o => { o.Server = "127.0.0.1"; o.Port = broker.OpenPort; }).WithClientId("logictest").Build(), CancellationToken.None);
                 Assert.True(WaitFor(() =>
                 {
                     client.PublishAsync("shellies/plug2/status/switch:0/apower", "40.5").Wait();
