@@ -1550,6 +1550,22 @@ namespace Lorralor.Assemble.Model.Connect
 		    t = new Timer(RecallProcessor, null, -1, -1);
 		}
 
+		/// <summary>
+		/// A boolean output connector.
+		/// </summary>
+		public PortConnector(PortBaseMfc pPort, byte iConID)
+			: this(pPort, iConID, false, true, PortConnectorValueTypes.Boolean)
+		{
+		}
+
+		/// <summary>
+		/// A boolean input connector, or an output one when bIsInput is false.
+		/// </summary>
+		public PortConnector(PortBaseMfc pPort, byte iConID, bool bIsInput)
+			: this(pPort, iConID, bIsInput, !bIsInput, PortConnectorValueTypes.Boolean)
+		{
+		}
+
 		public PortConnector(PortBaseMfc pPort, byte iConID, bool bIsInput, bool bIsOutput, PortConnectorValueTypes portValueType)
 			: this(pPort, iConID, bIsInput, bIsOutput, new PortConnectorValues(portValueType))
 		{

@@ -70,6 +70,11 @@ namespace Lorralor.Assemble.Model.Connect
         Production1_42_38 = V534, CurrentVersion = V540,
         DormeRel1003 = V312, DormeRel1007 = V32x, DormeRel1008 = V33x, DormeRel1010 = V400, Norvorio2009 = V410,
         Norvorio2010 = V420, Norvorio2011 = V500, Norvorio2012 = V501, Norvorio2013 = V502, Norvorio2015 = V510,
-        Norvorio2016 = V511, Norvorio2017 = V520
+        Norvorio2016 = V511, Norvorio2017 = V520,
+
+        /// <summary>
+        /// The sixteenth version by number.
+        /// </summary>
+        Version16 = 16
     }
 }
