@@ -22,10 +22,10 @@ public static class ConstMfc
 	/// the order number: Axioline Smart Elements below 10000 (8128 is 1088128), Axioline F from
 	/// 18000 (18064 is 2688064) and from 20000 (22072 is 2702072). Other types give 0.
 	/// </summary>
-	public static int GetPhoenixNumber(ModulTypes modulType)
+	public static int GetPhoenixNumber(ushort modulType)
 	{
-		int code = (int)modulType;
-		string name = modulType.ToString();
+		int code = modulType;
+		string name = ((ModulTypes)modulType).ToString();
 		if (!name.StartsWith("PhoenixAXL")) return 0;
 		if (code < 10000) return 1080000 + code;
 		if (code < 20000) return 2670000 + code;

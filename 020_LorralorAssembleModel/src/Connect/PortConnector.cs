@@ -1018,6 +1018,7 @@ namespace Lorralor.Assemble.Model.Connect
 					this.PinValue = MathMfc.Round(value.Value, DecimalPlaces);
 				}
 			    this.NullReason = NullReasons.HasValue;
+			    ReadCount = TimeoutCount = 0;
 			}
 			else
 			{
@@ -1040,6 +1041,16 @@ namespace Lorralor.Assemble.Model.Connect
 		}
 
 		private DoubleN pinValueLocal;
+
+		/// <summary>
+		/// Reads a driver requested for this connector since it last got a value from the device.
+		/// </summary>
+		public int ReadCount;
+
+		/// <summary>
+		/// Timeouts a driver met on this connector since it last got a value from the device.
+		/// </summary>
+		public int TimeoutCount;
 
 		/// <summary>
 		/// Gets the last PinValue in async mode

@@ -105,14 +105,14 @@ namespace Lorralor.Assemble.Model.PHOENIX
             // ID added at the bottom. Example: module 3, MAddress 2, ConID 1 gives 3<<16 + 2<<8 +
             // 1 = 196865. MAddress or ConID of 256 or more spills into the next field, so such
             // keys can collide.
-            return (((BasicPortBaseMfc)port.Port).Modul.Address << 16) + (port.Port.MAddress << 8) + port.ConID;
+            return ((int)((BasicPortBaseMfc)port.Port).Modul.Address << 16) + (port.Port.MAddress << 8) + port.ConID;
         }
 
         private static int GetPortHashMfc(AnyModulMfc modul)
         {
             // Module-wide key: address in the upper bits with 255 in the low byte. Example: module
             // 3 gives 196863. A port key only equals it if MAddress is 0 and ConID is 255.
-            return modul.Address << 16 | 255;
+            return (int)modul.Address << 16 | 255;
         }
 
         private static ArpPlcIoContext CreateNewIoContext(string name, ArpPlcDataTypes dataType, int byteLen, int bitLen, double inpMin, double inpMax, double outMin, double outMax)

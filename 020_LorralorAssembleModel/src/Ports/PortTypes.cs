@@ -116,6 +116,11 @@ namespace Lorralor.Assemble.Model.Ports
         WagoThreePowerMeasure = 400,
         WagoDali = 401,
         WagoRBG = 402,
+        /// <summary>
+        /// The write port of the WAGO 652 module that InitializeModul acknowledges; its real code
+        /// is not known, 403 is the next free one in the Wago range.
+        /// </summary>
+        WagoWrite = 403,
         WagoBuildingExtensions = 499
         #endregion
     }

@@ -22,6 +22,11 @@ namespace Lorralor.Assemble.Model.Communication.Modbus
 
 		protected ConnectModbusBase _modbus;
 
+		/// <summary>
+		/// The Modbus connection, for the mailboxes of the terminals behind it.
+		/// </summary>
+		internal ConnectModbusBase ModbusConnection => _modbus;
+
 		private ConnectionTypes _connectionType;
 
 		protected long _nextConnectTicks;

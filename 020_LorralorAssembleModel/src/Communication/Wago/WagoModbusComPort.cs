@@ -531,13 +531,13 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                 double saveValue = dValue;
                 // Pulse counting is handled by the port itself. When the reset connector is at its
                 // maximum, the counter on the terminal is cleared as well.
-                dValue = p.CalculateValue(ResultInfo.OK, saveValue);
+                dValue = p.CalcTotal(ResultInfo.OK, saveValue);
                 if(p.Reset.Value == (DoubleN)p.Reset.Max) {
                     MonitorExt.Enter(ConnectInfo.LockObject);
                     try {
                         // Bit 5 of the control register is pulsed for 30 ms to reset the counter.
                         // The lock is held so that no other write lands between set and clear.
-                        byte b1 = Common.Bits.SetBit(0, 5, true);
+                        byte b1 = Common.Bits.SetBit((byte)0, 5, true);
                         _modbus.WriteRegister((byte)port.Modul.Address, (ushort)(config.RegisterIDWagoOutput - 1), b1, port.Trace);
                         Thread.Sleep(30);
                         _modbus.WriteRegister((byte)port.Modul.Address, (ushort)(config.RegisterIDWagoOutput - 1), 0, port.Trace);
@@ -1133,6 +1133,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago {
                     LogMfc.Debug(String.Format(ck.yj(-1314712099), port.Modul.Address, port.Name, (DaliPortType)port.ConfigType, addyDaliID, cmd));
                     // A timeout only nulls the value after more than 2 timeouts on the connector
                     // or more than 2 connection retries.
+                    connector.TimeoutCount++;
                     if(connector.TimeoutCount > 2 || ConnectRetries > 2) {
                         connector.SetValueFromPin((DoubleN)NullReasons.CommunicationError, true);
                     }

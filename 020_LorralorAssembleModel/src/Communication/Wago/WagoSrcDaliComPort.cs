@@ -1433,6 +1433,7 @@ namespace Lorralor.Assemble.Model.Communication.Wago
                     // same slot.
                     m_Answers[requestIndex] = null;
                     m_Requests[requestIndex] = connector;
+                    connector.ReadCount++;
                     if (Trace)
                     {
                         LogMfc.Debug("DaliRequestSend() add request for requestIndex " + requestIndex.ToString() + " " + DebugGetRequestsId(connector));
