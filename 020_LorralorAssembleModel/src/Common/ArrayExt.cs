@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Lorralor.Assemble.Model.Communication.Modbus;
 
 namespace Lorralor.Assemble.Model.Common;
 
@@ -107,5 +108,24 @@ public static class ArrayExt
 			table[i] = c;
 		}
 		return table;
+	}
+
+	/// <summary>
+	/// Writes the checksum of an SMI gateway frame into its last two bytes. The gateway's checksum
+	/// rule is not known here; it is taken as the Modbus CRC-16 over the bytes before, low byte first.
+	/// </summary>
+	public static void ComputeCrc16SMI(byte[] frame)
+	{
+		byte[] crc = CrcHelper.CalculateCrc(ref frame, frame.Length - 2);
+		frame[frame.Length - 2] = crc[0];
+		frame[frame.Length - 1] = crc[1];
+	}
+
+	/// <summary>
+	/// True when the last two bytes of the frame are its checksum (see ComputeCrc16SMI).
+	/// </summary>
+	public static bool CheckCrc16SMI(this byte[] frame)
+	{
+		return CrcHelper.CheckCrc(ref frame, frame.Length);
 	}
 }

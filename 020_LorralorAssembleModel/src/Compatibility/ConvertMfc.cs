@@ -31,8 +31,12 @@ namespace Lorralor.Assemble.Model.Compatibility
             return sb.ToString();
         }
 
+        /// <summary>
+        /// Four hex digits a character; quotes around the text (a quoted modem field) are dropped.
+        /// </summary>
         public static string HexStr2UnicodeStr(string hex)
         {
+            hex = hex.Trim('"');
             StringBuilder sb = new StringBuilder(hex.Length / 4);
             for (int i = 0; i + 4 <= hex.Length; i += 4)
             {

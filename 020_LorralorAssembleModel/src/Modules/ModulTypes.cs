@@ -253,6 +253,13 @@ namespace Lorralor.Assemble.Model.Modules
         Renvatro4PWMOutput = 10005,
         Renvatro16Temperature = 10009,
         Renvatro8Relay = 10011,
-        Renvatro4AnalogIO = 10019
+        Renvatro4AnalogIO = 10019,
+
+        /// <summary>
+        /// Futus V24 and WM modules on the Futus Modbus bus. Their real codes are not known; these
+        /// two are chosen below 256, as the driver compares them as bytes.
+        /// </summary>
+        V24 = 25,
+        WM = 26
     }
 }

@@ -14,6 +14,15 @@ namespace Lorralor.Assemble.Model.Communication.CustomProtocol
 {
     public class ConnectCustomSerial : ConnectCustomBase
     {
+        /// <summary>
+        /// What the SMS steps return on success; any other text says what failed.
+        /// </summary>
+        private const string Ok = "OK";
+        /// <summary>
+        /// The character set messages are listed and deleted under: the UCS2 set that
+        /// SmsModemInitialize selects.
+        /// </summary>
+        private const string SmsModeFlag = "UCS2";
         private int _readTimeoutMil = 300;
         private int _writeTimeoutMil = 6000;
         private int _modemState;

@@ -115,7 +115,7 @@ namespace Lorralor.Assemble.Model.Communication.OpcUa
             OpcUaItemMgr[] managers;
             if (!_itemManagers.TryGetValue(port, out managers))
             {
-                int interval = Math.Max(port.GetValueInterval, 100);
+                int interval = (int)Math.Max(port.GetValueInterval, 100);
                 managers = new[]
                 {
                     new OpcUaItemMgr(_opcUA, port.Name, port.Config.Items.Where(i => i.IsOutput).Cast<IOpcXmlItem>().ToArray(), interval, interval),

@@ -184,7 +184,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                                 // shift with it.
                                 if (portBase.MAddress > 16)
                                 {
-                                    portBase.TempMAddress = (UInt32)(portBase.MAddress - 16);
+                                    portBase.TempMAddress = (UInt16)(portBase.MAddress - 16);
                                     modbusItem.RegisterID += 1;
                                     modbusItem.RegisterIDWagoInput += 1;
                                     modbusItem.RegisterIDWagoOutput += 1;

@@ -14,6 +14,7 @@ using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Core.Logging;
 using Lorralor.Assemble.Model.Ports.Futus;
 using Lorralor.Assemble.Model.Ports;
+using Lorralor.Assemble.ZENVOTRO3V32;
 
 namespace Lorralor.Assemble.Model.Communication.Phoenix
 {
@@ -409,7 +410,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
         /// </summary>
         private ResultInfo ResetModul(AnyModulMfc modul, ResultInfo result)
         {
-            string input = PhoenixConfigHelper.GetModulConfig(modul, Trace);
+            string input = DriverRoutines.GetPhoenixDeviceBusconfig(modul, Trace);
             int type = ConstMfc.GetPhoenixNumber(modul.ModulType);
             switch (type)
             {
@@ -423,7 +424,7 @@ namespace Lorralor.Assemble.Model.Communication.Phoenix
                     int linesFactory;
                     int adrlength;
                     int inlength;
-                    if (PhoenixConfigHelper.ParseFactoryConfig(input, out adrFactory, out linesFactory, out adrlength, out inlength))
+                    if (DriverRoutines.PhoenixDeviceFrsUniConfigParser(input, out adrFactory, out linesFactory, out adrlength, out inlength))
                     {
                         // The sequence-counter arrays are indexed by module address. They are
                         // enlarged here so that the toggles of an address beyond the initial 10

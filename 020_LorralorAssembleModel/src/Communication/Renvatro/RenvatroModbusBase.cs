@@ -1383,14 +1383,14 @@ namespace Lorralor.Assemble.Model.Communication.Renvatro
                         ImpulsPortMfc impulsePort = (ImpulsPortMfc)port;
                         DoubleN totStart = impulsePort.TotStart.Value;
                         // The counter value is shown relative to TotStart; readings at or below
-                        // TotStart leave Current unchanged. fca still receives the raw count in
+                        // TotStart leave Current unchanged. CalcTotal still receives the raw count in
                         // both cases.
                         if (totStart.HasValue && val.Value > totStart.Value)
                         {
                             double raw = val.Value - totStart.Value;
                             ret = ConnectorValueSetInput(port.Current, raw, ret, port.ReadBeforeWrite, null);
                         }
-                        impulsePort.fca(ret, val.Value);
+                        impulsePort.CalcTotal(ret, val.Value);
                         return ret;
                     }
                     CheckAndSetNull(port.Current, val.NullReason, port.ReadBeforeWrite);

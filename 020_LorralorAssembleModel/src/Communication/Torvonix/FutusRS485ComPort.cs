@@ -1455,10 +1455,10 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                                 result = PortIO.GetValueImpuls(this._rs485, port, out value, out counter);
                                 ImpulsPortMfc impulsPortMfc = (ImpulsPortMfc)port;
                                 result = this.ApplyInputValue(port.Current, value, result, port.ReadBeforeWrite, (DoubleN)(DummyClass)null);
-                                // Impulse ports pass the result and the raw counter to fca. Reset
+                                // Impulse ports pass the result and the raw counter to CalcTotal. Reset
                                 // here sends config 37 again, and Resetted records whether that
                                 // write succeeded.
-                                impulsPortMfc.fca(result, counter);
+                                impulsPortMfc.CalcTotal(result, counter);
                                 if (impulsPortMfc.Reset.Value == (DoubleN)impulsPortMfc.Reset.Max)
                                 {
                                     ResultInfo resetResult = PortIO.SetConfiguration(this._rs485, port, 37);

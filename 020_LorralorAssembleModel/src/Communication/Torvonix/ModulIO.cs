@@ -3,7 +3,6 @@ using Lorralor.Assemble.Model.Compatibility;
 using System.IO.Ports;
 using System.Threading;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.Model.ConvertPackaging;
 using Lorralor.Assemble.Model.Serializer;
 
 using System.IO;
@@ -1368,7 +1367,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                         // Clearing infectedFile after a good block allows a later bad block in the
                         // current copy to swap back to the first one.
                         infectedFile = null;
-                        Extensions.Write(msResult, buffer);
+                        StreamExtension.Write(msResult, buffer);
                     }
                     else if (fsData != fsBackup && infectedFile == null && fsBackup.Length > posbefore)
                     {

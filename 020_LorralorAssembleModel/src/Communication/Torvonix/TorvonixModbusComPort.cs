@@ -1412,9 +1412,9 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                                 result = gPnPPort(port, out iTotCounter, (ushort)MODBUS_EA_1_VALUE1_SUM/*1101*/, (ushort)((port.MAddress - 1) * 2), port.Current, (ushort)2/*hiword*/, false/*no overflow adjustment*/, true /*impulsport*/);
                                 ImpulsPortMfc p = (ImpulsPortMfc)port;
                                 result = gPnPPort(port.Current, iValue, result, port.ReadBeforeWrite, null);
-                                p.setCounter(result, iTotCounter);
+                                p.CalcTotal(result, iTotCounter);
                                 // When Reset reaches its maximum, 1 is written to 9100 + MAddress
-                                // to clear the counter on the module. setCounter receives the
+                                // to clear the counter on the module. CalcTotal receives the
                                 // result through Resetted.
                                 if (p.Reset.Value == p.Reset.Max)
                                 {

@@ -1506,7 +1506,7 @@ namespace Lorralor.Assemble.Model.Communication.Velvenex
                             ri = ConnectorValueSetInput(port.Current, val, ri, port.ReadBeforeWrite, null);
                         }
 
-                        impPort.SetRawValue(ri, result.Value);
+                        impPort.CalcTotal(ri, result.Value);
                     }
                     else
                         CheckAndSetNull(port.Current, result.NullReason, port.ReadBeforeWrite);

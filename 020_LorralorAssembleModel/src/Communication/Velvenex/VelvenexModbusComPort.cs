@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using Lorralor.Assemble.Model.Bus;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication.Modbus;
-using Lorralor.Assemble.Schemas;
 
 namespace Lorralor.Assemble.Model.Communication.Velvenex
 {

@@ -55,11 +55,13 @@ namespace Lorralor.Assemble.Model.Ports.Extensions
 
         private void BuildConnectors()
         {
+            foreach (OpcXmlPortConfigItem item in Config.Items)
+                item.Connectors = new PortConnector[Math.Max(1, (int)item.ItemCount)];
             _connectors = ConfigConnectors.Replace(this, _connectors, Config.ConnectorCount, i =>
             {
                 int index;
                 OpcXmlPortConfigItem item = Config.GetItemByConIndex(i, out index);
-                return new PortConnector(this, (byte)(ConfigConnectors.FirstConID + i), item.IsInput, item.IsOutput,
+                return item.Connectors[index] = new PortConnector(this, (byte)(ConfigConnectors.FirstConID + i), item.IsInput, item.IsOutput,
                     ConfigConnectors.Values(item.ItemType == OpcXmlDataTypes.Boolean, item.DecimalPlaces, item.Min, item.Max));
             });
         }

@@ -10,6 +10,17 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean.Core.Packets {
     private byte _Argument;
 
     public EVCSmackPacket(EVCRawPacket rawPacket) : base(rawPacket) { }
+    /// <summary>
+    /// A SMACK command to the gateway at address: the filter channel of the sender gets the state
+    /// (Ja learns it in, Nein clears it, New opens the gateway's learn mode).
+    /// </summary>
+    public EVCSmackPacket(byte address, EVCPacketTypes orgSent, byte filterChannel, EnoceanId senderId, SmackStates state)
+      : base((byte)EVCPacketTypes.EVC_SMACK, address, 0) {
+      _OrgSent = orgSent;
+      _FilterChannel = filterChannel;
+      _SenderId = senderId;
+      _SmackState = state;
+    }
     public EVCPacketTypes OrgSent {
       get { return _OrgSent; }
     }
