@@ -1,14 +1,18 @@
 using System;
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Lorralor.Assemble.Model.BECKHOFF;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Communication.Beckhoff;
 using Lorralor.Assemble.Model.Communication.Interfaces;
+using Lorralor.Assemble.Model.Communication.Modbus;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;
+using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Assemble.Model.Ports.Futus;
 using Xunit;
 
@@ -54,6 +58,53 @@ namespace Lorralor.Tests.Drivers
             Assert.Equal(0d, di1.Current.Value.Value);
             Assert.Equal(100d, di3.Current.Value.Value);
             Assert.Equal(21.5d, temperature.Current.Value.Value);
+        }
+
+        [Fact]
+        public void ModbusTcpDriverWritesAndReadsHoldingRegistersOfTheBusSlave()
+        {
+            var schema = new SchemaMfc(new PortFactoryMfc());
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int tcpPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var slave = new ModbusSlaveTCP(1, tcpPort);
+            slave.Start(schema);
+            var ci = new CommunicationInterface(schema, 1) { Type = CommunicationInterfaceTypes.ModbusIP };
+            ci.AddOrUpdateSetting(InterfaceSettingIndex.IP, "127.0.0.1");
+            ci.AddOrUpdateSetting(InterfaceSettingIndex.Port, tcpPort.ToString());
+            schema.Interfaces.Add(ci);
+            var comPort = Assert.IsType<ModbusComPort>(ci.ToComPort());
+            try
+            {
+                Assert.True(comPort.Connect(ci).CanContinue);
+                // Register 7 is written with function 6 and read back with function 3; register 8
+                // holds what the slave itself puts out.
+                var port = new ModbusPortMfc(AddModul(schema, ci, 1), 1);
+                var config = new ModbusPortConfig();
+                config.Create(3);
+                config.Items[0].RegisterID = 7;
+                config.Items[0].FunctionWrite = WriteFunctions.F6_Write_Single_Register;
+                config.Items[1].RegisterID = 7;
+                config.Items[1].FunctionRead = ReadFunctions.F3_Read_Holding_Registers;
+                config.Items[2].RegisterID = 8;
+                config.Items[2].FunctionRead = ReadFunctions.F3_Read_Holding_Registers;
+                port.LoadModbusConfig(config, false);
+                PortConnector written = config.Items[0].AssignedConnector, read = config.Items[1].AssignedConnector, slaveValue = config.Items[2].AssignedConnector;
+                slave.SendValue(8, new PortConnector(port, 99, false, true, new PortConnectorValues(PortConnectorValueTypes.Number, 0, 0d, 65535d)) { Value = 4711d });
+
+                written.Value = 123d;
+                Assert.True(comPort.SetPortValue(port, written).CanContinue);
+                Assert.True(comPort.GetPortValue(port, read).CanContinue);
+                Assert.True(comPort.GetPortValue(port, slaveValue).CanContinue);
+                Assert.Equal(123d, read.Value.Value);
+                Assert.Equal(4711d, slaveValue.Value.Value);
+            }
+            finally
+            {
+                comPort.Disconnect();
+                slave.Stop();
+            }
         }
 
         [Fact]

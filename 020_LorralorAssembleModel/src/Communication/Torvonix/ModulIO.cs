@@ -1367,7 +1367,7 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
                         // Clearing infectedFile after a good block allows a later bad block in the
                         // current copy to swap back to the first one.
                         infectedFile = null;
-                        StreamExtension.Write(msResult, buffer);
+                        msResult.Write(buffer, 0, l);
                     }
                     else if (fsData != fsBackup && infectedFile == null && fsBackup.Length > posbefore)
                     {
