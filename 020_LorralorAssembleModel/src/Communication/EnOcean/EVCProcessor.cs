@@ -14,7 +14,9 @@ namespace Lorralor.Assemble.Model.Communication.EnOcean
     /// EnOcean over EVC gateways on one serial line (frames A5 5A, one gateway per address): radio
     /// telegrams go to the parser of their sender's port, answers go back through the gateway the
     /// telegram came from, and the gateways' SMACK filter channels are learned in and cleared with
-    /// EVC SMACK commands, each acknowledged by an EVC response.
+    /// EVC SMACK commands, each acknowledged by an EVC response. The gateway's command set is not
+    /// known here: learn mode is opened by a SMACK packet with state New and a channel cleared by
+    /// one with state Nein; a learned sender comes back as a SMACK packet with state New.
     /// </summary>
     public class EVCProcessor : ProcessorBase, IProcessor
     {

@@ -6,15 +6,15 @@ namespace Lorralor.Assemble.Model.Communication.Torvonix
     /// <summary>
     /// The per-port commands of the Futus RS485 modules, the port counterpart of ModulIO. Each
     /// command addresses the module and carries the port's channel (its MAddress unless the
-    /// caller names one) as first parameter. The configuration codes, the read commands 80
+    /// caller names one) as first parameter. The configuration codes, the configuration reads 80
     /// (inputs) and 96 (outputs) and the output configuration command 16 are those the driver
-    /// passes. The module's own command codes for the rest are not known; these are chosen:
-    /// 0 sets an input's configuration (outputs: 16 + 0 as with the reads, 80 + 16 = 96), 1 an
-    /// output's level in percent, 2 an analog output in hundredths of a volt, 17 the combination
-    /// mode of an output; 81..89 read an input's measurement, 97..99 an output's state, 101 the
-    /// combination mode. Answers: 0x53, 0x00, module, command, the value (two bytes, high byte
-    /// first; four for counters and resistances), then the checksum of ConnectRS485Base.
-    /// Markers pass unchanged: -272 and -273 (no sensor, no input), -1 (output without result).
+    /// passes. The module's codes for the other commands are not known; these are chosen, with
+    /// outputs 16 above inputs as in 80/96: 0 sets an input's configuration, 1 an output's level
+    /// in percent, 2 an analog output in hundredths of a volt, 17 an output's combination mode;
+    /// 81..89 read an input's measurement, 97..99 an output's state, 101 the combination mode.
+    /// Answers: 0x53, 0x00, module, command, the value (two bytes, high byte first; four for
+    /// counters and resistances), then the checksum of ConnectRS485Base. Markers pass
+    /// unchanged: -272 and -273 (no sensor, no input), -1 (output without result).
     /// </summary>
     public static class PortIO
     {
