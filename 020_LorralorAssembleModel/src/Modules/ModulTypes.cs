@@ -267,6 +267,13 @@ namespace Lorralor.Assemble.Model.Modules
         DUAL_SENSOR = 40020, SENSOR_EIB = 40021, SENSOR_ANALOG = 40022, BACNET_SENSOR = 40023,
         CO2_SENSOR = 40024, CO2_SENSOR_24 = 40025, CO2_SENSOR_WITH_RELAY = 40026, TEMPERATURE_SENSOR_24 = 40027,
         MODUL_CPU_RSS08 = 40028, MODUL_CPU_RSS60 = 40029, MODUL_CPU_ECOCIP_500 = 40030,
-        MODUL_CPU_ECOCIP_510 = 40031, MODUL_CPU_ECOCIP_530 = 40032, MODUL_GENERIC_MFC = 40033
+        MODUL_CPU_ECOCIP_510 = 40031, MODUL_CPU_ECOCIP_530 = 40032, MODUL_GENERIC_MFC = 40033,
+
+        /// <summary>
+        /// Futus V24 and WM modules on the Futus Modbus bus. Their real codes are not known; these
+        /// two are chosen below 256, as the driver compares them as bytes.
+        /// </summary>
+        V24 = 25,
+        WM = 26
     }
 }
