@@ -21,6 +21,8 @@ public static class Bits
 
 	public static long SetBit(long value, int bit, bool set) => set ? value | (1L << bit) : value & ~(1L << bit);
 
+	public static void SetBit(ref long value, int bit, bool set) => value = SetBit(value, bit, set);
+
 	/// <summary>
 	/// The two bits 4 and 5.
 	/// </summary>
