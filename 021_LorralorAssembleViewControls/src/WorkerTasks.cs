@@ -1107,7 +1107,7 @@ namespace Lorralor.Assemble.View.Controls
                         if (schemaMfc2.SchemaType == SchemaTypes.Template)
                         {
                             RenewClient(schemaMfc2);
-                            flag = uploadClient.UploadTemplate(schemaMfc2.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(schemaMfc2.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, schemaMfc2.ControlSystemGuid, schemaMfc2.DisplayName, schemaMfc2.FunctionBlock.DescriptionFormatted, schemaMfc2.DescriptionImage, false, schemaMfc2.ToSystemArrayZipped(), schemaMfc2.ToVisualizationArrayZipped(), byteArray);
+                            flag = uploadClient.UploadTemplate(schemaMfc2.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(schemaMfc2.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, schemaMfc2.ControlSystemGuid, schemaMfc2.DisplayName, false, schemaMfc2.ToSystemArrayZipped(), schemaMfc2.ToVisualizationArrayZipped(), byteArray);
                         }
 
                         if (flag)
@@ -1152,7 +1152,7 @@ namespace Lorralor.Assemble.View.Controls
                         SchemaRss schemaMfc = item;
                         schemaMfc.SetConnectorVisualizationUsing();
                         byte[] byteArray = schemaMfc.ToMFSystemArray();
-                        if (uploadClient.UploadTemplateToSystem(schemaMfc.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(schemaMfc.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, schemaMfc.ControlSystemGuid, schemaMfc.DisplayName, schemaMfc.SchemaTimeZone.ToSerializedString(), schemaMfc.GetDataPoints(), schemaMfc.Street, schemaMfc.Ort, schemaMfc.Plz, schemaMfc.Country, schemaMfc.Longitude, schemaMfc.Latitude, schemaMfc.ToSystemArrayZipped(), schemaMfc.ToVisualizationArrayZipped(), byteArray))
+                        if (uploadClient.UploadTemplateToSystem(schemaMfc.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(schemaMfc.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, schemaMfc.ControlSystemGuid, schemaMfc.ToSystemArrayZipped(), schemaMfc.ToVisualizationArrayZipped(), byteArray))
                         {
                             multiExportWorker.ReportProgress(list.IndexOf(item), TaskOperations.Succedeed);
                         }
@@ -2214,11 +2214,11 @@ namespace Lorralor.Assemble.View.Controls
 
                 if (e.TemplateUpload)
                 {
-                    flag = uploadClient.UploadTemplateToSystem(e.Schema.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(e.Schema.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, e.Schema.ControlSystemGuid, e.Schema.DisplayName, e.Schema.SchemaTimeZone.ToSerializedString(), e.Schema.GetDataPoints(), e.Schema.Street, e.Schema.Ort, e.Schema.Plz, e.Schema.Country, e.Schema.Longitude, e.Schema.Latitude, e.Schema.ToSystemArrayZipped(), e.Schema.ToVisualizationArrayZipped(), e.Schema.ToMFSystemArray());
+                    flag = uploadClient.UploadTemplateToSystem(e.Schema.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(e.Schema.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, e.Schema.ControlSystemGuid, e.Schema.ToSystemArrayZipped(), e.Schema.ToVisualizationArrayZipped(), e.Schema.ToMFSystemArray());
                 }
                 else
                 {
-                    flag = uploadClient.UploadWebVisualization(e.Schema.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(e.Schema.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, e.Schema.ControlSystemGuid, e.Schema.DisplayName, e.Schema.SchemaTimeZone.ToSerializedString(), e.Schema.GetDataPoints(), e.Schema.Street, e.Schema.Ort, e.Schema.Plz, e.Schema.Country, e.Schema.Longitude, e.Schema.Latitude, e.Schema.ToSystemArrayZipped(), e.Schema.ToVisualizationArrayZipped(), true, publicRelease, e.Schema.ToMFSystemArray(), e.TemplateID);
+                    flag = uploadClient.UploadWebVisualization(e.Schema.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(e.Schema.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, e.Schema.ControlSystemGuid, e.Schema.DisplayName, e.Schema.ToSystemArrayZipped(), e.Schema.ToVisualizationArrayZipped(), true, publicRelease, e.Schema.ToMFSystemArray(), e.TemplateID);
                 }
 
                 if (flag)
@@ -2262,7 +2262,7 @@ namespace Lorralor.Assemble.View.Controls
             {
                 exportWorker.ReportProgress(-1, Globals.GetResourceValue(_4CReeS.Win.UI.w.ex(-241561137)));
                 exportWorker.ReportProgress(x, TaskOperations.Uploading);
-                flag = uploadClient.UploadWebVisualization(e.Schema.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(e.Schema.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, e.Schema.ControlSystemGuid, e.Schema.DisplayName, e.Schema.SchemaTimeZone.ToSerializedString(), e.Schema.GetDataPoints(), e.Schema.Street, e.Schema.Ort, e.Schema.Plz, e.Schema.Country, e.Schema.Longitude, e.Schema.Latitude, e.Schema.ToSystemArrayZipped(), e.Schema.ToVisualizationArrayZipped(), false, false, e.Schema.ToMFSystemArray(), e.TemplateID);
+                flag = uploadClient.UploadWebVisualization(e.Schema.ActiveCustomerServiceUser, Encrypt.EncryptTripleDes(e.Schema.ActiveCustomerServicePassword), Config.PrivateConfig.CustomerID, e.Schema.ControlSystemGuid, e.Schema.DisplayName, e.Schema.ToSystemArrayZipped(), e.Schema.ToVisualizationArrayZipped(), false, false, e.Schema.ToMFSystemArray(), e.TemplateID);
                 if (flag)
                 {
                     exportWorker.ReportProgress(x, TaskOperations.Succedeed);

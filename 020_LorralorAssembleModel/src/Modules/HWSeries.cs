@@ -27,6 +27,7 @@ namespace Lorralor.Assemble.Model.Modules
         /// </summary>
         Default = Futus2020, RSS10 = Andino, RSS20 = Beckhoff, RSS30 = Renvatro, RSS50 = VELVENEX2020,
         RSS60 = Futus2000, Series6 = Futus2000, cclx60 = Futus2000, cclx130 = MECIO, Ea130 = MECIO,
-        cclx160 = PhoenixAxioline, cclx230 = Wago750, Series7 = 70, In7000 = 7000
+        cclx160 = PhoenixAxioline, cclx230 = Wago750, Series7 = 70, In7000 = 7000,
+        Virtual = 250
     }
 }

@@ -20,6 +20,7 @@ namespace Lorralor.Assemble.Model.Modules
         IsRTD = 16,
         IsPhase = 32,
         IsImpuls = 64,
-        NoAutoGeneration = 128
+        NoAutoGeneration = 128,
+        NoSettingsUpload = 256
     }
 }

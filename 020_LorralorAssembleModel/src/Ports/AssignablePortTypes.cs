@@ -61,6 +61,6 @@ namespace Lorralor.Assemble.Model.Ports
         HART_CMD_CD = 1uL << 53, HART_CMD_E2 = 1uL << 54, UART_Sensor = 1uL << 55, SPS_15V = 1uL << 56,
         NTC_Activate = 1uL << 57, UART_Rx_Tx_Data = 1uL << 58, Zss_3 = 1uL << 59, Act_Rth_Nohart = 1uL << 60,
         CAN_Receiver = 1uL << 61, CAN_Transmitter = 1uL << 62, CAN_Receive = 1uL << 63, Analog = AO010V,
-        Digital_Out = DO, Temperature = RTD, Bus_Master = Modbus
+        Digital_Out = DO, Temperature = RTD, Bus_Master = Modbus, eNone = None, eInput = DI, eOutput = DO
     }
 }

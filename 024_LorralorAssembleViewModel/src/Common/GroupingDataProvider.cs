@@ -906,11 +906,11 @@ namespace Lorralor.Assemble.ViewModel.Common
         {
             switch (Globals.Layout)
             {
-                case CorporateDesign.Futus:
+                case CorporateDesign.Torvonix:
                 case CorporateDesign.Mec:
                     AddBackbones(schema);
                     break;
-                case CorporateDesign.Wago:
+                case CorporateDesign.Oblerio:
                     AddBackbonesWago(schema);
                     break;
             }
@@ -947,7 +947,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 case ControllerTypes.ControllerIO:
                     AddItem("-51", "\t" + Globals.GetResourceValue("Core.Texts.3042"), "\t" + Globals.GetResourceValue("Assemble.Texts.3"));
                     break;
-                case ControllerTypes.FutusController:
+                case ControllerTypes.TorvonixController:
                     AddItem("-51", "\t" + Globals.GetResourceValue("Core.Texts.3042"), "\t" + Globals.GetResourceValue("Assemble.Texts.471"));
                     break;
             }
@@ -970,7 +970,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         // Modbus cases.
                         if (hasInterfaces || schema.Controller == ControllerTypes.Dione || schema.Controller == ControllerTypes.Nereus)
                         {
-                            if (!hasInterfaceModuls && schema.Controller == ControllerTypes.FutusController)
+                            if (!hasInterfaceModuls && schema.Controller == ControllerTypes.TorvonixController)
                             {
                                 hasInterfaceModuls = true;
                             }
@@ -1256,7 +1256,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         // label.
                         cartDescription = string.Format("\t{0} \t {1} \t {2} \t {3}", item.DisplayAddress, item.DisplayName, item.ConnectionObject.ComInterface.DetailName, Globals.GetResourceValue("Assemble.Texts.1890"));
                     }
-                    else if (Globals.Layout == CorporateDesign.Wago)
+                    else if (Globals.Layout == CorporateDesign.Oblerio)
                     {
 
                         if (item.Type == ModulTypes.PFS004Q1 || item.Type == ModulTypes.PFS340MFD3P || item.Type == ModulTypes.PFS004Q2 || item.Type == ModulTypes.PFS620UMFCF)
@@ -1293,7 +1293,7 @@ namespace Lorralor.Assemble.ViewModel.Common
             var OrderNumber = modul.OrderNumber;
             if (!string.IsNullOrEmpty(OrderNumber))
             {
-                if (Globals.Layout == CorporateDesign.Wago)
+                if (Globals.Layout == CorporateDesign.Oblerio)
                 {
                     OrderNumber = "; " + OrderNumber;
                 }
@@ -1309,7 +1309,7 @@ namespace Lorralor.Assemble.ViewModel.Common
             {
                 result = string.Format("{0} \t {1}", modul.DisplayAddress, modul.DisplayName);
             }
-            else if (Globals.Layout == CorporateDesign.Wago)
+            else if (Globals.Layout == CorporateDesign.Oblerio)
             {
                 result = string.Format("{0} {1} \t {2} \t{3}", Globals.GetResourceValue("Assemble.Texts.3926"), modul.DisplayAddress, modul.DisplayName, OrderNumber);
             }

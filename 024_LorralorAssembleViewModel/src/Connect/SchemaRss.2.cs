@@ -53,7 +53,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             {
                 // Counts every module bound to this interface, selected or not; for example 3 such
                 // modules give three INTERFACE_GATEWAY1 sections.
-                k = usedModules.Count(m=> m.module == commInterface.Module );
+                k = usedModules.Count(m => m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface);
                 switch (commInterface.Type)
                 {
                     case CommunicationInterfaceTypes.ETH1:
@@ -100,8 +100,8 @@ namespace Lorralor.Assemble.ViewModel.Connect
                             }
                         }
                         // Only selected modules of this interface get a table, ordered by their
-                        // module's Link. With none selected, nothing is written for this step.
-                        this.Add(d, usedModules.Where(m=> m.selected && m.module == commInterface.Module).OrderBy(m=>m.module.Link).ToList());
+                        // address. With none selected, nothing is written for this step.
+                        this.Add(d, usedModules.Where(m => m.Selected && m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface).OrderBy(m => m.HAddress).ToList());
                         this.Add(d, "MODULES_NAME_HEADER");
                         // Written after the module tables, so it closes the section those tables
                         // belong to.
@@ -118,7 +118,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
                         // Same module tables as ETH1, but ETH2 has no gateway/SMS choice and
                         // always writes INTERFACE_CLIENT2.
-                        this.Add(d, usedModules.Where(m => m.selected && m.module == commInterface.Module).OrderBy(m => m.module.Link).ToList());
+                        this.Add(d, usedModules.Where(m => m.Selected && m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface).OrderBy(m => m.HAddress).ToList());
                         this.Add(d, "MODULES_NAME_HEADER");
                         this.Add(d, @"</Table_DeviceOption>");
                         break;
@@ -128,9 +128,8 @@ namespace Lorralor.Assemble.ViewModel.Connect
                         this.Add(d, "INTERFACE_CLIENT3");
                         break;
                     case CommunicationInterfaceTypes.ETH4:
-                        // Sorted by commInterface.Link, unlike ETH1 and ETH2, which sort by
-                        // module.Link. No GATEWAY0 heading is written before these tables.
-                        this.Add(d, usedModules.Where(m=> m.selected && m.module == commInterface.Module).OrderBy(m=>m.commInterface.Link).ToList());
+                        // No GATEWAY0 heading is written before these tables.
+                        this.Add(d, usedModules.Where(m => m.Selected && m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface).OrderBy(m => m.HAddress).ToList());
                         this.Add(d, @"</Table_DeviceOption>");
                         break;
                     case CommunicationInterfaceTypes.RS232:

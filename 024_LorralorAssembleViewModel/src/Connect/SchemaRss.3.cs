@@ -208,7 +208,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
                         break;
                     // Wago lists only a fixed set of interface types, and the shared flags play no
                     // part here. Ethernet, CAN, Serial, SPI, File and Internal produce no heading.
-                    case CorporateDesign.Wago:
+                    case CorporateDesign.Oblerio:
                         AddTextHeadingToFlowDocument(e, "Produkt");
 
                         switch (Controller)
@@ -500,7 +500,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
                             AddTextHeadingToFlowDocument(e, "-");
                         }
                         break;
-                    case CorporateDesign.Wago:
+                    case CorporateDesign.Oblerio:
                         AddTextHeadingToFlowDocument(e, "-");                   
                         break;
                     case CorporateDesign.Mec:
@@ -652,7 +652,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             {
                     // Both Wago branches and the non-Wago branch produce the same format and
                     // arguments. The sixth argument is not referenced by the format.
-                    if (Globals.Layout == CorporateDesign.Wago)
+                    if (Globals.Layout == CorporateDesign.Oblerio)
                 {
                     //We have to print the order number
                     if (Modul.Type == ModulTypes.MUXAO || Modul.Type == ModulTypes.MA4AO || Modul.Type == ModulTypes.MUXAN || Modul.Type == ModulTypes.MUXIN)

@@ -9,7 +9,7 @@ namespace Lorralor.Assemble.ViewModel.UploadService
 	[Serializable()]
 	[DebuggerStepThrough()]
 	[GeneratedCode("System.Runtime.Serialization", "4.0.0.0")]
-	[DataContract(Name="Template", Namespace="http://schemas.datacontract.org/2004/07/Multiserver.Core.Domain.Futus")]
+	[DataContract(Name="Template", Namespace="http://schemas.datacontract.org/2004/07/Lorralor.Assemble.Model.Database", IsReference=true)]
 	public class Template : BaseEntity
 	{
 		[OptionalField()]

@@ -105,7 +105,17 @@ public enum CommunicationInterfaceTypes : byte
 	MODBUSSRV_ECOCIP_510 = 70, MODBUSSRV_ECOCIP_530 = 71, CI_Analog = 72, CI_BMeM = 73, CI_Ethernet = 74,
 	CI_MQTT_Server = 75, CI_PLC = 76, CI_Serial = 77, CI_Time = 78, CI_iFoxOpc = 79, NoToken_SubInterface = 80,
 	CI_Bacnet = BacnetIP, CI_MQTT = MQTT, CI_ModbusRTUMaster = ModbusRTU, CI_ModbusRTUSlave = FutusModbus,
-	CI_ModbusTCPIP = ModbusIP, NONE = 254, NotDefined = 255
+	CI_ModbusTCPIP = ModbusIP, NONE = 254, NotDefined = 255,
+
+	/// <summary>
+	/// Interface kinds the designer's reports and order lists name.
+	/// </summary>
+	AnalogIP = 120, BACnet = 121, CAN = 122, COM0 = 123, ComPort = 124, ComPortRadioW = 125, ControllerA = 126,
+	ETH1 = 127, ETH2 = 128, ETH3 = 129, ETH4 = 130, EmonScan = 131, Ethernet = 132, EthernetUDP = 133,
+	File = 134, Firmware = 135, Gateway = 136, HiddenFirmwareDate = 137, Internal = 138, ModBusSeriel = 139,
+	ModBusTcp = 140, PFC = 141, PFC100 = 142, PFC200 = 143, RS232 = 144, RS485 = 145, RS485IO = 146, SPI = 147,
+	SPITerminal = 148, Serial = 149, TCP = 150, Unknown = NotDefined, VBOX = 151, WAGO_ANALOG_IN = 152,
+	WAGO_ANALOG_OUT = 153, WAGO_DIGITAL_IN = 154, WAGO_DIGITAL_OUT = 155
 }
 /// <summary>
 /// Enumerates the available attached Settings for a Communication Interface.

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Lorralor.Assemble.Model.Interfaces;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Connect;

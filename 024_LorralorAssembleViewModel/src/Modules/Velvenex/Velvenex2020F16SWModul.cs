@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using Lorralor.Core.Designer;
-using Lorralor.Core.PropertyGrid;
-using Lorralor.Core.PropertyGrid.Attributes;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Points;
@@ -42,7 +39,7 @@ namespace Lorralor.Assemble.ViewModel.Modules.Velvenex
 		    InitializeFirmware(sFirmware, iFirmware);
 		    ModulType = _MODULTYPE;
 		    PinCount = _PINCOUNT;
-		    InitilaizePinNames();
+		    InitializePinNames();
 		    Options |= ModulSettings.NoSettingsUpload;
 	    }
 

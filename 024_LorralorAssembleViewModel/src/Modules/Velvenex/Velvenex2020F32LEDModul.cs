@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using Lorralor.Core.Designer;
-using Lorralor.Core.PropertyGrid;
-using Lorralor.Core.PropertyGrid.Attributes;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Points;
@@ -40,7 +37,7 @@ namespace Lorralor.Assemble.ViewModel.Modules.Velvenex
 		    InitializeFirmware(sFirmware, iFirmware);
 		    ModulType = _MODULTYPE;
 		    PinCount = _PINCOUNT;
-		    InitilaizePinNames();
+		    InitializePinNames();
 		    // This type alone also hides the module in the device dialog.
 		    UISettings = ModulUISettings.HideAtDeviceDialog;
 		    Options |= ModulSettings.NoSettingsUpload;

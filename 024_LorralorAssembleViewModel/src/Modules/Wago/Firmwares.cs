@@ -1,5 +1,3 @@
-using Lorralor.Assemble.Model.ModulPorts;
-using Lorralor.Assemble.ViewModel.ModulPorts.Multi;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.ViewModel;
 
