@@ -36,6 +36,12 @@ namespace Lorralor.Assemble.Model.Connect
         DateTime = Number,
         EquiState = Number,
         Output = Number,
-        None = Number
+        None = Number,
+        /// <summary>
+        /// Kinds the designer's lists leave out.
+        /// </summary>
+        Null = 0,
+        AnalogUShort = 20,
+        DigitalBool = 21
     }
 }

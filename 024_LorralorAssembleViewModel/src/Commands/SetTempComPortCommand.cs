@@ -5,7 +5,8 @@ namespace Lorralor.Assemble.ViewModel.Commands
     using Lorralor.Assemble.Model.Commands.Base;
 
     /// <summary>
-    /// Same effect as SetComPortCommand: the global current port is attached to ConnectInfo.
+    /// Attaches the temporary port (the one a task uses beside the designer's port) to
+    /// ConnectInfo.
     /// </summary>
     public class SetTempComPortCommand : ICommandMfc
     {
@@ -35,7 +36,7 @@ namespace Lorralor.Assemble.ViewModel.Commands
         /// </summary>
         public void Execute(object parameter)
         {
-            CurrentComPort.GetInstance().AttachPort(ConnectInfo);
+            CurrentComPort.GetTempInstance().AttachPort(ConnectInfo);
         }
 
         #endregion

@@ -952,7 +952,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                     break;
             }
 
-            var intcollect = schema.Interfaces.Values;
+            var intcollect = schema.Interfaces.Values.ToArray();
             for (int i = 0; i < intcollect.Length; i++)
             {
                 var comInterface = intcollect[i];
@@ -1390,7 +1390,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 list1.Add(Globals.GetResourceValue("Assemble.Texts.715")); //Anschluss
                 string milliSec = Globals.GetResourceValue("Assemble.Texts.5908");
                 // Globals.CurrentSchema is read here, not the schema the items were built from.
-                if (Globals.CurrentSchema.SerializeVersion < 9)
+                if ((byte)Globals.CurrentSchema.SerializeVersion < 9)
                 {
                     milliSec = Globals.GetResourceValue("Assemble.Texts.2937");
 
@@ -1419,19 +1419,20 @@ namespace Lorralor.Assemble.ViewModel.Common
                 }
                 inner.Add(item.Port);
                 inner.Add(item.ConfigType);
+                // The exported text only: the items keep their lines for the display. With
+                // removeLineBreaks the lines run together with no separator, otherwise they are
+                // joined with ", ".
+                string value = item.Value;
                 if (removeLineBreaks && type == ConstantTypes.Time)
                 {
-                    // This overwrites item.Value in Items itself, so a second export of the same
-                    // data sees the already joined text; with removeLineBreaks the lines run
-                    // together with no separator, otherwise they are joined with ", ".
-                    item.Value = item.Value.Replace("\r\n", string.Empty);
+                    value = value.Replace("\r\n", string.Empty);
                 }
                 else if (type == ConstantTypes.Time)
                 {
-                    item.Value = item.Value.Replace("\r\n", ", ");
+                    value = value.Replace("\r\n", ", ");
 
                 }
-                inner.Add(item.Value);
+                inner.Add(value);
                 if (type == ConstantTypes.Constant || type == ConstantTypes.Time || type == ConstantTypes.Freigaben)
                 {
                     if (item.IsExternChangeable)
@@ -1458,18 +1459,15 @@ namespace Lorralor.Assemble.ViewModel.Common
 
                 if (type == ConstantTypes.Message)
                 {
+                    // Like the time value above, only the exported text is joined.
                     if (removeLineBreaks)
                     {
-                        // Like the time value above, the message text is rewritten in place on the
-                        // shared item, so later exports and the bound display see the changed
-                        // text.
-                        item.Message = item.Message.Replace("\r\n", string.Empty);
+                        inner.Add(item.Message.Replace("\r\n", string.Empty));
                     }
                     else
                     {
-                        item.Message = item.Message.Replace("\r\n", ", ");
+                        inner.Add(item.Message.Replace("\r\n", ", "));
                     }
-                    inner.Add(item.Message);
                 }
 
                 if (type == ConstantTypes.Network)

@@ -228,6 +228,37 @@ namespace Lorralor.Assemble.ViewModel.Connect
             return fb != null ? fb.FindPort(fbAddress) : null;
         }
 
+        /// <summary>
+        /// The ports of type T of this block and of every block below it.
+        /// </summary>
+        public List<T> FindPortsRecursive<T>() where T : PortBase
+        {
+            List<T> ports = PortListRss.Values.OfType<T>().ToList();
+            foreach (FunctionBlockMfc fb in FunctionBlockList.Values)
+            {
+                FunctionBlockRss child = fb as FunctionBlockRss;
+                if (child != null)
+                    ports.AddRange(child.FindPortsRecursive<T>());
+            }
+            return ports;
+        }
+
+        /// <summary>
+        /// The address of the port that stands for this block in the block above it (0 for the
+        /// project's root block).
+        /// </summary>
+        public ushort Address
+        {
+            get
+            {
+                if (Schema == null || Schema.FunctionBlock == null || Schema.FunctionBlock == this)
+                    return 0;
+                Ports.Logic.FunctionBlockPort port = Schema.FunctionBlock.FindPortsRecursive<Ports.Logic.FunctionBlockPort>()
+                    .FirstOrDefault(p => p.PortMfc.SubFunctionBlockGuid == Guid);
+                return port != null ? port.PortMfc.FBAddress : (ushort)0;
+            }
+        }
+
         public PortConnector FindPortConnector(ushort fbAddress, byte conId)
         {
             PortBaseMfc port = FindFBAddress(fbAddress);

@@ -6,7 +6,6 @@ using System.Text;
 using System.Security.Policy;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.ViewModel.Connect;
-using Lorralor.Assemble.Model.Drawings;
 using System.Windows.Resources;
 using System.Windows;
 using System.Windows.Markup;
@@ -47,7 +46,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             // export therefore covers only the top-level block.
             if (showName)
             {
-                result.Add(this.CreateBig(fb.Name));
+                result.Add(this.CreatePageHeader(fb.Name));
                 result.Add(new Paragraph() { LineHeight = 2 });
             }
 
@@ -75,7 +74,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_Constants")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_Constants")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 // The column widths are fixed pixels, one per export column: 210+80+80+80 = 450 px
                 // for constants. The number of widths sets the column count of the table.
@@ -88,7 +87,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_TimeConstants")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_TimeConstants")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataConstantValues(ConstantTypes.Time), new GridLength[] { new GridLength(210, GridUnitType.Pixel), new GridLength(100, GridUnitType.Pixel), new GridLength(230, GridUnitType.Pixel), new GridLength(80, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -99,7 +98,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_Inputs")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_Inputs")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 // Inputs use seven columns. Any change to the export columns for inputs must keep
                 // this array the same length.
@@ -112,7 +111,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_Outputs")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_Outputs")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataConstantValues(ConstantTypes.Output), new GridLength[] { new GridLength(210, GridUnitType.Pixel), new GridLength(130, GridUnitType.Pixel), new GridLength(80, GridUnitType.Pixel), new GridLength(100, GridUnitType.Pixel), new GridLength(100, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -123,7 +122,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_Messages")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_Messages")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataConstantValues(ConstantTypes.Message), new GridLength[] { new GridLength(210, GridUnitType.Pixel), new GridLength(80, GridUnitType.Pixel), new GridLength(80, GridUnitType.Pixel), new GridLength(220, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -134,7 +133,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_Network")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_Network")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 // Network and bus sections use a narrower first column (180 px) than the other
                 // sections (210 or 250 px).
@@ -147,7 +146,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_BusSlaves")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_BusSlaves")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataConstantValues(ConstantTypes.BusSlaves), new GridLength[] { new GridLength(180, GridUnitType.Pixel), new GridLength(60, GridUnitType.Pixel), new GridLength(60, GridUnitType.Pixel), new GridLength(110, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -158,7 +157,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_BacnetObjects")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_BacnetObjects")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataConstantValues(ConstantTypes.BacnetObjects), new GridLength[] { new GridLength(180, GridUnitType.Pixel), new GridLength(60, GridUnitType.Pixel), new GridLength(60, GridUnitType.Pixel), new GridLength(110, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -172,7 +171,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_ModusChangeable")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_ModusChangeable")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataChangeableByVisu(), new GridLength[] { new GridLength(250, GridUnitType.Pixel), new GridLength(130, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -183,7 +182,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_VisuAvailableModes")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_VisuAvailableModes")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataModusChangeable(), new GridLength[] { new GridLength(210, GridUnitType.Pixel), new GridLength(90, GridUnitType.Pixel), new GridLength(105, GridUnitType.Pixel), new GridLength(60, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -194,7 +193,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             if (gdp.Items.Count > 0)
             {
-                result.Add(this.CreateEntryTitle(Globals.GetResourceValue("Text_UsedOnVisu")));
+                result.Add(this.CreateParagraph(Globals.GetResourceValue("Text_UsedOnVisu")));
                 result.Add(new Paragraph() { LineHeight = 2 });
                 result.Add(this.TransformToBlock(gdp.GetExportDataUsedOnVisu(), new GridLength[] { new GridLength(250, GridUnitType.Pixel), new GridLength(270, GridUnitType.Pixel), new GridLength(60, GridUnitType.Pixel) }));
                 result.Add(new Paragraph() { LineHeight = 2 });
@@ -238,7 +237,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             // The column count comes from lengths, not from the data. Rows with more cells than
             // widths depend on what CreateTable permits.
-            table = this.CreateTable(lengths.Length);
+            table = CreateFlowDocumentTable(lengths.Length);
             for (i = 0; i < lengths.Length; i++)
             {
                 table.Columns[i].Width = lengths[i];
@@ -251,9 +250,9 @@ namespace Lorralor.Assemble.ViewModel.Connect
             {
                 List<string> entry = data.First();
 
-                // Data rows use CreateBig while the header uses CreateTableRow, so the two rows
+                // Data rows use CreateTableRowPlain while the header uses CreateTableRow, so the two rows
                 // get different styling.
-                TableRow tableRow = this.CreateBig(entry.ToArray());
+                TableRow tableRow = this.CreateTableRowPlain(entry.ToArray());
 
                 // Only the first cell is indented, by 5 units on the left.
                 tableRow.Cells[0].Padding = new Thickness(5, 0, 0, 0);
@@ -287,9 +286,9 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             table = null;
 
-            result.Blocks.Add(this.CreateDocumentTitle(header));
+            result.Blocks.Add(this.CreateTitle(header));
 
-            table = this.CreateTable(lengths.Length);
+            table = CreateFlowDocumentTable(lengths.Length);
 
             result.Blocks.Add(table);
 
@@ -308,7 +307,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             {
                 List<string> entry = data.First();
 
-                tr = this.CreateDataRow(entry.ToArray(), textAlignments);
+                tr = this.CreateTableRowSystemFont(entry.ToArray(), textAlignments);
 
                 tr.Cells[0].Padding = new Thickness(5, 0, 0, 0);
 
@@ -446,17 +445,17 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             // t1 and t2 are label/value pairs at 150 and 200 px. t3 holds two such pairs side by
             // side in four columns.
-            Table t1 = this.CreateDataTable(2);
+            Table t1 = CreateFlowDocumentTableNoBorder(2);
 
             t1.Columns[0].Width = new System.Windows.GridLength(150);
             t1.Columns[1].Width = new System.Windows.GridLength(200);
 
-            Table t2 = this.CreateDataTable(2);
+            Table t2 = CreateFlowDocumentTableNoBorder(2);
 
             t2.Columns[0].Width = new System.Windows.GridLength(150);
             t2.Columns[1].Width = new System.Windows.GridLength(200);
 
-            Table t3 = this.CreateDataTable(4);
+            Table t3 = CreateFlowDocumentTableNoBorder(4);
 
             t3.Columns[0].Width = new System.Windows.GridLength(150);
             t3.Columns[1].Width = new System.Windows.GridLength(200);
@@ -500,8 +499,8 @@ namespace Lorralor.Assemble.ViewModel.Connect
             t3.RowGroups[0].Rows.Add(row35);
 
             // The section titles are set to bold after creation, on top of whatever
-            // CreateSectionTitle applies.
-            Paragraph header = this.CreateSectionTitle(Globals.GetResourceValue("Text_Designsummary"));
+            // CreateTextParagraph applies.
+            Paragraph header = this.CreateTextParagraph(Globals.GetResourceValue("Text_Designsummary"));
             header.FontWeight = System.Windows.FontWeights.Bold;
             result.Add(header);
             result.Add(t1);
@@ -509,13 +508,13 @@ namespace Lorralor.Assemble.ViewModel.Connect
             // next heading.
             result.Add(new Paragraph() { LineHeight = 2 });
 
-            Paragraph header2 = this.CreateSectionTitle(Globals.GetResourceValue("Text_Functions"));
+            Paragraph header2 = this.CreateTextParagraph(Globals.GetResourceValue("Text_Functions"));
             header2.FontWeight = System.Windows.FontWeights.Bold;
             result.Add(header2);
             result.Add(t2);
             result.Add(new Paragraph() { LineHeight = 2 });
 
-            Paragraph header3 = this.CreateSectionTitle(Globals.GetResourceValue("Text_Ports"));
+            Paragraph header3 = this.CreateTextParagraph(Globals.GetResourceValue("Text_Ports"));
             header3.FontWeight = System.Windows.FontWeights.Bold;
             result.Add(header3);
             result.Add(t3);
@@ -526,11 +525,11 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
         /// <summary>
         /// Two rows: the controller and the version that last modified the project. Column widths
-        /// are left at the defaults of CreateDataTable.
+        /// are left at the defaults of CreateFlowDocumentTableNoBorder.
         /// </summary>
         private Block GetControllerInformationBlock()
         {
-            Table t = this.CreateDataTable(2);
+            Table t = CreateFlowDocumentTableNoBorder(2);
 
             TableRow row1 = this.CreateTableRow(Globals.GetResourceValue("Text_Controller"), Controller.ToString(), false);
             TableRow row2 = this.CreateTableRow(Globals.GetResourceValue("Text_LastModifiedVersion"), LastModifiedVersion, false);
@@ -546,7 +545,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
         /// </summary>
         private Block GetNetworkSettingsBlock()
         {
-            Table t = this.CreateDataTable(2);
+            Table t = CreateFlowDocumentTableNoBorder(2);
 
             t.Columns[0].Width = new System.Windows.GridLength(120);
             t.Columns[1].Width = new System.Windows.GridLength(200);
@@ -566,6 +565,14 @@ namespace Lorralor.Assemble.ViewModel.Connect
             t.RowGroups[0].Rows.Add(trForwarding);
 
             return t;
+        }
+
+        /// <summary>
+        /// The number of ports of each port view model type in the project.
+        /// </summary>
+        private Dictionary<Type, int> GetPortSummary()
+        {
+            return FunctionBlock.FindPortsRecursive<Ports.PortBase>().GroupBy(p => p.GetType()).ToDictionary(g => g.Key, g => g.Count());
         }
 
         private Block CreateTitle(string title)

@@ -9,15 +9,11 @@ namespace Lorralor.Assemble.ViewModel.Connect
     using System.Windows.Controls;
 
     using Lorralor.Assemble.Model.Serializer;
-    using Lorralor.Assemble.Translator;
     using Lorralor.Assemble.Model.Connect;
     using Lorralor.Assemble.Model.Modules;
-    using Lorralor.Assemble.Model.Node;
     using Lorralor.Assemble.Model.Communication.Interfaces;
     using Lorralor.Assemble.ViewModel.Ports;
-    using Lorralor.Assemble.Model.Document;
     using Lorralor.Assemble.ViewModel.Common;
-    using Lorralor.Tools.TraceLog;
     using Lorralor.Assemble.ViewModel.Modules;
     using System.Windows.Documents;
     using System.Windows.Media;
@@ -57,24 +53,24 @@ namespace Lorralor.Assemble.ViewModel.Connect
                 switch (commInterface.Type)
                 {
                     case CommunicationInterfaceTypes.ETH1:
-                        this.Add(d, "INTERFACE_GATEWAY0");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY0");
 
                         for (int i = 0; i < k; i++)
                         {
-                            this.Add(d, "INTERFACE_GATEWAY1");
+                            AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY1");
                         }
                         // Only types gathered above can match, and COM0 is not one of them, so
                         // this count is 0 and the else branch is the one taken.
                         if (interfaces.Count(m => m.Type == CommunicationInterfaceTypes.COM0) > 0)
                         {
-                            this.Add(d, "INTERFACE_GATEWAY2");
-                            this.Add(d, "INTERFACE_GATEWAY3");
+                            AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY2");
+                            AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY3");
 
                             if(FunctionBlock.FindPortsRecursive<SmsPort>().Count>0)
-                                this.Add(d, "INTERFACE_SMSSUPPORT");
+                                AddTextHeadingToFlowDocument(d, "INTERFACE_SMSSUPPORT");
                             else
-                                this.Add(d, "NO_SMSSUPPORT");
-                            this.Add(d, "INTERFACE_GATEWAY4");
+                                AddTextHeadingToFlowDocument(d, "NO_SMSSUPPORT");
+                            AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY4");
                         }
                         else
                         {
@@ -83,8 +79,8 @@ namespace Lorralor.Assemble.ViewModel.Connect
                             switch (this.Controller)
                             {
                                 case ControllerTypes.PFC100:
-                                    this.Add(d, "INTERFACE_CLIENTSERVER0");
-                                    this.Add(d, "INTERFACE_CLIENTSERVER1");
+                                    AddTextHeadingToFlowDocument(d, "INTERFACE_CLIENTSERVER0");
+                                    AddTextHeadingToFlowDocument(d, "INTERFACE_CLIENTSERVER1");
                                     break;
                                 case ControllerTypes.PFC200:
                                
@@ -92,60 +88,60 @@ namespace Lorralor.Assemble.ViewModel.Connect
                                         // SMS support; the search is repeated for each interface
                                         // that reaches it.
                                         if (FunctionBlock.FindPortsRecursive<SmsPort>().Count > 0)
-                                            this.Add(d, "INTERFACE_SMSSUPPORT");
+                                            AddTextHeadingToFlowDocument(d, "INTERFACE_SMSSUPPORT");
                                         else
-                                            this.Add(d, "NO_SMSSUPPORT");
-                                        this.Add(d, "INTERFACE_GATEWAY4");
+                                            AddTextHeadingToFlowDocument(d, "NO_SMSSUPPORT");
+                                        AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY4");
                                     break;
                             }
                         }
                         // Only selected modules of this interface get a table, ordered by their
                         // address. With none selected, nothing is written for this step.
                         this.Add(d, usedModules.Where(m => m.Selected && m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface).OrderBy(m => m.HAddress).ToList());
-                        this.Add(d, "MODULES_NAME_HEADER");
+                        AddTextHeadingToFlowDocument(d, "MODULES_NAME_HEADER");
                         // Written after the module tables, so it closes the section those tables
                         // belong to.
-                        this.Add(d, @"</Table_DeviceOption>");
+                        AddTextHeadingToFlowDocument(d, @"</Table_DeviceOption>");
                         break;
                     case CommunicationInterfaceTypes.ETH2:
-                        this.Add(d, "INTERFACE_GATEWAY0");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY0");
                         for (int i = 0; i < k; i++)
                         {
-                            this.Add(d, "INTERFACE_GATEWAY1");
+                            AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY1");
                         }
 
-                        this.Add(d, "INTERFACE_CLIENT2");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_CLIENT2");
 
                         // Same module tables as ETH1, but ETH2 has no gateway/SMS choice and
                         // always writes INTERFACE_CLIENT2.
                         this.Add(d, usedModules.Where(m => m.Selected && m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface).OrderBy(m => m.HAddress).ToList());
-                        this.Add(d, "MODULES_NAME_HEADER");
-                        this.Add(d, @"</Table_DeviceOption>");
+                        AddTextHeadingToFlowDocument(d, "MODULES_NAME_HEADER");
+                        AddTextHeadingToFlowDocument(d, @"</Table_DeviceOption>");
                         break;
                     // ETH3 writes neither module tables nor the closing tag.
                     case CommunicationInterfaceTypes.ETH3:
-                        this.Add(d, "INTERFACE_GATEWAY0");
-                        this.Add(d, "INTERFACE_CLIENT3");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_GATEWAY0");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_CLIENT3");
                         break;
                     case CommunicationInterfaceTypes.ETH4:
                         // No GATEWAY0 heading is written before these tables.
                         this.Add(d, usedModules.Where(m => m.Selected && m.ConnectionObject != null && m.ConnectionObject.ComInterface == commInterface).OrderBy(m => m.HAddress).ToList());
-                        this.Add(d, @"</Table_DeviceOption>");
+                        AddTextHeadingToFlowDocument(d, @"</Table_DeviceOption>");
                         break;
                     case CommunicationInterfaceTypes.RS232:
-                        this.Add(d, "INTERFACE_MASTERSLAVE4");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_MASTERSLAVE4");
                         break;
                     case CommunicationInterfaceTypes.RS485:
-                        this.Add(d, "INTERFACE_MASTERSLAVE5");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_MASTERSLAVE5");
                         break;
                     case CommunicationInterfaceTypes.WAGO_ANALOG_IN:
-                        this.Add(d, "INTERFACE_WAGO_ANALOG_IN");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_WAGO_ANALOG_IN");
                         break;
                     case CommunicationInterfaceTypes.WAGO_ANALOG_OUT:
-                        this.Add(d, "INTERFACE_WAGO_ANALOG_OUT");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_WAGO_ANALOG_OUT");
                         break;
                     case CommunicationInterfaceTypes.WAGO_DIGITAL_IN:
-                        this.Add(d, "INTERFACE_WAGO_DIGITAL_IN");
+                        AddTextHeadingToFlowDocument(d, "INTERFACE_WAGO_DIGITAL_IN");
                         break;
                     // No section for this type.
                     case CommunicationInterfaceTypes.WAGO_DIGITAL_OUT:
@@ -182,22 +178,21 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
                 // The two fixed widths apply to the first two of the three columns; the third
                 // takes what is left.
-                t = Add(3);
+                t = CreateFlowDocumentTable(3);
                 t.BorderBrush = Brushes.Transparent;
                 t.Columns[0].Width = new GridLength(20);
                 t.Columns[1].Width = new GridLength(30);
                
 
-                resName = GetHWName(module);
+                resName = GetModulDesription(module);
                 // The title row holds only the module name, spread over all three columns.
-                r= this.Add(new string[] { resName }, new TextAlignment[3], true);
+                r= this.CreateTableRow(new string[] { resName }, new TextAlignment[3], true);
                 r.Cells[0].ColumnSpan = 3;
                
 
-                // The headings go through AddTableHeader, not into t; only the title row is added
-                // to t here.
-                AddTableHeader(new[] { string.Empty, Globals.GetResourceValue("MODULES_NAME_MODULE"), Globals.GetResourceValue("MODULES_NAME_COMMENT") });
+                // The title row, then the column headings.
                 t.RowGroups[0].Rows.Add(r);
+                t.RowGroups[0].Rows.Add(CreateTableRow(new[] { string.Empty, Globals.GetResourceValue("MODULES_NAME_MODULE"), Globals.GetResourceValue("MODULES_NAME_COMMENT") }));
                
                 f.Blocks.Add(t);
                 p.Inlines.Add(f);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lorralor.Assemble.Model.Communication.Interfaces;
-using Lorralor.Assemble.ViewModel.Communication.Ethernet;
 using Lorralor.Assemble.ViewModel.Common;
 using System.IO;
 using System.Xml.Linq;
@@ -427,7 +426,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
                     MyFigure.Margin = new Thickness(0, 0, 0, 15);
                     // Create Table         
-                    System.Windows.Documents.Table MyTable = CreateDefaultFlowDocumentTable(3);
+                    System.Windows.Documents.Table MyTable = CreateFlowDocumentTable(3);
                     MyTable.BorderBrush = Brushes.Transparent;
                     // Widths 20 and 30 set the blank indent column and the address column. The
                     // third column takes the remaining width.
@@ -436,11 +435,11 @@ namespace Lorralor.Assemble.ViewModel.Connect
                     string ModulID = GetModulDesription(Modul);
                     // One text for three alignment slots; the cell is then stretched over all
                     // three columns to act as a title row.
-                    var HeaderRow = CreateFlowDocumentTableRow(new string[] { ModulID }, new TextAlignment[3], true);
+                    var HeaderRow = CreateTableRow(new string[] { ModulID }, new TextAlignment[3], true);
                     HeaderRow.Cells[0].ColumnSpan = 3;
                     // Built on both paths but added only for the wiring printout, so ordering
                     // tables hold just the title row.
-                    var footerRow = CreateFlowDocumentTableRowLFooter(new string[] { string.Empty, Globals.GetResourceValue("SoltaraStr_1"), Globals.GetResourceValue("SoltaraStr_2") });
+                    var footerRow = CreateTableRowLightGray(new string[] { string.Empty, Globals.GetResourceValue("SoltaraStr_1"), Globals.GetResourceValue("SoltaraStr_2") });
                     MyTable.RowGroups[0].Rows.Add(HeaderRow);
 
                         
@@ -473,7 +472,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
                                     AssignedAdress = ((IDynamicPins)ModulReference).AddressAssignment[i].ToString();
                                 }
 
-                                var FooterRow2 = CreateFlowDocumentTableRow(new string[] { string.Empty, AssignedAdress, PName }, (new TextAlignment[3]));
+                                var FooterRow2 = CreateTableRow(new string[] { string.Empty, AssignedAdress, PName }, (new TextAlignment[3]));
                             MyTable.RowGroups[0].Rows.Add(FooterRow2);
                         }
                         }
@@ -533,12 +532,12 @@ namespace Lorralor.Assemble.ViewModel.Connect
             MyFigure.Margin = new Thickness(0, 0, 0, 15);
 
             // Add table header
-            table = CreateDefaultFlowDocumentTable(3);
+            table = CreateFlowDocumentTable(3);
             table.BorderBrush = Brushes.Transparent;
             table.Columns[0].Width = new GridLength(20);
             table.Columns[1].Width = new GridLength(30);
            
-            var HeaderRow = CreateFlowDocumentTableRow(new string[] { DescriptionText }, new TextAlignment[3], true);
+            var HeaderRow = CreateTableRow(new string[] { DescriptionText }, new TextAlignment[3], true);
             HeaderRow.Cells[0].ColumnSpan = 3;
             table.RowGroups[0].Rows.Add(HeaderRow);
 
@@ -571,15 +570,15 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
                     MyFigure.Margin = new Thickness(0, 0, 0, 15);
                     // Create Table         
-                    System.Windows.Documents.Table MyTable = CreateDefaultFlowDocumentTable(3);
+                    System.Windows.Documents.Table MyTable = CreateFlowDocumentTable(3);
                     MyTable.Columns[0].Width = new GridLength(20);
                     MyTable.Columns[1].Width = new GridLength(30);
                     MyTable.Columns[2].Width = new GridLength(550);
                     string ModulID = GetModulDesription(Modul);
-                    var HeaderRow = CreateFlowDocumentTableRow(new string[] { ModulID });
+                    var HeaderRow = CreateTableRow(new string[] { ModulID });
                     HeaderRow.Cells[0].ColumnSpan = 3;
                     
-                        var footerRow = CreateFlowDocumentTableRowFooter(new string[] { string.Empty, Globals.GetResourceValue("SoltaraStr_1"), Globals.GetResourceValue("SoltaraStr_2") });
+                        var footerRow = CreateTableRowTransparent(new string[] { string.Empty, Globals.GetResourceValue("SoltaraStr_1"), Globals.GetResourceValue("SoltaraStr_2") });
 
                         MyTable.RowGroups[0].Rows.Add(HeaderRow);
                         MyTable.RowGroups[0].Rows.Add(footerRow);
@@ -594,7 +593,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
                         
 
-                            var FooterRow2 = CreateFlowDocumentTableRowLeft(new string[] { string.Empty, AssignedAdress, PName });
+                            var FooterRow2 = CreateTableRowPlain(new string[] { string.Empty, AssignedAdress, PName });
                             MyTable.RowGroups[0].Rows.Add(FooterRow2);
                         }
                     
@@ -706,7 +705,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
         /// <returns>The flowdocument</returns>
         public FlowDocument GetPrintList(string title, List<List<string>> data, GridLength[] columWidths, TextAlignment[] alignments)
         {
-            return CreateFlowDocumentFromList(title, data, columWidths, alignments);
+            return TransformToBlock(title, data, columWidths, alignments);
         }
 
         /// <summary>

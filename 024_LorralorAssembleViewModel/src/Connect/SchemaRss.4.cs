@@ -12,7 +12,6 @@ using System.Diagnostics;
 using Lorralor.Assemble.View.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using System.Windows;
-using Lorralor.Assemble.Model.CmdQuery;
 using System.Windows.Controls;
 using System.Windows.Media.TextFormatting;
 using Lorralor.Assemble.ViewModel.Ports.Logic;
@@ -20,12 +19,7 @@ using Lorralor.Assemble.Model.Common;
 using System.Collections.Generic;
 using Lorralor.Assemble.ViewModel.Ports;
 using Microsoft.Win32;
-using Lorralor.Assemble.Control;
-using Lorralor.Dispatcher;
 using System.Linq;
-using Lorralor.Message;
-using Lorralor.Message.MessageMap;
-using Lorralor.Message.MessageMap.MessageStructure;
 using Paragraph = System.Windows.Documents.Paragraph;
 
 namespace Lorralor.Assemble.ViewModel.Connect
@@ -44,7 +38,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             var filePath = Globals.SaveFileDialog(Properties.Messages.General_Rtf_File_Filter, Environment.GetFolderPath(Environment.SpecialFolder.MyComputer));
             if (!string.IsNullOrEmpty(filePath))
             {
-                var document = ExportList(title, data, columWidths, alignments);
+                var document = TransformToBlock(title, data, columWidths, alignments);
                 var range = new TextRange(document.ContentStart, document.ContentEnd);
                 // FileMode.Create truncates an existing file. If CanSave reports false, the file
                 // is still created but left empty.
@@ -66,7 +60,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             var filePath = Globals.SaveFileDialog(Properties.Messages.General_Pdf_File_Filter, Environment.GetFolderPath(Environment.SpecialFolder.MyComputer));
             if (!string.IsNullOrEmpty(filePath))
             {
-                var document = ExportList(title, data, columWidths, alignments);
+                var document = TransformToBlock(title, data, columWidths, alignments);
                 var range = new TextRange(document.ContentStart, document.ContentEnd);
                 // The temporary RTF path comes from swapping the PDF extension text for the RTF
                 // one. Replace changes every match in the path, not only the suffix, and an
@@ -495,11 +489,11 @@ namespace Lorralor.Assemble.ViewModel.Connect
             FlowDocument document = new FlowDocument();
             document.FontFamily = new System.Windows.Media.FontFamily("Segoe UI"); ;
 
-            document.Blocks.Add(CreateHeader(Globals.GetResourceValue(Properties.Messages.Common_Documentation)));
+            document.Blocks.Add(CreateTitle(Globals.GetResourceValue(Properties.Messages.Common_Documentation)));
             document.Blocks.Add(CreateParagraph(Globals.GetResourceValue(Properties.Messages.Common_Toc)));
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
             // The top block is written with different flags from its children further down.
-            document.Blocks.AddRange(CreateParagraphDataInfo(FunctionBlock, false, false));
+            document.Blocks.AddRange(Transform(FunctionBlock, false, false));
             if (!string.IsNullOrEmpty(DescriptionImage))
             {
                 document.Blocks.Add(CreateParagraph(Globals.GetResourceValue(Properties.Messages.FBData_FB_Details_Image)));
@@ -517,7 +511,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
             {
                 // Null entries in the child list are skipped.
                 if(block != null)
-                    document.Blocks.AddRange(CreateParagraphDataInfo(block, true, false));
+                    document.Blocks.AddRange(Transform(block, true, false));
             }
 
             document.Blocks.Add(CreateParagraph(Globals.GetResourceValue(Properties.Messages.Common_Screenshots)));
@@ -535,7 +529,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
                 Figure figure = new Figure();
                 figure.Margin = new Thickness(0, 0, 0, 0);
-                figure.Blocks.Add(CreateLabel(visualization.Block.Name));
+                figure.Blocks.Add(CreateTextParagraph(visualization.Block.Name));
                 figure.Blocks.Add(new Paragraph() { LineHeight = 2 });
                 figure.Blocks.Add(new BlockUIContainer(visualization.Screenshot));
                 para.Inlines.Add(figure);
@@ -543,23 +537,23 @@ namespace Lorralor.Assemble.ViewModel.Connect
             }
             document.Blocks.Add(CreateParagraph(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_Operation_heading)));
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
-            document.Blocks.Add(CreateLabel(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_CmdCollection)));
+            document.Blocks.Add(CreateTextParagraph(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_CmdCollection)));
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
-            document.Blocks.Add(CreatelayoutTable());
+            document.Blocks.Add(GetControllerInformationBlock());
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
-            document.Blocks.Add(CreateLabel(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_CmdHandler)));
+            document.Blocks.Add(CreateTextParagraph(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_CmdHandler)));
             // The command handler entries are added straight to the document rather than returned
             // as blocks.
-            CreateCodeBlockEntries(document);
+            WriteDeviceTable(document);
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
-            document.Blocks.Add(CreateLabel(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_RefCmds)));
+            document.Blocks.Add(CreateTextParagraph(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_RefCmds)));
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
-            document.Blocks.Add(CreateReferencedCommands());
+            document.Blocks.Add(GetNetworkSettingsBlock());
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
             document.Blocks.Add(CreateParagraph(Globals.GetResourceValue(Properties.Messages.Functionblock_Docu_Params_heading)));
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
-            document.Blocks.AddRange(CreateParamsTable());
+            document.Blocks.AddRange(GetProjectSummaryBlocks());
             document.Blocks.Add(new Paragraph() { LineHeight = 2 });
 
             return document;

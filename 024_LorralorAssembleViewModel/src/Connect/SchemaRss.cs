@@ -568,7 +568,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             doc.Blocks.Add(CreateParagraph(Globals.GetResourceValue("STR_ModuleAssignment")));
 
-            PrintModulAssignment(doc, false);
+            AddFlowDocumentBodyToFlowDocument(doc, false);
 
             return doc;
         }
@@ -584,7 +584,7 @@ namespace Lorralor.Assemble.ViewModel.Connect
 
             Paragraph para = (Paragraph)CreateParagraph(Globals.GetResourceValue("STR_ModuleOrderHeader"));
             para.Margin = new Thickness(0);
-            Paragraph subpara = (Paragraph)CreateHwParagraph();
+            Paragraph subpara = (Paragraph)CreateParagraphDate();
             subpara.Margin = new Thickness(0, 0, 0, 10);
             
             doc.Blocks.Add(para);
@@ -593,13 +593,13 @@ namespace Lorralor.Assemble.ViewModel.Connect
             switch (Globals.Layout)
             {
                 case CorporateDesign.Torvonix:
-                    PrintModulAssignment(doc, true);
+                    AddFlowDocumentBodyToFlowDocument(doc, true);
                     break;
                 case CorporateDesign.Oblerio:
-                    PrintModulAssignmentLong(doc);
+                    AddDBOHeadingToFlowDocument(doc);
                     break;
                 case CorporateDesign.Mec:
-                    PrintModulAssignment(doc, true);
+                    AddFlowDocumentBodyToFlowDocument(doc, true);
                     break;
             }
             

@@ -138,11 +138,8 @@ namespace Lorralor.Assemble.ViewModel.Ports
                     case PortTypes.Snmp: return new SnmpPort((SnmpPortMfc)mfcPort);
                     case PortTypes.Owm: return new OwmPort((OwmPortMfc)mfcPort);
                     case PortTypes.Awattar: return new AwattarPort((AwattarPortMfc)mfcPort);
-                    // Only the view-model and model class names are crossed here (KnxOut builds
-                    // KNXInPort, KnxIn builds KNXOutPort), so a change to either mapping must keep
-                    // the model cast and the wrapper class in step.
-                    case PortTypes.KNXOut: return new KNXInPort((KNXInPortMfc)mfcPort);
-                    case PortTypes.KNXIn: return new KNXOutPort((KNXOutPortMfc)mfcPort);
+                    case PortTypes.KNXIn: return new KNXInPort((KNXInPortMfc)mfcPort);
+                    case PortTypes.KNXOut: return new KNXOutPort((KNXOutPortMfc)mfcPort);
                     case PortTypes.Enocean: return new EnoceanPort((EnoceanPortMfc)mfcPort);
                     case PortTypes.Bit: return new BitPort((BitPortMfc)mfcPort);
                     case PortTypes.Timetable: return new TimetablePort((TimetablePortMfc)mfcPort);

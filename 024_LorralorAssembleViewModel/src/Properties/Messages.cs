@@ -12,15 +12,15 @@ namespace Lorralor.Assemble.ViewModel.Properties
         internal static string Documentation_Rtf_Extension { get { return ".rtf"; } }
         internal static string Documentation_Pdf_Extension { get { return ".pdf"; } }
         internal static string Common_Documentation { get { return "Documentation"; } }
-        internal static string Common_Toc { get { return "Overview"; } }
+        internal static string Common_Toc { get { return "Contents"; } }
         internal static string Common_Ports { get { return "Ports"; } }
         internal static string Common_Screenshots { get { return "Screenshots"; } }
         internal static string FBData_FB_Details_Image { get { return "Description"; } }
-        internal static string Functionblock_Docu_Operation_heading { get { return "Operation"; } }
-        internal static string Functionblock_Docu_CmdCollection { get { return "Layout"; } }
-        internal static string Functionblock_Docu_CmdHandler { get { return "Blocks"; } }
-        internal static string Functionblock_Docu_RefCmds { get { return "Connections"; } }
-        internal static string Functionblock_Docu_Params_heading { get { return "Parameters"; } }
+        internal static string Functionblock_Docu_Operation_heading { get { return "Installation"; } }
+        internal static string Functionblock_Docu_CmdCollection { get { return "Controller"; } }
+        internal static string Functionblock_Docu_CmdHandler { get { return "Devices"; } }
+        internal static string Functionblock_Docu_RefCmds { get { return "Network"; } }
+        internal static string Functionblock_Docu_Params_heading { get { return "Summary"; } }
     }
 
     /// <summary>
