@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using Ionic.Zlib;
 using System.IO.Compression;
-using Lorralor.Assemble.Model.Functionblocks;
 using Lorralor.Assemble.Model.Serializer;
 
 namespace Lorralor.Assemble.ViewModel

@@ -135,23 +135,23 @@ namespace Lorralor.Assemble.Model.Ports
         /// <summary>
         /// Pin and port kinds the designer's module placeholders, reports and lists name.
         /// </summary>
-        AnalogInput = 3000, AnalogInputPort = 3001, AnalogOut = 3002, AnalogOutput = 3003,
+        AnalogInput = 3000, AnalogOut = 3002, AnalogOutput = 3003,
         And34LogicGate = 3004, AndLogicGate = 3005, Anwesenheit = 3006, BacnetMassage = 3007,
-        BusSlaveRcvPort = 3008, BusSlaveSndPort = 3009, Byte2Marshaled = 3010, Co2Sensor = 3011,
-        ConstantPort = 3012, CurrentSensorWire = 3013, DALIAdress = 3014, Dali = 3015, DigitalIn = 3016,
+        Byte2Marshaled = 3010, Co2Sensor = 3011,
+        CurrentSensorWire = 3013, DALIAdress = 3014, DigitalIn = 3016,
         DigitalOut = 3017, DigitalOutSecure = 3018, Dimmer = 3019, Double = 3020, Double64 = 3021,
         Double64Marshaled = 3022, DoubleMarshalValue = 3023, DoubleMarshaled = 3024,
         DurchgangUndHoldetage = 3025, DynamicPin = 3026, ECatDynamic = 3027, ECatMarshaled = 3028,
         ECatValue = 3029, EMono = 3030, EStop = 3031, Ethernet = 3032, Exosip = 3033, Exosip64 = 3034,
         Exosip64Marshaled = 3035, ExosipMarshaled = 3036, ExtractionAirHumPressure = 3037, FieldPort = 3038,
-        FlexibleAnalog = 3039, Futus1P = 3040, Int32 = 3041, Int64 = 3042, KnxFour = 3043, KnxInput = 3044,
-        KnxOutput = 3045, KnxThree = 3046, LVL = 3047, LoadLevel = 3048, MBusSlave = 3049,
-        MarshalValue = 3050, MessagePort = 3051, MfcDouble = 3052, MfcDoubleMarshaled = 3053,
-        MfcHfpDouble = 3054, MfcHfpDoubleMarshalled = 3055, MinMaxGate = 3056, NTC = 3057, NetRcvPort = 3058,
-        NetSndPort = 3059, OpenSwitch = 3060, Or34LogicGate = 3061, OrLogicGate = 3062, Output230 = 3063,
+        FlexibleAnalog = 3039, Int32 = 3041, Int64 = 3042, KnxFour = 3043,
+        KnxThree = 3046, LVL = 3047, LoadLevel = 3048, MBusSlave = 3049,
+        MarshalValue = 3050, MfcDouble = 3052, MfcDoubleMarshaled = 3053,
+        MfcHfpDouble = 3054, MfcHfpDoubleMarshalled = 3055, MinMaxGate = 3056, NTC = 3057,
+        OpenSwitch = 3060, Or34LogicGate = 3061, OrLogicGate = 3062, Output230 = 3063,
         Output24V = 3064, OutputGwOut = 3065, Pt1000 = 3066, PulseCounter = 3067, RJ45 = 3068,
-        Resistance = 3069, Rs485 = 3070, SimpleProcessIO1 = 3071, SoundPort = 3072, TemperaturSensor = 3073,
-        TemperaturePort = 3074, TimeRangePort = 3075, VisuPort = 3076, VoltageSensorWire = 3077,
+        Resistance = 3069, Rs485 = 3070, TemperaturSensor = 3073,
+        VisuPort = 3076, VoltageSensorWire = 3077,
         Xor34LogicGate = 3078
     }
 }

@@ -77,7 +77,7 @@ namespace CodesysNetVars
                 // The enum member name in upper case is written as the type keyword. STRING also
                 // gets its length, for example "STRING(20)".
                 gvl.Append(config[j].DataType.ToString().ToUpper());
-                if (config[j].DataType == CodesysDataTypes.STRING)
+                if (config[j].DataType == CodesysDataTypes.String)
                 {
                     gvl.Append('(');
                     gvl.Append(config[j].FieldLength);
@@ -203,51 +203,51 @@ namespace CodesysNetVars
                     portCfg.DataType = dataType;
                     switch (dataType)
                     {
-                        case CodesysDataTypes.BOOL:
+                        case CodesysDataTypes.Bool:
                             portCfg.Min = 0;
                             portCfg.Max = 1;
                             break;
                         // BYTE is given the signed 8-bit range (-128 to 127), and WORD and DWORD
                         // below are also given signed ranges. This differs from the unsigned
                         // ranges used for USINT, UINT and UDINT.
-                        case CodesysDataTypes.BYTE:
-                        case CodesysDataTypes.SINT:
+                        case CodesysDataTypes.Byte:
+                        case CodesysDataTypes.Sint:
                             portCfg.Min = sbyte.MinValue;
                             portCfg.Max = sbyte.MaxValue;
                             break;
-                        case CodesysDataTypes.USINT:
+                        case CodesysDataTypes.Usint:
                             portCfg.Min = byte.MinValue;
                             portCfg.Max = byte.MaxValue;
                             break;
-                        case CodesysDataTypes.UINT:
+                        case CodesysDataTypes.Uint:
                             portCfg.Min = ushort.MinValue;
                             portCfg.Max = ushort.MaxValue;
                             break;
-                        case CodesysDataTypes.INT:
-                        case CodesysDataTypes.WORD:
+                        case CodesysDataTypes.Int:
+                        case CodesysDataTypes.Word:
                             portCfg.Min = short.MinValue;
                             portCfg.Max = short.MaxValue;
                             break;
-                        case CodesysDataTypes.UDINT:
+                        case CodesysDataTypes.Udint:
                             portCfg.Min = uint.MinValue;
                             portCfg.Max = uint.MaxValue;
                             break;
-                        case CodesysDataTypes.DINT:
-                        case CodesysDataTypes.DWORD:
+                        case CodesysDataTypes.Dint:
+                        case CodesysDataTypes.Dword:
                             portCfg.Min = int.MinValue;
                             portCfg.Max = int.MaxValue;
                             break;
-                        case CodesysDataTypes.REAL:
+                        case CodesysDataTypes.Real:
                             portCfg.Min = float.MinValue;
                             portCfg.Max = float.MaxValue;
                             break;
-                        case CodesysDataTypes.LREAL:
+                        case CodesysDataTypes.Lreal:
                             portCfg.Min = double.MinValue;
                             portCfg.Max = double.MaxValue;
                             break;
                         // STRING gets the full int range, since a text value has no numeric
                         // limits.
-                        case CodesysDataTypes.STRING:
+                        case CodesysDataTypes.String:
                             portCfg.Min = int.MinValue;
                             portCfg.Max = int.MaxValue;
                             break;

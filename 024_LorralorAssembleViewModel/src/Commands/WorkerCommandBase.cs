@@ -58,6 +58,24 @@ namespace Lorralor.Assemble.ViewModel.Commands
             }
         }
 
+        public override bool CanExecute(object parameter)
+        {
+            return ComPort != null;
+        }
+
+        /// <summary>
+        /// A bus command leaves nothing to undo or redo.
+        /// </summary>
+        public override bool Undo()
+        {
+            return false;
+        }
+
+        public override bool Redo()
+        {
+            return false;
+        }
+
         /// <summary>
         /// Returns true to keep the connection open and false to have it disconnected.
         /// </summary>

@@ -201,7 +201,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Constant(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein Konstantenport ohne abgehende Verbindung
-            if (port.PortMfc.PortType == PortTypes.ConstantPort && port.Current.SinkConnectionsCount == 0)
+            if (port.PortMfc.PortType == PortTypes.Parameter && port.Current.SinkConnectionsCount == 0)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -219,11 +219,11 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Output(FunctionBlockRss fb, PortBase port)
         {
             // Prüft ob die Konfiguration IOutputPort aufgeführt wird 
-            // geprüft wird auch auf den PortType 28 (SoundPort)
-            if (port.PortMfc is IOutputPort || port.PortMfc.PortType == PortTypes.SoundPort)
+            // geprüft wird auch auf den PortType 28 (Mixing)
+            if (port.PortMfc is IOutputPort || port.PortMfc.PortType == PortTypes.Mixing)
             {
-                //Bei SimpleProcessIO1 (22) nur die Konfigurationen 2, 7 und 8 berücksichtigen
-                if (port.PortMfc.PortType != PortTypes.SimpleProcessIO1 || port.PortMfc.ConfigType == 2 || port.PortMfc.ConfigType == 7 || port.PortMfc.ConfigType == 8)
+                //Bei Analog (22) nur die Konfigurationen 2, 7 und 8 berücksichtigen
+                if (port.PortMfc.PortType != PortTypes.Analog || port.PortMfc.ConfigType == 2 || port.PortMfc.ConfigType == 7 || port.PortMfc.ConfigType == 8)
                 {
                     CreateDataValue(fb, port, port.Current);
                 }
@@ -234,12 +234,12 @@ namespace Lorralor.Assemble.ViewModel.Common
         {
             // The && binds tighter than ||, so an analog input port is always taken, while the
             // timed-value conditions and the gate exclusions apply only to the other ports.
-            if (port.PortMfc.PortType == PortTypes.AnalogInputPort || port.PortMfc is ITimedGetValue && port.Current.IsOutput && !port.Current.IsInput &&
+            if (port.PortMfc.PortType == PortTypes.Analog || port.PortMfc is ITimedGetValue && port.Current.IsOutput && !port.Current.IsInput &&
                 port.PortMfc.PortType != PortTypes.AndLogicGate && port.PortMfc.PortType != PortTypes.OrLogicGate && port.PortMfc.PortType != PortTypes.MinMaxGate &&
                 port.PortMfc.PortType != PortTypes.Xor34LogicGate && port.PortMfc.PortType != PortTypes.And34LogicGate && port.PortMfc.PortType != PortTypes.Or34LogicGate)
             {
                 //Ignorieren falls das LM Network oder LM Seriell ist (22)
-                if (port.PortMfc.PortType != PortTypes.SimpleProcessIO1 || (port.PortMfc.ConfigType != 2 && port.PortMfc.ConfigType != 7 && port.PortMfc.ConfigType != 8))
+                if (port.PortMfc.PortType != PortTypes.Analog || (port.PortMfc.ConfigType != 2 && port.PortMfc.ConfigType != 7 && port.PortMfc.ConfigType != 8))
                 {
                     CreateDataValue(fb, port, port.Current);
                 }
@@ -249,7 +249,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Message(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein Nachrichtport
-            if (port.PortMfc.PortType == PortTypes.MessagePort)
+            if (port.PortMfc.PortType == PortTypes.Message)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -258,7 +258,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Network(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein NetRcvPort  oder ein NetSndPort
-            if (port.PortMfc.PortType == PortTypes.NetRcvPort || port.PortMfc.PortType == PortTypes.NetSndPort)
+            if (port.PortMfc.PortType == PortTypes.NetRcv || port.PortMfc.PortType == PortTypes.NetSnd)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -267,7 +267,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_BusSlaves(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein BusSlaveRcvPort oder BusSlaveSndPort
-            if (port.PortMfc.PortType == PortTypes.BusSlaveRcvPort || port.PortMfc.PortType == PortTypes.BusSlaveSndPort)
+            if (port.PortMfc.PortType == PortTypes.BusSlaveRcv || port.PortMfc.PortType == PortTypes.BusSlaveSnd)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -290,7 +290,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Time(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein TimeRangePort der eine Schaltzeit besitzt?
-            if (port.PortMfc.PortType == PortTypes.TimeRangePort)
+            if (port.PortMfc.PortType == PortTypes.TimeRange)
             {
                 var trp = (TimeRangePort)port;
                 CreateData(fb, port, trp.GetTimeString());
@@ -466,21 +466,21 @@ namespace Lorralor.Assemble.ViewModel.Common
                 item.AbfrageInterval = timed.GetValueInterval.ToString();
             }
 
-            if (pb.PortMfc.PortType == PortTypes.TemperaturePort)
+            if (pb.PortMfc.PortType == PortTypes.Temperature)
             {
                 var tp = (TemperaturePortMfc)pb.PortMfc;
 
                 item.Kalibrierung = tp.Kalibri.Value.ToString();
             }
 
-            if (pb.PortMfc.PortType == PortTypes.MessagePort)
+            if (pb.PortMfc.PortType == PortTypes.Message)
             {
                 var mp = (MessagePort)pb;
 
                 item.Message = mp.DefaultMessageText;
             }
 
-            if (pb.PortMfc.PortType == PortTypes.NetSndPort)
+            if (pb.PortMfc.PortType == PortTypes.NetSnd)
             {
                 item.NetHost = string.Empty;
                 item.NetRcvPort = string.Empty;
@@ -493,7 +493,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 item.NetRcvPort = nsp.ReceivePortName;
             }
 
-            if (pb.PortMfc.PortType == PortTypes.BusSlaveRcvPort)
+            if (pb.PortMfc.PortType == PortTypes.BusSlaveRcv)
             {
                 item.RegisterID = string.Empty;
 
@@ -502,7 +502,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 item.RegisterID = bsrp.RegisterID.ToString();
             }
 
-            if (pb.PortMfc.PortType == PortTypes.BusSlaveSndPort)
+            if (pb.PortMfc.PortType == PortTypes.BusSlaveSnd)
             {
                 item.RegisterID = string.Empty;
 
@@ -732,7 +732,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                                         // covered by one time string per mode, so after the first
                                         // of them the remaining connectors of this port are
                                         // skipped through timeAdded.
-                                        if (port.PortMfc.PortType == PortTypes.TimeRangePort && (item.Connector.ConID == 11 || item.Connector.ConID == 32))
+                                        if (port.PortMfc.PortType == PortTypes.TimeRange && (item.Connector.ConID == 11 || item.Connector.ConID == 32))
                                         {
                                             var trp = (TimeRangePort)port;
 
@@ -799,7 +799,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         {
                             // Hier darf nur eine ganz bestimmte Information rauskommen und für die anderen reicht der standart wert ",?, null"
 
-                            if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.Futus1P)
+                            if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.CpuPID)
                             {
                                 item.Pin = CpuPIDPort.PinAddress((CpuPIDPort)item1);
                             }
@@ -870,7 +870,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                             {
                                 // Hier darf nur eine ganz bestimmte Information rauskommen und für die anderen reicht der standart wert ",?, null"
 
-                                if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.Futus1P)
+                                if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.CpuPID)
                                 {
                                     item2.Pin = CpuPIDPort.PinAddress((CpuPIDPort)item1);
                                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lorralor.Assemble.Model.Modules;
-using Lorralor.Assemble.Model.ModulPorts;
 
 namespace Lorralor.Assemble.ViewModel.Common
 {

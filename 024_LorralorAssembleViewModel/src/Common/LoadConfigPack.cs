@@ -22,7 +22,6 @@ namespace Lorralor.Assemble.ViewModel.Common
     using Lorralor.Assemble.ViewModel.Ports;
     using Lorralor.Assemble.ViewModel.Ports.Extensions;
     using Lorralor.Assemble.ViewModel.Ports.Logic;
-    using Lorralor.Assemble.ViewModel.Resources;
     using Lorralor.Core.Logging;
 
     /// <summary>
@@ -105,13 +104,13 @@ namespace Lorralor.Assemble.ViewModel.Common
                     }
                 }
 
-                // Function block and port settings such as Locked, ConfigType and ModusProperty
+                // Function block and port settings such as FreigabeExt, ExternConfig, Modus and Mode
                 // come first. After them the order is block name, block ID, port address,
                 // connector name and mode. A missing port sorts as address -1 and a missing
                 // connector as an empty name, so block-level entries come before port entries.
                 foreach (LoadConfigItem ci in temp.OrderByDescending((a) => { return a.IsSpecialType; }).ThenBy((a) => { return a.FB.Name; })
-                    .ThenBy((a) => { return a.FB.ID; })
-                    .ThenBy((a) => { return a.Port == null ? -1 : a.Port.Address; })
+                    .ThenBy((a) => { return a.FB.Guid; })
+                    .ThenBy((a) => { return a.Port == null ? -1 : a.Port.PortMfc.FBAddress; })
                     .ThenBy((a) => { return a.Port == null || a.Connector == null ? string.Empty : a.Connector.Name; })
                     .ThenBy((a) => { return a.Modus; }))
                 {
@@ -141,12 +140,12 @@ namespace Lorralor.Assemble.ViewModel.Common
             {
                 switch (item.Property)
                 {
-                    case ConfigProperties.Schema:
+                    case ConfigProperties.SchemaConfiguration:
                         try
                         {
                             SchemaConfiguration schema = new SchemaConfiguration();
                             this._serializer.DeSerialize(item.Value, schema);
-                            this._schema.UpdateConfiguration(schema);
+                            this._schema.Configuration = schema;
                         }
                         catch (Exception ex)
                         {
@@ -154,7 +153,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         }
 
                         break;
-                    case ConfigProperties.DisplayName:
+                    case ConfigProperties.Name:
                         try
                         {
                             using (MemoryStream ms = new MemoryStream(item.Value))
@@ -222,7 +221,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         }
 
                         break;
-                    case ConfigProperties.Ort:
+                    case ConfigProperties.City:
                         try
                         {
                             using (MemoryStream ms = new MemoryStream(item.Value))
@@ -236,7 +235,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         }
 
                         break;
-                    case ConfigProperties.Plz:
+                    case ConfigProperties.PostalCode:
                         try
                         {
                             using (MemoryStream ms = new MemoryStream(item.Value))
@@ -264,7 +263,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         }
 
                         break;
-                    case ConfigProperties.SchemaTimeZone:
+                    case ConfigProperties.TimeZoneString:
                         try
                         {
                             using (MemoryStream ms = new MemoryStream(item.Value))
@@ -281,7 +280,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         break;
                     // Both time zone forms write the same property. If a pack carries both, the
                     // one dequeued later wins.
-                    case ConfigProperties.SchemaTimeZoneEx:
+                    case ConfigProperties.TimeZoneBytes:
                         try
                         {
                             using (MemoryStream ms = new MemoryStream(item.Value))
@@ -304,7 +303,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 return null;
             }
 
-            FunctionBlockRss fb = this._schema.FunctionBlock.FindFBGuid(fbGuid);
+            FunctionBlockRss fb = this._schema.FunctionBlock.FindFBGuid(fbGuid) as FunctionBlockRss;
 
             // An item for a function block that is not in the schema is dropped without notice.
             if (fb == null)
@@ -322,14 +321,14 @@ namespace Lorralor.Assemble.ViewModel.Common
             {
                 switch (item.Property)
                 {
-                    case ConfigProperties.Locked:
+                    case ConfigProperties.FreigabeExt:
 
                         newitem.NewValue = ((bool)this._serializer.DeSerialize(item.Value, typeof(bool))).ToString();
                         newitem.CurrentValue = (fb.FreigabeExt).ToString();
                         newitem.IsSpecialType = true;
 
                         return this.GetItem(newitem);
-                    case ConfigProperties.ModusProperty:
+                    case ConfigProperties.Modus:
                         newitem.NewValue = ((byte)this._serializer.DeSerialize(item.Value, typeof(byte))).ToString();
                         newitem.CurrentValue = fb.Modus.ToString();
                         newitem.IsSpecialType = true;
@@ -361,19 +360,19 @@ namespace Lorralor.Assemble.ViewModel.Common
             {
                 switch (item.Property)
                 {
-                    case ConfigProperties.Locked:
+                    case ConfigProperties.FreigabeExt:
                         newitem.NewValue = ((bool)this._serializer.DeSerialize(item.Value, typeof(bool))).ToString();
                         newitem.CurrentValue = port.FreigabeExt.ToString();
                         newitem.IsSpecialType = true;
 
                         return this.GetItem(newitem);
-                    case ConfigProperties.ConfigType:
+                    case ConfigProperties.ExternConfig:
                         newitem.NewValue = ((byte)this._serializer.DeSerialize(item.Value, typeof(byte))).ToString();
                         newitem.CurrentValue = port.PortMfc.ConfigType.ToString();
                         newitem.IsSpecialType = true;
 
                         return this.GetItem(newitem);
-                    case ConfigProperties.ModusProperty:
+                    case ConfigProperties.Mode:
                         newitem.NewValue = ((byte)this._serializer.DeSerialize(item.Value, typeof(byte))).ToString();
                         newitem.CurrentValue = port.CurrentPortMode.ToString();
                         newitem.IsSpecialType = true;
@@ -381,14 +380,14 @@ namespace Lorralor.Assemble.ViewModel.Common
                         return this.GetItem(newitem);
                     // RefreshTimer is not marked as a special type, so it sorts after the block
                     // and port settings even though it has no connector.
-                    case ConfigProperties.RefreshTimer:
+                    case ConfigProperties.GetValueInterval:
                         newitem.NewValue = ((uint)this._serializer.DeSerialize(item.Value, typeof(uint))).ToString();
                         newitem.CurrentValue = port.GetValueInterval.ToString();
                         return this.GetItem(newitem);
                     // Host lists are applied to the port directly and never offered for selection.
-                    case ConfigProperties.HostIPs:
+                    case ConfigProperties.ClientHostname:
 
-                        if (port.PortMfc.PortType == PortTypes.NetSendPort)
+                        if (port.PortMfc.PortType == PortTypes.NetSnd)
                         {
                             ((NetSndPortMfc)port.PortMfc).LoadConfig(item.Value);
                             ((NetSndPort)port).RefreshHosts();
@@ -396,8 +395,8 @@ namespace Lorralor.Assemble.ViewModel.Common
                             return null;
                         }
                         return null;
-                    case ConfigProperties.SenderID:
-                        if (port.PortMfc.PortType == PortTypes.EnoceanPort)
+                    case ConfigProperties.OfflineVisualMsg_SenderID:
+                        if (port.PortMfc.PortType == PortTypes.Enocean)
                         {
                             EnoceanPort enoceanPort = (EnoceanPort)port;
                             ulong id = (ulong)this._serializer.DeSerialize(item.Value, typeof(ulong));
@@ -441,7 +440,7 @@ namespace Lorralor.Assemble.ViewModel.Common
             // for a specific connection are dropped.
             if (item.ConnectionID == ushort.MaxValue)
             {
-                if (item.Property == ConfigProperties.FBSetValue)
+                if (item.Property == ConfigProperties.Value)
                 {
                     DoubleN value = (DoubleN)this._serializer.DeSerialize(item.Value, typeof(DoubleN));
                     newitem.NewValue = value.ToString(CultureInfo.InvariantCulture);
@@ -507,11 +506,11 @@ namespace Lorralor.Assemble.ViewModel.Common
                         {
                             switch (item.Property)
                             {
-                                case ConfigProperties.Locked:
-                                    newitem = new ConfigItem(0, ConfigProperties.Locked, this.Serializer.SerializeBool(Convert.ToBoolean(item.NewValue)), item.FB.Guid, ushort.MaxValue);
+                                case ConfigProperties.FreigabeExt:
+                                    newitem = new ConfigItem(0, ConfigProperties.FreigabeExt, this.Serializer.SerializeBool(Convert.ToBoolean(item.NewValue)), item.FB.Guid, ushort.MaxValue);
                                     break;
-                                case ConfigProperties.ModusProperty:
-                                    newitem = new ConfigItem(0, ConfigProperties.ModusProperty, this.Serializer.SerializeByte(Convert.ToByte(item.NewValue)), item.FB.Guid, ushort.MaxValue);
+                                case ConfigProperties.Modus:
+                                    newitem = new ConfigItem(0, ConfigProperties.Modus, this.Serializer.SerializeByte(Convert.ToByte(item.NewValue)), item.FB.Guid, ushort.MaxValue);
                                     break;
                             }
                         }
@@ -521,17 +520,17 @@ namespace Lorralor.Assemble.ViewModel.Common
                             {
                                 switch (item.Property)
                                 {
-                                    case ConfigProperties.Locked:
-                                        newitem = new ConfigItem(0, ConfigProperties.Locked, this.Serializer.SerializeBool(Convert.ToBoolean(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
+                                    case ConfigProperties.FreigabeExt:
+                                        newitem = new ConfigItem(0, ConfigProperties.FreigabeExt, this.Serializer.SerializeBool(Convert.ToBoolean(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
                                         break;
-                                    case ConfigProperties.ConfigType:
-                                        newitem = new ConfigItem(0, ConfigProperties.ConfigType, this.Serializer.SerializeByte(Convert.ToByte(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
+                                    case ConfigProperties.ExternConfig:
+                                        newitem = new ConfigItem(0, ConfigProperties.ExternConfig, this.Serializer.SerializeByte(Convert.ToByte(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
                                         break;
-                                    case ConfigProperties.ModusProperty:
-                                        newitem = new ConfigItem(0, ConfigProperties.ModusProperty, this.Serializer.SerializeByte(Convert.ToByte(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
+                                    case ConfigProperties.Mode:
+                                        newitem = new ConfigItem(0, ConfigProperties.Mode, this.Serializer.SerializeByte(Convert.ToByte(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
                                         break;
-                                    case ConfigProperties.RefreshTimer:
-                                        newitem = new ConfigItem(0, ConfigProperties.RefreshTimer, this.Serializer.SerializeUint(Convert.ToUInt32(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
+                                    case ConfigProperties.GetValueInterval:
+                                        newitem = new ConfigItem(0, ConfigProperties.GetValueInterval, this.Serializer.SerializeUint(Convert.ToUInt32(item.NewValue)), item.FB.Guid, item.Port.PortMfc.FBAddress);
                                         break;
                                 }
                             }
@@ -541,15 +540,15 @@ namespace Lorralor.Assemble.ViewModel.Common
                                 // the comparison rule used in GetItem.
                                 if (item.Modus == 0 || item.Connector.GetModusValue(item.Modus).IsModeActive)
                                 {
-                                    if (item.Connector.ValueType == PortConnectorValueTypes.Double)
+                                    if (item.Connector.ValueType == PortConnectorValueTypes.Number)
                                     {
                                         // The constructor is used when the connector holds
                                         // doubles, and Parse for other value types.
-                                        newitem = new ConfigItem(item.Modus, ConfigProperties.FBSetValue, new DoubleN(item.NewValue).Serialize(this._serializer), item.FB.Guid, item.Port.PortMfc.FBAddress, item.Connector.ConID);
+                                        newitem = new ConfigItem(item.Modus, ConfigProperties.Value, new DoubleN(item.NewValue).Serialize(this._serializer), item.FB.Guid, item.Port.PortMfc.FBAddress, item.Connector.ConID);
                                     }
                                     else
                                     {
-                                        newitem = new ConfigItem(item.Modus, ConfigProperties.FBSetValue, DoubleN.Parse(item.NewValue).Serialize(this._serializer), item.FB.Guid, item.Port.PortMfc.FBAddress, item.Connector.ConID);
+                                        newitem = new ConfigItem(item.Modus, ConfigProperties.Value, DoubleN.Parse(item.NewValue).Serialize(this._serializer), item.FB.Guid, item.Port.PortMfc.FBAddress, item.Connector.ConID);
                                     }
                                 }
                             }
@@ -562,7 +561,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                     }
                 }
 
-                this._schema.LoadFlashConfigPackAssemble(this._configPack, false);
+                this._schema.LoadFlashConfigPack(this._configPack, false);
                 return true;
             }
             catch (Exception)

@@ -6,7 +6,6 @@ using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Assemble.Model.Communication.Interfaces;
 using Lorralor.Assemble.ViewModel.Ports;
 using Lorralor.Assemble.ViewModel.Ports.Extensions;
-using Lorralor.Assemble.View.Common.Converter;
 
 namespace Lorralor.Assemble.ViewModel.Communication
 {

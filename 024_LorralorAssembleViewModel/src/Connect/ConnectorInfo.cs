@@ -1,6 +1,5 @@
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Serializer;
-using Lorralor.Assemble.Model.Serializer.Converter;
 using System;
 using System.ComponentModel;
 using System.IO;

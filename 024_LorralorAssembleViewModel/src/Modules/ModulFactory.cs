@@ -47,6 +47,7 @@ namespace Lorralor.Assemble.ViewModel.Modules
             { ModulTypes.PhoenixModulThermo, typeof(Phoenix.ThermoModul) },
             { ModulTypes.FutusBert, typeof(Futus.BertModul) },
             { ModulTypes.FutusBertMini, typeof(Futus.BertMiniModul) },
+            { ModulTypes.EnoceanEVC, typeof(Extensions.EnoceanEVCModul) },
         };
 
         static ModulFactory()
