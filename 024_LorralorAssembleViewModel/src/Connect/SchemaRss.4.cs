@@ -142,16 +142,24 @@ namespace Lorralor.Assemble.ViewModel.Connect
             var filePath = Globals.SaveFileDialog(Properties.Messages.General_Rtf_File_Filter, Environment.GetFolderPath(Environment.SpecialFolder.MyComputer));
             if (!string.IsNullOrEmpty(filePath))
             {
-                var document = ExportDocumentation(visualizations);
-                var range = new TextRange(document.ContentStart, document.ContentEnd);
-                using (FileStream fStream = new FileStream(filePath, FileMode.Create))
-                {
-                    if (range.CanSave(DataFormats.Rtf))
-                    {
-                        range.Save(fStream, DataFormats.Rtf);
-                    }
-                }
+                ExportDocumentationToRTF(visualizations, filePath);
                 Process.Start(filePath);
+            }
+        }
+
+        /// <summary>
+        /// Writes the full documentation as RTF to filePath.
+        /// </summary>
+        public void ExportDocumentationToRTF(List<Common.VisualizationScreenshot> visualizations, string filePath)
+        {
+            var document = ExportDocumentation(visualizations);
+            var range = new TextRange(document.ContentStart, document.ContentEnd);
+            using (FileStream fStream = new FileStream(filePath, FileMode.Create))
+            {
+                if (range.CanSave(DataFormats.Rtf))
+                {
+                    range.Save(fStream, DataFormats.Rtf);
+                }
             }
         }
 
