@@ -148,5 +148,12 @@ public enum SystemMessageId
 	/// </summary>
 	ConnectionSendingData = SendDataOfType,
 	ConnectionReceivingData = ReceiveDataFailed,
-	DataProcessSch4800 = InvalidVersionReceived
+	DataProcessSch4800 = InvalidVersionReceived,
+	/// <summary>
+	/// The designer's bus simulator: a second initialization, an unknown module, a port configuration
+	/// it does not simulate.
+	/// </summary>
+	COMPORT_ALREADY_INITIALIZED = 2510,
+	MODUL_UNKNOWN = 2511,
+	UNKOWN_PORTCONFIG = 2512
 }

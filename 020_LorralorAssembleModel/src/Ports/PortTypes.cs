@@ -135,7 +135,7 @@ namespace Lorralor.Assemble.Model.Ports
         /// <summary>
         /// Pin and port kinds the designer's module placeholders, reports and lists name.
         /// </summary>
-        AnalogInput = 3000, AnalogOut = 3002, AnalogOutput = 3003,
+        AnalogInput = 3000, AnalogOut = Analog, AnalogOutput = 3003,
         And34LogicGate = 3004, AndLogicGate = 3005, Anwesenheit = 3006, BacnetMassage = 3007,
         Byte2Marshaled = 3010, Co2Sensor = 3011,
         CurrentSensorWire = 3013, DALIAdress = 3014, DigitalIn = 3016,
@@ -152,6 +152,6 @@ namespace Lorralor.Assemble.Model.Ports
         Output24V = 3064, OutputGwOut = 3065, Pt1000 = 3066, PulseCounter = 3067, RJ45 = 3068,
         Resistance = 3069, Rs485 = 3070, TemperaturSensor = 3073,
         VisuPort = 3076, VoltageSensorWire = 3077,
-        Xor34LogicGate = 3078
+        Xor34LogicGate = 3078, IsPort2 = 3079
     }
 }

@@ -5,17 +5,14 @@ using System.Linq;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Communication.Interfaces;
-using Lorralor.Assemble.Model.Communication.Messages;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Futus;
 using Lorralor.Assemble.Model.Ports.Extensions;
-using Lorralor.Assemble.Model.Ports.Valves;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Ports;
-using Ionic.Zlib;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Core.Logging;
 
@@ -440,12 +437,12 @@ namespace Lorralor.Assemble.ViewModel.Communication.Futus
 
                 if (_pErr.MustStop) return _pErr;
                 // Current outputs store their PID parameters instead of a value.
-                if (port.PortType == PortTypes.Stromausgang || port.PortType == PortTypes.Stromausgang4_20mA)
+                if (port.PortType == PortTypes.CpuPID || port.PortType == PortTypes.CpuPID010V)
                 {
                     SetCpuPidPortConfig(port);
                     return _pErr;
                 }
-                if (port.PortType == PortTypes.SMS_Sender)
+                if (port.PortType == PortTypes.Sms)
                 {
                     LogMfc.Debug("?****SMS-Nr." + ((SmsPortMfc)port).PhoneNumber.Value.ToString() + " => " + ((SmsPortMfc)port).SmsOutput + " ALMWERT-035*********");
                     return _pErr;
@@ -480,7 +477,7 @@ namespace Lorralor.Assemble.ViewModel.Communication.Futus
                 if (port is KombiPortBaseMfc) //if KombiModus Digital => isport2
                 {
                     KombiPortBaseMfc kPort = (KombiPortBaseMfc)port;
-                    if ((kPort.CurrentPortMode == KombiPortModes.Digital) && (kPort.CurrentKombiMAddress > 0) && (kPort.KombiPort != null))
+                    if ((kPort.CurrentPortMode == KombiPortModes.Only1Of2) && (kPort.CurrentKombiMAddress > 0) && (kPort.KombiPort != null))
                     {
                         if (kPort.Current.Value != kPort.Current.Min)
                         {
@@ -540,7 +537,7 @@ namespace Lorralor.Assemble.ViewModel.Communication.Futus
 
                     // Current outputs (Stromausgang) are skipped because their values are kept by
                     // SetCpuPidPortConfig.
-                    if (port.PortType != PortTypes.Stromausgang && port.PortType != PortTypes.Stromausgang4_20mA)
+                    if (port.PortType != PortTypes.CpuPID && port.PortType != PortTypes.CpuPID010V)
                     {
                         string key = GetForIndividualPortMemory(port, "val");
                         if (_memory.ContainsKey(key))
@@ -774,17 +771,17 @@ namespace Lorralor.Assemble.ViewModel.Communication.Futus
                             }
                             else if (port is TemperaturePortMfc && port.ConfigType == 0)//Temeraturportconfig 0, so no simulation required
                             {
-                                return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { TemperaturePortType.DEFAULT_C.ToString() });
+                                return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { TemperaturePortType.None.ToString() });
 
                             }
-                            else if (port.PortType == PortTypes.AnalogOut && port.ConfigType == 0)//Analoqports Analoqportconfig 0, so no simulation required
+                            else if (port.PortType == PortTypes.Analog && port.ConfigType == 0)//Analoqports Analoqportconfig 0, so no simulation required
                             {
-                                return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { AnalogPortType.Spannung_0_10DC.ToString() });
+                                return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { AnalogPortType.None.ToString() });
 
                             }
-                            else if (port.PortType == PortTypes.RaumTAPlus && port.ConfigType == 0)//RaumTaport Raumtaportconfig 0, so no simulation required
+                            else if (port.PortType == PortTypes.RaumTA && port.ConfigType == 0)//RaumTaport Raumtaportconfig 0, so no simulation required
                             {
-                                return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { RaumTAPortType.Var_0_C_10_C.ToString() });
+                                return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { RaumTAPortType.None.ToString() });
                             }
                             else
                             {
@@ -933,7 +930,7 @@ namespace Lorralor.Assemble.ViewModel.Communication.Futus
 
             if (_pErr.MustStop) return _pErr;
 
-            if (port.PortType == PortTypes.Stromausgang || port.PortType == PortTypes.Stromausgang4_20mA)
+            if (port.PortType == PortTypes.CpuPID || port.PortType == PortTypes.CpuPID010V)
             {
                 SetCpuPidPortConfig(port);
                 return _pErr;
@@ -1034,12 +1031,12 @@ namespace Lorralor.Assemble.ViewModel.Communication.Futus
             else
             {
                 // With no stored config a default is chosen per port type. Ranges come from
-                // Random.Next's exclusive upper bound, e.g. AnalogOut 0..2, RaumTAPlus 0..3,
+                // Random.Next's exclusive upper bound, e.g. Analog 0..2, RaumTA 0..3,
                 // CpuPID 1..3.
                 if (port.PortType == PortTypes.IsPort2) port.ConfigType = 7;  //default
-                else if (port.PortType == PortTypes.WMZ) port.ConfigType = 5;  //default
-                else if (port.PortType == PortTypes.AnalogOut) port.ConfigType = (byte)random.Next(0, 3);  //default
-                else if (port.PortType == PortTypes.RaumTAPlus) port.ConfigType = (byte)random.Next(0, 4);  //default
+                else if (port.PortType == PortTypes.Wmz) port.ConfigType = 5;  //default
+                else if (port.PortType == PortTypes.Analog) port.ConfigType = (byte)random.Next(0, 3);  //default
+                else if (port.PortType == PortTypes.RaumTA) port.ConfigType = (byte)random.Next(0, 4);  //default
                 else if (port.PortType == PortTypes.CpuPID) port.ConfigType = (byte)random.Next(1, 4);
                 else return new Lorralor.Assemble.Model.Common.ResultInfo(SystemMessageId.UNKOWN_PORTCONFIG, new string[] { port.PortType.ToString() });
             }
