@@ -274,6 +274,49 @@ namespace Lorralor.Assemble.Model.Modules
         /// two are chosen below 256, as the driver compares them as bytes.
         /// </summary>
         V24 = 25,
-        WM = 26
+        WM = 26,
+
+        /// <summary>
+        /// Module kinds the designer's module classes, placeholders and lists name.
+        /// </summary>
+        Acceleration616 = 40100, Acceleration630 = 40101, Analog = 40102, AnalogIn750_450 = 40103,
+        AnalogIn750_451 = 40104, AnalogIn750_455 = 40105, AnalogIn750_467 = 40106, AnalogIn750_468 = 40107,
+        AnalogIn750_493 = 40108, AnalogIn750_496 = 40109, AnalogIn750_497 = 40110, AnalogInput = 40111,
+        AnalogInput320 = 40112, AnalogInput332 = 40113, AnalogInput420 = 40114, AnalogInput433 = 40115,
+        AnalogInput435 = 40116, AnalogInput540 = 40117, AnalogInput545 = 40118, AnalogInput546 = 40119,
+        AnalogInputDecimal = 40120, AnalogMix = 40121, AnalogOut = 40122, AnalogOut750_511 = 40123,
+        AnalogOut750_550 = 40124, AnalogOut750_562 = 40125, AnalogOut750_597 = 40126, AnalogOutput = 40127,
+        AnalogOutput330 = 40128, AnalogOutput530 = 40129, BERTMini = 40130, BKModulAnalog = 40131,
+        BKModulCo2 = 40132, BKModulDigitalAktivierend = 40133, BKModulDigitalAusgang = 40134,
+        BKModulDigitalDeaktivierend = 40135, BKModulFeuchte = 40136, BKModulLuefter = 40137,
+        BKModulProzess = 40138, BKModulTemperatur = 40139, BeckhoffTemperature = 40140,
+        BeckhoffThermoModul = 40141, BuildingTechnologyDali = 40142, CoDeSys = 40143, Combi750_3112 = 40144,
+        DALI = 40145, DataModule = 40146, DigIn750_404 = 40147, DigIn750_408 = 40148, DigIn750_416 = 40149,
+        DigIn750_424 = 40150, DigIn750_430 = 40151, DigInOut750_3151 = 40152, DigInOut750_3152 = 40153,
+        DigOut750_502 = 40154, DigOut750_508 = 40155, DigOut750_516 = 40156, DigOut750_530 = 40157,
+        DigitalInput = 40158, DigitalInput311 = 40159, DigitalOutput = 40160, DurchgangUndHoldetage = 40161,
+        ECatCoupler = 40162, ECatCouplerCompact = 40163, EnOceanEVC = 40164, Expansion = 40165,
+        FestoEthernet = 40166, FestoSerial = 40167, Frequency = 40168, Frequency430 = 40169,
+        FutusBert = 40170, FutusBertMini = 40171, FutusProcessModul = 40172, FutusSeriePlus = 40173,
+        Helios750_7X6 = 40174, KNX = 40175, Knx = 40176, MA4AI = 40177, MA4AO = 40178, MUXAN = 40179,
+        MUXAO = 40180, MUXIN = 40181, Modbus = 40182, Modul750_3475 = 40183, Modul750_4041 = 40184,
+        Modul750_647 = 40185, Modul750_649 = 40186, PFS004Q1 = 40187, PFS004Q2 = 40188,
+        PFS310MFD3PController = 40189, PFS310MFDController = 40190, PFS340MFD = 40191, PFS340MFD3P = 40192,
+        PFS620UMFC = 40193, PFS620UMFCF = 40194, PT100Temperature = 40195, PT100Temperature600 = 40196,
+        Phase = 40197, PhoenixModulAnalogIn = 40198, PhoenixModulAnalogOut = 40199,
+        PhoenixModulDigitalIn = 40200, PhoenixModulDigitalOut = 40201, PhoenixModulImpuls = 40202,
+        PhoenixModulPhase = 40203, PhoenixModulRelais = 40204, PhoenixModulTemperature = 40205,
+        PhoenixModulThermo = 40206, Pid = 40207, PwrMeas750_494 = 40208, PwrMeas750_495 = 40209,
+        PwrSply750_602 = 40210, Relais750_504 = 40211, Relais750_523 = 40212, RelayOutput342 = 40213,
+        SmiSlave = 40214, TemperatureController = 40215, ThermoElementType = 40216, Undefined = NotDefined,
+        UniversalModulMFC = 40217, Unknown = NotDefined, Velvenex2020F16SW = 40218,
+        Velvenex2020F32LED = 40219, Velvenex2020F8POT = 40220, VirtualInput = 40221, VirtualOutput = 40222,
+        W750_D852_0247 = 40223, W750_M866_1249 = 40224, W750_Z859_1234 = 40225, W752_RTD_4225 = 40226,
+        W753_AI4_0077 = 40227, W753_AO4_1551 = 40228, W753_DI6_0050 = 40229, W753_DIO8_3316 = 40230,
+        W753_DO8_DF_0400 = 40231, W753_RTD_4775 = 40232, W757_AI4_5118 = 40233, W757_AI8_2794_S = 40234,
+        W757_AO2_5179 = 40235, W757_AO4_2696 = 40236, W757_AO4_2696_S = 40237, W757_CAN_2958 = 40238,
+        W757_DI32_2710 = 40239, W757_DO16_2302 = 40240, W757_DO2_2454 = 40241, W757_DO4_2732 = 40242,
+        W757_Drehgeber_4813 = 40243, W757_PR_5595 = 40244, W757_PT100_4237 = 40245, W757_SRO6_2609 = 40246,
+        WagoAnalogIn750_455 = 40247, WagoSoft750_485 = 40248
     }
 }

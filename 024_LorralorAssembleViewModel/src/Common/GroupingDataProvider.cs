@@ -201,7 +201,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Constant(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein Konstantenport ohne abgehende Verbindung
-            if (port.PortMfc.PortType == PortTypes.ConstantPort && port.Current.SinkConnectionsCount == 0)
+            if (port.PortMfc.PortType == PortTypes.Parameter && port.Current.SinkConnectionsCount == 0)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -219,11 +219,11 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Output(FunctionBlockRss fb, PortBase port)
         {
             // Prüft ob die Konfiguration IOutputPort aufgeführt wird 
-            // geprüft wird auch auf den PortType 28 (SoundPort)
-            if (port.PortMfc is IOutputPort || port.PortMfc.PortType == PortTypes.SoundPort)
+            // geprüft wird auch auf den PortType 28 (Mixing)
+            if (port.PortMfc is IOutputPort || port.PortMfc.PortType == PortTypes.Mixing)
             {
-                //Bei SimpleProcessIO1 (22) nur die Konfigurationen 2, 7 und 8 berücksichtigen
-                if (port.PortMfc.PortType != PortTypes.SimpleProcessIO1 || port.PortMfc.ConfigType == 2 || port.PortMfc.ConfigType == 7 || port.PortMfc.ConfigType == 8)
+                //Bei Analog (22) nur die Konfigurationen 2, 7 und 8 berücksichtigen
+                if (port.PortMfc.PortType != PortTypes.Analog || port.PortMfc.ConfigType == 2 || port.PortMfc.ConfigType == 7 || port.PortMfc.ConfigType == 8)
                 {
                     CreateDataValue(fb, port, port.Current);
                 }
@@ -234,12 +234,12 @@ namespace Lorralor.Assemble.ViewModel.Common
         {
             // The && binds tighter than ||, so an analog input port is always taken, while the
             // timed-value conditions and the gate exclusions apply only to the other ports.
-            if (port.PortMfc.PortType == PortTypes.AnalogInputPort || port.PortMfc is ITimedGetValue && port.Current.IsOutput && !port.Current.IsInput &&
+            if (port.PortMfc.PortType == PortTypes.Analog || port.PortMfc is ITimedGetValue && port.Current.IsOutput && !port.Current.IsInput &&
                 port.PortMfc.PortType != PortTypes.AndLogicGate && port.PortMfc.PortType != PortTypes.OrLogicGate && port.PortMfc.PortType != PortTypes.MinMaxGate &&
                 port.PortMfc.PortType != PortTypes.Xor34LogicGate && port.PortMfc.PortType != PortTypes.And34LogicGate && port.PortMfc.PortType != PortTypes.Or34LogicGate)
             {
                 //Ignorieren falls das LM Network oder LM Seriell ist (22)
-                if (port.PortMfc.PortType != PortTypes.SimpleProcessIO1 || (port.PortMfc.ConfigType != 2 && port.PortMfc.ConfigType != 7 && port.PortMfc.ConfigType != 8))
+                if (port.PortMfc.PortType != PortTypes.Analog || (port.PortMfc.ConfigType != 2 && port.PortMfc.ConfigType != 7 && port.PortMfc.ConfigType != 8))
                 {
                     CreateDataValue(fb, port, port.Current);
                 }
@@ -249,7 +249,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Message(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein Nachrichtport
-            if (port.PortMfc.PortType == PortTypes.MessagePort)
+            if (port.PortMfc.PortType == PortTypes.Message)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -258,7 +258,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Network(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein NetRcvPort  oder ein NetSndPort
-            if (port.PortMfc.PortType == PortTypes.NetRcvPort || port.PortMfc.PortType == PortTypes.NetSndPort)
+            if (port.PortMfc.PortType == PortTypes.NetRcv || port.PortMfc.PortType == PortTypes.NetSnd)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -267,7 +267,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_BusSlaves(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein BusSlaveRcvPort oder BusSlaveSndPort
-            if (port.PortMfc.PortType == PortTypes.BusSlaveRcvPort || port.PortMfc.PortType == PortTypes.BusSlaveSndPort)
+            if (port.PortMfc.PortType == PortTypes.BusSlaveRcv || port.PortMfc.PortType == PortTypes.BusSlaveSnd)
             {
                 CreateDataValue(fb, port, port.Current);
             }
@@ -290,7 +290,7 @@ namespace Lorralor.Assemble.ViewModel.Common
         private void CreateDataConstantValues_Time(FunctionBlockRss fb, PortBase port)
         {
             // Ist es ein TimeRangePort der eine Schaltzeit besitzt?
-            if (port.PortMfc.PortType == PortTypes.TimeRangePort)
+            if (port.PortMfc.PortType == PortTypes.TimeRange)
             {
                 var trp = (TimeRangePort)port;
                 CreateData(fb, port, trp.GetTimeString());
@@ -466,21 +466,21 @@ namespace Lorralor.Assemble.ViewModel.Common
                 item.AbfrageInterval = timed.GetValueInterval.ToString();
             }
 
-            if (pb.PortMfc.PortType == PortTypes.TemperaturePort)
+            if (pb.PortMfc.PortType == PortTypes.Temperature)
             {
                 var tp = (TemperaturePortMfc)pb.PortMfc;
 
                 item.Kalibrierung = tp.Kalibri.Value.ToString();
             }
 
-            if (pb.PortMfc.PortType == PortTypes.MessagePort)
+            if (pb.PortMfc.PortType == PortTypes.Message)
             {
                 var mp = (MessagePort)pb;
 
                 item.Message = mp.DefaultMessageText;
             }
 
-            if (pb.PortMfc.PortType == PortTypes.NetSndPort)
+            if (pb.PortMfc.PortType == PortTypes.NetSnd)
             {
                 item.NetHost = string.Empty;
                 item.NetRcvPort = string.Empty;
@@ -493,7 +493,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 item.NetRcvPort = nsp.ReceivePortName;
             }
 
-            if (pb.PortMfc.PortType == PortTypes.BusSlaveRcvPort)
+            if (pb.PortMfc.PortType == PortTypes.BusSlaveRcv)
             {
                 item.RegisterID = string.Empty;
 
@@ -502,7 +502,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 item.RegisterID = bsrp.RegisterID.ToString();
             }
 
-            if (pb.PortMfc.PortType == PortTypes.BusSlaveSndPort)
+            if (pb.PortMfc.PortType == PortTypes.BusSlaveSnd)
             {
                 item.RegisterID = string.Empty;
 
@@ -732,7 +732,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                                         // covered by one time string per mode, so after the first
                                         // of them the remaining connectors of this port are
                                         // skipped through timeAdded.
-                                        if (port.PortMfc.PortType == PortTypes.TimeRangePort && (item.Connector.ConID == 11 || item.Connector.ConID == 32))
+                                        if (port.PortMfc.PortType == PortTypes.TimeRange && (item.Connector.ConID == 11 || item.Connector.ConID == 32))
                                         {
                                             var trp = (TimeRangePort)port;
 
@@ -799,7 +799,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         {
                             // Hier darf nur eine ganz bestimmte Information rauskommen und für die anderen reicht der standart wert ",?, null"
 
-                            if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.Futus1P)
+                            if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.CpuPID)
                             {
                                 item.Pin = CpuPIDPort.PinAddress((CpuPIDPort)item1);
                             }
@@ -870,7 +870,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                             {
                                 // Hier darf nur eine ganz bestimmte Information rauskommen und für die anderen reicht der standart wert ",?, null"
 
-                                if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.Futus1P)
+                                if (((PortBaseMfc)item1.PortMfc).PortType == PortTypes.CpuPID)
                                 {
                                     item2.Pin = CpuPIDPort.PinAddress((CpuPIDPort)item1);
                                 }
@@ -906,11 +906,11 @@ namespace Lorralor.Assemble.ViewModel.Common
         {
             switch (Globals.Layout)
             {
-                case CorporateDesign.Futus:
+                case CorporateDesign.Torvonix:
                 case CorporateDesign.Mec:
                     AddBackbones(schema);
                     break;
-                case CorporateDesign.Wago:
+                case CorporateDesign.Oblerio:
                     AddBackbonesWago(schema);
                     break;
             }
@@ -947,12 +947,12 @@ namespace Lorralor.Assemble.ViewModel.Common
                 case ControllerTypes.ControllerIO:
                     AddItem("-51", "\t" + Globals.GetResourceValue("Core.Texts.3042"), "\t" + Globals.GetResourceValue("Assemble.Texts.3"));
                     break;
-                case ControllerTypes.FutusController:
+                case ControllerTypes.TorvonixController:
                     AddItem("-51", "\t" + Globals.GetResourceValue("Core.Texts.3042"), "\t" + Globals.GetResourceValue("Assemble.Texts.471"));
                     break;
             }
 
-            var intcollect = schema.Interfaces.Values;
+            var intcollect = schema.Interfaces.Values.ToArray();
             for (int i = 0; i < intcollect.Length; i++)
             {
                 var comInterface = intcollect[i];
@@ -970,7 +970,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         // Modbus cases.
                         if (hasInterfaces || schema.Controller == ControllerTypes.Dione || schema.Controller == ControllerTypes.Nereus)
                         {
-                            if (!hasInterfaceModuls && schema.Controller == ControllerTypes.FutusController)
+                            if (!hasInterfaceModuls && schema.Controller == ControllerTypes.TorvonixController)
                             {
                                 hasInterfaceModuls = true;
                             }
@@ -1256,7 +1256,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                         // label.
                         cartDescription = string.Format("\t{0} \t {1} \t {2} \t {3}", item.DisplayAddress, item.DisplayName, item.ConnectionObject.ComInterface.DetailName, Globals.GetResourceValue("Assemble.Texts.1890"));
                     }
-                    else if (Globals.Layout == CorporateDesign.Wago)
+                    else if (Globals.Layout == CorporateDesign.Oblerio)
                     {
 
                         if (item.Type == ModulTypes.PFS004Q1 || item.Type == ModulTypes.PFS340MFD3P || item.Type == ModulTypes.PFS004Q2 || item.Type == ModulTypes.PFS620UMFCF)
@@ -1293,7 +1293,7 @@ namespace Lorralor.Assemble.ViewModel.Common
             var OrderNumber = modul.OrderNumber;
             if (!string.IsNullOrEmpty(OrderNumber))
             {
-                if (Globals.Layout == CorporateDesign.Wago)
+                if (Globals.Layout == CorporateDesign.Oblerio)
                 {
                     OrderNumber = "; " + OrderNumber;
                 }
@@ -1309,7 +1309,7 @@ namespace Lorralor.Assemble.ViewModel.Common
             {
                 result = string.Format("{0} \t {1}", modul.DisplayAddress, modul.DisplayName);
             }
-            else if (Globals.Layout == CorporateDesign.Wago)
+            else if (Globals.Layout == CorporateDesign.Oblerio)
             {
                 result = string.Format("{0} {1} \t {2} \t{3}", Globals.GetResourceValue("Assemble.Texts.3926"), modul.DisplayAddress, modul.DisplayName, OrderNumber);
             }
@@ -1390,7 +1390,7 @@ namespace Lorralor.Assemble.ViewModel.Common
                 list1.Add(Globals.GetResourceValue("Assemble.Texts.715")); //Anschluss
                 string milliSec = Globals.GetResourceValue("Assemble.Texts.5908");
                 // Globals.CurrentSchema is read here, not the schema the items were built from.
-                if (Globals.CurrentSchema.SerializeVersion < 9)
+                if ((byte)Globals.CurrentSchema.SerializeVersion < 9)
                 {
                     milliSec = Globals.GetResourceValue("Assemble.Texts.2937");
 
@@ -1419,19 +1419,20 @@ namespace Lorralor.Assemble.ViewModel.Common
                 }
                 inner.Add(item.Port);
                 inner.Add(item.ConfigType);
+                // The exported text only: the items keep their lines for the display. With
+                // removeLineBreaks the lines run together with no separator, otherwise they are
+                // joined with ", ".
+                string value = item.Value;
                 if (removeLineBreaks && type == ConstantTypes.Time)
                 {
-                    // This overwrites item.Value in Items itself, so a second export of the same
-                    // data sees the already joined text; with removeLineBreaks the lines run
-                    // together with no separator, otherwise they are joined with ", ".
-                    item.Value = item.Value.Replace("\r\n", string.Empty);
+                    value = value.Replace("\r\n", string.Empty);
                 }
                 else if (type == ConstantTypes.Time)
                 {
-                    item.Value = item.Value.Replace("\r\n", ", ");
+                    value = value.Replace("\r\n", ", ");
 
                 }
-                inner.Add(item.Value);
+                inner.Add(value);
                 if (type == ConstantTypes.Constant || type == ConstantTypes.Time || type == ConstantTypes.Freigaben)
                 {
                     if (item.IsExternChangeable)
@@ -1458,18 +1459,15 @@ namespace Lorralor.Assemble.ViewModel.Common
 
                 if (type == ConstantTypes.Message)
                 {
+                    // Like the time value above, only the exported text is joined.
                     if (removeLineBreaks)
                     {
-                        // Like the time value above, the message text is rewritten in place on the
-                        // shared item, so later exports and the bound display see the changed
-                        // text.
-                        item.Message = item.Message.Replace("\r\n", string.Empty);
+                        inner.Add(item.Message.Replace("\r\n", string.Empty));
                     }
                     else
                     {
-                        item.Message = item.Message.Replace("\r\n", ", ");
+                        inner.Add(item.Message.Replace("\r\n", ", "));
                     }
-                    inner.Add(item.Message);
                 }
 
                 if (type == ConstantTypes.Network)
