@@ -13,27 +13,11 @@ namespace Lorralor.Tests.Model
 {
     public class RuntimeCoreTests
     {
-        /// <summary>
-        /// The logic ports of these tests (PortFactoryMfc waits for the other port classes).
-        /// </summary>
-        private class LogicPortFactory : IPortFactoryMfc
-        {
-            public PortBaseMfc CreatePort(PortTypes portType, FunctionBlockMfc fb, ushort iFBAddress)
-            {
-                switch (portType)
-                {
-                    case PortTypes.Compute: return new ComputePortMfc(fb, iFBAddress);
-                    case PortTypes.Compare: return new ComparePortMfc(fb, iFBAddress);
-                    case PortTypes.UpDownCounter: return new UpDownCounterPortMfc(fb, iFBAddress);
-                    default: throw new InvalidCastException(portType.ToString());
-                }
-            }
-        }
 
         private static SchemaMfc Reload(SchemaMfc schema)
         {
             byte[] bytes = new SerializeMfc(true).Serialize(schema);
-            var loaded = new SchemaMfc(new LogicPortFactory());
+            var loaded = new SchemaMfc(new PortFactoryMfc());
             loaded.FunctionBlock = new FunctionBlockMfc(loaded);
             using (var stream = new MemoryTributary(bytes))
                 loaded.DeSerialize(new SerializeMfc(true), stream);
@@ -51,7 +35,7 @@ namespace Lorralor.Tests.Model
         [Fact]
         public void SavedSchemaStartsAndComputesThroughItsConnection()
         {
-            var schema = new SchemaMfc(new LogicPortFactory());
+            var schema = new SchemaMfc(new PortFactoryMfc());
             FunctionBlockMfc fb = schema.FunctionBlock;
             var compute = (ComputePortMfc)schema.PortFactory.CreatePort(PortTypes.Compute, fb, 1);
             var compare = (ComparePortMfc)schema.PortFactory.CreatePort(PortTypes.Compare, fb, 2);
@@ -89,7 +73,7 @@ namespace Lorralor.Tests.Model
         [Fact]
         public void LinearConnectionMapsSourceRangeAndSurvivesSaving()
         {
-            var schema = new SchemaMfc(new LogicPortFactory());
+            var schema = new SchemaMfc(new PortFactoryMfc());
             FunctionBlockMfc fb = schema.FunctionBlock;
             var source = new ComputePortMfc(fb, 1);
             var sink = new ComputePortMfc(fb, 2);
@@ -112,7 +96,7 @@ namespace Lorralor.Tests.Model
         [Fact]
         public void BooleanSourceSendsTheOnAndOffNumbers()
         {
-            var schema = new SchemaMfc(new LogicPortFactory());
+            var schema = new SchemaMfc(new PortFactoryMfc());
             FunctionBlockMfc fb = schema.FunctionBlock;
             var counter = new UpDownCounterPortMfc(fb, 1);
             var sink = new ComputePortMfc(fb, 2);
@@ -132,7 +116,7 @@ namespace Lorralor.Tests.Model
         [Fact]
         public void ConnectionToAnUnknownBlockIsLeftOutWhenLoading()
         {
-            var schema = new SchemaMfc(new LogicPortFactory());
+            var schema = new SchemaMfc(new PortFactoryMfc());
             FunctionBlockMfc fb = schema.FunctionBlock;
             var source = new ComputePortMfc(fb, 1);
             var sink = new ComputePortMfc(fb, 2);

@@ -20,27 +20,9 @@ namespace Lorralor.Tests.Ports
     [Collection("LogicPorts")]
     public class LogicPortTests
     {
-        /// <summary>
-        /// The logic ports of these tests (PortFactoryMfc also needs the hardware port classes).
-        /// </summary>
-        private class LogicPortFactory : IPortFactoryMfc
-        {
-            public PortBaseMfc CreatePort(PortTypes portType, FunctionBlockMfc fb, ushort iFBAddress)
-            {
-                switch (portType)
-                {
-                    case PortTypes.Hysterese: return new HysteresePortMfc(fb, iFBAddress);
-                    case PortTypes.MinMax: return new MinMaxPortMfc(fb, iFBAddress);
-                    case PortTypes.Summary: return new SummaryPortMfc(fb, iFBAddress);
-                    case PortTypes.Mux: return new MuxPortMfc(fb, iFBAddress);
-                    default: throw new InvalidCastException(portType.ToString());
-                }
-            }
-        }
-
         private static SchemaMfc NewSchema()
         {
-            return new SchemaMfc(new LogicPortFactory());
+            return new SchemaMfc(new PortFactoryMfc());
         }
 
         /// <summary>
