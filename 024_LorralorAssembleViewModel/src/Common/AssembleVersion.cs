@@ -1,19 +1,13 @@
 using System.Windows;
-using Lorralor.Assemble.Model.Menu;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.Views;
 using System.IO.Compression;
 using System.Dynamic;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Windows.Threading;
 using Multiserver.Core.Domain.Futus;
-using Lorralor.Assemble.Model.Connection;
 using Lorralor.Assemble.Model.Serializer;
-using Lorralor.Assemble.Model.Visualization.Components;
-using Lorralor.Assemble.Model.ChartPartials;
 using System.Reflection.Emit;
-using Lorralor.License;
 
 namespace Lorralor.Assemble.ViewModel.Common
 {

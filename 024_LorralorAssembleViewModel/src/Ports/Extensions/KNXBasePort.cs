@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.IO_XML_DataExchange;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Extensions;
 using Lorralor.Assemble.ViewModel.Common;
@@ -10,7 +9,6 @@ using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Core.Logging;
 using System.Xml.Linq;
 using Lorralor.Assemble.Model.Serializer;
-using FB = Lorralor.Assemble.ViewModel.Connect.FunctionBlock;
 using System.Windows.Controls;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Extensions

@@ -14,7 +14,6 @@ using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Modules;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Extensions;
-using Lorralor.Assemble.ViewModel.Helpers;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 {

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Windows.Controls;
 using Lorralor.Assemble.Model.Common;
-using Lorralor.Assemble.Model.Ports.Basis;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Connect;

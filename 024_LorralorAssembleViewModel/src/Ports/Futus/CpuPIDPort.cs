@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Futus;
-using Lorralor.Assemble.Model.Ports.Futus.GP110;
-using Lorralor.Assemble.Model.IO;
-using Lorralor.Assemble.Model.Project;
 using Lorralor.Assemble.ViewModel.Modules;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.Model.Serializer;
@@ -14,7 +11,6 @@ using System.Windows.Controls;
 using Lorralor.Core.PropertyGrid;
 using System.ComponentModel;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Futus;
-using Lorralor.Core.PropertyGrid.Attributes;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 	/// <summary>

@@ -2,8 +2,6 @@ using System;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Futus;
-using Lorralor.Assemble.Model.IO;
-using Lorralor.Assemble.Model.Project;
 using Lorralor.Assemble.ViewModel.Modules;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Futus;

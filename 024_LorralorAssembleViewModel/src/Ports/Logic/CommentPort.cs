@@ -3,8 +3,6 @@ using System.IO;
 using System.Windows.Controls;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Logic;
-using Lorralor.Assemble.ViewModel.Connector;
-using Lorralor.Assemble.ViewModel.Connect.Common;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.Model.Connect;

@@ -1,13 +1,11 @@
 using System;
 using System.IO;
 using System.IO.Ports;
-using Lorralor.Assemble.Drawing;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Connect;
-using Lorralor.Assemble.ViewModel.Ports.Markups;
 using Lorralor.Assemble.ViewModel.Serializer;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Logic

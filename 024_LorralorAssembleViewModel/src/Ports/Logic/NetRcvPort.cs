@@ -5,7 +5,6 @@ using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Ports.Logic;
 using System.IO;
 using Lorralor.Assemble.ViewModel.Connect;
-using Lorralor.Assemble.Model.Tcp.Conveyor;
 using Lorralor.Assemble.ViewModel.Common;
 using System.Net.NetworkInformation;
 using Lorralor.Assemble.Model.Serializer;

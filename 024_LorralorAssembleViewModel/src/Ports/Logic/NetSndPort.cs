@@ -3,7 +3,6 @@ using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Ports.Logic;
 using System.IO;
 using Lorralor.Assemble.ViewModel.Connect;
-using Lorralor.Assemble.Model.Tcp.Conveyor;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;

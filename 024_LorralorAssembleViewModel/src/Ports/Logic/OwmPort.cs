@@ -5,11 +5,8 @@ using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
-using Lorralor.Assemble.Model.Time;
-using Lorralor.Assemble.ViewModel.Builders;
 using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
-using Lorralor.Assemble.ViewModel.Ports.Markups;
 
 namespace Lorralor.Assemble.ViewModel.Ports.Logic
 {
