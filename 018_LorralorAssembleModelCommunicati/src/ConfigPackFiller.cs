@@ -49,7 +49,7 @@ namespace Lorralor.Assemble.Model.Communication
             {
                 if (functionblock.NewFreigabeExt != null)
                 {
-                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.Allow, serializer.SerializeBool((bool)functionblock.NewFreigabeExt), functionblock.Guid, 65535));
+                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.FreigabeExt, serializer.SerializeBool((bool)functionblock.NewFreigabeExt), functionblock.Guid, 65535));
                 }
             }
 
@@ -63,7 +63,7 @@ namespace Lorralor.Assemble.Model.Communication
 
             if (functionblock.ModeKey != functionblock.NewModeKey)
             {
-                configPack.Enqueue(new ConfigItem(0, ConfigProperties.ModeKey, serializer.SerializeByte(functionblock.NewModeKey), functionblock.Guid, 65535));
+                configPack.Enqueue(new ConfigItem(0, ConfigProperties.Modus, serializer.SerializeByte(functionblock.NewModeKey), functionblock.Guid, 65535));
             }
 
             foreach (Port curPort in functionblock.Ports)
@@ -72,18 +72,18 @@ namespace Lorralor.Assemble.Model.Communication
                 {
                     if (curPort.NewFreigabeExt != null)
                     {
-                        configPack.Enqueue(new ConfigItem(0, ConfigProperties.Allow, serializer.SerializeBool((bool)curPort.NewFreigabeExt), functionblock.Guid, curPort.FBAddress));
+                        configPack.Enqueue(new ConfigItem(0, ConfigProperties.FreigabeExt, serializer.SerializeBool((bool)curPort.NewFreigabeExt), functionblock.Guid, curPort.FBAddress));
                     }
                 }
 
                 if (curPort.ConfigType != curPort.NewConfigType)
                 {
-                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.ConfigType, serializer.SerializeByte(curPort.NewConfigType), functionblock.Guid, curPort.FBAddress));
+                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.ExternConfig, serializer.SerializeByte(curPort.NewConfigType), functionblock.Guid, curPort.FBAddress));
                 }
 
                 if (curPort.ConfigMode != curPort.NewConfigMode)
                 {
-                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.ModeKey, serializer.SerializeByte(curPort.NewConfigMode), functionblock.Guid, curPort.FBAddress));
+                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.Mode, serializer.SerializeByte(curPort.NewConfigMode), functionblock.Guid, curPort.FBAddress));
                 }
 
 
@@ -99,7 +99,7 @@ namespace Lorralor.Assemble.Model.Communication
 
                 if (curPort.GetValueInterval != curPort.NewGetValueInterval)
                 {
-                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.WatchdogInterval, serializer.SerializeUint(curPort.NewGetValueInterval), functionblock.Guid, curPort.FBAddress));
+                    configPack.Enqueue(new ConfigItem(0, ConfigProperties.GetValueInterval, serializer.SerializeUint(curPort.NewGetValueInterval), functionblock.Guid, curPort.FBAddress));
                 }
 
 
@@ -137,9 +137,9 @@ namespace Lorralor.Assemble.Model.Communication
         /// Connector values are sent as DoubleN, with property 0, under the port address and
         /// connector id.
         /// </summary>
-        private static void FillConfigPack(ConfigPack configPack, SerializeMfc serializer, string fbGuid, ushort portAddr, byte conId, double? value)
+        private static void FillConfigPack(ConfigPack configPack, SerializeMfc serializer, string fbGuid, ushort portAddr, byte conId, DoubleN value)
         {
-            DoubleN valueExp = new DoubleN(value);
+            DoubleN valueExp = value;
             ConfigItem configItem = new ConfigItem(0, 0, serializer.Serialize(valueExp), fbGuid, portAddr, conId);
             configPack.Enqueue(configItem);
         }
