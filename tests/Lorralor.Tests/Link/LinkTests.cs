@@ -10,6 +10,7 @@ using Lorralor.Assemble.Model.Communication.EventArgs;
 using Lorralor.Assemble.Model.Compatibility;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
+using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
 using Xunit;
 
@@ -62,98 +63,125 @@ namespace Lorralor.Tests.Link
             return client;
         }
 
+        /// <summary>
+        /// Send to a controller: the handshake, then a config pack, the licence key (sent when the
+        /// controller is not activated) and the schema, each handed to the hook Framework.Start sets.
+        /// </summary>
         [Fact]
-        public void VersionHandshakeRaisesConnected()
-        {
-            CommClientVMTCP client = Connect();
-            Assert.True(client.IsConnected);
-            Assert.Equal(CommBase.MaxUseVersion, client.UseVersion);
-            client.Disconnect();
-        }
-
-        [Fact]
-        public void SchemaSentReachesSchemaLoadedFunctionAndTheAnswerComesBack()
-        {
-            byte[] received = null;
-            ManualResetEvent loaded = new ManualResetEvent(false);
-            server.SchemaLoadedFunction = schema =>
-            {
-                received = schema;
-                loaded.Set();
-                return true;
-            };
-            CommClientVMTCP client = Connect();
-            FlagEventArgs answer = null;
-            ManualResetEvent answered = new ManualResetEvent(false);
-            client.SchemaLoadedReceived += (s, e) =>
-            {
-                answer = e;
-                answered.Set();
-            };
-            byte[] sent = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7)).ToArray();
-
-            client.Send(MessageType.SetSchema, sent);
-            Assert.True(loaded.WaitOne(10000));
-            Assert.Equal(sent, received);
-
-            client.ReceiveAsync();
-            server.SendLoadAnswer(true);
-            Assert.True(answered.WaitOne(10000));
-            Assert.True(answer.Flag);
-            client.Disconnect();
-        }
-
-        [Fact]
-        public void ConfigPackReachesConfigLoadedFunction()
+        public void SendToControllerHandsOnConfigKeyAndSchema()
         {
             server.Schema = new SchemaMfc(new PortFactoryMfc());
             SerializeMfc serializer = new SerializeMfc(true);
-            byte[] received = null;
+            byte[] configReceived = null;
             server.ConfigLoadedFunction = config =>
             {
                 using (MemoryStream copy = new MemoryStream())
                 {
                     config.CopyTo(copy);
-                    received = copy.ToArray();
+                    configReceived = copy.ToArray();
                 }
                 return true;
             };
+            byte[] schemaReceived = null;
+            ManualResetEvent schemaLoaded = new ManualResetEvent(false);
+            server.SchemaLoadedFunction = schema =>
+            {
+                schemaReceived = schema;
+                schemaLoaded.Set();
+                return true;
+            };
+            ManualResetEvent keyChanged = new ManualResetEvent(false);
+            server.LicenseKeyChanged += sender => keyChanged.Set();
             CommClientVMTCP client = Connect();
-            FlagEventArgs result = null;
-            client.ConfigLoadedReceived += (s, e) => result = e;
+            Assert.Equal(CommBase.MaxUseVersion, client.UseVersion);
+
+            FlagEventArgs configResult = null;
+            client.ConfigLoadedReceived += (s, e) => configResult = e;
             ConfigPack pack = new ConfigPack();
             pack.Enqueue(new ConfigItem(0, ConfigProperties.Value, serializer.SerializeDouble(21.5), Guid.NewGuid().ToString()), DateTime.Now.Ticks);
-            byte[] sent;
+            byte[] configSent;
             using (MemoryStream stream = new MemoryStream())
             {
                 pack.Serialize(serializer, stream);
-                sent = stream.ToArray();
+                configSent = stream.ToArray();
             }
-
             Assert.True(client.Send(pack));
-            Assert.Equal(sent, received);
-            Assert.True(result.Flag);
-            client.Disconnect();
-        }
+            Assert.Equal(configSent, configReceived);
+            Assert.True(configResult.Flag);
 
-        [Fact]
-        public void LicenceKeySentIsSavedAndStaysUnchecked()
-        {
-            CommClientVMTCP client = Connect();
-            ManualResetEvent changed = new ManualResetEvent(false);
-            server.LicenseKeyChanged += sender => changed.Set();
             byte[] key = { 0x4C, 0x4B, 0x01, 0x02, 0x03 };
             try
             {
-                client.Send(MessageType.PointCountIdRequested, new SerializeMfc(true).SerializeByteArray(key));
-                Assert.True(changed.WaitOne(10000));
+                client.Send(MessageType.PointCountIdRequested, serializer.SerializeByteArray(key));
+                Assert.True(keyChanged.WaitOne(10000));
                 Assert.Equal(key, File.ReadAllBytes("LicenseKey"));
                 Assert.False(LicenseKey.IsValid());
             }
             finally
             {
                 File.Delete("LicenseKey");
+            }
+
+            FlagEventArgs loadAnswer = null;
+            ManualResetEvent answered = new ManualResetEvent(false);
+            client.SchemaLoadedReceived += (s, e) =>
+            {
+                loadAnswer = e;
+                answered.Set();
+            };
+            byte[] schemaSent = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7)).ToArray();
+            client.Send(MessageType.SetSchema, schemaSent);
+            client.ReceiveAsync();
+            Assert.True(schemaLoaded.WaitOne(10000));
+            Assert.Equal(schemaSent, schemaReceived);
+            // SchemaMgr answers so once the schema runs.
+            server.SendLoadAnswer(true);
+            Assert.True(answered.WaitOne(10000));
+            Assert.True(loadAnswer.Flag);
+            client.Disconnect();
+        }
+
+        /// <summary>
+        /// Live debug: the designer's client polls as MainViewModel sets it up and gets the values
+        /// of the controller's running schema.
+        /// </summary>
+        [Fact]
+        public void LiveDebugReadsTheValuesOfTheRunningSchema()
+        {
+            SchemaMfc schema = new SchemaMfc(new PortFactoryMfc());
+            ComputePortMfc compute = (ComputePortMfc)schema.PortFactory.CreatePort(PortTypes.Compute, schema.FunctionBlock, 1);
+            compute.ConfigType = 2;
+            schema.Start();
+            try
+            {
+                compute.Value1.Value = 4d;
+                compute.Value2.Value = 5d;
+                for (int i = 0; i < 500 && compute.Current.Value != (DoubleN)20d; i++)
+                {
+                    Thread.Sleep(10);
+                }
+                server.Schema = schema;
+                DoubleN current = new DoubleN();
+                ManualResetEvent received = new ManualResetEvent(false);
+                CommClientVMTCP client = new CommClientVMTCP(21, 3) { IpAddress = IPAddress.Loopback, Port = server.ServerPort };
+                client.IsExpertMode = true;
+                client.RefreshInterval = 0.2;
+                client.DataReceived += (s, e) =>
+                {
+                    if (e.Item.FBAddress == 1 && e.Item.ConnectorID == compute.Current.ConID && e.Item.Property == ConfigProperties.Value)
+                    {
+                        current.DeSerialize(new SerializeMfc(true), e.Item.Value);
+                        received.Set();
+                    }
+                };
+                client.Connect();
+                Assert.True(received.WaitOne(10000), "no live value came");
+                Assert.Equal(20d, current.Value);
                 client.Disconnect();
+            }
+            finally
+            {
+                schema.Stop();
             }
         }
 
