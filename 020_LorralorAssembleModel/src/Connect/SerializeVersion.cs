@@ -68,6 +68,8 @@ namespace Lorralor.Assemble.Model.Connect
         Version5119 = V511, Version_VL_10 = V520, CognosLvl1 = V521, ApacheLvl1 = V530, v15 = V530,
         CurrentGrp4 = V531, CurrentGrp4MQTT = V531, CurrentGrp4Nayax = V531, VIONIC_SCCP = V534,
         Production1_42_38 = V534, CurrentVersion = V540,
+        // The text port offers its event kinds from this release on (TextPort); taken as the same release as 1.42.38.
+        Production1_42_28 = V534,
         DormeRel1003 = V312, DormeRel1007 = V32x, DormeRel1008 = V33x, DormeRel1010 = V400, Norvorio2009 = V410,
         Norvorio2010 = V420, Norvorio2011 = V500, Norvorio2012 = V501, Norvorio2013 = V502, Norvorio2015 = V510,
         Norvorio2016 = V511, Norvorio2017 = V520,

@@ -18,6 +18,10 @@ namespace Lorralor.Assemble.Model.Ports
         /// <summary>
         /// 1 Kombiport aus 2 Kombiports  : freischalten
         /// </summary>
-        Only1Of2 = 1
+        Only1Of2 = 1,
+
+        // The designer's names for the same two modes.
+        Normal = Clear,
+        Kombi = Only1Of2
     }
 }

@@ -10,7 +10,9 @@ namespace Lorralor.Assemble.Model.Ports.Futus
     public enum CpuPIDPortModes : byte
     {
         Stroemung, Extern
-        , StrOrExt, StrAndExt
+        , StrOrExt, StrAndExt,
+        // The designer's modes of the CPU PID and PID 0-10 V ports (CpuPIDPort, PID010VPort)
+        NotUsed, Automatic, Manual, Override, Deaktiv
     }
 
     /// <summary>
@@ -26,7 +28,9 @@ namespace Lorralor.Assemble.Model.Ports.Futus
 
     public enum CpuPIDPortType : byte
     {
-        None, KTY10Phase, PT1000Phase, KTY10Welle, PT1000Welle
+        None, KTY10Phase, PT1000Phase, KTY10Welle, PT1000Welle,
+        // The designer's CPU PID types (CpuPIDPort)
+        PID_AO_AV, PID_AO_AV_NO, PID_AO_SO, CONT_SC, PID_POT
     }
 
     public enum MixingPortType : byte

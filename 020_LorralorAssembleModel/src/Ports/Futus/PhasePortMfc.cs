@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Communication;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Modules;
@@ -12,7 +13,7 @@ namespace Lorralor.Assemble.Model.Ports.Futus
     /// Dimmer output (phase angle or full waves, PhasePortType): Current in percent is written to
     /// the module as soon as it changes.
     /// </summary>
-    public class PhasePortMfc : BasicPortBaseMfc, ITimedGetValue, IOutputPort, IModbusPortConfig, ISerializeMfc
+    public class PhasePortMfc : KombiPortBaseMfc, ITimedGetValue, IOutputPort, IModbusPortConfig, ISerializeMfc
     {
         private const byte serVersion = 1;
         private readonly ModbusPortConfig _modbusConfig = new ModbusPortConfig();
@@ -47,6 +48,8 @@ namespace Lorralor.Assemble.Model.Ports.Futus
             Current.Value = Current.Min;
             ConnectorList.Add(Current);
             CanChangeConfig = true;
+            if (Modul == null || Modul.ModulType != (byte)ModulTypeIndex.CPU)
+                CanChangeKombiMode = true;
         }
 
         public ModbusPortConfig ModbusConfig
