@@ -32,6 +32,8 @@ namespace Lorralor.Assemble.ViewModel.Ports
         public KombiPortBase(KombiPortBaseMfc mfcPort)
             : base(mfcPort)
         {
+            PortModes[(byte)KombiPortModes.Normal] = nameof(KombiPortModes.Normal);
+            PortModes[(byte)KombiPortModes.Kombi] = nameof(KombiPortModes.Kombi);
         }
 
         #region MFC-Properties
@@ -53,6 +55,20 @@ namespace Lorralor.Assemble.ViewModel.Ports
         #region Methoden
 
         #region Kombi-Interface
+
+        /// <summary>
+        /// The ports of the same module this port can be combined with, by module address; empty
+        /// while the port is on no module.
+        /// </summary>
+        protected System.Collections.Generic.Dictionary<ushort, string> GetKombiModePorts(Func<BasicPortBase, bool> canPair)
+        {
+            var ports = new System.Collections.Generic.Dictionary<ushort, string>();
+            if (Modul != null)
+                foreach (BasicPortBase port in Modul.PortListRss.Values)
+                    if (port != this && canPair(port))
+                        ports[port.MAddress] = port.DisplayCustomPortNameFB;
+            return ports;
+        }
 
         public void UpdateMAddress()
         {

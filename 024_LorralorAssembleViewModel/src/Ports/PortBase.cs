@@ -38,6 +38,11 @@ namespace Lorralor.Assemble.ViewModel.Ports
         public Dictionary<byte, string> PortModes = new Dictionary<byte, string>();
 
         /// <summary>
+        /// The types the port offers in a running schema; a port may offer fewer than in the designer.
+        /// </summary>
+        public Dictionary<byte, string> SchemaPortTypes = new Dictionary<byte, string>();
+
+        /// <summary>
         /// Properties the property grid leaves out for the port's current type.
         /// </summary>
         public List<string> ExcludedProperties = new List<string>();
@@ -314,6 +319,11 @@ namespace Lorralor.Assemble.ViewModel.Ports
         protected void AddDesignerType(byte id, string name)
         {
             DesignerTypes[id] = name;
+        }
+
+        protected void AddSchemaType(byte id, string name)
+        {
+            SchemaPortTypes[id] = name;
         }
 
         public PortConnector FindConnector(ushort conId)

@@ -14,7 +14,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 	using Model.Ports.Futus;
 	using Model.Serializer;
 	using Core.PropertyGrid;
-	using Controls.Futus;
+	using global::Lorralor.Assemble.ViewModel.Ports.Controls.Futus;
 
 	/// <summary>
 	/// View-model for a universal analog port; the available types depend on the module type, and
@@ -64,16 +64,16 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		private void Init() {
 			ResourceName = "FX_PORT_ANALOG";
 			HasTypeDependendDisplayImage = true;
-			AddDesignerType((byte)AnalogPortType.Unavailable, AnalogPortType.Unavailable.ToString());
+			AddDesignerType((byte)AnalogPortType.None, AnalogPortType.None.ToString());
 			// Module type 11 offers no 0-10 V input and no 4-20 mA or PWM types; a port without a
 			// module gets every type.
-			if(PortMfc == null || PortMfc.Modul == null || PortMfc.Modul.ModulType != 11) AddDesignerType((byte)AnalogPortType.Input010V, AnalogPortType.Input010V.ToString());
-			AddDesignerType((byte)AnalogPortType.Output010V, AnalogPortType.Output010V.ToString());
+			if(PortMfc == null || PortMfc.Modul == null || PortMfc.Modul.ModulType != 11) AddDesignerType((byte)AnalogPortType.Eingang_010V, AnalogPortType.Eingang_010V.ToString());
+			AddDesignerType((byte)AnalogPortType.Ausgang_010V, AnalogPortType.Ausgang_010V.ToString());
 			if(PortMfc == null || PortMfc.Modul == null || PortMfc.Modul.ModulType != 11) {
-				AddDesignerType((byte)AnalogPortType.Input420mA, AnalogPortType.Input420mA.ToString());
-				AddDesignerType((byte)AnalogPortType.Output420mA, AnalogPortType.Output420mA.ToString());
-				AddDesignerType((byte)AnalogPortType.InputPWM, AnalogPortType.InputPWM.ToString());
-				AddDesignerType((byte)AnalogPortType.OutputPWM, AnalogPortType.OutputPWM.ToString());
+				AddDesignerType((byte)AnalogPortType.Eingang_420MA, AnalogPortType.Eingang_420MA.ToString());
+				AddDesignerType((byte)AnalogPortType.Ausgang_420MA, AnalogPortType.Ausgang_420MA.ToString());
+				AddDesignerType((byte)AnalogPortType.Eingang_PWM, AnalogPortType.Eingang_PWM.ToString());
+				AddDesignerType((byte)AnalogPortType.Ausgang_PWM, AnalogPortType.Ausgang_PWM.ToString());
 			}
 			// Updates the property-grid attributes on every configuration change; Dispose removes
 			// the handler.
@@ -94,8 +94,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		///   mit Einführung der Inputs
 		/// </summary>
 		public void AddInputTypes() {
-			AddDesignerType((byte) AnalogPortType.InputN, AnalogPortType.InputN.ToString());
-			AddDesignerType((byte) AnalogPortType.InputOnOff, AnalogPortType.InputOnOff.ToString());
+			AddDesignerType((byte) AnalogPortType.Eingang_Stroemung, AnalogPortType.Eingang_Stroemung.ToString());
+			AddDesignerType((byte) AnalogPortType.Eingang_Impuls, AnalogPortType.Eingang_Impuls.ToString());
 		}
 
 		/// <summary>
@@ -116,29 +116,29 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 			// IdentifierName is shown.
 			var at = (PortConnectorAttribute) TypeDescriptor.GetProperties(this)[nameof(IdentifierName)].Attributes[typeof(PortConnectorAttribute)];
 			switch(analogPortType) {
-				case AnalogPortType.Unavailable:
+				case AnalogPortType.None:
 					at.ShowIsFBIn = false;
 					break;
-				case AnalogPortType.Input010V:
+				case AnalogPortType.Eingang_010V:
 					at.ShowIsFBIn = false;
 					break;
-				case AnalogPortType.Output010V:
+				case AnalogPortType.Ausgang_010V:
 					// Output types hide IdentifierName and show the function-block input flag; all
 					// other types show the name and clear the flag.
 					ExcludedProperties.Add(nameof(IdentifierName));
 					at.ShowIsFBIn = true;
 					break;
-				case AnalogPortType.Input420mA:
+				case AnalogPortType.Eingang_420MA:
 					at.ShowIsFBIn = false;
 					break;
-				case AnalogPortType.InputPWM:
+				case AnalogPortType.Eingang_PWM:
 					at.ShowIsFBIn = false;
 					break;
-				case AnalogPortType.OutputPWM:
+				case AnalogPortType.Ausgang_PWM:
 					ExcludedProperties.Add(nameof(IdentifierName));
 					at.ShowIsFBIn = true;
 					break;
-				case AnalogPortType.Output420mA:
+				case AnalogPortType.Ausgang_420MA:
 					ExcludedProperties.Add(nameof(IdentifierName));
 					at.ShowIsFBIn = true;
 					break;
@@ -178,25 +178,25 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		public override object GetPortControl() {
 			switch((AnalogPortType) PortMfc.ConfigType) {
 				// Spannungseingang
-				case AnalogPortType.Input010V:
+				case AnalogPortType.Eingang_010V:
 					return new Analog_Eingang_010V();
 				// Stromeingang
-				case AnalogPortType.Input420mA:
+				case AnalogPortType.Eingang_420MA:
 					return new Analog_Eingang_420MA();
 				// Stromausgang
-				case AnalogPortType.Output420mA:
+				case AnalogPortType.Ausgang_420MA:
 					return new Analog_Ausgang_420MA();
 				//Spannungsausgang
-				case AnalogPortType.Output010V:
+				case AnalogPortType.Ausgang_010V:
 					return new Analog_Ausgang_010V();
 				// PWM Spannungseingang
-				case AnalogPortType.InputPWM:
+				case AnalogPortType.Eingang_PWM:
 					return new Analog_Eingang_PWM();
 				// PWM Stromausgang 
-				case AnalogPortType.OutputPWM:
+				case AnalogPortType.Ausgang_PWM:
 					return new Analog_Ausgang_PWM();
 				default:
-					// Unavailable and any unlisted type fall back to the generic port control.
+					// None and any unlisted type fall back to the generic port control.
 					return new PortControl();
 			}
 		}
@@ -213,9 +213,20 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		[PortConnector(false, true, false)]
 		public PortConnectorEntry PGI_Current {
 			get {
-				// Single throws unless exactly one connector has this name.
-				return ((PortBaseMfc) PortMfc).ConnectorList.Values.Single(conn => conn.Name == nameof(PGI_Current));
+				return ((PortBaseMfc) PortMfc).ConnectorList.FindConnectorEntryByConID(PortMfc.Current.ConID);
 			}
+		}
+
+		/// <summary>
+		///   Name, unter dem der Port angesprochen wird (der Name des Ports)
+		/// </summary>
+		[Category("Eingänge")]
+		[Browsable(true)]
+		[PropertyOrder(2)]
+		[PortConnector(true, false, false)]
+		public string IdentifierName {
+			get { return CustomName; }
+			set { CustomName = value; }
 		}
 
 		public List<string> ExcludedProperties {

@@ -26,8 +26,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 			HasTypeDependendDisplayImage = false;
 			RefreshAtConfigChange = true;
 			// Designer type keys are the enum byte values.
-			AddDesignerType((byte) BitPortTypes.Input, BitPortTypes.Input.ToString());
-			AddDesignerType((byte) BitPortTypes.Output, BitPortTypes.Output.ToString());
+			AddDesignerType((byte) BitPortTypes.INPUT, BitPortTypes.INPUT.ToString());
+			AddDesignerType((byte) BitPortTypes.OUTPUT, BitPortTypes.OUTPUT.ToString());
 		}
 
 		/// <summary>

@@ -33,7 +33,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 
 		private void Init() {
 			ResourceName = "VL_Assemble_FastDIPort";
-			AddDesignerType( (byte)TemperaturePortType.FastDeviceInput, TemperaturePortType.FastDeviceInput.ToString() );
+			AddDesignerType( (byte)PortMfcTypes.Futus, PortMfcTypes.Futus.ToString() );
 		}
 
 		public override object GetPortControl() {
@@ -51,7 +51,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		}
 
 		internal override void AfterMFCCreated(SerializeVersion newVersion) {
-			((PortBaseMfc)PortMfc).SetSerializeCompatiblity( (SerializeVersion)(ushort)HeaderVersions.V5 );
+			((PortBaseMfc)PortMfc).SetSerializeCompatiblity( SerializeVersion.v5 );
 			this._featuresChanged = true;
 			base.AfterMFCCreated( newVersion );
 		}

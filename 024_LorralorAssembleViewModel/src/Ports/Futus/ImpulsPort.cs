@@ -35,6 +35,14 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             AddDesignerType((byte)TemperaturePortType.Wmz, TemperaturePortType.Wmz.ToString());
         }
 
+        /// <summary>
+        /// The counted total as text.
+        /// </summary>
+        public string DisplayTotalValue
+        {
+            get { return ((ImpulsPortMfc)PortMfc).Total.Value.ToString(); }
+        }
+
         public override string GetCurrentTypeName()
         {
             return ((TemperaturePortType)PortMfc.ConfigType).ToString();

@@ -63,11 +63,11 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
         {
             this.CanUseOnVisualization = true;
             this.ResourceName = j.eq(-1740082399);
-            // Designer and schema types use the same ids: 1 for SingleValue, 2 for ComplexValue.
-            this.AddDesignerType((byte) 1, PID010VPortType.SingleValue.ToString());
-            this.AddDesignerType((byte) 2, PID010VPortType.ComplexValue.ToString());
-            this.AddSchemaType((byte) 1, PID010VPortType.SingleValue.ToString());
-            this.AddSchemaType((byte) 2, PID010VPortType.ComplexValue.ToString());
+            // Designer and schema types use the same ids: 1 for V010, 2 for PWM.
+            this.AddDesignerType((byte) 1, PID010VPortType.V010.ToString());
+            this.AddDesignerType((byte) 2, PID010VPortType.PWM.ToString());
+            this.AddSchemaType((byte) 1, PID010VPortType.V010.ToString());
+            this.AddSchemaType((byte) 2, PID010VPortType.PWM.ToString());
             // Mode ids 0 to 3 map to localized names. The capacity of 4 matches the entries added.
             this.PortModes = new System.Collections.Generic.Dictionary<byte, string>(4);
             this.PortModes.Add((byte) 0, this.GetResourcePortsValue(j.eq(-1740083855)));

@@ -49,7 +49,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             // The list is cleared before adding, so this port offers only the temperature input
             // type, whatever the base class put there.
             DesignerTypes.Clear();
-            AddDesignerType((byte)TemperaturePortType.TEMPERATUREIN_PORT, TemperaturePortType.TEMPERATUREIN_PORT.ToString());
+            AddDesignerType((byte)TemperaturePortType.Custom, TemperaturePortType.Custom.ToString());
 
         }
 

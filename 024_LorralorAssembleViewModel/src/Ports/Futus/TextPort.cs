@@ -48,7 +48,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
 
             // WriteEvent and ReadWriteEvent (ids 1 and 3) are offered only when the schema is at
             // least Production1_42_28; older formats get ReadOnly and Write only.
-            if (Schema.SerializeVersion >= Model.Connect.SerializeVersion.Production1_42_28)
+            if (FunctionBlock.Schema.SerializeVersion >= Model.Connect.SerializeVersion.Production1_42_28)
             {
                 AddDesignerType(1, Model.Ports.Logic.TextPortTypes.WriteEvent.ToString());
                 AddDesignerType(3, Model.Ports.Logic.TextPortTypes.ReadWriteEvent.ToString());

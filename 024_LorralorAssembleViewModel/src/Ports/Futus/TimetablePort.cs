@@ -36,8 +36,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
             HasTypeDependendDisplayImage = false;
             RefreshAtConfigChange = true;
 
-            // ReadOnly (id 0) is the only type this port offers, whatever the schema version.
-            AddDesignerType(0, Model.Ports.Logic.TimetablePortTypes.ReadOnly.ToString());
+            // INPUT (id 0) is the only type this port offers, whatever the schema version.
+            AddDesignerType(0, Model.Ports.Logic.TimetablePortTypes.INPUT.ToString());
         }
 
         public override string GetConnectorLabel(byte iConID)

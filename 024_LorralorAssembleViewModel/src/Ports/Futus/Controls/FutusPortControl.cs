@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Lorralor.Assemble.ViewModel.Common.Controls.SelectPort;
 namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls {
 	/// <summary>
 	/// Base for port panels, exposing the port typed as BasicPortBase.

@@ -21,5 +21,10 @@ namespace Lorralor.Assemble.View.Common.PropertyGridControls.Attributes
         public bool ShowValue { get; private set; }
 
         public bool ShowLimits { get; private set; }
+
+        /// <summary>
+        /// Whether the editor shows the function-block input flag; a port changes it with its type.
+        /// </summary>
+        public bool ShowIsFBIn { get; set; }
     }
 }
