@@ -57,6 +57,11 @@ namespace Lorralor.Assemble.Model.Connect
         /// </summary>
         public event RssEventHandler FreeConnectorsRemoved;
 
+        /// <summary>
+        /// Raised when the labels of this block's connectors change (the designer redraws them).
+        /// </summary>
+        public event RssEventHandler ConnectorRenamed;
+
         public FunctionBlockMfc(SchemaMfc schema)
         {
             this.schema = schema;
@@ -318,6 +323,12 @@ namespace Lorralor.Assemble.Model.Connect
         {
             if (FreeConnectorsRemoved != null)
                 FreeConnectorsRemoved(connectors);
+        }
+
+        public void OnConnectorRenamed()
+        {
+            if (ConnectorRenamed != null)
+                ConnectorRenamed(this);
         }
 
         /// <summary>

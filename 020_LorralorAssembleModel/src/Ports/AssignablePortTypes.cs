@@ -63,4 +63,30 @@ namespace Lorralor.Assemble.Model.Ports
         CAN_Receiver = 1uL << 61, CAN_Transmitter = 1uL << 62, CAN_Receive = 1uL << 63, Analog = AO010V,
         Digital_Out = DO, Temperature = RTD, Bus_Master = Modbus, eNone = None, eInput = DI, eOutput = DO
     }
+
+    /// <summary>
+    /// The groups the designer lists unassigned ports by (AssignablePortCounts): a kind belongs
+    /// to a group when it has one of the group's bits.
+    /// </summary>
+    public static class AssignablePortTypesGroups
+    {
+        private static bool Any(AssignablePortTypes type, AssignablePortTypes group) => (type & group) != AssignablePortTypes.None;
+
+        public static bool IsDO(this AssignablePortTypes type) => Any(type, AssignablePortTypes.DO);
+        public static bool IsAO(this AssignablePortTypes type) => Any(type, AssignablePortTypes.AO010V | AssignablePortTypes.AO420mA | AssignablePortTypes.AOPWM | AssignablePortTypes.PID010V);
+        public static bool IsMCU(this AssignablePortTypes type) => Any(type, AssignablePortTypes.CPUPID | AssignablePortTypes.CPUPID010V);
+        public static bool IsMI(this AssignablePortTypes type) => Any(type, AssignablePortTypes.RTD | AssignablePortTypes.Resistence | AssignablePortTypes.Thermo | AssignablePortTypes.Sensor_NTC
+            | AssignablePortTypes.Resistor_1 | AssignablePortTypes.Resistor_2 | AssignablePortTypes.Resistor_3 | AssignablePortTypes.Resistor_6 | AssignablePortTypes.Resistor_7
+            | AssignablePortTypes.Resistor_8 | AssignablePortTypes.Humitidy | AssignablePortTypes.Pressure | AssignablePortTypes.Temperature_NTC_UNI_V);
+        public static bool IsDI(this AssignablePortTypes type) => Any(type, AssignablePortTypes.DI | AssignablePortTypes.Impuls | AssignablePortTypes.Phase);
+        public static bool IsAI(this AssignablePortTypes type) => Any(type, AssignablePortTypes.AI010V | AssignablePortTypes.AI420mA | AssignablePortTypes.AIPWM);
+        public static bool IsCAN(this AssignablePortTypes type) => Any(type, AssignablePortTypes.CAN_Receiver | AssignablePortTypes.CAN_Transmitter | AssignablePortTypes.CAN_Receive);
+        public static bool IsVLNetwork(this AssignablePortTypes type) => Any(type, AssignablePortTypes.Bacnet | AssignablePortTypes.Codesys | AssignablePortTypes.KNX | AssignablePortTypes.OPC
+            | AssignablePortTypes.SNMP | AssignablePortTypes.OCPP | AssignablePortTypes.Custom);
+        public static bool IsBridge(this AssignablePortTypes type) => Any(type, AssignablePortTypes.DundH | AssignablePortTypes.Dali | AssignablePortTypes.Encoean | AssignablePortTypes.MBus
+            | AssignablePortTypes.SMI | AssignablePortTypes.Nayax);
+        public static bool IsMODBUS(this AssignablePortTypes type) => Any(type, AssignablePortTypes.Modbus | AssignablePortTypes.Bus_Slave);
+        public static bool IsMQTT(this AssignablePortTypes type) => Any(type, AssignablePortTypes.MQTT);
+        public static bool IsSerial(this AssignablePortTypes type) => Any(type, AssignablePortTypes.Bus_UART | AssignablePortTypes.UART_Sensor | AssignablePortTypes.UART_Rx_Tx_Data);
+    }
 }

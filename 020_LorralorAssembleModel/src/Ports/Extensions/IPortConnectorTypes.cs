@@ -37,6 +37,10 @@ namespace Lorralor.Assemble.Model.Ports.Extensions
         /// range.
         /// </summary>
         HandlePositions = 210, BatteryLevels, DayNights, Rainings, Vibrations, Locations, ButtonUps, EnergyBowStates, Fanspeeds, Presence, FigureTypes,
+        /// <summary>
+        /// The designer's kinds of actor connectors (EnoceanPort labels), after FigureTypes.
+        /// </summary>
+        GPIO, AI, Register,
     }
 
     public enum EnoceanPortConnectorUnits : byte
@@ -67,6 +71,8 @@ namespace Lorralor.Assemble.Model.Ports.Extensions
         MperSec = 0x1A,
         Seconds = 0x1B,
         Minutes = 0x1C,
+        Rotation_1min = 0x1D,
+        Rotation_10min = 0x1E,
         Lookup = 0x65,
         TypedLookup = 0x66,
         UserLookup = 0x67,
