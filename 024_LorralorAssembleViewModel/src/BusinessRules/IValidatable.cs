@@ -7,4 +7,11 @@ namespace Lorralor.Assemble.ViewModel.BusinessRules
 		/// </summary>
 		ValidatorBase Validator { get; set; }
 	}
+
+	/// <summary>
+	/// What an IValidatable carries; nothing in the designer attaches a validator yet.
+	/// </summary>
+	public abstract class ValidatorBase
+	{
+	}
 }

@@ -52,10 +52,10 @@ namespace Lorralor.Assemble.ViewModel.Common
 
         static SchemaFileSynchronization()
         {
-            Setup(watcher1, Extensions.SchemaVisionExtensionsControl);
-            Setup(watcher2, Extensions.SchemaVisionExtensions);
-            Setup(watcher3, Extensions.SchemaFbExtensions);
-            Setup(watcher4, Extensions.SchemaControlSystemExtensions);
+            Setup(watcher1, Const.VisualizationFileExtension);
+            Setup(watcher2, Const.SchemaFileExtension);
+            Setup(watcher3, Const.FunctionblockFileExtension);
+            Setup(watcher4, Const.ControlSystemFileExtension);
         }
 
         private static void Setup(FileSystemWatcher w, string extension)

@@ -42,7 +42,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
         /// </summary>
         public override string GetConnectorLabel(byte iConID)
         {
-            return Globals.GetResourceValue("CPORT_" + this.ResourceName + "_" + iConID.ToString(), string.Empty);
+            return Globals.GetResourceViewModelValue("CPORT_" + this.ResourceName + "_" + iConID.ToString(), string.Empty);
         }
         public override object GetPortControl()
         {
@@ -98,5 +98,14 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             else
                 throw new NotSupportedException("DataTransferPort: Version not Supported: " + version.ToString());
         }
+    }
+
+    /// <summary>
+    /// Connector ids of the model's charge point (ChargePointPortMfc): Availability is the status
+    /// the charge point reports (conStatus).
+    /// </summary>
+    public enum ChargePointConnectorIds : byte
+    {
+        Availability = 28
     }
 }

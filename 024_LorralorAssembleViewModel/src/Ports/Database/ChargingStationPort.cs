@@ -42,7 +42,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
         /// </summary>
         public override string GetConnectorLabel(byte iConID)
         {
-            return Globals.GetResourceValue("CPORT_" + this.ResourceName + "_" + iConID.ToString(), string.Empty);
+            return Globals.GetResourceViewModelValue("CPORT_" + this.ResourceName + "_" + iConID.ToString(), string.Empty);
         }
         public override object GetPortControl()
         {

@@ -35,9 +35,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             // in a byte and stay stable.
             this.ResourceName = "_CPORT_DATATRANSFER";
             this.RefreshAtConfigChange = true;
-            this.AddDesignerType((byte)DataTransferPortTypes.Database, DataTransferPortTypes.Database.ToString());
-            this.AddDesignerType((byte)DataTransferPortTypes.FtpTransmit, DataTransferPortTypes.FtpTransmit.ToString());
-            this.AddDesignerType((byte)DataTransferPortTypes.FteTranmitRequest, DataTransferPortTypes.FteTranmitRequest.ToString());
+            this.AddDesignerType((byte)DataTransferPortTypes.Read, DataTransferPortTypes.Read.ToString());
+            this.AddDesignerType((byte)DataTransferPortTypes.Write, DataTransferPortTypes.Write.ToString());
+            this.AddDesignerType((byte)DataTransferPortTypes.GlobalSetting, DataTransferPortTypes.GlobalSetting.ToString());
         }
         /// <summary>
         /// The stored ConfigType is cast back to the enum. A value with no matching member prints

@@ -36,11 +36,11 @@ namespace Lorralor.Assemble.ViewModel.Ports.Database
             // Each designer type is registered under its enum value as a byte, with the enum name
             // as its label. Changing the enum values changes which type a saved ConfigType refers
             // to.
-            this.AddDesignerType((byte)EnergyCommunityPortTypes.EnergyCommunity, EnergyCommunityPortTypes.EnergyCommunity.ToString());
-            this.AddDesignerType((byte)EnergyCommunityPortTypes.EnergyCommunityNew, EnergyCommunityPortTypes.EnergyCommunityNew.ToString());
-            this.AddDesignerType((byte)EnergyCommunityPortTypes.EnergyCommunity_Send, EnergyCommunityPortTypes.EnergyCommunity_Send.ToString());
-            this.AddDesignerType((byte)EnergyCommunityPortTypes.EnergyCommunity_Receive, EnergyCommunityPortTypes.EnergyCommunity_Receive.ToString());
-            this.AddDesignerType((byte)EnergyCommunityPortTypes.File, EnergyCommunityPortTypes.File.ToString());
+            this.AddDesignerType((byte)EnergyCommunityPortTypes.Controller, EnergyCommunityPortTypes.Controller.ToString());
+            this.AddDesignerType((byte)EnergyCommunityPortTypes.MQTT, EnergyCommunityPortTypes.MQTT.ToString());
+            this.AddDesignerType((byte)EnergyCommunityPortTypes.Fronius, EnergyCommunityPortTypes.Fronius.ToString());
+            this.AddDesignerType((byte)EnergyCommunityPortTypes.EDA, EnergyCommunityPortTypes.EDA.ToString());
+            this.AddDesignerType((byte)EnergyCommunityPortTypes.Manual, EnergyCommunityPortTypes.Manual.ToString());
         }
         public override object GetPortControl()
         {

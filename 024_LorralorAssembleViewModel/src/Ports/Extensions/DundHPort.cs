@@ -36,15 +36,15 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             HideConnectorCount = true;
             ResourceName = "DUNDHPORT";
             // Designer type IDs are the enum values, with the enum names as labels.
-            AddDesignerType((byte)DundHPortTypes.T, DundHPortTypes.T.ToString());
-            AddDesignerType((byte)DundHPortTypes.H, DundHPortTypes.H.ToString());
+            AddDesignerType((byte)DundHPortTypes.Modular, DundHPortTypes.Modular.ToString());
+            AddDesignerType((byte)DundHPortTypes.Taster, DundHPortTypes.Taster.ToString());
         }
 
         public override string GetConnectorLabel(byte iConID)
         {
             // Labels are looked up by the key "LABEL" plus the decimal ID, e.g. ID 3 gives
             // "LABEL3".
-            return Globals.GetConnectorLabel(ResourceName, "LABEL" + iConID.ToString());
+            return Globals.GetConnectorLabel(ResourceName, "LABEL" + iConID.ToString(), null);
         }
         public string[] GetConnectorLabelAsResourceParameter(byte iConID)
         {

@@ -137,7 +137,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                 {
                     sLabel = Globals.GetResourceValue("Module_EnoceanConnectorType_AI_TEMPLATE" + con.EnoceanSuffix.ToString());
                 }
-                else if (con.EnoceanType == EnoceanPortConnectorTypes.FixedControl)
+                else if (con.EnoceanType == EnoceanPortConnectorTypes.FixedName)
                 {
                     sLabel = Globals.GetResourceValue("Module_EnoceanConnectorType_FixedControl_Name_TEMPLATE" + con.FixedName.ToString());
                 }
@@ -154,8 +154,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                 }
                 else
                 {
-                    // Unknown, Grad and the two rotation units get no unit suffix.
-                    if (con.EnoceanUnit != EnoceanPortConnectorUnits.Unknown && con.EnoceanUnit != EnoceanPortConnectorUnits.Grad && con.EnoceanUnit != EnoceanPortConnectorUnits.Rotation_1min && con.EnoceanUnit != EnoceanPortConnectorUnits.Rotation_10min)
+                    // NONE, Degree and the two rotation units get no unit suffix.
+                    if (con.EnoceanUnit != EnoceanPortConnectorUnits.NONE && con.EnoceanUnit != EnoceanPortConnectorUnits.Degree && con.EnoceanUnit != EnoceanPortConnectorUnits.Rotation_1min && con.EnoceanUnit != EnoceanPortConnectorUnits.Rotation_10min)
                     {
                         sLabel += " - " + Globals.GetResourceValue("Module_EnoceanConnectorUnit_" + ((byte)con.EnoceanUnit));
                     }
@@ -164,7 +164,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                     {
                         sLabel += " - " + Globals.GetResourceValue("Module_EnoceanConnectorType_Register_TEMPLATE" + con.EnoceanSuffix.ToString());
                     }
-                    else if (con.EnoceanType == EnoceanPortConnectorTypes.FixedControl && con.EnoceanSuffix > 0)
+                    else if (con.EnoceanType == EnoceanPortConnectorTypes.FixedName && con.EnoceanSuffix > 0)
                     {
                         // For FixedControl with a suffix, the byte template is put in front of the
                         // name, e.g. "<byte> > <name>".

@@ -121,7 +121,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                             pin.Direction = (PinDirection)System.Enum.Parse(typeof(PinDirection), xGPIO.Attribute("Direction").Value);
                             // GPIO pins need only a Gpio number, while every other config reads a
                             // Path.
-                            if (pin.MultiConfig == MultiPinConfig.FileSystemGpio)
+                            if (pin.MultiConfig == MultiPinConfig.GPIO)
                             {
                                 step = "Gpio";
                                 pin.Gpio = Convert.ToUInt16(xGPIO.Attribute("Gpio").Value);
@@ -132,12 +132,12 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                                 pin.PinPath1 = xGPIO.Attribute("Path").Value;
                                 // Digital pins stop after Path, and only the analogue kinds read
                                 // range data.
-                                if (pin.MultiConfig != MultiPinConfig.FileSystemDigitalInput && pin.MultiConfig != MultiPinConfig.FileSystemDigitalOutput)
+                                if (pin.MultiConfig != MultiPinConfig.Boolean && pin.MultiConfig != MultiPinConfig.String)
                                 {
                                     step = "DecimalPlaces";
                                     pin.DecimalPlaces = Convert.ToByte(xGPIO.Attribute("DecimalPlaces").Value);
 
-                                    if (pin.MultiConfig == MultiPinConfig.FileSystemInputAD)
+                                    if (pin.MultiConfig == MultiPinConfig.Single)
                                     {
                                         step = "Scale";
                                         // Scale and Limit are optional and stay unset when
@@ -234,7 +234,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
                                         step = "PinMax";
                                         pin.PinMax = Convert.ToInt64(xGPIO.Attribute("PinMax").Value);
 
-                                        if (pin.MultiConfig == MultiPinConfig.FileSystemInputADFloatRange)
+                                        if (pin.MultiConfig == MultiPinConfig.PT1000)
                                         {
                                             step = "PinPath2";
                                             pin.PinPath2 = xGPIO.Attribute("PinPath2").Value;

@@ -48,7 +48,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 			ResourceName = "Port_1b21f1c4";
 			addAvailDatapoints();
 			// The 8-bit percent type is offered only for schemas of v08 or later.
-			if (FunctionBlock.Schema.SerializeVersion >= SerializeVersion.v08)
+			if (FunctionBlock.Schema.SerializeVersion >= SerializeVersion.Version8)
 			{
 				addAvailDatapoints_8And16();
 			}
@@ -61,23 +61,13 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 
 		private void addAvailDatapoints()
 		{
-			AddDesignerType((byte)DataPointTypes.DPT_SWITCH_b001, DataPointTypes.DPT_SWITCH_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_BOOL_b001, DataPointTypes.DPT_BOOL_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_ENABLE_b001, DataPointTypes.DPT_ENABLE_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_RAMP_b001, DataPointTypes.DPT_RAMP_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_ALARM_b001, DataPointTypes.DPT_ALARM_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_BINARYVALUE_b002, DataPointTypes.DPT_BINARYVALUE_b002.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_STEP_b001, DataPointTypes.DPT_STEP_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_UPDOWN_b001, DataPointTypes.DPT_UPDOWN_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_OPENCLOSE_b001, DataPointTypes.DPT_OPENCLOSE_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_START_b001, DataPointTypes.DPT_START_b001.ToString());
-			AddDesignerType((byte)DataPointTypes.DPT_STATE_b001, DataPointTypes.DPT_STATE_b001.ToString());
+			AddDesignerType((byte)DataPointTypes.DPT1, DataPointTypes.DPT1.ToString());
 		}
 
 		// für Schema 8
 		private void addAvailDatapoints_8And16()
 		{
-			AddDesignerType((byte)DataPointTypes.DPT_8BIT_PERCENT, DataPointTypes.DPT_8BIT_PERCENT.ToString());
+			AddDesignerType((byte)DataPointTypes.DPT5, DataPointTypes.DPT5.ToString());
 		}
 
 		internal override void onSchemaRefreshPreExecuted(SerializeVersion oldVersion, SerializeVersion newVersion)
@@ -114,9 +104,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 		/// </summary>
 		internal override void onSchemaRefreshPostExecuted_8And16(SerializeVersion oldVersion)
 		{
-			if (((KNXOutPortMfc)PortMfc).ConfigType == (byte)DataPointTypes.DPT_8BIT_PERCENT)
+			if (((KNXOutPortMfc)PortMfc).ConfigType == (byte)DataPointTypes.DPT5)
 			{
-				((KNXOutPortMfc)PortMfc).ConfigType = (byte)DataPointTypes.DPT_SWITCH_b001;
+				((KNXOutPortMfc)PortMfc).ConfigType = (byte)DataPointTypes.DPT1;
 			}
 			DesignerTypes.Clear();
 			addAvailDatapoints();

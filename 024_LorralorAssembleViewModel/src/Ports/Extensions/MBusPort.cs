@@ -86,7 +86,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 
 		public override object GetPortControl()
 		{
-			return new MBus();
+			return new Controls.Extensions.MBus();
 		}
 
 		/// <summary>

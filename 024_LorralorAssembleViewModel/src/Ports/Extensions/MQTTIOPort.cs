@@ -58,13 +58,13 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 		{
 			// Cleared first, because this method also runs on every schema refresh.
 			DesignerTypes.Clear();
-			AddDesignerType((byte)MQTTIOPortTypes.MultiInOut, MQTTIOPortTypes.MultiInOut.ToString());
+			AddDesignerType((byte)MQTTIOPortTypes.SenML, MQTTIOPortTypes.SenML.ToString());
 			// The input-only and output-only types need a schema above v15; older schemas offer
-			// only MultiInOut.
+			// only SenML.
 			if (FunctionBlock.Schema.SerializeVersion > SerializeVersion.v15)
 			{
-				AddDesignerType((byte)MQTTIOPortTypes.InOnly, MQTTIOPortTypes.InOnly.ToString());
-				AddDesignerType((byte)MQTTIOPortTypes.OutOnly, MQTTIOPortTypes.OutOnly.ToString());
+				AddDesignerType((byte)MQTTIOPortTypes.ConImp, MQTTIOPortTypes.ConImp.ToString());
+				AddDesignerType((byte)MQTTIOPortTypes.ConOut, MQTTIOPortTypes.ConOut.ToString());
 			}
 		}
 
@@ -138,20 +138,20 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 						portConfigItem.Max = Convert.ToDouble(xConfigItems[i].Attribute("Max").Value, CultureInfo.InvariantCulture);
 						portConfigItem.DecimalPlaces = Convert.ToByte(xConfigItems[i].Attribute("Decimals").Value);
 						portConfigItem.Divisor = Convert.ToUInt32(xConfigItems[i].Attribute("Divisor").Value);
-						// The port's current type decides direction. Only MultiInOut reads the
+						// The port's current type decides direction. Only SenML reads the
 						// Input and Output flags from the file; the single-direction types force
 						// them.
-						if (PortMfc.ConfigType == (byte)MQTTIOPortTypes.MultiInOut)
+						if (PortMfc.ConfigType == (byte)MQTTIOPortTypes.SenML)
 						{
 							portConfigItem.IsInput = Convert.ToBoolean(xConfigItems[i].Attribute("Input").Value);
 							portConfigItem.IsOutput = Convert.ToBoolean(xConfigItems[i].Attribute("Output").Value);
 						}
-						else if (PortMfc.ConfigType == (byte)MQTTIOPortTypes.InOnly)
+						else if (PortMfc.ConfigType == (byte)MQTTIOPortTypes.ConImp)
 						{
 							portConfigItem.IsInput = true;
 							portConfigItem.IsOutput = false;
 						}
-						else if (PortMfc.ConfigType == (byte)MQTTIOPortTypes.OutOnly)
+						else if (PortMfc.ConfigType == (byte)MQTTIOPortTypes.ConOut)
 						{
 							portConfigItem.IsInput = false;
 							portConfigItem.IsOutput = true;
@@ -222,14 +222,14 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 		}
 
 		/// <summary>
-		/// Below v16 only MultiInOut exists, so a port set to another type is switched back before
+		/// Below v16 only SenML exists, so a port set to another type is switched back before
 		/// the type list is rebuilt for v15.
 		/// </summary>
 		internal override void onSchemaRefreshPostExecuted_Out(SerializeVersion oldVersion)
 		{
-			if (PortMfc.ConfigType != (byte)MQTTIOPortTypes.MultiInOut)
+			if (PortMfc.ConfigType != (byte)MQTTIOPortTypes.SenML)
 			{
-				((MQTTIOPortMfc)PortMfc).ConfigType = (byte)MQTTIOPortTypes.MultiInOut;
+				((MQTTIOPortMfc)PortMfc).ConfigType = (byte)MQTTIOPortTypes.SenML;
 			}
 			addAvailableTypes();
 			((MQTTIOPortMfc)PortMfc).SetSerializeCompatiblity(SerializeVersion.v15);

@@ -53,20 +53,20 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             // Cleared first because this runs again on every compatibility change, and adding
             // twice would duplicate the type list.
             DesignerTypes.Clear();
-            AddDesignerType((byte)MQTTPortTypes.Bool, MQTTPortTypes.Bool.ToString());
+            AddDesignerType((byte)MQTTPortTypes.ShellyPro3EM, MQTTPortTypes.ShellyPro3EM.ToString());
 
-            // The array types are offered only when the schema is newer than CurrentGrp4MQTT;
-            // older schemas list only the scalar types.
+            // The two plug types are offered only when the schema is newer than CurrentGrp4MQTT;
+            // older schemas list only the other types.
             if (FunctionBlock.Schema.SerializeVersion > SerializeVersion.CurrentGrp4MQTT)  //Since version 5
             {
-                AddDesignerType((byte)MQTTPortTypes.FloatArr, MQTTPortTypes.FloatArr.ToString());
-                AddDesignerType((byte)MQTTPortTypes.StringArr, MQTTPortTypes.StringArr.ToString());
+                AddDesignerType((byte)MQTTPortTypes.ShellyPlusPlug, MQTTPortTypes.ShellyPlusPlug.ToString());
+                AddDesignerType((byte)MQTTPortTypes.ShellyPlug, MQTTPortTypes.ShellyPlug.ToString());
             }
 
-            AddDesignerType((byte)MQTTPortTypes.Integer, MQTTPortTypes.Integer.ToString());
-            AddDesignerType((byte)MQTTPortTypes.String, MQTTPortTypes.String.ToString());
+            AddDesignerType((byte)MQTTPortTypes.EnergyRadar, MQTTPortTypes.EnergyRadar.ToString());
+            AddDesignerType((byte)MQTTPortTypes.SmartMeter, MQTTPortTypes.SmartMeter.ToString());
 
-            AddDesignerType((byte)MQTTPortTypes.Float, MQTTPortTypes.Float.ToString());
+            AddDesignerType((byte)MQTTPortTypes.Timetable, MQTTPortTypes.Timetable.ToString());
         }
 
         public override string GetCurrentTypeName()
@@ -102,12 +102,12 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
 
         internal override void OnAfterVersionCompatibilityChange(SerializeVersion oldV)
         {
-            // A StringArr or FloatArr setting has no meaning in the older format, so it is reset
-            // to type 0 before the type list is rebuilt without the array entries.
-            if ((MQTTPortTypes)((MQTTPortMfc)PortMfc).ConfigType == MQTTPortTypes.StringArr
-                || (MQTTPortTypes)((MQTTPortMfc)PortMfc).ConfigType == MQTTPortTypes.FloatArr)
+            // A ShellyPlug or ShellyPlusPlug setting has no meaning in the older format, so it is reset
+            // to type 0 before the type list is rebuilt without the plug entries.
+            if ((MQTTPortTypes)((MQTTPortMfc)PortMfc).ConfigType == MQTTPortTypes.ShellyPlug
+                || (MQTTPortTypes)((MQTTPortMfc)PortMfc).ConfigType == MQTTPortTypes.ShellyPlusPlug)
             {
-                ((MQTTPortMfc)PortMfc).ConfigType = 0;   //If in version < 5 an array is configured its a single port since version 5
+                ((MQTTPortMfc)PortMfc).ConfigType = 0;   //If in version < 5 a plug is configured it falls back to type 0
             }
             this.InitDesignerTypes();
             // Compatibility is pinned to CurrentGrp4MQTT here, not to the old version, so the port

@@ -191,8 +191,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions {
 			ResourceName = "SMS";
 			// Designer types are keyed by the byte value of the enum, so the enum values must stay
 			// stable.
-			AddDesignerType((byte) SmsPortTypes.Output, SmsPortTypes.Output.ToString());
-			AddDesignerType((byte) SmsPortTypes.Input, SmsPortTypes.Input.ToString());
+			AddDesignerType((byte) SmsPortTypes.Send, SmsPortTypes.Send.ToString());
+			AddDesignerType((byte) SmsPortTypes.Read, SmsPortTypes.Read.ToString());
 			// Cached typed reference to the model port, used by Message.
 			_portMfc = (SmsPortMfc) PortMfc;
 			// Mode keys 0 to 2 map to localized texts.

@@ -39,7 +39,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             // Unlike Modbus and OPC XML, this port shows its connector count.
             HideConnectorCount = false;
             ResourceName = Resources.String("032E");
-            base.AddDesignerType((byte)NayaxPortTypes.Eyxaristo, NayaxPortTypes.Eyxaristo.ToString());
+            base.AddDesignerType((byte)NayaxPortTypes.Onyx, NayaxPortTypes.Onyx.ToString());
         }
 
         public override byte GetDefaultConnectorId()

@@ -40,9 +40,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Extensions
             // depend on the selected type.
             RefreshAtConfigChange = true;
 
-            AddDesignerType((byte)OCPPClientPortTypes.WS, OCPPClientPortTypes.WS.ToString());
-            AddDesignerType((byte)OCPPClientPortTypes.RESTful, OCPPClientPortTypes.RESTful.ToString());
-            AddDesignerType((byte)OCPPClientPortTypes.SOAP, OCPPClientPortTypes.SOAP.ToString());
+            AddDesignerType((byte)OCPPClientPortTypes.OhnePhasen, OCPPClientPortTypes.OhnePhasen.ToString());
+            AddDesignerType((byte)OCPPClientPortTypes.Mit3Phasen, OCPPClientPortTypes.Mit3Phasen.ToString());
+            AddDesignerType((byte)OCPPClientPortTypes.MeterValues, OCPPClientPortTypes.MeterValues.ToString());
         }
 
         public override string GetCurrentTypeName()

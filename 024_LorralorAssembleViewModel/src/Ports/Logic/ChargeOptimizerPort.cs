@@ -52,7 +52,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
 
         public override object GetPortControl()
         {
-            return new ChargeOptimizer();
+            return new Controls.Logic.ChargeOptimizer();
         }
         #endregion
 

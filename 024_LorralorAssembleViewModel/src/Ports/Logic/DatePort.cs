@@ -23,10 +23,10 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         void Initialise()
         {
             ResourceName = "dateCellPort";
-            this.AddDesignerType((int)DatePortTypes.LessThan    , DatePortTypes.LessThan.ToString());
-            this.AddDesignerType((int)DatePortTypes.GreaterThan , DatePortTypes.GreaterThan.ToString());     
-            this.AddDesignerType((int)DatePortTypes.Equals      , DatePortTypes.Equals.ToString());                          
-            this.AddDesignerType((int)DatePortTypes.NotEquals   , DatePortTypes.NotEquals.ToString());
+            this.AddDesignerType((int)DatePortTypes.DAYS    , DatePortTypes.DAYS.ToString());
+            this.AddDesignerType((int)DatePortTypes.MONTH , DatePortTypes.MONTH.ToString());     
+            this.AddDesignerType((int)DatePortTypes.WEEK      , DatePortTypes.WEEK.ToString());                          
+            this.AddDesignerType((int)DatePortTypes.YEAR   , DatePortTypes.YEAR.ToString());
         }
 
         public override string GetCurrentTypeName()

@@ -27,12 +27,12 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             // list the downgrade path below builds.
             if (FunctionBlock.Schema.SerializeVersion <= SerializeVersion.TestDrive)
             {
-                this.AddDesignerType((int)DelayPortTypes.On, string.Empty);
+                this.AddDesignerType((int)DelayPortTypes.Delay, string.Empty);
             }
             else
             {
-                this.AddDesignerType((int)DelayPortTypes.On, DelayPortTypes.On.ToString());
-                this.AddDesignerType((int)DelayPortTypes.Off, DelayPortTypes.Off.ToString());
+                this.AddDesignerType((int)DelayPortTypes.Delay, DelayPortTypes.Delay.ToString());
+                this.AddDesignerType((int)DelayPortTypes.Damp, DelayPortTypes.Damp.ToString());
             }
         }
         /// <summary>
@@ -44,8 +44,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
             // Clearing first keeps On from being listed twice, since Initialise may already have
             // added it.
             DesignerTypes.Clear();
-            this.AddDesignerType((int)DelayPortTypes.On, DelayPortTypes.On.ToString());
-            this.AddDesignerType((int)DelayPortTypes.Off, DelayPortTypes.Off.ToString());
+            this.AddDesignerType((int)DelayPortTypes.Delay, DelayPortTypes.Delay.ToString());
+            this.AddDesignerType((int)DelayPortTypes.Damp, DelayPortTypes.Damp.ToString());
 
             PortMfc.SetSerializeCompatiblity(_PreviousVersion);
             _featuresChanged = true;
@@ -58,7 +58,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         {
             // A stored ConfigType of 1 is rewritten to On so that no mode outside the reduced list
             // stays selected.
-            if (PortMfc.ConfigType == 1) PortMfc.ConfigType = (byte)DelayPortTypes.On;
+            if (PortMfc.ConfigType == 1) PortMfc.ConfigType = (byte)DelayPortTypes.Delay;
             DesignerTypes.Clear();
             // Id 0 with an empty label matches the single entry listed for TestDrive-era schemas.
             this.AddDesignerType(0, String.Empty);

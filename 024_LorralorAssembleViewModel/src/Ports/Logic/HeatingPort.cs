@@ -38,7 +38,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
 
             ResourceName = "Heating";
 
-            AddDesignerType((byte)HeatingPortTypes.Heating, HeatingPortTypes.Heating.ToString());
+            AddDesignerType((byte)HeatingPortTypes.KURVE, HeatingPortTypes.KURVE.ToString());
         }
 
         public override string GetCurrentTypeName()

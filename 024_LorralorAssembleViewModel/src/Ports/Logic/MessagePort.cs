@@ -67,9 +67,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
 
             // Capacity 3 matches the three message modes added below.
             PortModes = new System.Collections.Generic.Dictionary<byte, string>(3);
-            PortModes.Add((byte)MessageMode.OutputToConfigurationTool, GetResourcePortsValue("MessageModeConf"));
-			PortModes.Add((byte)MessageMode.OutputToMiningTerminal, GetResourcePortsValue("MessageModeMining"));
-            PortModes.Add((byte)MessageMode.OutputBoth, GetResourcePortsValue("MessageModeBoth"));
+            PortModes.Add((byte)MessagePortModes.Active, GetResourcePortsValue("MessageModeConf"));
+			PortModes.Add((byte)MessagePortModes.Inactive, GetResourcePortsValue("MessageModeMining"));
+            PortModes.Add((byte)MessagePortModes.Both, GetResourcePortsValue("MessageModeBoth"));
 		}
 
 		/// <summary>

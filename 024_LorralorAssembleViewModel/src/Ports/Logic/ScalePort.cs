@@ -39,8 +39,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
 
             // The enum member names are the labels offered in the designer for the two
             // configuration types.
-            AddDesignerType((byte)ScalePortTypes.Request, ((ScalePortTypes)0x00).ToString());
-            AddDesignerType((byte)ScalePortTypes.ResetErrorCode, ((ScalePortTypes)0x01).ToString());
+            AddDesignerType((byte)ScalePortTypes.LINE, ((ScalePortTypes)0x00).ToString());
+            AddDesignerType((byte)ScalePortTypes.VALUE, ((ScalePortTypes)0x01).ToString());
         }
         public override string GetCurrentTypeName()
         {

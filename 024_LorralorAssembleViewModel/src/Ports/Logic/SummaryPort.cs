@@ -2,6 +2,7 @@ using System;
 using System.Windows.Controls;
 using Lorralor.Assemble.Model.Common;
 using Lorralor.Assemble.Model.Connect;
+using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
 using Lorralor.Assemble.ViewModel.Common;
@@ -51,9 +52,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
         /// </summary>
         private void AddSummaryDesignerTypes()
         {
-            // Summary and Monitoring are offered only above TimeratAndSummarySupport. Older
+            // Summary and Monitoring are offered only above VersionPreBig51. Older
             // projects get one unnamed type, id 0.
-            if (PortMfc.SerializeVersionHigher(SerializeVersion.TimeratAndSummarySupport))
+            if (FunctionBlock.Schema.SerializeVersion > SerializeVersion.VersionPreBig51)
             {
                 AddDesignerType((byte)SummaryPortMfc.SummaryPortTypes.Summary, ((SummaryPortMfc.SummaryPortTypes)0x00).ToString());
                 AddDesignerType((byte)SummaryPortMfc.SummaryPortTypes.Monitoring, ((SummaryPortMfc.SummaryPortTypes)0x01).ToString());

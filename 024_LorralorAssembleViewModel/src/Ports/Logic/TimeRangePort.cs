@@ -52,7 +52,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
 
         public override object GetPortControl()
         {
-            return new TimeRange();
+            return new Controls.Logic.TimeRange();
         }
 
         public override byte GetDefaultConnectorId()
@@ -146,11 +146,11 @@ namespace Lorralor.Assemble.ViewModel.Ports.Logic
                 {
                     // The first range of a day uses the full range format. Later ranges use the
                     // time-only format.
-                    global = DoubleN.ToTimeRangeString(con.GetModusValue(modus).Value);
+                    global = DoubleN.ToTimeRangeString(con.GetModusValue(modus).Value.Value);
                 }
                 else
                 {
-                    global = global + "\r\n" + DoubleN.ToTimeRangeTimeString(con.GetModusValue(modus).Value);
+                    global = global + "\r\n" + DoubleN.ToTimeRangeTimeString(con.GetModusValue(modus).Value.Value);
                 }
             }
             return global;
