@@ -73,3 +73,12 @@ public static class cb
 
     public static string gqw() => "[cb.gqw]";
 }
+
+namespace Lorralor.Assemble.ViewModel.Ports.Extensions
+{
+    // The interface ports' resource names by a hex id.
+    public static class Resources
+    {
+        public static string String(string id) => "[" + id + "]";
+    }
+}
