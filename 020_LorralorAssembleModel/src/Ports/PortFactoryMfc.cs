@@ -101,6 +101,9 @@ namespace Lorralor.Assemble.Model.Ports
                 case PortTypes.BusSlaveSnd:
                     retVal = new BusSlaveSndPortMfc(fb, iFBAddress);
                     break;
+                case PortTypes.Comment:
+                    retVal = new CommentPortMfc(fb, iFBAddress);
+                    break;
                 case PortTypes.Switch:
                     retVal = new SwitchPortMfc(fb, iFBAddress);
                     break;

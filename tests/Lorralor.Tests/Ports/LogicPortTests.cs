@@ -140,5 +140,24 @@ namespace Lorralor.Tests.Ports
                 loaded.Stop();
             }
         }
+
+        [Fact]
+        public void CommentKeepsItsTextAndRunsWithTheSchema()
+        {
+            SchemaMfc schema = NewSchema();
+            var comment = (CommentPortMfc)schema.PortFactory.CreatePort(PortTypes.Comment, schema.FunctionBlock, 1);
+            comment.Text = "Pump group";
+
+            SchemaMfc loaded = LoadAndStart(schema);
+            try
+            {
+                Assert.True(loaded.IsRunning);
+                Assert.Equal("Pump group", Port<CommentPortMfc>(loaded, 1).Text);
+            }
+            finally
+            {
+                loaded.Stop();
+            }
+        }
     }
 }
