@@ -277,6 +277,16 @@ namespace Lorralor.Assemble.Model.Modules
         WM = 26,
 
         /// <summary>
+        /// Futus modules whose port modes the designer limits (PortFactory.CreateBasicPortControl).
+        /// Their real codes are not known; like V24 and WM they are chosen below 256.
+        /// </summary>
+        FSEC622 = 27,
+        FMU086 = 28,
+        FSA635 = 29,
+        FUM070 = 30,
+        VisioCan = 31,
+
+        /// <summary>
         /// Module kinds the designer's module classes, placeholders and lists name.
         /// </summary>
         Acceleration616 = 40100, Acceleration630 = 40101, Analog = 40102, AnalogIn750_450 = 40103,
