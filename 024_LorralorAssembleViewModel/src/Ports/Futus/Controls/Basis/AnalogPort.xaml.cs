@@ -14,7 +14,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
     /// <summary>
     /// Interaction logic for AnalogPort.xaml
     /// </summary>
-    public partial class AnalogPort
+    public partial class AnalogPort : FutusPortControl
     {
         #region 생성자
 

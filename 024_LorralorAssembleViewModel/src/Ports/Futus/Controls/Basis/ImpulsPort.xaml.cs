@@ -14,7 +14,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
     /// <summary>
     /// Interaction logic for ImpulsPort.xaml
     /// </summary>
-    public partial class ImpulsPort 
+    public partial class ImpulsPort : FutusPortControl
     {
         #region свойства
 

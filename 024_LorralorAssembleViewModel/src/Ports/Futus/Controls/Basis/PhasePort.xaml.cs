@@ -16,7 +16,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
     /// <summary>
     /// Логика взаимодействия для PhasePort.xaml
     /// </summary>
-    public partial class PhasePort 
+    public partial class PhasePort : FutusPortControl
     {
         #region Конструкторы
 
