@@ -54,6 +54,19 @@ namespace Lorralor.Assemble.ViewModel.Ports
       }
     }
 
+    /// <summary>
+    /// A port is active while it sits on a real module; ActiveChanged is raised when that changes.
+    /// </summary>
+    public bool IsActive
+    {
+      get
+      {
+        return this.IsAssigned;
+      }
+    }
+
+    public event RssEventHandler ActiveChanged;
+
     public ushort MAddress
     {
       get
@@ -76,6 +89,7 @@ namespace Lorralor.Assemble.ViewModel.Ports
     /// </summary>
     public void SetModul(ModulBase modul, ushort newMAddress)
     {
+      bool wasActive = this.IsActive;
       if (this.Modul_ != null)
       {
         this.Modul_.RemovePort(this);
@@ -97,6 +111,10 @@ namespace Lorralor.Assemble.ViewModel.Ports
 
       // Always raised, even when the same module is set again.
       this.SignalModulChanged();
+      if (wasActive != this.IsActive && this.ActiveChanged != null)
+      {
+        this.ActiveChanged(this);
+      }
     }
 
     public event RssEventHandler ModulChanged

@@ -56,7 +56,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
 
             // Only the extended analog input keeps a running total, so the total box is filled
             // just for that mode.
-            if (CurrentPort.PortMfc.ConfigType == (byte) AnalogPortType.AnalogInExt)
+            if (CurrentPort.PortMfc.ConfigType == (byte) AnalogPortType.Eingang_Impuls)
                 txt_totalValue.Text = ((Futus.AnalogPort) CurrentPort).DisplayTotalValue;
         }
 
@@ -87,14 +87,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
 
             switch ((AnalogPortType) CurrentPort.PortMfc.ConfigType)
             {
-                // This case leaves the button caption and the total column as they were.
-                case AnalogPortType.AnalogInLcdOnly:
-                    btn_readIo.IsEnabled = false;
-                    btn_writeIo.IsEnabled = false;
-                    double_input.IsReadOnly = true;
-                    break;
-
-                case AnalogPortType.AnalogIn:
+                case AnalogPortType.Eingang_010V:
+                case AnalogPortType.Eingang_420MA:
+                case AnalogPortType.Eingang_PWM:
                     double_input.IsReadOnly = true;
                     btn_readIo.IsEnabled = true;
                     btn_writeIo.IsEnabled = false;
@@ -103,7 +98,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
 
 
                     break;
-                case AnalogPortType.AnalogOut:
+                case AnalogPortType.Ausgang_010V:
+                case AnalogPortType.Ausgang_420MA:
+                case AnalogPortType.Ausgang_PWM:
                     double_input.IsReadOnly = false;
                     btn_readIo.IsEnabled = true;
                     btn_writeIo.IsEnabled = true;
@@ -111,40 +108,14 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
                     btn_writeIo.Content = Globals.GetResourceValue("VLWRITEIO33223");
                     col1.Width = new GridLength(0);
                     break;
-                case AnalogPortType.FrequencyIn:
+                case AnalogPortType.Eingang_Stroemung:
                     double_input.IsReadOnly = true;
                     btn_readIo.IsEnabled = true;
                     btn_writeIo.IsEnabled = false;
                     btn_writeIo.Content = Globals.GetResourceValue("VLWRITEIO33223");
                     col1.Width = new GridLength(0);
                     break;
-                case AnalogPortType.PressurIn:
-                    double_input.IsReadOnly = true;
-                    btn_readIo.IsEnabled = true;
-                    btn_writeIo.IsEnabled = false;
-                    btn_writeIo.Content = Globals.GetResourceValue("VLWRITEIO33223");
-                    col1.Width = new GridLength(0);
-                    break;
-
-                // This input mode is writable like an output; write_io_Clicked treats it the same
-                // as AnalogOut.
-                case AnalogPortType.PressureAndTempIn:
-                    double_input.IsReadOnly = false;
-                    btn_readIo.IsEnabled = true;
-                    btn_writeIo.IsEnabled = true;
-                    btn_writeIo.Content = Globals.GetResourceValue("VLWRITEIO33223");
-                    col1.Width = new GridLength(0);
-                    break;
-
-                case AnalogPortType.AnalogOutNoValueSetIo:
-                    double_input.IsReadOnly = true;
-                    btn_readIo.IsEnabled = true;
-                    btn_writeIo.IsEnabled = false;
-                    btn_writeIo.Content = Globals.GetResourceValue("VLWRITEIO33223");
-                    col1.Width = new GridLength(0);
-                    break;
-
-                case AnalogPortType.AnalogInExt:
+                case AnalogPortType.Eingang_Impuls:
                     double_input.IsReadOnly = true;
                     btn_readIo.IsEnabled = true;
                     btn_writeIo.IsEnabled = true;
@@ -185,16 +156,17 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
         private void read_io_Clicked(object e, RoutedEventArgs i)
         {
             var type = (AnalogPortType) CurrentPort.PortMfc.ConfigType;
-            // Every listed mode reads the value; AnalogInLcdOnly and unknown modes do nothing.
+            // Every listed mode reads the value; None and unknown modes do nothing.
             switch (type)
             {
-                case AnalogPortType.AnalogIn:
-                case AnalogPortType.FrequencyIn:
-                case AnalogPortType.PressurIn:
-                case AnalogPortType.PressureAndTempIn:
-                case AnalogPortType.AnalogOutNoValueSetIo:
-                case AnalogPortType.AnalogInExt:
-                case AnalogPortType.AnalogOut:
+                case AnalogPortType.Eingang_010V:
+                case AnalogPortType.Eingang_420MA:
+                case AnalogPortType.Eingang_PWM:
+                case AnalogPortType.Eingang_Stroemung:
+                case AnalogPortType.Eingang_Impuls:
+                case AnalogPortType.Ausgang_010V:
+                case AnalogPortType.Ausgang_420MA:
+                case AnalogPortType.Ausgang_PWM:
                 {
                     CurrentPort.GetPortValue();
                     break;
@@ -207,8 +179,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
             var type = (AnalogPortType) CurrentPort.PortMfc.ConfigType;
             switch (type)
             {
-                case AnalogPortType.AnalogOut:
-                case AnalogPortType.PressureAndTempIn:
+                case AnalogPortType.Ausgang_010V:
+                case AnalogPortType.Ausgang_420MA:
+                case AnalogPortType.Ausgang_PWM:
                 {
                     if (double_input.Value == null)
                     {
@@ -237,15 +210,15 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
                     break;
                 }
 
-                case AnalogPortType.AnalogInExt:
+                case AnalogPortType.Eingang_Impuls:
                 {
                     // The configuration call needs the RS485 instance, so it is skipped on other
                     // com ports while the local values are still reset.
                     var mod = CurrentPort.Modul.ModulMfc.ComPort as
-                        Model.Communication.Futus.FutusRS485ComPort;
+                        Model.Communication.Torvonix.FutusRS485ComPort;
 
                     if (mod != null)
-                        Model.Communication.Futus.PortIO.SetConfiguration(mod.Rs485Instance,
+                        Model.Communication.Torvonix.PortIO.SetConfiguration(mod.Rs485Instance,
                             CurrentPort.PortMfc, 37);
                     CurrentPort.PortMfc.ResetValues(true);
                     break;

@@ -77,7 +77,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
 
         private void port_OnCurrentTypeChanged()
         {
-            if (CurrentPort.PortMfc.ConfigType == (byte) ImpulsPortType.ImpulsInExt)
+            if (CurrentPort.PortMfc.ConfigType == (byte) TemperaturePortType.Impuls)
             {
                 txt_totalValue.Visibility = Visibility.Visible;
                 label1.Visibility = Visibility.Visible;
@@ -127,7 +127,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
         {
             txt_value.Text = CurrentPort.PinValueString;
 
-            if (CurrentPort.PortMfc.ConfigType == (byte) ImpulsPortType.ImpulsInExt)
+            if (CurrentPort.PortMfc.ConfigType == (byte) TemperaturePortType.Impuls)
                 txt_totalValue.Text = ((Futus.ImpulsPort) CurrentPort).DisplayTotalValue;
         }
 
@@ -148,7 +148,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
         {
             // In the extended mode the read button starts or stops timed polling rather than
             // reading once.
-            if (CurrentPort.PortMfc.ConfigType == (byte) ImpulsPortType.ImpulsInExt)
+            if (CurrentPort.PortMfc.ConfigType == (byte) TemperaturePortType.Impuls)
             {
                 _isReset = !_isReset;
 
@@ -167,13 +167,13 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
         private void write_io_Clicked(object sender, RoutedEventArgs e)
         {
             // Reset only applies to the extended mode; the button is hidden otherwise.
-            if (CurrentPort.PortMfc.ConfigType == (byte) ImpulsPortType.ImpulsInExt)
+            if (CurrentPort.PortMfc.ConfigType == (byte) TemperaturePortType.Impuls)
             {
                 var mod = CurrentPort.Modul.ModulMfc.ComPort as
-                    Model.Communication.Futus.FutusRS485ComPort;
+                    Model.Communication.Torvonix.FutusRS485ComPort;
 
                 if (mod != null)
-                    Model.Communication.Futus.PortIO.SetConfiguration(mod.Rs485Instance, CurrentPort.PortMfc,
+                    Model.Communication.Torvonix.PortIO.SetConfiguration(mod.Rs485Instance, CurrentPort.PortMfc,
                         37);
 
                 CurrentPort.PortMfc.ResetValues(true);
@@ -182,7 +182,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
 
         private void SetWriteIoContent()
         {
-            if (CurrentPort.PortMfc.ConfigType == (byte) ImpulsPortType.ImpulsInExt)
+            if (CurrentPort.PortMfc.ConfigType == (byte) TemperaturePortType.Impuls)
             {
                 if (_isReset)
                     btn_readIo.Content = Globals.GetResourceViewModelValue("VLSTOPCOUNTER");

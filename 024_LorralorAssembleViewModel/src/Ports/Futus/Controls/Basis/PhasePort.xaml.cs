@@ -146,7 +146,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
                 }
 
                 // Mode and master address are set on the port before SetPortKombiMode sends them.
-                port.CurrentPortMode = KombiPortModes.Slave;
+                port.CurrentPortMode = KombiPortModes.Kombi;
                 port.CurrentKombiMAddress = (ushort) cmb_kombiMaster.SelectedValue;
                 port.PortMfc.SetPortKombiMode();
                 return;
@@ -154,7 +154,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis
 
             if ((byte) cmb_noKombi.SelectedValue == (byte) 0)
             {
-                port.CurrentPortMode = KombiPortModes.Single;
+                port.CurrentPortMode = KombiPortModes.Normal;
                 port.PortMfc.SetPortKombiMode();
                 return;
             }

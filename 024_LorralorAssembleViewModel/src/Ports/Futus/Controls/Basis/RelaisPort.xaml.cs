@@ -11,12 +11,12 @@ var ports=(Lorralor.Assemble.ViewModel.Ports.Futus.RelaisPort)CurrentPort;KombiP
 if(((KeyValuePair<byte,string>)PortModeComboBox.SelectedItem).Key==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi){KombiPortComboBox.IsEnabled=true;}else{KombiPortComboBox.IsEnabled=false;KombiPortComboBox.SelectedIndex=-1;}}}
 /// <summary>
 /// Apply stays disabled when the port cannot change kombi mode, so the mode boxes are only read
-/// here when they were filled. A mode key other than Kombi or NormalRolling does nothing.
+/// here when they were filled. A mode key other than Kombi or Normal does nothing.
 /// </summary>
 void ApplyModeButton_Click(object e,System.Windows.RoutedEventArgs i){ var current=(Lorralor.Assemble.ViewModel.Ports.Futus.RelaisPort)CurrentPort;if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi){
 // Kombi needs a partner port. Without one the user is warned and nothing is written to the port.
 if(KombiPortComboBox.SelectedValue==null){MessageBox.Show(Lorralor.Assemble.ViewModel.Common.Globals.GetResourceViewModelValue("MDE0MTg5MjAyNjQxMDIzMDA="),Lorralor.Assemble.ViewModel.Common.Globals.GetResourceValue("MDE0MTg5MjAyODY0MTMyMTM="),MessageBoxButton.OK,MessageBoxImage.Hand);return;}
-current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi;current.CurrentKombiMAddress=(ushort)KombiPortComboBox.SelectedValue;current.PortMfc.SetPortKombiMode();}else if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.NormalRolling){current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.NormalRolling;current.PortMfc.SetPortKombiMode();}}
+current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi;current.CurrentKombiMAddress=(ushort)KombiPortComboBox.SelectedValue;current.PortMfc.SetPortKombiMode();}else if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.Normal){current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Normal;current.PortMfc.SetPortKombiMode();}}
 /// <summary>
 /// The switch toggles between Min and Max. Any pin value other than Min, including no reading yet,
 /// counts as on, so the next click drives the output to Min.

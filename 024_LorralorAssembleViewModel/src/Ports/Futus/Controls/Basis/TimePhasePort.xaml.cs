@@ -18,7 +18,7 @@ void ApplyModeButton_Click(object e,System.Windows.RoutedEventArgs i){ var curre
 if(KombiPortComboBox.SelectedValue==null){MessageBox.Show(Lorralor.Assemble.ViewModel.Common.Globals.GetResourceViewModelValue("MDE0MTg5MjAyNjQxMDIzMDA="),Lorralor.Assemble.ViewModel.Common.Globals.GetResourceValue("MDE0MTg5MjAyODY0MTMyMTM="),MessageBoxButton.OK,MessageBoxImage.Hand);return;}
 // Mode and partner address are set on the view model before SetPortKombiMode, which sends what is
 // stored at that moment.
-current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi;current.CurrentKombiMAddress=(ushort)KombiPortComboBox.SelectedValue;current.PortMfc.SetPortKombiMode();}else if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.NormalRolling){current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.NormalRolling;current.PortMfc.SetPortKombiMode();}}
+current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi;current.CurrentKombiMAddress=(ushort)KombiPortComboBox.SelectedValue;current.PortMfc.SetPortKombiMode();}else if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.Normal){current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Normal;current.PortMfc.SetPortKombiMode();}}
 /// <summary>
 /// A slider with no value sends nothing. Otherwise the value becomes the port's target value before
 /// SetPortValue is called.

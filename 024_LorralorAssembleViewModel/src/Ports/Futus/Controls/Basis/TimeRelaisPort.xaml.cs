@@ -16,7 +16,7 @@ if(((KeyValuePair<byte,string>)PortModeComboBox.SelectedItem).Key==(byte)Lorralo
 void ApplyModeButton_Click(object e,System.Windows.RoutedEventArgs i){ var current=(Lorralor.Assemble.ViewModel.Ports.Futus.TimeRelaisPort)CurrentPort;if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi){
 // Kombi needs a partner port. Without one the user is warned and nothing is sent.
 if(KombiPortComboBox.SelectedValue==null){MessageBox.Show(Lorralor.Assemble.ViewModel.Common.Globals.GetResourceViewModelValue("MDE0MTg5MjAyNjQxMDIzMDA="),Lorralor.Assemble.ViewModel.Common.Globals.GetResourceValue("MDE0MTg5MjAyODY0MTMyMTM="),MessageBoxButton.OK,MessageBoxImage.Hand);return;}
-current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi;current.CurrentKombiMAddress=(ushort)KombiPortComboBox.SelectedValue;current.PortMfc.SetPortKombiMode();}else if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.NormalRolling){current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.NormalRolling;current.PortMfc.SetPortKombiMode();}}
+current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Kombi;current.CurrentKombiMAddress=(ushort)KombiPortComboBox.SelectedValue;current.PortMfc.SetPortKombiMode();}else if((byte)PortModeComboBox.SelectedValue==(byte)Lorralor.Assemble.Model.Ports.KombiPortModes.Normal){current.CurrentPortMode=Lorralor.Assemble.Model.Ports.KombiPortModes.Normal;current.PortMfc.SetPortKombiMode();}}
 /// <summary>
 /// The switch toggles between Min and Max. A missing reading is not equal to Min, so the first
 /// click then drives the output to Min.

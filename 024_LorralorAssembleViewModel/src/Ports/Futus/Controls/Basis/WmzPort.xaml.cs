@@ -45,7 +45,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis {
 		void InputPort_CurrentTypeChanged() {
 			// Heat-meter (WMZ) mode shows the pulse, flow and total-flow fields and moves the poll
 			// button to column 5, so it does not cover the flow box in column 3.
-			if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.WMZ ) {
+			if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Wmz ) {
 				this.txtImpValue.Visibility = System.Windows.Visibility.Visible;
 				this.txtImpText.Visibility = System.Windows.Visibility.Visible;
 
@@ -60,7 +60,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis {
 				this.btnGetCurrentValue.SetValue( Grid.ColumnProperty, 5 );
 				this.btnReset.Visibility = System.Windows.Visibility.Visible;
 			}
-			else if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.Impuls ) {
+			else if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Impuls ) {
 				this.txtImpValue.Visibility = System.Windows.Visibility.Visible;
 				this.txtImpText.Visibility = System.Windows.Visibility.Visible;
 
@@ -142,12 +142,12 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis {
 		/// </summary>
 		private void OnPinChangedForTextBox() {
 			this.inPinValue.Text = CurrentPort.PinValueString;
-			if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.WMZ ) {
+			if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Wmz ) {
 				this.txtImpValue.Text = ((Lorralor.Assemble.ViewModel.Ports.Futus.WmzPort)CurrentPort).DisplayTotalValue;
 				this.txtFlowrateValue.Text = ((Lorralor.Assemble.ViewModel.Ports.Futus.WmzPort)CurrentPort).DisplayDurchflussValue;
 				this.txtFlowrateTotalValue.Text = ((Lorralor.Assemble.ViewModel.Ports.Futus.WmzPort)CurrentPort).DisplayTotalDurchflussValue;
-			} else if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.Impuls ) {
-				ImpulsPort imp = ((ImpulsPort)CurrentPort);
+			} else if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Impuls ) {
+				Lorralor.Assemble.ViewModel.Ports.Futus.ImpulsPort imp = ((Lorralor.Assemble.ViewModel.Ports.Futus.ImpulsPort)CurrentPort);
 				this.txtImpValue.Text = imp.DisplayTotalValue;
 			}
 		}
@@ -171,8 +171,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis {
 		/// </summary>
 		private void btnCurrentValue_Click(object sender, RoutedEventArgs e) {
 			// For counter types the button toggles automatic polling instead of reading once.
-			if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.WMZ ||
-				this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.Impuls ) {
+			if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Wmz ||
+				this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Impuls ) {
 
 				if ( this.isAutomaticUpdateActive ) {
 					this.isAutomaticUpdateActive = false;
@@ -198,8 +198,8 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis {
 		/// single-read caption.
 		/// </summary>
 		private void UpdateUI() {
-			if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.WMZ ||
-				this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.Impuls ) {
+			if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Wmz ||
+				this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Impuls ) {
 				if ( this.isAutomaticUpdateActive ) {
 					btnGetCurrentValue.Content = Globals.GetResourceViewModelValue( "VL_Stop" );
 				}
@@ -216,17 +216,17 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus.Controls.Basis {
 		/// btnReset_Click
 		/// </summary>
 		void btnReset_Click(object sender, RoutedEventArgs e) {
-			if ( this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.WMZ ||
-				this.CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.Impuls ) {
+			if ( this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Wmz ||
+				this.CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Impuls ) {
 
 				// The device reset command is sent only over an RS-485 connection. Local values
 				// are cleared even when there is none.
 				FutusRS485ComPort rs485 = this.CurrentPort.Modul.ModulMfc.ComPort as FutusRS485ComPort;
 				if ( rs485 != null ) {
-					if ( CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.Impuls ) {
+					if ( CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Impuls ) {
 						PortIO.SetConfiguration( rs485.Rs485Instance, CurrentPort.PortMfc, (byte)WARE35Command.ImpulsPort_Reset );
 					}
-					if ( CurrentPort.PortMfc.ConfigType == (byte)FutusPortType.WMZ ) {
+					if ( CurrentPort.PortMfc.ConfigType == (byte)TemperaturePortType.Wmz ) {
 						PortIO.SetConfiguration( rs485.Rs485Instance, CurrentPort.PortMfc, (byte)WARE35Command.WMZ_Reset );
 					}
 				}
