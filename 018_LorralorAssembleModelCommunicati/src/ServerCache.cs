@@ -148,7 +148,7 @@ namespace Lorralor.Assemble.Model.Communication
                         // 0, MessageID -1, empty Guid, address -1), and GetEmailPersons keeps the
                         // first match per user.
                         var emailConfigList = SystemReader.GetEmailConfigurations(conn, cs.ControlSystemID).OrderByDescending(config => config.ResultType).ThenByDescending(config => config.MessageID).ThenByDescending(config => config.FunctionBlockID).ThenByDescending(config => config.FBAddress).ToList();
-                        var remoteDataList = SystemReader.GetRemoteDataConfigurations(conn, cs.ControlSystemID).OrderByDescending(data => data.FunctionBlockID).ThenByDescending(data => data.FBAddress).ToList();
+                        var remoteDataList = SystemReader.GetRemoteDataConfigurations(conn, cs.ControlSystemID).OrderByDescending(data => data.FunctionBlockID).ThenByDescending(data => data.FBAdress).ToList();
 
                         //existing cache?
                         if (controlSystemCacheList.ContainsKey(cs.ControlSystemID))
