@@ -2,8 +2,6 @@ using System;
 using Lorralor.Assemble.Model.Connect;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Futus;
-using Lorralor.Assemble.Model.IO;
-using Lorralor.Assemble.Model.Project;
 using Lorralor.Assemble.ViewModel.Modules;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.ViewModel.Ports.Controls.Futus;
@@ -35,7 +33,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 
 		private void Init() {
 			ResourceName = "VL_Assemble_FastDIPort";
-			AddDesignerType( (byte)TemperaturePortType.FastDeviceInput, TemperaturePortType.FastDeviceInput.ToString() );
+			AddDesignerType( (byte)PortMfcTypes.Futus, PortMfcTypes.Futus.ToString() );
 		}
 
 		public override object GetPortControl() {
@@ -53,7 +51,7 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus {
 		}
 
 		internal override void AfterMFCCreated(SerializeVersion newVersion) {
-			((PortBaseMfc)PortMfc).SetSerializeCompatiblity( (SerializeVersion)(ushort)HeaderVersions.V5 );
+			((PortBaseMfc)PortMfc).SetSerializeCompatiblity( SerializeVersion.v5 );
 			this._featuresChanged = true;
 			base.AfterMFCCreated( newVersion );
 		}
