@@ -359,7 +359,7 @@ namespace Lorralor.Assemble.ViewModel.Modules
             Firmware = serializer.DeSerializeString(stream);
             FullFirmware = serializer.DeSerializeString(stream);
             string text = serializer.DeSerializeString(stream);
-            textAddress = text.Length > 0 ? text : null;
+            textAddress = string.IsNullOrEmpty(text) ? null : text;
         }
 
         public virtual void Dispose()
