@@ -13,6 +13,7 @@ using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.Model.Ports.Logic;
 using Lorralor.Assemble.Model.Serializer;
 using Xunit;
+using MessageType = Lorralor.Assemble.Model.Communication.MessageType;
 
 namespace Lorralor.Tests.Link
 {
