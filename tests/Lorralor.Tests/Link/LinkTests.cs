@@ -28,6 +28,8 @@ namespace Lorralor.Tests.Link
 
         public LinkTests()
         {
+            // The server's socket threads use ModulIO, which takes its file names from the flash folders once.
+            Simulator.Setup.InitializeFlash();
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             server.ServerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
