@@ -12,7 +12,6 @@ using System.IO;
 using Lorralor.Assemble.ViewModel.ExportImport;
 using Lorralor.Assemble.ViewModel.Connect;
 using Lorralor.Assemble.Model.Connect;
-using Lorralor.Assemble.Model.Ports.SubFunctions;
 using Lorralor.Assemble.ViewModel.Ports;
 using Lorralor.Assemble.Model.Ports;
 using Lorralor.Assemble.View.Common;
@@ -146,7 +145,7 @@ namespace LANRERO.Generator.Model.BusinessLogic
 
             foreach (PortBase port in functionBlock.PortListRss.Values)
             {
-                if (port.PortMfc.PortType == PortTypes.SubFunctionBlock)
+                if (port.PortMfc.PortType == PortTypes.FunctionBlock)
                 {
                     if (port.OptionFlag > 0 || port.OptionFlagMandatory > 0)
                     {
@@ -183,7 +182,7 @@ namespace LANRERO.Generator.Model.BusinessLogic
                     {
                         tempOptions = null;
                     }
-                    FunctionBlockRss fbRss = functionBlock.FindFBGuid(((FunctionBlockPortMfc)port.PortMfc).SubFunctionBlock.Guid);
+                    FunctionBlockRss fbRss = functionBlock.FindFBGuid(((FunctionBlockPortMfc)port.PortMfc).SubFunctionBlock.Guid) as FunctionBlockRss;
                     RecursiveFunctionblock(function, fbRss, tempOptions);
                     // Reset so the remaining ports of this block do not inherit the sub block's
                     // options.
@@ -192,7 +191,7 @@ namespace LANRERO.Generator.Model.BusinessLogic
 
                 foreach (PortConnectorEntry connector in port.PortMfc.ConnectorList.Values)
                 {
-                    if (connector != null && port.ZallavoConnectorsSettings.Contains(connector.Connector.ConID))
+                    if (connector != null && port.ZallavoConnectorsSettings.Contains(connector.Connector.ConID + ""))
                     {
                         Setting setting = new Setting();
                         setting.Name = port.PortMfc.Name + "->" + port.GetConnectorLabel(connector.Connector.ConID);
@@ -240,7 +239,7 @@ namespace LANRERO.Generator.Model.BusinessLogic
                                 setting.Times = new TimeRangeRss();
                                 // Only input connectors are passed, in the order the connector
                                 // list yields them.
-                                setting.Times.SetValues(time.ConnectorList.Values.Where(c => c.Connector.PortType == PortTypes.Input).Select(c => c.Connector.Value).ToList());
+                                setting.Times.SetValues(time.ConnectorList.Values.Where(c => c.Connector.IsInput).Select(c => c.Connector.Value).ToList());
                                 // A time range is named by the port alone, replacing the
                                 // "port->connector" name set above.
                                 setting.Name = port.PortMfc.Name;
@@ -249,7 +248,7 @@ namespace LANRERO.Generator.Model.BusinessLogic
 
                         // Connectors on sub-block ports themselves never produce an attached
                         // setting. Only ordinary ports do.
-                        if (port.PortMfc.PortType != PortTypes.SubFunctionBlock)
+                        if (port.PortMfc.PortType != PortTypes.FunctionBlock)
                         {
                             // Inside a sub block reached through an option-flagged port, settings
                             // go to that port's options. The inner port's own flags are not
