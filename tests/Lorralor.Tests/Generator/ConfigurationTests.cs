@@ -6,7 +6,11 @@ using LANRERO.Generator.Model.BusinessLogic;
 using LANRERO.Generator.Model.Classes;
 using LANRERO.Generator.Model.Entities;
 using Lorralor.Assemble.Licensing.AnlagenGenerator;
+using Lorralor.Assemble.Model.Ports;
+using Lorralor.Assemble.Model.Ports.Logic;
+using Lorralor.Assemble.ViewModel.Common;
 using Lorralor.Assemble.ViewModel.Connect;
+using Lorralor.Assemble.ViewModel.Ports;
 using Xunit;
 
 namespace Lorralor.Tests.Generator
@@ -24,6 +28,7 @@ namespace Lorralor.Tests.Generator
             Lorralor.Core.Logging.Log.Initialize("Generator");
             Directory.CreateDirectory(root);
             appConfig = new AppConfig() { FunctionblockDir = root };
+            WriteBlockFile(Path.Combine(root, "circuit.vfb"));
             poolExisted = Directory.Exists(Path.GetDirectoryName(catalogue));
             Directory.CreateDirectory(Path.GetDirectoryName(catalogue));
             if (File.Exists(catalogue))
@@ -42,10 +47,32 @@ namespace Lorralor.Tests.Generator
             Directory.Delete(root, true);
         }
 
-        // A catalogue of two categories; functions without a block file keep the test to the model.
+        // A block file as the designer saves it: an option, a parameter the configurator may set, and
+        // a sub block, reached through a port linked to the option, with a parameter of its own.
+        static void WriteBlockFile(string file)
+        {
+            var schema = new SchemaRss();
+            schema.Options.Add(new Lorralor.Assemble.ViewModel.Connect.Option { Id = 1, Name = "Solar" });
+            PortBase flow = PortFactory.CreatePort(PortTypes.Parameter, schema.FunctionBlock, 1);
+            flow.CustomName = "Flow";
+            flow.PortMfc.Current.Value = 55d;
+            flow.ZallavoConnectorsSettings = Globals.Separator + flow.PortMfc.Current.ConID;
+
+            var solar = new FunctionBlockRss(schema) { Name = "Solar" };
+            schema.FunctionBlock.AddFunctionBlock(solar);
+            PortBase solarPort = PortFactory.CreatePort(PortTypes.FunctionBlock, schema.FunctionBlock, 2);
+            ((FunctionBlockPortMfc)solarPort.PortMfc).SubFunctionBlockGuid = solar.Guid;
+            solarPort.OptionFlag = 1;
+            PortBase collector = PortFactory.CreatePort(PortTypes.Parameter, solar, 1);
+            collector.CustomName = "Collector";
+            collector.ZallavoConnectorsSettings = Globals.Separator + collector.PortMfc.Current.ConID;
+            File.WriteAllBytes(file, schema.ToSystemArrayZipped());
+        }
+
+        // A catalogue of two categories; only the heating circuit has a block file.
         static Configuration Catalogue()
         {
-            Function Leaf(string id, string name) => new Function() { ID = id, Name = name, FunctionsBlock = string.Empty };
+            Function Leaf(string id, string name) => new Function() { ID = id, Name = name, FunctionsBlock = id == "F1.1" ? "circuit.vfb" : string.Empty };
             return new Configuration()
             {
                 Name = "Catalogue",
@@ -78,9 +105,26 @@ namespace Lorralor.Tests.Generator
         }
 
         [Fact]
+        public void CatalogueTakesOptionsAndSettingsFromBlockFiles()
+        {
+            Configuration configuration = ConfigurationBL.OpenConfiguration(catalogue, appConfig);
+
+            Function circuit = configuration.Functions[0].SubFunctions[0];
+            Setting flow = circuit.Settings.Single();
+            Assert.StartsWith("Flow->", flow.Name);
+            Assert.Equal(InputTypes.Number, flow.InputType);
+            Assert.Equal(55d, flow.Selected);
+            // The sub block's parameter belongs to the option its port is linked to.
+            LANRERO.Generator.Model.Classes.Option solar = circuit.Options.Single();
+            Assert.Equal("Solar", solar.Name);
+            Assert.StartsWith("Collector->", solar.Settings.Single().Name);
+        }
+
+        [Fact]
         public void SavedConfigurationOpensWithItsSelections()
         {
             Configuration configuration = SelectedConfiguration();
+            configuration.SelectedFunctions[1].Settings.Single().Selected = 60;
             // SaveConfig stages the archive in a temp folder named after the file.
             string file = Path.Combine(root, "plant-" + Guid.NewGuid().ToString("N") + ".Acfg");
 
@@ -96,6 +140,7 @@ namespace Lorralor.Tests.Generator
             Assert.Equal("Plant", opened.Name);
             Assert.Equal(new[] { "F1.1_1", "F1.1_2", "F2.1_1" }, opened.SelectedFunctions.Select(f => f.ID));
             Assert.Equal(new[] { 0, 1, 0 }, opened.SelectedFunctions.Select(f => f.Case));
+            Assert.Equal(new[] { 55d, 60d }, opened.SelectedFunctions.Take(2).Select(f => f.Settings.Single().Selected));
             Assert.Equal(2, opened.Functions[0].SubFunctions[0].SelectedCount);
             Assert.Equal(3, opened.Functions.SelectMany(f => f.SubFunctions).Count());
         }
