@@ -196,9 +196,9 @@ namespace LANRERO.Generator.Model.BusinessLogic
                         Setting setting = new Setting();
                         setting.Name = port.PortMfc.Name + "->" + port.GetConnectorLabel(connector.Connector.ConID);
                         setting.ID = Guid.NewGuid();
-                        // Parses by the name of the connector's ValueType. It throws if InputTypes
-                        // has no member with that name.
-                        setting.InputType = (InputTypes)Enum.Parse(typeof(InputTypes), connector.Connector.ValueType.ToString());
+                        // Takes the InputTypes member named as the connector's ValueType (which has
+                        // several names for one value). It throws if InputTypes has no such member.
+                        setting.InputType = (InputTypes)Enum.Parse(typeof(InputTypes), Enum.GetNames(typeof(InputTypes)).First(n => Enum.TryParse(n, out PortConnectorValueTypes t) && t == connector.Connector.ValueType));
                         setting.FBGuid = ((FunctionBlockMfc)port.FunctionBlock).Guid;
                         setting.FBAddress = port.PortMfc.FBAddress;
                         setting.ConID = connector.Connector.ConID;
