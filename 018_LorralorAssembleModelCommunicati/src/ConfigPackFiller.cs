@@ -139,8 +139,7 @@ namespace Lorralor.Assemble.Model.Communication
         /// </summary>
         private static void FillConfigPack(ConfigPack configPack, SerializeMfc serializer, string fbGuid, ushort portAddr, byte conId, DoubleN value)
         {
-            DoubleN valueExp = value;
-            ConfigItem configItem = new ConfigItem(0, 0, serializer.Serialize(valueExp), fbGuid, portAddr, conId);
+            ConfigItem configItem = new ConfigItem(0, 0, serializer.Serialize(value), fbGuid, portAddr, conId);
             configPack.Enqueue(configItem);
         }
 

@@ -11,9 +11,9 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
     {
         public static void SerializeSimulate(ISimulate port, SerializeMfc serializer, Stream stream)
         {
-            stream.WriteByte(port.Simulate ? (byte)1 : (byte)0);
-            stream.WriteByte(port.SimulateRaise ? (byte)1 : (byte)0);
-            stream.WriteByte(port.SimulateFall ? (byte)1 : (byte)0);
+            stream.WriteByte(serializer.SerializeBoolToByte(port.Simulate));
+            stream.WriteByte(serializer.SerializeBoolToByte(port.SimulateRaise));
+            stream.WriteByte(serializer.SerializeBoolToByte(port.SimulateFall));
             port.SimulateMax.Serialize(serializer, stream);
             port.SimulateMin.Serialize(serializer, stream);
             port.SimulateRaiseValue.Serialize(serializer, stream);
@@ -30,17 +30,10 @@ namespace Lorralor.Assemble.ViewModel.Ports.Futus
                 port.SimulateRaise = true;
             if (fall)
                 port.SimulateFall = true;
-            port.SimulateMax = ReadDoubleN(serializer, stream);
-            port.SimulateMin = ReadDoubleN(serializer, stream);
-            port.SimulateRaiseValue = ReadDoubleN(serializer, stream);
-            port.SimulateFallValue = ReadDoubleN(serializer, stream);
-        }
-
-        private static DoubleN ReadDoubleN(SerializeMfc serializer, Stream stream)
-        {
-            DoubleN value = new DoubleN();
-            value.DeSerialize(serializer, stream);
-            return value;
+            port.SimulateMax = (DoubleN)serializer.DeSerialize(stream, typeof(DoubleN));
+            port.SimulateMin = (DoubleN)serializer.DeSerialize(stream, typeof(DoubleN));
+            port.SimulateRaiseValue = (DoubleN)serializer.DeSerialize(stream, typeof(DoubleN));
+            port.SimulateFallValue = (DoubleN)serializer.DeSerialize(stream, typeof(DoubleN));
         }
     }
 }
